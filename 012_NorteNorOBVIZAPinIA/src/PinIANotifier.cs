@@ -1,0 +1,20 @@
+using NorteNor.Interop;
+
+
+namespace NorteNor.OBVIZA.Pin.IA
+{
+    /// <summary>
+    /// Pin-specific notifier; everything is in the base class, fixed to the Pin credential type
+    /// with false.
+    /// </summary>
+    internal class PinIANotifier : CredentialNotifierBase
+    {
+        public PinIANotifier(
+            IApplicationContext applicationContext,
+            INotificationManager navigationManager)
+            : base(applicationContext, navigationManager, CredentialTypes.Pin, false)
+        {
+        }
+
+    }
+}

@@ -1,0 +1,122 @@
+using System.Xml;
+using System.IO;
+using System.Runtime.InteropServices;
+using AlleLio.GalraRo.Xml.Properties;
+
+namespace AlleLio.GalraRo.Xml
+{
+    /// <summary>
+    /// Schema FORMAT is:
+    /// <TCM_GetTokenStatusInput>
+    ///  <TokenIndex>0</TokenIndex>
+    /// </TCM_GetTokenStatusInput>
+    /// </summary>
+    [ComVisible(false)]
+    public class CTCM_GetTokenStatusInput : CXmlBase
+    {   
+        #region Local Data
+
+        #endregion
+
+        #region private Methods
+        /// <summary>
+        /// Registers the shared types schema first, then the message schema, both through the base
+        /// class.
+        /// </summary>
+        private void AddSchema()
+        {
+            XmlDocument docSchema = null;
+
+            string[] xsds =
+            {
+                Resources.HP_PT_DAT_Types,
+                Resources.TCM_GetTokenStatusInput
+            };
+
+            foreach (string sxsd in xsds)
+            {
+                docSchema = new XmlDocument();
+                // A malformed embedded schema throws and aborts construction.
+                docSchema.LoadXml(sxsd);
+                base.AddSchema(docSchema);
+            }
+        }
+        #endregion
+
+        #region constructor/destructors
+        /// <summary>
+        /// Every constructor registers the same fixed schemas after the base class loads any input.
+        /// </summary>
+        public CTCM_GetTokenStatusInput()
+        {
+            AddSchema();
+        }
+
+        public CTCM_GetTokenStatusInput(XmlDocument xmlDoc) 
+            : base(xmlDoc)
+        {
+            AddSchema();
+        }
+
+        public CTCM_GetTokenStatusInput(XmlReader xmlReader) 
+            : base(xmlReader)
+        {
+            AddSchema();
+        }
+
+        public CTCM_GetTokenStatusInput(Stream xmlStream) 
+            : base(xmlStream)
+        {
+            AddSchema();
+        }
+
+        public CTCM_GetTokenStatusInput(string xmlString) 
+            : base(xmlString)
+        {
+            AddSchema();
+        }
+
+        public CTCM_GetTokenStatusInput(TextReader xmlTextReader) 
+            : base(xmlTextReader)
+        {
+            AddSchema();
+        }
+        #endregion
+
+        #region methods
+        /// <summary>
+        /// Always throws so the schema set stays fixed; the private AddSchema uses the base
+        /// implementation directly.
+        /// </summary>
+        public override void AddSchema(XmlDocument xsd)
+        {
+            throw new ChpqXmlException("Invalid to AddSchema() to CTCM_GetTokenStatusInput() derived from XmlBase(). " +
+                "Instantiate XmlBase() instead");
+        }
+
+        public override void AddSchema(XmlReader xsdReader)
+        {
+            throw new ChpqXmlException("Invalid to AddSchema() to CTCM_GetTokenStatusInput() derived from XmlBase(). " +
+                "Instantiate XmlBase() instead");
+        }
+
+        public override void AddSchema(Stream xsdStream)
+        {
+            throw new ChpqXmlException("Invalid to AddSchema() to CTCM_GetTokenStatusInput() derived from XmlBase(). " +
+                "Instantiate XmlBase() instead");
+        }
+
+        public override void AddSchema(string xsdString)
+        {
+            throw new ChpqXmlException("Invalid to AddSchema() to CTCM_GetTokenStatusInput() derived from XmlBase(). " +
+                "Instantiate XmlBase() instead");
+        }
+
+        public override void AddSchema(TextReader xsdReader)
+        {
+            throw new ChpqXmlException("Invalid to AddSchema() to CTCM_GetTokenStatusInput() derived from XmlBase(). " +
+                "Instantiate XmlBase() instead");
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,124 @@
+using System.Xml;
+using System.IO;
+using System.Runtime.InteropServices;
+using AlleLio.GalraRo.Xml.Properties;
+
+namespace AlleLio.GalraRo.Xml
+{
+    /// <summary>
+    /// Schema FORMAT is:
+    /// <TCM_GetTokenStatusOutput>
+    ///<TokenStatus>
+    ///  <TokenConnected>Yes</TokenConnected>
+    /// </TokenStatus>
+    /// </TCM_GetTokenStatusOutput>
+    /// </summary>
+    [ComVisible(false)]
+    public class CTCM_GetTokenStatusOutput : CXmlBase
+    {   
+        #region Local Data
+
+        #endregion
+
+        #region private Methods
+        /// <summary>
+        /// Registers the shared types schema first, then the message schema, both through the base
+        /// class.
+        /// </summary>
+        private void AddSchema()
+        {
+            XmlDocument docSchema = null;
+
+            string[] xsds =
+            {
+                Resources.HP_PT_DAT_Types,
+                Resources.TCM_GetTokenStatusOutput
+            };
+
+            foreach (string sxsd in xsds)
+            {
+                docSchema = new XmlDocument();
+                // A malformed embedded schema throws and aborts construction.
+                docSchema.LoadXml(sxsd);
+                base.AddSchema(docSchema);
+            }
+        }
+        #endregion
+
+        #region constructor/destructors
+        /// <summary>
+        /// Every constructor registers the same fixed schemas after the base class loads any input.
+        /// </summary>
+        public CTCM_GetTokenStatusOutput()
+        {
+            AddSchema();
+        }
+
+        public CTCM_GetTokenStatusOutput(XmlDocument xmlDoc) 
+            : base(xmlDoc)
+        {
+            AddSchema();
+        }
+
+        public CTCM_GetTokenStatusOutput(XmlReader xmlReader) 
+            : base(xmlReader)
+        {
+            AddSchema();
+        }
+
+        public CTCM_GetTokenStatusOutput(Stream xmlStream) 
+            : base(xmlStream)
+        {
+            AddSchema();
+        }
+
+        public CTCM_GetTokenStatusOutput(string xmlString) 
+            : base(xmlString)
+        {
+            AddSchema();
+        }
+
+        public CTCM_GetTokenStatusOutput(TextReader xmlTextReader) 
+            : base(xmlTextReader)
+        {
+            AddSchema();
+        }
+        #endregion
+
+        #region methods
+        /// <summary>
+        /// Always throws so the schema set stays fixed; the private AddSchema uses the base
+        /// implementation directly.
+        /// </summary>
+        public override void AddSchema(XmlDocument xsd)
+        {
+            throw new ChpqXmlException("Invalid to AddSchema() to CTCM_GetTokenStatusOutput() derived from XmlBase(). " +
+                "Instantiate XmlBase() instead");
+        }
+
+        public override void AddSchema(XmlReader xsdReader)
+        {
+            throw new ChpqXmlException("Invalid to AddSchema() to CTCM_GetTokenStatusOutput() derived from XmlBase(). " +
+                "Instantiate XmlBase() instead");
+        }
+
+        public override void AddSchema(Stream xsdStream)
+        {
+            throw new ChpqXmlException("Invalid to AddSchema() to CTCM_GetTokenStatusOutput() derived from XmlBase(). " +
+                "Instantiate XmlBase() instead");
+        }
+
+        public override void AddSchema(string xsdString)
+        {
+            throw new ChpqXmlException("Invalid to AddSchema() to CTCM_GetTokenStatusOutput() derived from XmlBase(). " +
+                "Instantiate XmlBase() instead");
+        }
+
+        public override void AddSchema(TextReader xsdReader)
+        {
+            throw new ChpqXmlException("Invalid to AddSchema() to CTCM_GetTokenStatusOutput() derived from XmlBase(). " +
+                "Instantiate XmlBase() instead");
+        }
+        #endregion
+    }
+}

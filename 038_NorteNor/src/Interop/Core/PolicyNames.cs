@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+
+namespace NorteNor.Interop.Core
+{
+    /// <summary>
+    /// Contains identifiers of policy names for which get policy settings API
+    /// does not support receive by display name.
+    /// </summary>
+    internal static class PolicyNames
+    {
+        /// <summary>
+        /// Maps a GUID-style identifier to the policy key path expected by the get/set policy
+        /// settings API. Entries are looked up by exact key, so a missing or retyped identifier
+        /// throws KeyNotFoundException in the policy constructor that uses it.
+        /// </summary>
+        public static IReadOnlyDictionary<string, string> PolicyKeysMapping = new Dictionary<string, string>
+        {
+            { "70818DE2-F24E-4463-8314-2EAE2B15CEDA", @"CredentialsRoaming" },
+            { "FBDAA0D9-89F4-4059-92B0-ACD566ADCA71", @"Applications\{5ED04F3F-AC3E-4BE0-A157-782B204E2B8C}\LogonPolicyAdminNaggingPeriodExpires" },
+            { "06E4D827-6248-41B2-9B47-1457123D0BF7", @"Applications\{5ED04F3F-AC3E-4BE0-A157-782B204E2B8C}\LogonAdminNaggingPeriodReminder" },
+            { "C091A9B6-8BAA-4379-85E5-C5AD112BF085", @"LogonPolicyAdmin" },
+            { "35ED007C-97A5-415E-8DA9-673BA08E340D", @"Applications\{5ED04F3F-AC3E-4BE0-A157-782B204E2B8C}\LogonPolicyUserNaggingPeriodExpires" },
+            { "362D8485-BC3B-4B04-8DE1-32A04A5EDBD1", @"Applications\{5ED04F3F-AC3E-4BE0-A157-782B204E2B8C}\LogonPolicyUserNaggingPeriodReminder" },
+            { "56E81269-9504-412E-ABE5-71A1CA576EE4", @"LogonPolicyUser" },
+            { "27487547-DDE4-42B8-B69B-9E61CBC46144", @"NetworkSupport" },
+            { "31F6A323-1EC0-40FF-B15A-9C9191DAA86C", @"CommonSettings\{42F9948B-B690-4325-A073-63A8BF31FF32}\DisableApps" },
+            { "58B77664-3602-406D-B428-23479CEBE4E3", @"DisableCredentials" },
+            { "2AFAD9D6-6879-46EF-96C6-1F3FDA898564", @"RuntimePolicyAdmin" },
+            { "559FCB1B-5483-42BF-9B70-2664C3AAA858", @"RuntimePolicyUser" },
+            { "A77371F6-F63B-41E2-867A-F4372D2170E8", @"StandaloneMode" },
+            { "38F7350D-17F2-4FE0-84C8-61D47571ADA5", @"SupportedUserTypes" }
+        };
+    }
+}

@@ -1,0 +1,16 @@
+using System.Windows;
+using Caliburn.Micro;
+using NorteNor.Toolkit.Wpf;
+
+namespace NorteNor.OBVIZA.Password {
+	using W = PasswordAuthenticationView;
+
+	public partial class PasswordAuthenticationView : Window {
+		/// <summary>
+		/// Only loads the markup; behaviour and state live in the view model.
+		/// </summary>
+		public PasswordAuthenticationView() {
+			InitializeComponent();
+		}
+	}
+}

@@ -1,0 +1,19 @@
+using Autofac;
+using NorteNor.OBVIZA.Console.Extensions;
+using NorteNor.OBVIZA.Sdk;
+
+namespace NorteNor.OBVIZA.Console
+{
+	public class UserEnrollmentModule : Module
+	{
+		protected override void Load(ContainerBuilder builder)
+		{
+			// Configure(false) runs each time a new per-scope instance activates.
+			builder.RegisterType<ContentViewModel>()
+				.As<IExtension>()
+				.WithExtensionMetadata()
+				.OnActivating(p => p.Instance.Configure(false))
+				.InstancePerLifetimeScope();
+		}
+	}
+}
