@@ -21,6 +21,7 @@ namespace CYLEDEX
 		public GroupID(GroupID OtherGroupID) : base(OtherGroupID.ID) { }
 	}
 
+#if CYLEDEX_OLDER_MODEL // older copies: CYLEDEXCommon.cs holds the current Group
 	/// <summary>
 	/// Globally identifies, provides information about, and provides configuration information for a group.
 	/// </summary>
@@ -297,4 +298,5 @@ namespace CYLEDEX
 		}
 		#endregion
 	}
+#endif
 }
