@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 
-namespace CalviRio
+namespace AlleLio.GalraRo
 {
     /// <summary>
     /// Sequential layout keeps the fields in declared order, so native code reads the header

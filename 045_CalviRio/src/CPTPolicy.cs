@@ -6,11 +6,14 @@ using System.Xml;
 using System.Windows.Forms;
 using System.Security.AccessControl;
 using System.Security.Principal;
-using CalviRio.Properties;
+using AlleLio.GalraRo.Xml.Properties;
 using Microsoft.VisualBasic;
 using Microsoft.Win32;
+using AlleLio.GalraRo;
+using AlleLio.GalraRo.Xml;
+using AlleLio.PTLog;
 
-namespace CalviRio {
+namespace AlleLio.PTPolicy {
     public class CPTPolicy : CXmlBase {
         private const int DEFAULT_PUBLIC_KEY_LENGTH = 1024; 
         public enum enPolicyName {

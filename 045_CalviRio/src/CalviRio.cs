@@ -13,22 +13,6 @@ using System.ServiceProcess;
  namespace CalviRio
 {
     /// <summary>
-    /// This matches the native SERVICE_STATUS layout: seven 32-bit fields in this exact order, 28
-    /// bytes in all. Sequential layout keeps that order when marshaling. Reordering, removing or
-    /// widening a field shifts every field after it.
-    /// </summary>
-    [StructLayout(LayoutKind.Sequential)]
-    public struct stSERVICE_STATUS {
-        public int dwServiceType;
-        public int dwCurrentState;
-        public int dwControlsAccepted;
-        public int dwWin32ExitCode;
-        public int dwServiceSpecificExitCode;
-        public int dwCheckPoint;
-        public int dwWaitHint;
-    }
-
-    /// <summary>
     /// Values 1 to 7 follow the Win32 service state numbers, which
     /// System.ServiceProcess.ServiceControllerStatus also uses, so a cast between the two keeps the
     /// meaning. No member is 0.
@@ -215,43 +199,6 @@ using System.ServiceProcess;
         PT_LSA_ERROR_USERNAME_NULL = 2180972549,
         PT_LSA_ERROR_EXCEPTION = 2180972550,
         PT_LSA_ERROR_UNKNOWN_ERROR = 2181038079
-    }
-
-    /// <summary>
-    /// The numbers follow the Win32 TOKEN_INFORMATION_CLASS, which starts at 1, not 0. They are
-    /// written out so no member's value depends on its position.
-    /// </summary>
-    public enum TOKEN_INFORMATION_CLASS : uint
-    {
-        TokenUser = 1,
-        TokenGroups = 2,
-        TokenPrivileges = 3,
-        TokenOwner = 4,
-        TokenPrimaryGroup = 5,
-        TokenDefaultDacl = 6,
-        TokenSource = 7,
-        TokenType = 8,
-        TokenImpersonationLevel = 9,
-        TokenStatistics = 10,
-        TokenRestrictedSids = 11,
-        TokenSessionId = 12,
-        TokenGroupsAndPrivileges = 13,
-        TokenSessionReference = 14,
-        TokenSandBoxInert = 15,
-        TokenAuditPolicy = 16,
-        TokenOrigin = 17,
-        TokenElevationType = 18,
-        TokenLinkedToken = 19,
-        TokenElevation = 20,
-        TokenHasRestrictions = 21,
-        TokenAccessInformation = 22,
-        TokenVirtualizationAllowed = 23,
-        TokenVirtualizationEnabled = 24,
-        TokenIntegrityLevel = 25,
-        TokenUIAccess = 26,
-        TokenMandatoryPolicy = 27,
-        TokenLogonSid = 28,
-        MaxTokenInfoClass = 29
     }
 
     /// <summary>

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Runtime.InteropServices;
 
-namespace CalviRio
+namespace AlleLio.GalraRo
 {
 	/// <summary>
 	/// Win32 entry points grouped by the DLL that exports them; handles returned here are raw
@@ -11,6 +11,19 @@ namespace CalviRio
 	[ComVisible(false)]
 	public static class ChpqPlatformSDKFun
 	{
+		// DPAPI CryptProtectData flags (wincrypt.h)
+		public const uint CRYPTPROTECT_UI_FORBIDDEN = 0x1;
+		public const uint CRYPTPROTECT_LOCAL_MACHINE = 0x4;
+		public const uint CRYPTPROTECT_AUDIT = 0x10;
+		public const uint CRYPTPROTECT_VERIFY_PROTECTION = 0x40;
+		// LogonUser provider (winbase.h)
+		public const uint LOGON32_PROVIDER_DEFAULT = 0;
+
+		public enum SystemErrorCodes : uint
+		{
+			ERROR_ACCOUNT_RESTRICTION = 1327
+		}
+
 		// ***************************************************
 		// Shlwapi.dll
 		// http://msdn.microsoft.com/en-us/library/bb773384.aspx

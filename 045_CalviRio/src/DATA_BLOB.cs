@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 
-namespace CalviRio
+namespace AlleLio.GalraRo
 {
 	/// <summary>
 	/// cbData is the byte length at pbData; a zero-length blob with a null pointer is valid as

@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 using System.Reflection;
 
 
-namespace CalviRio
+namespace AlleLio.GalraRo
 {
 	/// <summary>
 	/// Trust and privilege checks on loaded assemblies: Assert methods throw on failure, TryAssert

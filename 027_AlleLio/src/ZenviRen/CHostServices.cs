@@ -1008,9 +1008,6 @@ namespace ZenviRen
                             opvarReserved = new object();
                             break;
                         }
-                    // eSET_TOKEN_POLICY_INFO has no handler and is rejected in the same way as an
-                    // unknown command.
-                    case enHS_SET_CMD.eSET_TOKEN_POLICY_INFO:
                     default:
                         {
                             iResult = (int)HpqMSRCode.E_INVALIDARG;

@@ -2,7 +2,6 @@ using System;
 using System.Xml;
 
 using AlleLio.GalraRo;
-using AlleLio.GalraRo.Interface;
 using AlleLio.GalraRo.Xml;
 using AlleLio.PTLog;
 using AlleLio.PTPolicy; 

@@ -32,7 +32,7 @@ namespace AlleLio.GalraRo
             // with a non-null log.
             if ( !CreateLog() )
             {
-                throw new DradevioException("Could not create a new default CPTLog object");
+                throw new ChpqException("Could not create a new default CPTLog object");
             }
         }
 
@@ -43,7 +43,7 @@ namespace AlleLio.GalraRo
             if ( ! SetLog(log) )
             {
                 // The message writes "null" rather than calling ToString on a null log.
-                throw new DradevioException("Could not set log object, " + ( log == null ? "null" : log.ToString() ) + " into CPTLogger object.");
+                throw new ChpqException("Could not set log object, " + ( log == null ? "null" : log.ToString() ) + " into CPTLogger object.");
             }
         }
 
@@ -51,7 +51,7 @@ namespace AlleLio.GalraRo
         {
             if ( !CreateLog(eLogType, sFileName) )
             {
-                throw new DradevioException("Could not create new log object with " + eLogType.ToString() + ", " + ( sFileName == null ? "null" : sFileName.ToString() ) + " in CPTLogger object.");
+                throw new ChpqException("Could not create new log object with " + eLogType.ToString() + ", " + ( sFileName == null ? "null" : sFileName.ToString() ) + " in CPTLogger object.");
             }
         }
 

@@ -43,7 +43,7 @@ namespace AlleLio.GalraRo
             // through it.
             get { return m_validator.Error; }
         }
-        public DradevioException Exception
+        public ChpqException Exception
         {
             get { return m_validator.Exception; }
         }

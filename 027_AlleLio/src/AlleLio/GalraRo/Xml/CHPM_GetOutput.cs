@@ -378,7 +378,7 @@ namespace AlleLio.GalraRo.Xml
                 //                   is not already in the user list, then
                 //                   we need to include the user information.
                 if ((!bUserMatch) && 
-                        (eActivationStateCommand == enActivationStateCommand.Activate))
+                        (eActivationStateCommand == enActivationStateCommand.AddUser))
                 {
                     xnToken = daSetUserInput.Document.SelectSingleNode(
                                 daSetUserInput.UserPolicyXpath,

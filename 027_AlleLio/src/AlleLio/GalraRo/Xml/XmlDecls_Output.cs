@@ -80,23 +80,23 @@ namespace AlleLio.GalraRo.Xml
         #region AddSchema Overrides
         public override void AddSchema(XmlDocument xsd)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_GetAuthStatusOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_GetAuthStatusOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(XmlReader xsdReader)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_GetAuthStatusOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_GetAuthStatusOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(Stream xsdStream)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_GetAuthStatusOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_GetAuthStatusOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(string xsdString)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_GetAuthStatusOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_GetAuthStatusOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(TextReader xsdReader)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_GetAuthStatusOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_GetAuthStatusOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         #endregion
     }
@@ -164,23 +164,23 @@ namespace AlleLio.GalraRo.Xml
         #region AddSchema Overrides
         public override void AddSchema(XmlDocument xsd)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_GetHostSettingsOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_GetHostSettingsOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(XmlReader xsdReader)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_GetHostSettingsOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_GetHostSettingsOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(Stream xsdStream)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_GetHostSettingsOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_GetHostSettingsOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(string xsdString)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_GetHostSettingsOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_GetHostSettingsOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(TextReader xsdReader)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_GetHostSettingsOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_GetHostSettingsOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         #endregion
     }
@@ -248,23 +248,23 @@ namespace AlleLio.GalraRo.Xml
         #region AddSchema Overrides
         public override void AddSchema(XmlDocument xsd)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_GetHostStatusOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_GetHostStatusOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(XmlReader xsdReader)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_GetHostStatusOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_GetHostStatusOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(Stream xsdStream)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_GetHostStatusOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_GetHostStatusOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(string xsdString)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_GetHostStatusOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_GetHostStatusOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(TextReader xsdReader)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_GetHostStatusOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_GetHostStatusOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         #endregion
     }
@@ -349,7 +349,7 @@ namespace AlleLio.GalraRo.Xml
                 // Invalid is rejected so that a reply built from this entry can only carry Yes or
                 // No.
                 if (enYesNoType.Invalid == value)
-                    throw new DradevioException("Cannot set to enYesNoType.Invalid");
+                    throw new ChpqException("Cannot set to enYesNoType.Invalid");
                 else
                     eValid = value;
             }
@@ -445,16 +445,16 @@ namespace AlleLio.GalraRo.Xml
                 {
                     // Document or DocumentElement may be null before any XML is loaded. Touching
                     // them then throws, and the catch falls back to a descendant search.
-                    sValue = CXmlBase.pt(Document.DocumentElement.Name) + "/" +
-                            CXmlBase.pt((enNodes.Tokens).ToString()) + "/" +
-                            CXmlBase.pt((enNodes.Token).ToString());
+                    sValue = pt(Document.DocumentElement.Name) + "/" +
+                            pt((enNodes.Tokens).ToString()) + "/" +
+                            pt((enNodes.Token).ToString());
                 }
                 catch //  we know this could be dangerous but it is better than no fallback
                 {
                     // The "//" form matches Tokens elements anywhere in the document, not only
                     // under the root.
-                    sValue = "//" + CXmlBase.pt((enNodes.Tokens).ToString()) + "/" +
-                            CXmlBase.pt((enNodes.Token).ToString());
+                    sValue = "//" + pt((enNodes.Tokens).ToString()) + "/" +
+                            pt((enNodes.Token).ToString());
                 }
                 return sValue;
             }
@@ -468,7 +468,7 @@ namespace AlleLio.GalraRo.Xml
         {
             get
             {
-                string sValue = CXmlBase.pt((enNodes.Name).ToString());
+                string sValue = pt((enNodes.Name).ToString());
                 return sValue;
             }
         }
@@ -478,7 +478,7 @@ namespace AlleLio.GalraRo.Xml
 
             get
             {
-                string sValue = CXmlBase.pt((enNodes.NewAuthData).ToString());
+                string sValue = pt((enNodes.NewAuthData).ToString());
                 return sValue;
             }
         }
@@ -487,7 +487,7 @@ namespace AlleLio.GalraRo.Xml
         {
             get
             {
-                string sValue = CXmlBase.pt((enNodes.ID).ToString());
+                string sValue = pt((enNodes.ID).ToString());
                 return sValue;
             }
         }
@@ -620,7 +620,7 @@ namespace AlleLio.GalraRo.Xml
             }
             else
             {
-                throw new DradevioXmlException("Could not validate XML file!!");
+                throw new ChpqXmlException("Could not validate XML file!!");
             }
         }
 
@@ -903,23 +903,23 @@ namespace AlleLio.GalraRo.Xml
         #region AddSchema Overrides
         public override void AddSchema(XmlDocument xsd)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_SendDesktopNotificationInput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_SendDesktopNotificationInput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(XmlReader xsdReader)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_SendDesktopNotificationInput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_SendDesktopNotificationInput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(Stream xsdStream)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_SendDesktopNotificationInput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_SendDesktopNotificationInput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(string xsdString)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_SendDesktopNotificationInput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_SendDesktopNotificationInput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(TextReader xsdReader)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_SendDesktopNotificationInput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_SendDesktopNotificationInput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         #endregion
 
@@ -932,12 +932,12 @@ namespace AlleLio.GalraRo.Xml
                 string sValue = string.Empty;
                 try
                 {
-                    sValue = CXmlBase.pt(Document.DocumentElement.Name) + "/" +
-                            CXmlBase.pt((enNodes.CLSID).ToString());
+                    sValue = pt(Document.DocumentElement.Name) + "/" +
+                            pt((enNodes.CLSID).ToString());
                 }
                 catch //  we know this could be dangerous but it is better than no fallback
                 {
-                    sValue = "//" + CXmlBase.pt((enNodes.CLSID).ToString());
+                    sValue = "//" + pt((enNodes.CLSID).ToString());
                 }
                 return sValue;
             }
@@ -950,12 +950,12 @@ namespace AlleLio.GalraRo.Xml
                 string sValue = string.Empty;
                 try
                 {
-                    sValue = CXmlBase.pt(Document.DocumentElement.Name) + "/" +
-                            CXmlBase.pt((enNodes.Action).ToString());
+                    sValue = pt(Document.DocumentElement.Name) + "/" +
+                            pt((enNodes.Action).ToString());
                 }
                 catch //  we know this could be dangerous but it is better than no fallback
                 {
-                    sValue = "//" + CXmlBase.pt((enNodes.Action).ToString());
+                    sValue = "//" + pt((enNodes.Action).ToString());
                 }
                 return sValue;
             }
@@ -971,12 +971,12 @@ namespace AlleLio.GalraRo.Xml
                 string sValue = string.Empty;
                 try
                 {
-                    sValue = CXmlBase.pt(Document.DocumentElement.Name) + "/" +
-                            CXmlBase.pt((enNodes.ModuleName).ToString());
+                    sValue = pt(Document.DocumentElement.Name) + "/" +
+                            pt((enNodes.ModuleName).ToString());
                 }
                 catch //  we know this could be dangerous but it is better than no fallback
                 {
-                    sValue = "//" + CXmlBase.pt((enNodes.ModuleName).ToString());
+                    sValue = "//" + pt((enNodes.ModuleName).ToString());
                 }
                 return sValue;
             }
@@ -991,12 +991,12 @@ namespace AlleLio.GalraRo.Xml
                 string sValue = string.Empty;
                 try
                 {
-                    sValue = CXmlBase.pt(Document.DocumentElement.Name) + "/" +
-                            CXmlBase.pt((enNodes.Message).ToString());
+                    sValue = pt(Document.DocumentElement.Name) + "/" +
+                            pt((enNodes.Message).ToString());
                 }
                 catch //  we know this could be dangerous but it is better than no fallback
                 {
-                    sValue = "//" + CXmlBase.pt((enNodes.Message).ToString());
+                    sValue = "//" + pt((enNodes.Message).ToString());
                 }
                 return sValue;
             }
@@ -1011,12 +1011,12 @@ namespace AlleLio.GalraRo.Xml
                 string sValue = string.Empty;
                 try
                 {
-                    sValue = CXmlBase.pt(Document.DocumentElement.Name) + "/" +
-                            CXmlBase.pt((enNodes.Severity).ToString());
+                    sValue = pt(Document.DocumentElement.Name) + "/" +
+                            pt((enNodes.Severity).ToString());
                 }
                 catch //  we know this could be dangerous but it is better than no fallback
                 {
-                    sValue = "//" + CXmlBase.pt((enNodes.Severity).ToString());
+                    sValue = "//" + pt((enNodes.Severity).ToString());
                 }
                 return sValue;
             }
@@ -1042,14 +1042,14 @@ namespace AlleLio.GalraRo.Xml
                     // A path with no "/" splits into one part and cannot name a child.
                     if ((null == saPath) || (2 > saPath.Length))
                     {
-                        throw new DradevioXmlException("Could not parse simple XPATH of form /root/child.");
+                        throw new ChpqXmlException("Could not parse simple XPATH of form /root/child.");
                     }
                     string sNodeName = saPath[1];
                     // The "//Message" fallback form splits into "", "", "Message", so index 1 is
                     // empty and creation is refused here.
                     if (string.Empty == sNodeName)
                     {
-                        throw new DradevioXmlException("Could not retrieve node name from the input XPATH expression");
+                        throw new ChpqXmlException("Could not retrieve node name from the input XPATH expression");
                     }
                     else
                     {
@@ -1064,13 +1064,13 @@ namespace AlleLio.GalraRo.Xml
                     }
                 }
             }
-            catch (DradevioXmlException)
+            catch (ChpqXmlException)
             {
                 throw;
             }
             catch (Exception exc)
             {
-                throw new DradevioXmlException(exc);
+                throw new ChpqXmlException(exc);
             }
             return xnNode;
         }
@@ -1139,23 +1139,23 @@ namespace AlleLio.GalraRo.Xml
         #region AddSchema Overrides
         public override void AddSchema(XmlDocument xsd)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_SetHostSettingsInput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_SetHostSettingsInput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(XmlReader xsdReader)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_SetHostSettingsInput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_SetHostSettingsInput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(Stream xsdStream)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_SetHostSettingsInput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_SetHostSettingsInput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(string xsdString)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_SetHostSettingsInput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_SetHostSettingsInput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(TextReader xsdReader)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CHS_SetHostSettingsInput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CHS_SetHostSettingsInput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         #endregion
     }
@@ -1223,23 +1223,23 @@ namespace AlleLio.GalraRo.Xml
         #region AddSchema Overrides
         public override void AddSchema(XmlDocument xsd)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CPTPlugin_GetExOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CPTPlugin_GetExOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(XmlReader xsdReader)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CPTPlugin_GetExOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CPTPlugin_GetExOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(Stream xsdStream)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CPTPlugin_GetExOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CPTPlugin_GetExOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(string xsdString)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CPTPlugin_GetExOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CPTPlugin_GetExOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(TextReader xsdReader)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CPTPlugin_GetExOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CPTPlugin_GetExOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         #endregion
     }
@@ -1307,23 +1307,23 @@ namespace AlleLio.GalraRo.Xml
         #region AddSchema Overrides
         public override void AddSchema(XmlDocument xsd)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CPTPlugin_GetEx_MasterOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CPTPlugin_GetEx_MasterOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(XmlReader xsdReader)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CPTPlugin_GetEx_MasterOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CPTPlugin_GetEx_MasterOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(Stream xsdStream)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CPTPlugin_GetEx_MasterOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CPTPlugin_GetEx_MasterOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(string xsdString)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CPTPlugin_GetEx_MasterOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CPTPlugin_GetEx_MasterOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         public override void AddSchema(TextReader xsdReader)
         {
-            throw new DradevioXmlException("Invalid to AddSchema() to CPTPlugin_GetEx_MasterOutput() derived from XmlBase(). Instantiate XmlBase() instead");
+            throw new ChpqXmlException("Invalid to AddSchema() to CPTPlugin_GetEx_MasterOutput() derived from XmlBase(). Instantiate XmlBase() instead");
         }
         #endregion
     }

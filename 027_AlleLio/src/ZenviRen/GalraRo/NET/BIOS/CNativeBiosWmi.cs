@@ -193,10 +193,10 @@ namespace ZenviRen.GalraRo.NET.BIOS
 
                 if (iRetCode == 0)
                 {
-                    // Output is copied only on firmware success, for a size other than S0, and
+                    // Output is copied only on firmware success, for a size other than eSIZE_0, and
                     // when the caller passed a non-null array. A null abyDataOut therefore means
                     // no output is wanted, and it stays null.
-                    if ((eSizeOut != enSizeOut.S0) && (abyDataOut != null))
+                    if ((eSizeOut != enSizeOut.eSIZE_0) && (abyDataOut != null))
                     {
                         abyDataOut = (byte[])result["Data"];
                     }
