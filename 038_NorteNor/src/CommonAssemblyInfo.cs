@@ -16,8 +16,6 @@ using System.Runtime.InteropServices;
 [assembly: Guid("06fcfefd-4ba7-4783-87e4-835169afc37b")]
 
 [assembly: NeutralResourcesLanguage("en-US", UltimateResourceFallbackLocation.MainAssembly)]
-[assembly: AssemblyDelaySign(true)]
-[assembly: AssemblyKeyFile("..\\..\\..\\..\\key.snk")]
 [assembly: InternalsVisibleTo("NorteNor.Interop.Tests, PublicKey=" + CommonAssemblyInfo.PublicKey)]
 
 internal static class CommonAssemblyInfo

@@ -27,5 +27,34 @@ namespace NorteNor.Interop
 
             return Array.ConvertAll(calc.GetPolicyByOperation(userOperationCore.OperationHandle), c => (CredentialTypes)c);
         }
+
+        public static IUserOperation AuthenticatePassword(this IUserOperation userOperation, System.Security.SecureString password)
+        {
+            return DPEnvironment.DPApiCore.AuthenticatePassword(userOperation, password);
+        }
+
+        public static CredentialTypes[] GetLogOnPolicy(this IUserOperation userOperation)
+        {
+            return DPEnvironment.DPApiCore.GetUserLogOnPolicy(userOperation.UserName);
+        }
+
+        public static CredentialTypes[] GetSessionPolicy(this IUserOperation userOperation)
+        {
+            return DPEnvironment.DPApiCore.GetUserSessionPolicy(userOperation.UserName);
+        }
+
+        public static void DeleteCredential(this IUserOperation userOperation, CredentialTypes credentialType)
+        {
+            DPEnvironment.DPApiCore.DeleteCredential(userOperation, credentialType);
+        }
+
+        /// <summary>
+        /// Token providers enroll through the operation's core view; other operations are refused.
+        /// </summary>
+        public static IUserOperationCore ValidateOperationForEnrollment(this IUserOperation userOperation, CredentialTypes credentialType)
+        {
+            DP.Trace.Message("Validate operation for enrollment of " + credentialType);
+            return userOperation.ValidateUserOperationCore();
+        }
     }
 }

@@ -10,8 +10,6 @@ namespace NorteNor.Interop.Core
     using System.Text;
     using System.Windows.Forms;
     using Microsoft.Win32;
-    using NorteNor.Interop.Core.BaseTypeExtensions;
-    using NorteNor.Interop.Core.CredentialsPolicyValidation;
     using NorteNor.Interop.Core.Policy;
 
     /// <summary>
@@ -348,6 +346,52 @@ namespace NorteNor.Interop.Core
 
                 // The first argument is null. The user is identified by name and name type alone.
                 NativeMethods.DeleteUserCore(null, user.OriginalUserName, user.OriginalUserNameType);
+            }
+        }
+
+        /// <summary>
+        /// Creates the user with the password as its first credential and returns an operation
+        /// for the new user.
+        /// </summary>
+        public IUserOperation CreateUser(IUserName userName, SecureString password)
+        {
+            using (DP.Trace.Hdr(this))
+            {
+                var user = userName.Validate();
+
+                password.Validate();
+
+                var unmanagedPasswordPtr = Marshal.SecureStringToGlobalAllocUnicode(password);
+
+                try
+                {
+                    NativeMethods.CreateUserCore(user.OriginalUserName, user.OriginalUserNameType, unmanagedPasswordPtr);
+                }
+                finally
+                {
+                    Marshal.ZeroFreeGlobalAllocUnicode(unmanagedPasswordPtr);
+                }
+
+                return new UserOperationFactory().Create(userName);
+            }
+        }
+
+        /// <summary>
+        /// Deletes the credential through its installed token and marks it not enrolled.
+        /// </summary>
+        public void DeleteCredential(IUserOperation userOperation, CredentialTypes credentialType)
+        {
+            using (DP.Trace.Hdr(this))
+            {
+                var user = userOperation.ValidateUserOperationCore();
+
+                DP.Trace.Message("Delete credential " + credentialType);
+
+                var tokenGuid = installedCredentials[credentialType];
+
+                NativeMethods.DeleteTokenCore(ref tokenGuid, user.OperationHandle);
+
+                user.SetCredentialEnrollmentState(credentialType, false);
             }
         }
 

@@ -49,8 +49,7 @@ namespace NorteNor.Interop.Core.Policy
         /// </summary>
         static PolicyBase()
         {
-            WindowsIdentity identity = WindowsIdentity.GetCurrent();
-            IsElevated = identity.Owner != identity.User;
+            IsElevated = CurrentUserInformation.IsElevated();
         }
 
         #region IPolicy implementation
@@ -268,7 +267,7 @@ namespace NorteNor.Interop.Core.Policy
 
             // The HResult is mapped to RealSource. Any non-negative code other than 0, 1 or 2
             // throws ArgumentOutOfRangeException.
-            return new PolicyValue<int>(nativePolicy.Value.Value, nativePolicy.HResult);
+            return new PolicyValue<int>((int)nativePolicy.Value.Value, nativePolicy.HResult);
         }
 
         /// <summary>

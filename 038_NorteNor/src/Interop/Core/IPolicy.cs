@@ -1,0 +1,96 @@
+using System;
+
+namespace NorteNor.Interop.Core
+{
+    public interface IPolicy
+    {
+        string Name { get; }
+        PolicyEditRights EditRights { get; }
+        object Read(PolicySource policySource);
+        void Write(object value);
+        void Delete();
+    }
+
+    public enum PolicySource
+    {
+        EffectivePolicy,
+        Effective = EffectivePolicy,
+        Any = EffectivePolicy,
+        AppliedGroupPolicy,
+        GroupPolicy = AppliedGroupPolicy,
+        LocalSetting,
+        DefaultPolicy
+    }
+
+    [Flags]
+    public enum PolicyEditRights
+    {
+        CanReadByUser = 0x1,
+        CanReadByAdmin = 0x2,
+        CanEditByUser = 0x4,
+        CanEditByAdmin = 0x8,
+        Edit = CanEditByUser | CanEditByAdmin,
+        Write = Edit,
+        perWrite = Edit,
+        Full = CanReadByUser | CanReadByAdmin | Edit,
+        Admin = 0x10,
+        Manager = 0x20,
+        SimpleInterface = 0x40,
+        PerUser = 0x80,
+        Cached = 0x100,
+        ProductPolicy = 0x200,
+        ForceReadonly = 0x400,
+        DistributeMandatory = 0x800
+    }
+
+    /// <summary>
+    /// How often the user is reminded during a nagging period. The policy store keeps it as an
+    /// integer; no member is named by the code.
+    /// </summary>
+    public enum NaggingPeriodReminder
+    {
+    }
+
+    public interface IInitializable
+    {
+        bool IsInitialized { get; }
+        void Initialize();
+    }
+
+    public static class InitializableExtensions
+    {
+        public static void EnsureInitialized(this IInitializable initializable)
+        {
+            if (!initializable.IsInitialized)
+                initializable.Initialize();
+        }
+    }
+
+    public static class CurrentUserInformation
+    {
+        public static bool IsAdministrator()
+        {
+            using (var identity = System.Security.Principal.WindowsIdentity.GetCurrent())
+                return new System.Security.Principal.WindowsPrincipal(identity).IsInRole(System.Security.Principal.WindowsBuiltInRole.Administrator);
+        }
+
+        /// <summary>
+        /// An elevated token is owned by another SID than the user's (the Administrators group).
+        /// Where the runtime cannot tell the owner, an administrator counts as elevated.
+        /// </summary>
+        public static bool IsElevated()
+        {
+            using (var identity = System.Security.Principal.WindowsIdentity.GetCurrent())
+            {
+                try
+                {
+                    return identity.Owner != identity.User;
+                }
+                catch (NotImplementedException)
+                {
+                    return IsAdministrator();
+                }
+            }
+        }
+    }
+}

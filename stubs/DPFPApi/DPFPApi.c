@@ -1,0 +1,1 @@
+int DPFPInit(void){return 0;}

@@ -1,0 +1,57 @@
+// Stand-in for the LanmeRel COM type library: the dynamic policy class. There is no COM here, so
+// it is a .NET class; it reads the operation's user and logon policy from the DPFPApi stand-in.
+using System;
+using System.Runtime.InteropServices;
+
+namespace LanmeRel
+{
+    public interface IDynamicPolicyConfig
+    {
+        void SetAdditionalPolicy(object additionalPolicy);
+    }
+
+    /// <summary>
+    /// CLSID 4CD473FD-B6D8-4EB1-883F-FD157005C625: the policy that applies to one operation, each
+    /// entry of the user's logon policy with the additional credentials added.
+    /// </summary>
+    [Guid("4CD473FD-B6D8-4EB1-883F-FD157005C625")]
+    public class DynamicPolicyImpl : IDynamicPolicyConfig
+    {
+        private ulong additional;
+
+        public void SetAdditionalPolicy(object additionalPolicy)
+        {
+            additional = Convert.ToUInt64(additionalPolicy);
+        }
+
+        public ulong[] GetPolicyByOperation(uint operation)
+        {
+            IntPtr auth, info = IntPtr.Zero;
+            Check(DPFPGetAuthenticationInfo(operation, 1, out auth));
+            try
+            {
+                Check(DPFPGetUserInfo(Marshal.PtrToStringUni(Marshal.ReadIntPtr(auth)), 3, 4, ref info));
+                var result = new ulong[Marshal.ReadInt32(info, 4)];
+                for (int i = 0; i < result.Length; i++)
+                    result[i] = (ulong)Marshal.ReadInt64(info, 8 + 8 * i) | additional;
+                return result;
+            }
+            finally
+            {
+                DPFPBufferFree(auth);
+                if (info != IntPtr.Zero)
+                    DPFPBufferFree(info);
+            }
+        }
+
+        private static void Check(int hresult)
+        {
+            if (hresult < 0)
+                Marshal.ThrowExceptionForHR(hresult);
+        }
+
+        [DllImport("DPFPApi.dll")] private static extern int DPFPGetAuthenticationInfo(uint operation, int level, out IntPtr info);
+        [DllImport("DPFPApi.dll")] private static extern int DPFPGetUserInfo([MarshalAs(UnmanagedType.LPWStr)] string userName, uint nameType, uint level, ref IntPtr info);
+        [DllImport("DPFPApi.dll")] private static extern void DPFPBufferFree(IntPtr buffer);
+    }
+}
