@@ -483,7 +483,7 @@ namespace Brivovik.WMI.Provider
                 PolicyStore.Delete(PolicyFile);
 
                 // WMI ent. class, atomic version
-                PolicyStore.ClearLocalPolicies(null, "Applications\\{5ED04F3F-AC3E-4BE0-A157-782B204E2B8C}");
+                PolicyStore.ClearLocalPolicies(null, new[] { "Applications\\{5ED04F3F-AC3E-4BE0-A157-782B204E2B8C}" });
 
                 // Make sure we re-seed to capture the any PPM changes
                 Reset();

@@ -90,7 +90,7 @@ namespace Brivovik.WMI.Provider
             {
                 using (var api = new IntelMfaApi())
                 {
-                    var state = api.IsInvalid ? IntelAuthenticateStateEnum.Unknown : IntelAuthenticateStateEnum.Managed;
+                    var state = api.IsInvalid ? IntelAuthenticateStateEnum.NotInstalled : IntelAuthenticateStateEnum.Active;
                     return state.ToString();
                 }
             }
@@ -105,7 +105,7 @@ namespace Brivovik.WMI.Provider
             {
                 using (var api = new IntelMfaApi())
                 {
-                    var supported = api.IsInvalid ? IntelAuthenticateSupportEnum.NotInstalled : IntelAuthenticateSupportEnum.Supported;
+                    var supported = api.IsInvalid ? IntelAuthenticateSupportEnum.NotSupported : IntelAuthenticateSupportEnum.Supported;
                     return supported.ToString();
                 }
             }

@@ -390,7 +390,7 @@ namespace Brivovik.WMI.Provider
 		internal const string _MaxNumberPasswordBypass = @"MaxNumberPasswordBypass";
 		[ManagementConfiguration]
 		[MapRegUInt(_MaxNumberPasswordBypass)]
-		public UInt32 PasswordBypassMaxAttempts { get; set; }
+		public string PasswordBypassMaxAttempts { get; set; }
 		#endregion
 
 		#region CM shadow: reset

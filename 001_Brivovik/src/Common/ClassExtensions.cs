@@ -46,6 +46,15 @@ namespace Brivovik.Common
         }
 
         /// <summary>
+        /// For callers that name no type: the tag takes the calling method's type.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static TraceScope scope(this Logger logger, LogLevel level, [CallerMemberName] String methodName = null)
+        {
+            return scope(logger, new System.Diagnostics.StackFrame(1, false).GetMethod().DeclaringType, methodName, level);
+        }
+
+        /// <summary>
         /// The path is split like a file path, so "Sub\\Key\\Value" deletes value "Value" under
         /// subkey "Sub\\Key" and a bare name deletes from the root key.
         /// </summary>

@@ -198,7 +198,7 @@ namespace Brivovik.WMI.Provider.Policies.Intel
                     t.verbose("SetAdministrativeCredential retuned {0:X}", status);
 
                     if (status != 0)
-                        throw (status == (int)Errors.Busy) ? new TimeoutException("SetAdministrativeCredential timed out") : new ApplicationException("SetAdministrativeCredential failed");
+                        throw (status == (int)Errors.Busy) ? (Exception)new TimeoutException("SetAdministrativeCredential timed out") : new ApplicationException("SetAdministrativeCredential failed");
 
                     Microsoft.Win32.Registry.SetValue(CACHE_KEY, CACHE_IAPK, certificate ?? EmptyBlob );
                     Microsoft.Win32.Registry.SetValue(CACHE_KEY, CACHE_IATP, thumbprint ?? EmptyBlob);
@@ -246,7 +246,7 @@ namespace Brivovik.WMI.Provider.Policies.Intel
                     t.verbose("SetSignedPolicy retuned {0:X}", status);
 
                     if (status != 0)
-                        throw (status == (int)Errors.Busy) ? new TimeoutException("SetSignedPolicy timed out") : new ApplicationException("SetSignedPolicy failed");
+                        throw (status == (int)Errors.Busy) ? (Exception)new TimeoutException("SetSignedPolicy timed out") : new ApplicationException("SetSignedPolicy failed");
 
                     Microsoft.Win32.Registry.SetValue(CACHE_KEY, CACHE_IA, policy ?? EmptyBlob);
 
