@@ -138,7 +138,7 @@ namespace NorteNor.Interop.PasswordManager
 
 				try
 				{
-					await scope.Begin();
+					scope.Begin();
 					return scope;
 				}
 				catch (Exception ex)

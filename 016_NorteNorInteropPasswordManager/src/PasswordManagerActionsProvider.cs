@@ -24,6 +24,27 @@ namespace NorteNor.Interop.PasswordManager
 		/// </summary>
 		private SpinLock showProfilesLock = new SpinLock(false);
 
+		/// <summary>
+		/// Creates the handler and routes the engine's profile requests to it, on the caller's
+		/// synchronization context.
+		/// </summary>
+		/// <typeparam name="T">Handler type.</typeparam>
+		public void Initialize<T>() where T : IPasswordManagerActionsHandler, new()
+		{
+			if (this.isInitialized)
+			{
+				return;
+			}
+
+			this.synchronizationContextHelper = new SynchronizationContextHelper();
+			this.synchronizationContextHelper.CaptureContext();
+			this.handler = new T();
+			this.userTrainingTool = new UserTrainingTool(this.ShowError);
+			this.userTrainingTool.ProfileAdding += this.AddProfile<T>;
+			this.userTrainingTool.ProfileUpdating += this.EditProfile<T>;
+			this.isInitialized = true;
+		}
+
 		public async void ShowProfiles()
 		{
 			using (DP.Trace.Hdr(this))

@@ -57,7 +57,7 @@ namespace NorteNor.Interop.PasswordManager.Core
                 throw new ArgumentException($"{nameof(filePath)} cannot be empty");
             }
             
-            var provider = (DPBackupRestoreHelperLib.DPBackupRestore)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("3E900FB2-3CD7-4B8A-B05E-E8C49B74AC68")));
+            var provider = new DPBackupRestoreHelperLib.DPBackupRestore();
             // The COM calls block, so they run on a pool thread to keep the caller responsive.
             await Task.Run(() => provider.BackupPlugins(new[] { pluginId }, new[] { this.pluginPath }, filePath, filePassword.ToUnicodeString(), operationHandle));
         }
@@ -88,7 +88,7 @@ namespace NorteNor.Interop.PasswordManager.Core
             object names;
             object installed;
             
-            var provider = (DPBackupRestoreHelperLib.DPBackupRestore)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("3E900FB2-3CD7-4B8A-B05E-E8C49B74AC68")));
+            var provider = new DPBackupRestoreHelperLib.DPBackupRestore();
             await Task.Run(() => provider.ReadBackupFile(filePath, filePassword.ToUnicodeString(), out guids, out names, out installed));
 
             // ReadBackupFile leaves guids null when it cannot read the file, such as with a wrong

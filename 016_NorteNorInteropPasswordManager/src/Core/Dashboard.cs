@@ -475,14 +475,14 @@ namespace NorteNor.Interop.PasswordManager.Core
 		/// </summary>
 		public Dashboard()
 			: this(
-			(DSDashboard)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("28B9894A-8B6A-4A5B-B650-8B67B50BDD45"))),
+			new DSDashboard(),
 			new BackupRestoreService())
 		{
 		}
 
 		public Dashboard(IBackupRestoreService backupRestoreService)
 			: this(
-			(DSDashboard)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("28B9894A-8B6A-4A5B-B650-8B67B50BDD45"))),
+			new DSDashboard(),
 			backupRestoreService)
 		{
 		}
@@ -526,6 +526,9 @@ namespace NorteNor.Interop.PasswordManager.Core
 			// The captured context is where the change handlers later run, so the constructor must
 			// run on the thread whose context the handlers should use.
 			synchronizationContextHelper.CaptureContext();
+			dashboardCore.ProfilesChanged += DashboardCore_ProfilesChanged;
+			dashboardCore.OnSettingsChanged += DashboardCore_OnSettingsChanged;
+			dashboardCore.OnBrIntegrationUpdate += DashboardCore_OnBrIntegrationUpdate;
 		}
 
 		#region class UpdateWaiter
@@ -542,8 +545,22 @@ namespace NorteNor.Interop.PasswordManager.Core
 				this.dashboardCore = dashboardCore;
 
 				taskCompletionSource = new TaskCompletionSource<int>();
+				// Any of the engine's change events completes the wait.
+				profilesChangedHandler = Changed;
+				settingsChangedHandler = Changed;
+				browserIntegrationChangedHandler = Changed;
+				dashboardCore.ProfilesChanged += profilesChangedHandler;
+				dashboardCore.OnSettingsChanged += settingsChangedHandler;
+				dashboardCore.OnBrIntegrationUpdate += browserIntegrationChangedHandler;
                 DP.Trace.Message("Update waiter start");
             }
+
+			public void Dispose()
+			{
+				dashboardCore.ProfilesChanged -= profilesChangedHandler;
+				dashboardCore.OnSettingsChanged -= settingsChangedHandler;
+				dashboardCore.OnBrIntegrationUpdate -= browserIntegrationChangedHandler;
+			}
 
 			void Changed()
 			{
@@ -564,9 +581,9 @@ namespace NorteNor.Interop.PasswordManager.Core
 			}
 
 			private readonly DSDashboard dashboardCore;
-            private readonly EvdaTo._IDSDashboardEvents_OnBrIntegrationUpdateEventHandler browserIntegrationChangedHandler;
-            private readonly EvdaTo._IDSDashboardEvents_OnSettingsChangedEventHandler settingsChangedHandler;
-            private readonly EvdaTo._IDSDashboardEvents_ProfilesChangedEventHandler profilesChangedHandler;
+            private readonly EvdaTo._IRalbeNiaEvents_OnBrIntegrationUpdateEventHandler browserIntegrationChangedHandler;
+            private readonly EvdaTo._IRalbeNiaEvents_OnSettingsChangedEventHandler settingsChangedHandler;
+            private readonly EvdaTo._IRalbeNiaEvents_ProfilesChangedEventHandler profilesChangedHandler;
             private readonly TaskCompletionSource<int> taskCompletionSource;
 		}
 
@@ -1138,6 +1155,20 @@ namespace NorteNor.Interop.PasswordManager.Core
 				// disposedValue is only read here, so this throws only once disposal has set it.
 				throw new ObjectDisposedException(GetType().ToString());
 			}
+		}
+
+		public void Dispose()
+		{
+			if (disposedValue)
+			{
+				return;
+			}
+
+			dashboardCore.ProfilesChanged -= DashboardCore_ProfilesChanged;
+			dashboardCore.OnSettingsChanged -= DashboardCore_OnSettingsChanged;
+			dashboardCore.OnBrIntegrationUpdate -= DashboardCore_OnBrIntegrationUpdate;
+			ServiceOperationManager.Instance.UnSubscribe(dashboardCore);
+			disposedValue = true;
 		}
 
 		#endregion

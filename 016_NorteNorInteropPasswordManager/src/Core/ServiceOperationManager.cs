@@ -55,6 +55,46 @@ namespace NorteNor.Interop.PasswordManager.Core
             return item;
         }
 
+        /// <summary>
+        /// Attaches the manager to a server's operation events; each server raises them for the
+        /// operation ids its calls returned.
+        /// </summary>
+        public void Subscribe(EvdaTo.DSDashboard server)
+        {
+            server.OnOperationCompleted += this.OnOperationCompleted;
+            server.OnOperationFailed += this.OnOperationFailed;
+        }
+
+        public void Subscribe(DPMiniDSLib.DPMiniDS server)
+        {
+            server.OnOperationCompleted += this.OnOperationCompleted;
+            server.OnOperationFailed += this.OnOperationFailed;
+        }
+
+        public void Subscribe(PrireVia.DpImporter server)
+        {
+            server.OnOperationCompleted += this.OnOperationCompleted;
+            server.OnOperationFailed += this.OnOperationFailed;
+        }
+
+        public void UnSubscribe(EvdaTo.DSDashboard server)
+        {
+            server.OnOperationCompleted -= this.OnOperationCompleted;
+            server.OnOperationFailed -= this.OnOperationFailed;
+        }
+
+        public void UnSubscribe(DPMiniDSLib.DPMiniDS server)
+        {
+            server.OnOperationCompleted -= this.OnOperationCompleted;
+            server.OnOperationFailed -= this.OnOperationFailed;
+        }
+
+        public void UnSubscribe(PrireVia.DpImporter server)
+        {
+            server.OnOperationCompleted -= this.OnOperationCompleted;
+            server.OnOperationFailed -= this.OnOperationFailed;
+        }
+
         private void OnOperationCompleted(ulong operationId, string data)
         {
             this.ProcessResultItem(operationId, false).TaskSource.TrySetResult(data);

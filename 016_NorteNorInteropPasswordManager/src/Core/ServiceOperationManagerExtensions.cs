@@ -22,7 +22,7 @@ namespace NorteNor.Interop.PasswordManager.Core
         /// </summary>
         public static async Task<T> Result<T>(this ulong operationId, JsonSerializerSettings serializerSettings)
         {
-            using (DP.Trace.Hdr())
+            using (DP.Trace.Hdr(nameof(Result)))
             {
                 DP.Trace.Message(typeof(T).ToString());
 

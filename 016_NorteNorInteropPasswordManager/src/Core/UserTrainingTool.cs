@@ -29,6 +29,28 @@ namespace NorteNor.Interop.PasswordManager.Core
         public UserTrainingTool(Action<Exception> errorHandler) : this(errorHandler, new DPUtt())
         { }
 
+        /// <summary>
+        /// Captures the caller's synchronization context, on which the events are raised, and
+        /// listens to the core's requests.
+        /// </summary>
+        public UserTrainingTool(Action<Exception> errorHandler, DPUtt userTrainingToolCore)
+        {
+            this.errorHandler = errorHandler;
+            this.userTrainingToolCore = userTrainingToolCore;
+            this.synchronizationContextHelper = new SynchronizationContextHelper();
+            this.synchronizationContextHelper.CaptureContext();
+            this.serializerSettings = new JsonSerializerSettings();
+            this.serializerSettings.Converters.Add(new ProfileCollectionConverter());
+            this.serializerSettings.Converters.Add(new ProfileConverter());
+            this.serializerSettings.Converters.Add(new WindowReferenceConverter());
+            this.serializerSettings.Converters.Add(new PasswordPolicyConverter());
+
+            userTrainingToolCore.OnEditProfile += OnEditProfile;
+            userTrainingToolCore.OnSelectProfile += OnSelectProfile;
+            userTrainingToolCore.OnChangePassword += OnChangePassword;
+            userTrainingToolCore.OnShowIconSettings += OnShowIconSettings;
+        }
+
         internal async Task ShowIconSettingsHandler(string settingsJson)
         {
             using (DP.Trace.Hdr(this))

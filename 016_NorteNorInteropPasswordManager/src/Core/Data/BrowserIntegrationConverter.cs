@@ -38,8 +38,8 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
         {
             {BrowserType.Chrome, "chrome"},
             {BrowserType.Firefox, "firefox"},
-            {BrowserType.Ie, "IE"},
-            {BrowserType.Me, "me"}
+            {BrowserType.InternetExplorer, "IE"},
+            {BrowserType.Edge, "me"}
         };
 
         /// <summary>

@@ -39,9 +39,9 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
             IsIntegrated = OriginalValue.IsIntegrated;
             IsNotificationsEnabled = OriginalValue.IsNotificationsEnabled;
 
-            // Only Chrome, Firefox and Me read the registry. Ie keeps whatever InstallationPath it
+            // Only Chrome, Firefox and Edge read the registry. InternetExplorer keeps whatever InstallationPath it
             // already had.
-            if (Browser == BrowserType.Chrome || Browser == BrowserType.Firefox || Browser == BrowserType.Me)
+            if (Browser == BrowserType.Chrome || Browser == BrowserType.Firefox || Browser == BrowserType.Edge)
             {
                 using (var key = Registry.CurrentUser.OpenSubKey("Software\\NorteNor\\Applications\\OTAppSettings", false))
                 {

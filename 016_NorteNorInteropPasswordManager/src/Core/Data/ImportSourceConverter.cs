@@ -14,8 +14,8 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
         {
             {BrowserType.Chrome, "chrome"},
             {BrowserType.Firefox, "firefox"},
-            {BrowserType.Ie, "ie"},
-            {BrowserType.Me, "me"}
+            {BrowserType.InternetExplorer, "ie"},
+            {BrowserType.Edge, "me"}
         };
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)

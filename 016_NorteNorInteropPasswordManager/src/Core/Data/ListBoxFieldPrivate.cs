@@ -16,13 +16,13 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
             // Read-only fields keep their default rights; others get all rights.
             if (!fieldJson.IsReadOnly)
             {
-                EditRights = FieldEditRights.All;
+                EditRights = FieldEditRights.CanRemove | FieldEditRights.CanRename | FieldEditRights.CanEdit | FieldEditRights.CanSave;
             }
 
             if (isManaged)
             {
                 // Managed fields can never be deleted, even when writable.
-                EditRights &= ~FieldEditRights.DeleteField;
+                EditRights &= ~FieldEditRights.CanRemove;
             }
             // A missing value list becomes empty, never null.
             Values = (fieldJson.Values ?? new List<string>()).AsReadOnly();

@@ -81,7 +81,7 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
                         result.Add(new PasswordFieldPrivate(fieldDescriptor,
                             originalProfile.References,
                             IsManaged || IsCreatedFromManaged,
-                            allowViewing: originalProfile.AllowViewPassword));
+                            allowViewValue: originalProfile.AllowViewPassword));
                         break;
                     case FieldType.CheckBox:
                         result.Add(new CheckBoxFieldPrivate(fieldDescriptor, IsManaged || IsCreatedFromManaged));

@@ -22,7 +22,13 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
 			{ SettingsParameterName.OTSQuickActionFinger, "ots_qa_finger" },
 			{ SettingsParameterName.OTSQuickActionCtrl, "ots_qa_ctrl" },
 			{ SettingsParameterName.OTSQuickActionShift, "ots_qa_shift" },
-			{ SettingsParameterName.Values, "values" }
+			{ SettingsParameterName.Values, "values" },
+			{ SettingsParameterName.PwmPolicyCompromisedThresholdInDays, "PwmPolicyCompromisedThresholdInDays" },
+			{ SettingsParameterName.PwmPolicyMinimumPasswordLength, "PwmPolicyMinimumPasswordLength" },
+			{ SettingsParameterName.PwmPolicyRequireLowerCaseCharacters, "PwmPolicyRequireLowerCaseCharacters" },
+			{ SettingsParameterName.PwmPolicyRequireNumericCharacters, "PwmPolicyRequireNumericCharacters" },
+			{ SettingsParameterName.PwmPolicyRequireSpecialCharacters, "PwmPolicyRequireSpecialCharacters" },
+			{ SettingsParameterName.PwmPolicyRequireUpperCaseCharacters, "PwmPolicyRequireUpperCaseCharacters" }
 		};
 
 		/// <summary>

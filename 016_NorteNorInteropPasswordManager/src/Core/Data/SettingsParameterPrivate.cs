@@ -76,11 +76,24 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
             {
                 case SettingsParameterName.Synchronization:
                 case SettingsParameterName.IsManagedV1:
+                case SettingsParameterName.ShowTrainingPrompt:
+                case SettingsParameterName.PwmPolicyRequireLowerCaseCharacters:
+                case SettingsParameterName.PwmPolicyRequireNumericCharacters:
+                case SettingsParameterName.PwmPolicyRequireSpecialCharacters:
+                case SettingsParameterName.PwmPolicyRequireUpperCaseCharacters:
                     OriginalValue.Type = SettingsType.Bool;
                     OriginalValue.Value = false;
 
                     IsEnabled = true;
                     Value = false;
+                    break;
+                case SettingsParameterName.PwmPolicyCompromisedThresholdInDays:
+                case SettingsParameterName.PwmPolicyMinimumPasswordLength:
+                    OriginalValue.Type = SettingsType.Integer;
+                    OriginalValue.Value = 0;
+
+                    IsEnabled = true;
+                    Value = 0;
                     break;
                 case SettingsParameterName.Hotkey:
                     Value = DefaultHotkey;
@@ -142,6 +155,13 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
                 case SettingsParameterName.Synchronization:
                 case SettingsParameterName.IsManagedV1:
                 case SettingsParameterName.Hotkey:
+                case SettingsParameterName.ShowTrainingPrompt:
+                case SettingsParameterName.PwmPolicyCompromisedThresholdInDays:
+                case SettingsParameterName.PwmPolicyMinimumPasswordLength:
+                case SettingsParameterName.PwmPolicyRequireLowerCaseCharacters:
+                case SettingsParameterName.PwmPolicyRequireNumericCharacters:
+                case SettingsParameterName.PwmPolicyRequireSpecialCharacters:
+                case SettingsParameterName.PwmPolicyRequireUpperCaseCharacters:
                     Value = settingsParameter.Value;
                     break;
                 case SettingsParameterName.QuickLaunch1:

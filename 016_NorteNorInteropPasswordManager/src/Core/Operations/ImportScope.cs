@@ -38,6 +38,7 @@ namespace NorteNor.Interop.PasswordManager.Core.Operations
             }
 
             this.importer = importer;
+            this.importer.OnPasswordRequested += () => this.IsPasswordRequired = true;
             this.importSource = importSource;
             this.importProfiles = new PasswordManagerCollection<ImportProfilePrivate>();
             this.serializerSettings = new JsonSerializerSettings();
@@ -59,6 +60,7 @@ namespace NorteNor.Interop.PasswordManager.Core.Operations
         {
             // Starts the import on the service; the returned id identifies its later result.
             this.operationId = this.importer.GetProfiles(this.importSource.OriginalValue.Id);
+            this.profilesTask = this.operationId.ResultList<ProfileJson>(this.serializerSettings);
         }
 
         public async Task LoadImportProfiles(System.Security.SecureString password = null)

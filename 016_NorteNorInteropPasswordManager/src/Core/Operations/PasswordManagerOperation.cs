@@ -72,13 +72,14 @@ namespace NorteNor.Interop.PasswordManager.Core.Operations
                         throw new InvalidOperationException("Operation should be started via Begin() method.");
                     }
 
-                    // If CommitCore throws, the lock stays held and the operation stays open, so
-                    // Rollback or Dispose is still needed to release it.
-                    await this.CommitCore();
-
+                    // The lock is released before CommitCore: the editors it calls take the same
+                    // lock, which is not reentrant, around their engine call. If CommitCore throws,
+                    // the operation stays open, so Rollback or Dispose is still needed to end it.
                     PasswordManagerLocker.Instance.Unlock();
 
-                    // Marked complete after unlocking; any later Begin, Commit or Rollback throws.
+                    await this.CommitCore();
+
+                    // Any later Begin, Commit or Rollback throws.
                     this.isCompleted = true;
                 }
                 catch (Exception ex)
