@@ -1,0 +1,159 @@
+using System;
+using System.IO;
+using System.Security;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Xml;
+using AlleLio.GalraRo;
+using AlleLio.GalraRo.Xml;
+using AlleLio.PTLog;
+using ZenviRen;
+using ZenviRen.GalraRo.NET.BIOS;
+using Xunit;
+
+namespace Security.Tests
+{
+    public class ZenviRenTests
+    {
+        private const string Ns = "schemas-hp-com.ProtectTools.PluginTemplate";
+
+        [Fact]
+        public void HostServicesRefusesMessageThatBreaksItsSchema()
+        {
+            var host = new CHostServices();
+            string message = "<HS_GetHostStatusOutput xmlns=\"" + Ns + "\"><Status><Name>HostRunning</Name><Value>0</Value><Type>int16</Type></Status></HS_GetHostStatusOutput>";
+            host.Set(enHS_SET_CMD.eSET_VALIDATE_XML_DATA, message, out object output, out int result, out string error, null, out object reserved);
+            Assert.Equal((int)HpqMSRCode.E_SUCCESS, result);
+
+            host.Set(enHS_SET_CMD.eSET_VALIDATE_XML_DATA, message.Replace("<Type>int16</Type>", ""), out output, out result, out error, null, out reserved);
+            Assert.Equal(-1, result);
+            Assert.StartsWith("Validation error", error);
+        }
+
+        [Fact]
+        public void HostStatusListsVersionAndRunningHosts()
+        {
+            new CHostServices().Get(enHS_GET_CMD.eGET_HOST_STATUS, null, out object output, out int result, out string error, null, out object reserved);
+
+            Assert.Equal((int)HpqMSRCode.E_SUCCESS, result);
+            var doc = new XmlDocument();
+            doc.LoadXml((string)output);
+            var ns = new XmlNamespaceManager(doc.NameTable);
+            ns.AddNamespace("pt", Ns);
+            Assert.Equal("null", doc.SelectSingleNode("//pt:Status[pt:Name='HostVersion']/pt:Value", ns).InnerText);
+            Assert.Equal("0", doc.SelectSingleNode("//pt:Status[pt:Name='HostRunning']/pt:Value", ns).InnerText);
+            Assert.Equal(4, doc.DocumentElement.ChildNodes.Count);
+        }
+
+        [Fact]
+        public void EditionQueryAnswersEvaluationCopyWithoutThePlatformBios()
+        {
+            new CHostServices().Get(enHS_GET_CMD.eGET_EVAL_COPY_PREFIX, " - ", out object output, out int result, out string error, null, out object reserved);
+
+            Assert.Equal((int)Hpq_Err_Code.Evaluation_Copy, result);
+            Assert.Equal("Evaluation Copy - ", output);
+        }
+
+        [Fact]
+        public void EncryptedBytesDecryptToTheClearBytes()
+        {
+            byte[] clear = { 1, 2, 3, 4, 5 };
+            byte[] data = (byte[])clear.Clone();
+
+            CHPQEncrypt.EncryptBytes(ref data);
+            Assert.NotEqual(clear, data);
+            byte[] back = null;
+            CHPQEncrypt.DecryptBytes(data, ref back);
+            Assert.Equal(clear, back);
+        }
+
+        [Fact]
+        public void LogWritesTextAndXmlFilesFromThePolicyLevelUp()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(dir);
+            CPTLog log = CPTLog.GetLog(enLogType.TextFile, Path.Combine(dir, "log.txt"));
+            log.LogMessage(enLogLevel.Information, "below the policy level");
+            log.LogMessage(enLogLevel.Error, "at the policy level");
+            log.Save();
+            string text = File.ReadAllText(Path.Combine(dir, "log.txt"));
+            Assert.Contains("at the policy level", text);
+            Assert.DoesNotContain("below the policy level", text);
+
+            // XML entries are written encrypted, one CDATA section per entry.
+            log = CPTLog.GetLog(enLogType.XmlFile, Path.Combine(dir, "log.xml"));
+            log.LogMessage(enLogLevel.Information, "below the policy level");
+            log.LogMessage(enLogLevel.Error, "at the policy level");
+            var xml = new XmlDocument();
+            xml.Load(Path.Combine(dir, "log.xml"));
+            Assert.Equal("LogFile", xml.DocumentElement.Name);
+            Assert.Single(xml.DocumentElement.ChildNodes);
+        }
+
+        [Fact]
+        public void SupportedKeyboardsListValidatesAndHoldsUsLayout()
+        {
+            var keyboards = new CPTSupportedKeyboards();
+
+            Assert.True(keyboards.Validate());
+            var layouts = keyboards.Document.SelectNodes("//pt:KeyboardLayout/pt:Name", keyboards.NSMgr);
+            Assert.Equal(59, layouts.Count);
+            Assert.Equal("00000409", layouts[6].InnerText);
+        }
+
+        [Fact]
+        public void BiosAdminPasswordMustMeetEachRequiredRule()
+        {
+            var policy = new CBIOSAdminPasswordPolicy { NumberRequired = enPolicyThreeState.Yes };
+
+            Assert.Equal(36, policy.CheckPasswordPolicy(Secure("short1")));
+            Assert.Equal(38, policy.CheckPasswordPolicy(Secure("longpassword")));
+            Assert.Equal(0, policy.CheckPasswordPolicy(Secure("longpassw0rd")));
+        }
+
+        [Fact]
+        public void SignatureHoldsForTheSignedFileAndNotOnceItChanges()
+        {
+            string file = Path.GetTempFileName();
+            File.WriteAllText(file, "signed content");
+            var key = new RSACryptoServiceProvider(2048);
+            var builder = new Mono.Security.X509.X509CertificateBuilder(3)
+            {
+                SerialNumber = new byte[] { 4, 5, 6 },
+                IssuerName = "CN=HPSign Test",
+                SubjectName = "CN=HPSign Test",
+                NotBefore = DateTime.UtcNow.AddDays(-1),
+                NotAfter = DateTime.UtcNow.AddDays(1),
+                SubjectPublicKey = key,
+                Hash = "SHA256"
+            };
+            var cert = new X509Certificate2(builder.Sign(key));
+            byte[] signature = key.SignData(File.ReadAllBytes(file), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            File.WriteAllText(file + ".hpsign", "<HPSign><Certificate>" + Convert.ToBase64String(cert.RawData) + "</Certificate><Signature>" + Convert.ToBase64String(signature) + "</Signature></HPSign>");
+            var store = new X509Store(StoreName.TrustedPublisher, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            store.Add(cert);
+            try
+            {
+                Assert.True(CValidator.IsValidSignature(file, file + ".hpsign"));
+                File.AppendAllText(file, "!");
+                Assert.False(CValidator.IsValidSignature(file, file + ".hpsign"));
+            }
+            finally
+            {
+                store.Remove(cert);
+                store.Close();
+            }
+        }
+
+        private static SecureString Secure(string s)
+        {
+            var secure = new SecureString();
+            foreach (char c in s)
+            {
+                secure.AppendChar(c);
+            }
+            return secure;
+        }
+    }
+}
