@@ -127,8 +127,7 @@ namespace RenvaRa
 
         public void DeleteToken(ulong token)
         {
-            var tokenId = Native.GetTokenId(token);
-            Native.Check(Native.DPFPTokenDelete(ref tokenId, Operation));
+            TokenDeletion.Delete(this, token);
         }
 
         /// <summary>True once every credential of one policy entry is verified.</summary>

@@ -298,12 +298,12 @@ namespace NorteNor.Interop
         public event EventHandler<CredentialsChangedEventArgs> EnrolledCredentialsChanged = (sender, e) => { };
 
         /// <summary>
-        /// Each instance wraps a fresh COM object created from this CLSID. The public constructors
-        /// then bind it to a user, a handle or another operation.
+        /// Each instance wraps a fresh user-operation object (CLSID A69665E1-12F6-4538-9643-6D3BDAADCCA0).
+        /// The public constructors then bind it to a user, a handle or another operation.
         /// </summary>
         private UserOperation()
         {
-            userOperationCore = (IDPUserOperationEx)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("A69665E1-12F6-4538-9643-6D3BDAADCCA0")));
+            userOperationCore = new DPUserOperation();
         }
 
         public UserOperation(IUserName userName) : this()

@@ -22,7 +22,7 @@ namespace NorteNor.Interop
             var userOperationCore = userOperation.ValidateUserOperationCore();
 
             // A new policy object is created on every call, and nothing is cached.
-            var calc = (DynamicPolicyImpl)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("4CD473FD-B6D8-4EB1-883F-FD157005C625")));
+            var calc = new DynamicPolicyImpl(); // CLSID 4CD473FD-B6D8-4EB1-883F-FD157005C625
             ((IDynamicPolicyConfig)calc).SetAdditionalPolicy(additionalPolicy);
 
             return Array.ConvertAll(calc.GetPolicyByOperation(userOperationCore.OperationHandle), c => (CredentialTypes)c);

@@ -109,6 +109,11 @@ namespace NorteNor.Interop.OBVIZA
             dpApiCore.RegisterPolicy(policyKey, policy);
         }
 
+        public IPolicy GetPolicy(string key)
+        {
+            return dpApiCore.GetPolicy(key);
+        }
+
         public object GetAttribute(IUserName userName, string attributeName)
         {
             throw new NotSupportedException();
