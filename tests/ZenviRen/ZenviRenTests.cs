@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Security;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
 using System.Xml;
 using AlleLio.GalraRo;
 using AlleLio.GalraRo.Xml;
@@ -116,33 +114,11 @@ namespace Security.Tests
         {
             string file = Path.GetTempFileName();
             File.WriteAllText(file, "signed content");
-            var key = new RSACryptoServiceProvider(2048);
-            var builder = new Mono.Security.X509.X509CertificateBuilder(3)
-            {
-                SerialNumber = new byte[] { 4, 5, 6 },
-                IssuerName = "CN=HPSign Test",
-                SubjectName = "CN=HPSign Test",
-                NotBefore = DateTime.UtcNow.AddDays(-1),
-                NotAfter = DateTime.UtcNow.AddDays(1),
-                SubjectPublicKey = key,
-                Hash = "SHA256"
-            };
-            var cert = new X509Certificate2(builder.Sign(key));
-            byte[] signature = key.SignData(File.ReadAllBytes(file), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
-            File.WriteAllText(file + ".hpsign", "<HPSign><Certificate>" + Convert.ToBase64String(cert.RawData) + "</Certificate><Signature>" + Convert.ToBase64String(signature) + "</Signature></HPSign>");
-            var store = new X509Store(StoreName.TrustedPublisher, StoreLocation.CurrentUser);
-            store.Open(OpenFlags.ReadWrite);
-            store.Add(cert);
-            try
+            using (new HpSign(file))
             {
                 Assert.True(CValidator.IsValidSignature(file, file + ".hpsign"));
                 File.AppendAllText(file, "!");
                 Assert.False(CValidator.IsValidSignature(file, file + ".hpsign"));
-            }
-            finally
-            {
-                store.Remove(cert);
-                store.Close();
             }
         }
 

@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// Writes a file's ".hpsign" signature file with a new test certificate that it trusts in the
+    /// current user's TrustedPublisher store; Dispose takes the trust away again.
+    /// </summary>
+    internal sealed class HpSign : IDisposable
+    {
+        private readonly X509Certificate2 m_cert;
+
+        public HpSign(string file)
+        {
+            var key = new RSACryptoServiceProvider(2048);
+            var builder = new Mono.Security.X509.X509CertificateBuilder(3)
+            {
+                SerialNumber = new byte[] { 4, 5, 6 },
+                IssuerName = "CN=HPSign Test",
+                SubjectName = "CN=HPSign Test",
+                NotBefore = DateTime.UtcNow.AddDays(-1),
+                NotAfter = DateTime.UtcNow.AddDays(1),
+                SubjectPublicKey = key,
+                Hash = "SHA256"
+            };
+            m_cert = new X509Certificate2(builder.Sign(key));
+            byte[] signature = key.SignData(File.ReadAllBytes(file), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+            File.WriteAllText(file + ".hpsign", "<HPSign><Certificate>" + Convert.ToBase64String(m_cert.RawData) +
+                "</Certificate><Signature>" + Convert.ToBase64String(signature) + "</Signature></HPSign>");
+            Store(store => store.Add(m_cert));
+        }
+
+        public void Dispose()
+        {
+            Store(store => store.Remove(m_cert));
+        }
+
+        private static void Store(Action<X509Store> action)
+        {
+            var store = new X509Store(StoreName.TrustedPublisher, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            action(store);
+            store.Close();
+        }
+    }
+}
