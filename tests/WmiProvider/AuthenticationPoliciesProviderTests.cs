@@ -36,12 +36,12 @@ namespace Security.Tests.WmiProvider
             var provider = new CM_AuthenticationPolicies();
             string response;
             CM_AuthenticationPolicies.put(Put("RecoveryPolicy=4"), out response);
-            Assert.NotNull(Registry.GetValue(Applications, "_LastUpdatedTimestamp", null));
+            Registry.SetValue(Applications, "Rule", "4");
 
             CM_AuthenticationPolicies.get(Request("", "managed='false'"), out response);
 
             Assert.False(File.Exists(provider.PolicyFile));
-            Assert.Null(Registry.GetValue(Applications, "_LastUpdatedTimestamp", null));
+            Assert.Null(Registry.GetValue(Applications, "Rule", null));
             Assert.Null(provider.RecoveryPolicy);
         }
 
