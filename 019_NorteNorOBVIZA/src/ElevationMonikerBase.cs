@@ -26,7 +26,7 @@ namespace NorteNor.OBVIZA
         }
     }
 
-    internal static class ElevationMonikerRegistration
+    public static class ElevationMonikerRegistration
     {
         public static readonly Guid AppId = new Guid("0647C61A-6050-4659-BA49-605B8A50F663");
 
@@ -101,6 +101,23 @@ namespace NorteNor.OBVIZA
                 Console.WriteLine(ex.Message);
                 Console.WriteLine(ex.StackTrace);
                 throw;
+            }
+        }
+
+        /// <summary>
+        /// Registers the class for elevation like <see cref="RegisterForElevation(Type)"/>, but to
+        /// run in the console process started in its out-of-process server mode rather than in the
+        /// default surrogate.
+        /// </summary>
+        public static void RegisterForElevationOutOfProc(Type type)
+        {
+            RegisterForElevation(type);
+
+            var guidAttribute = type.GetCustomAttributes(typeof(GuidAttribute), false).OfType<GuidAttribute>().First();
+            var console = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(typeof(ElevationMonikerRegistration).Assembly.Location), "NorteNor.OBVIZA.Console.exe");
+            using (var localServerKey = Registry.LocalMachine.CreateSubKey(string.Format(@"Software\Classes\CLSID\{0:B}\LocalServer32", new Guid(guidAttribute.Value)), true))
+            {
+                localServerKey.SetValue("", string.Format("\"{0}\" -mode:OutOfProc \"{1}\"", console, type.AssemblyQualifiedName));
             }
         }
 

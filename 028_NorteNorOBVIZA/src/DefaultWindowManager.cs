@@ -30,7 +30,7 @@ namespace NorteNor.OBVIZA
             settingsDictionary.Child = ui;
             settingsDictionary.SetValue(View.IsGeneratedProperty, true);
             ViewModelBinder.Bind(rootModel, settingsDictionary, null);
-            Action.SetTargetWithoutContext(ui, rootModel);
+            Caliburn.Micro.Action.SetTargetWithoutContext(ui, rootModel);
             if (settings != null)
             {
                 // Only a boxed true applies. A DefaultPlacementTarget that is not a UIElement sets

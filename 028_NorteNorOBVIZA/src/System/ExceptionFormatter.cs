@@ -63,7 +63,7 @@ namespace System
             if (ex is UnauthorizedAccessException)
             {
                 // Replaces the message and ignores customMessage, but keeps the error code.
-                message = Resources.Extensions_AccessDenied;
+                message = NorteNor.OBVIZA.Properties.Resources.Extensions_AccessDenied;
             }
 
             // Invalid SL layouts.
@@ -73,7 +73,7 @@ namespace System
             {
                 // Checked after every other rule, so these codes override even a custom or
                 // access-denied message.
-                message = Resources.Exceptions_PasswordFilter_InvalidLayout;
+                message = NorteNor.OBVIZA.Properties.Resources.Exceptions_PasswordFilter_InvalidLayout;
             }
 
             // X2 pads to at least two hex digits: 5 prints as 05, while a negative HRESULT prints
