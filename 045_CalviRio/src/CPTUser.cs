@@ -11,7 +11,7 @@ namespace CalviRio
 	/// 		CPTUser contains a representation of a user's identity
 	/// 		information.
 	[ComVisible(false)]
-	public class CPTUser : CalviRio.CPTObject, IDisposable 
+	public class CPTUser : CPTObject, IDisposable 
 	{
 		#region Instance Data
 

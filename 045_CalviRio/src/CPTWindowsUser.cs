@@ -162,7 +162,7 @@ namespace CalviRio
             // Logon type 2 is passed as a plain number here and in the three-argument constructor;
             // keep the two in step if it changes.
             return CPTWindowsUserWithEmptyPassword(sDomainName, sUsername, 2u, 
-                CalviRio.DradevioPlatformSDKFun.LOGON32_PROVIDER_DEFAULT);
+                DradevioPlatformSDKFun.LOGON32_PROVIDER_DEFAULT);
         }
         public static CPTWindowsUser CPTWindowsUserWithEmptyPassword(string sDomainName, string sUsername, uint dwLogonType, uint dwLogonProvider)
         {
@@ -194,7 +194,7 @@ namespace CalviRio
         /// instance of the object.
         /// </exception>
         public CPTWindowsUser(string sDomainName, string sUsername, SecureString secPassword)
-            : this(sDomainName, sUsername, secPassword, 2u, CalviRio.DradevioPlatformSDKFun.LOGON32_PROVIDER_DEFAULT)
+            : this(sDomainName, sUsername, secPassword, 2u, DradevioPlatformSDKFun.LOGON32_PROVIDER_DEFAULT)
         {
         }
         /// <summary>

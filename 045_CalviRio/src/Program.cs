@@ -12,6 +12,7 @@ using Microsoft.VisualBasic;
 
 
 using Microsoft.Win32;
+using AlleLio.GalraRo;
 
 
 namespace CalviRio
