@@ -129,7 +129,7 @@ namespace NorteNor.OBVIZA
 
         private static Type ResolveType(Assembly assembly, string type, bool ignoreCase)
         {
-            return assembly.GetType(type, false, ignoreCase);
+            return assembly?.GetType(type, false, ignoreCase);
         }
 
 

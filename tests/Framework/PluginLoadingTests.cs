@@ -1,0 +1,137 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using Autofac;
+using Microsoft.Win32;
+using NorteNor.OBVIZA;
+using Xunit;
+
+namespace Security.Tests
+{
+    /// <summary>
+    /// A plug-in is registered with PluginRegistrar and loaded by RegisterPlugins from a signed
+    /// copy of this test assembly, whose module adds one extension.
+    /// </summary>
+    public class PluginLoadingTests : IDisposable
+    {
+        private const string ExtensionId = "7D3C1B2A-0000-4000-8000-00000000A001";
+
+        private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        private readonly string registryKey = $@"SOFTWARE\NorteNor\DPPT\Plugins\Tests{Guid.NewGuid():N}";
+
+        public PluginLoadingTests()
+        {
+            Directory.CreateDirectory(folder);
+        }
+
+        public void Dispose()
+        {
+            Registry.LocalMachine.DeleteSubKeyTree(registryKey, false);
+            Directory.Delete(folder, true);
+        }
+
+        /// <summary>Writes TestPlugin.dll (signed or not) and its configuration, and registers it.</summary>
+        private string Install(bool sign, out string thumbprint)
+        {
+            var plugin = Path.Combine(folder, "TestPlugin.dll");
+            File.Copy(typeof(PluginLoadingTests).Assembly.Location, plugin);
+            thumbprint = sign ? Authenticode.Sign(plugin) : null;
+
+            var configuration = Path.Combine(folder, "TestPlugin.json");
+            File.WriteAllText(configuration, "{ \"defaultAssembly\": \"TestPlugin\", \"modules\": [ { \"type\": \"" + typeof(TestModule).FullName + "\", \"parameters\": { \"mode\": \"console\" } } ] }");
+            PluginRegistrar.AddConfigurationFile(registryKey, "TestPlugin", configuration);
+            return plugin;
+        }
+
+        private IEnumerable<Lazy<IExtension, CredentialExtensionMetadata>> Load(params string[] trustedThumbprints)
+        {
+            var builder = new ContainerBuilder();
+            using (var verifier = new AuthenticodeSignatureVerifier(trustedThumbprints))
+            {
+                PluginRegistrationExtensions.RegisterPlugins(builder, registryKey, verifier);
+            }
+            return builder.Build().Resolve<IEnumerable<Lazy<IExtension, CredentialExtensionMetadata>>>();
+        }
+
+        [Fact]
+        public void RegisteredSignedPluginModuleIsLoadedAndItsExtensionResolves()
+        {
+            Install(true, out var thumbprint);
+
+            var extension = Assert.Single(Load(thumbprint));
+
+            Assert.Equal(ExtensionId, extension.Metadata.Id);
+            Assert.Equal("console", ((TestExtension)extension.Value).Mode);
+        }
+
+        [Fact]
+        public void PluginWhoseFileChangedAfterSigningIsNotLoaded()
+        {
+            var plugin = Install(true, out var thumbprint);
+            var bytes = File.ReadAllBytes(plugin);
+            bytes[bytes.Length / 3] ^= 0x01;
+            File.WriteAllBytes(plugin, bytes);
+
+            Assert.Empty(Load(thumbprint));
+        }
+
+        [Fact]
+        public void UnsignedPluginAndPluginOfAnotherPublisherAreNotLoaded()
+        {
+            var plugin = Install(false, out _);
+            Assert.Null(AuthenticodeSignatureVerifier.GetSigner(plugin));
+            Assert.Empty(Load());
+
+            var thumbprint = Authenticode.Sign(plugin);
+            Assert.Equal(thumbprint, AuthenticodeSignatureVerifier.GetSigner(plugin));
+            Assert.Empty(Load(new string('0', 40)));
+        }
+
+        public class TestExtension : IExtension
+        {
+            public string Mode { get; set; }
+        }
+
+        public class TestModule : Module
+        {
+            private readonly string mode;
+
+            public TestModule(string mode)
+            {
+                this.mode = mode;
+            }
+
+            protected override void Load(ContainerBuilder builder)
+            {
+                builder.Register(p => new TestExtension { Mode = mode }).As<IExtension>()
+                    .WithExtensionMetadata(ExtensionId, "F06BF41A-882D-42B5-9C30-8948F62555F3", 1);
+            }
+        }
+
+        /// <summary>Signs a file with Mono's Authenticode signer and a new test certificate.</summary>
+        private static class Authenticode
+        {
+            public static string Sign(string file)
+            {
+                var key = new RSACryptoServiceProvider(2048);
+                var certificate = new Mono.Security.X509.X509CertificateBuilder(3)
+                {
+                    SerialNumber = new byte[] { 7, 1, 9 },
+                    IssuerName = "CN=Plug-in Test",
+                    SubjectName = "CN=Plug-in Test",
+                    NotBefore = DateTime.UtcNow.AddDays(-1),
+                    NotAfter = DateTime.UtcNow.AddDays(1),
+                    SubjectPublicKey = key,
+                    Hash = "SHA256"
+                }.Sign(key);
+                var formatter = new Mono.Security.Authenticode.AuthenticodeFormatter { Hash = "SHA256", RSA = key };
+                formatter.Certificates.Add(new Mono.Security.X509.X509Certificate(certificate));
+                formatter.Sign(file);
+                return new X509Certificate2(certificate).Thumbprint;
+            }
+        }
+    }
+}
