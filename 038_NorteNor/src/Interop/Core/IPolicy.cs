@@ -33,8 +33,10 @@ namespace NorteNor.Interop.Core
         Write = Edit,
         perWrite = Edit,
         Full = CanReadByUser | CanReadByAdmin | Edit,
-        Admin = 0x10,
-        Manager = 0x20,
+        /// <summary>Read and edited by administrators.</summary>
+        Admin = 0x10 | CanReadByAdmin | CanEditByAdmin,
+        /// <summary>Read by users, whose settings the policy manages.</summary>
+        Manager = 0x20 | CanReadByUser,
         SimpleInterface = 0x40,
         PerUser = 0x80,
         Cached = 0x100,

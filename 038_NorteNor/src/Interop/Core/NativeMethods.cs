@@ -5,7 +5,7 @@ namespace NorteNor.Interop.Core
 {
     /// <summary>
     /// P/Invoke into DPFPApi.dll (declared after 011's DPFPApi) and the few Windows helpers the
-    /// core uses. Calls declared with PreserveSig = false throw the exception of a failed HRESULT.
+    /// core uses. The void calls throw the exception of a failed HRESULT.
     /// </summary>
     internal static class NativeMethods
     {
@@ -13,71 +13,176 @@ namespace NorteNor.Interop.Core
 
         public const int S_OK = 0;
 
-        [DllImport(DPFPApi, EntryPoint = "DPFPInit", PreserveSig = false)]
-        public static extern void InitializeCore();
+        /// <summary>
+        /// Throws the exception of a failed HRESULT (a DllImport's PreserveSig = false is not
+        /// honoured by every runtime, so the calls below return it and are checked here).
+        /// </summary>
+        private static void Check(int hresult)
+        {
+            if (hresult < 0)
+                Marshal.ThrowExceptionForHR(hresult);
+        }
 
-        [DllImport(DPFPApi, EntryPoint = "DPFPTerm", PreserveSig = false)]
-        public static extern void TerminateCore();
+        public static void InitializeCore()
+        {
+            Check(DPFPInit());
+        }
 
-        [DllImport(DPFPApi, EntryPoint = "DPFPBufferFree", PreserveSig = false)]
-        public static extern void BufferFree(IntPtr buffer);
+        [DllImport(DPFPApi)]
+        private static extern int DPFPInit();
 
-        [DllImport(DPFPApi, EntryPoint = "DPFPTokenEnum", PreserveSig = false)]
-        public static extern void GetTokenCountCore(ref uint tokenCount, ref IntPtr tokenGuids);
+        public static void TerminateCore()
+        {
+            Check(DPFPTerm());
+        }
 
-        [DllImport(DPFPApi, EntryPoint = "DPFPTokenGetInfo", PreserveSig = false)]
-        public static extern void GetTokenInfoCore(ref Guid tokenGuid, uint level, ref IntPtr info);
+        [DllImport(DPFPApi)]
+        private static extern int DPFPTerm();
 
-        [DllImport(DPFPApi, EntryPoint = "DPFPGetUserInfo", PreserveSig = false)]
-        public static extern void GetUserInfoCore([MarshalAs(UnmanagedType.LPWStr)] string userName, UserNameType nameType, uint level, ref IntPtr info);
+        public static void BufferFree(IntPtr buffer)
+        {
+            Check(DPFPBufferFree(buffer));
+        }
 
-        [DllImport(DPFPApi, EntryPoint = "DPFPCheckServiceAvailable", PreserveSig = false)]
-        public static extern void CheckServiceAvailableCore([MarshalAs(UnmanagedType.LPWStr)] string userName, UserNameType nameType);
+        [DllImport(DPFPApi)]
+        private static extern int DPFPBufferFree(IntPtr buffer);
 
-        [DllImport(DPFPApi, EntryPoint = "DPFPTokenAuthenticate", PreserveSig = false)]
-        public static extern void AuthenticatePasswordCore(ref Guid tokenId, uint operationHandle, int credentialDataSize, IntPtr credentialData, IntPtr outDataSize, IntPtr outData);
+        public static void GetTokenCountCore(ref uint tokenCount, ref IntPtr tokenGuids)
+        {
+            Check(DPFPTokenEnum(ref tokenCount, ref tokenGuids));
+        }
 
-        [DllImport(DPFPApi, EntryPoint = "DPFPCreateUser", PreserveSig = false)]
-        public static extern void CreateUserCore([MarshalAs(UnmanagedType.LPWStr)] string userName, UserNameType nameType, IntPtr password);
+        [DllImport(DPFPApi)]
+        private static extern int DPFPTokenEnum(ref uint tokenCount, ref IntPtr tokenGuids);
 
-        [DllImport(DPFPApi, EntryPoint = "DPFPTokenDelete", PreserveSig = false)]
-        public static extern void DeleteTokenCore(ref Guid tokenId, uint operationHandle);
+        public static void GetTokenInfoCore(ref Guid tokenGuid, uint level, ref IntPtr info)
+        {
+            Check(DPFPTokenGetInfo(ref tokenGuid, level, ref info));
+        }
 
-        [DllImport(DPFPApi, EntryPoint = "DPFPAuthDomainDeleteUser", PreserveSig = false)]
-        public static extern void DeleteUserCore([MarshalAs(UnmanagedType.LPWStr)] string domainName, [MarshalAs(UnmanagedType.LPWStr)] string userName, UserNameType nameType);
+        [DllImport(DPFPApi)]
+        private static extern int DPFPTokenGetInfo(ref Guid tokenGuid, uint level, ref IntPtr info);
+
+        public static void GetUserInfoCore(string userName, UserNameType nameType, uint level, ref IntPtr info)
+        {
+            Check(DPFPGetUserInfo(userName, nameType, level, ref info));
+        }
+
+        [DllImport(DPFPApi)]
+        private static extern int DPFPGetUserInfo([MarshalAs(UnmanagedType.LPWStr)] string userName, UserNameType nameType, uint level, ref IntPtr info);
+
+        public static void CheckServiceAvailableCore(string userName, UserNameType nameType)
+        {
+            Check(DPFPCheckServiceAvailable(userName, nameType));
+        }
+
+        [DllImport(DPFPApi)]
+        private static extern int DPFPCheckServiceAvailable([MarshalAs(UnmanagedType.LPWStr)] string userName, UserNameType nameType);
+
+        public static void AuthenticatePasswordCore(ref Guid tokenId, uint operationHandle, int credentialDataSize, IntPtr credentialData, IntPtr outDataSize, IntPtr outData)
+        {
+            Check(DPFPTokenAuthenticate(ref tokenId, operationHandle, credentialDataSize, credentialData, outDataSize, outData));
+        }
+
+        [DllImport(DPFPApi)]
+        private static extern int DPFPTokenAuthenticate(ref Guid tokenId, uint operationHandle, int credentialDataSize, IntPtr credentialData, IntPtr outDataSize, IntPtr outData);
+
+        public static void CreateUserCore(string userName, UserNameType nameType, IntPtr password)
+        {
+            Check(DPFPCreateUser(userName, nameType, password));
+        }
+
+        [DllImport(DPFPApi)]
+        private static extern int DPFPCreateUser([MarshalAs(UnmanagedType.LPWStr)] string userName, UserNameType nameType, IntPtr password);
+
+        public static void DeleteTokenCore(ref Guid tokenId, uint operationHandle)
+        {
+            Check(DPFPTokenDelete(ref tokenId, operationHandle));
+        }
+
+        [DllImport(DPFPApi)]
+        private static extern int DPFPTokenDelete(ref Guid tokenId, uint operationHandle);
+
+        public static void DeleteUserCore(string domainName, string userName, UserNameType nameType)
+        {
+            Check(DPFPAuthDomainDeleteUser(domainName, userName, nameType));
+        }
+
+        [DllImport(DPFPApi)]
+        private static extern int DPFPAuthDomainDeleteUser([MarshalAs(UnmanagedType.LPWStr)] string domainName, [MarshalAs(UnmanagedType.LPWStr)] string userName, UserNameType nameType);
 
         [DllImport(DPFPApi, EntryPoint = "DPFPTranslateName")]
         public static extern int TranslateNameCore([MarshalAs(UnmanagedType.LPWStr)] string userName, UserNameType from, UserNameType to, ref IntPtr translated);
 
-        [DllImport(DPFPApi, EntryPoint = "DPFPGetUserAttribute", PreserveSig = false)]
-        public static extern void GetAttributeCore([MarshalAs(UnmanagedType.LPWStr)] string userName, UserNameType nameType, [MarshalAs(UnmanagedType.LPWStr)] string attributeName, out object value);
+        public static void GetAttributeCore(string userName, UserNameType nameType, string attributeName, out object value)
+        {
+            Check(DPFPGetUserAttribute(userName, nameType, attributeName, out value));
+        }
 
-        [DllImport(DPFPApi, EntryPoint = "DPFPWriteUserAttribute", PreserveSig = false)]
-        public static extern void SetAttributeCore([MarshalAs(UnmanagedType.LPWStr)] string userName, UserNameType nameType, [MarshalAs(UnmanagedType.LPWStr)] string attributeName, DPUserAttributeAction action, uint operationHandle, ref object value);
+        [DllImport(DPFPApi)]
+        private static extern int DPFPGetUserAttribute([MarshalAs(UnmanagedType.LPWStr)] string userName, UserNameType nameType, [MarshalAs(UnmanagedType.LPWStr)] string attributeName, out object value);
 
-        [DllImport(DPFPApi, EntryPoint = "DPFPReadSecretContent", PreserveSig = false)]
-        public static extern void ReadSecret(uint operationHandle, [MarshalAs(UnmanagedType.LPWStr)] string secretName, ref DataBlob secret);
+        public static void SetAttributeCore(string userName, UserNameType nameType, string attributeName, DPUserAttributeAction action, uint operationHandle, ref object value)
+        {
+            Check(DPFPWriteUserAttribute(userName, nameType, attributeName, action, operationHandle, ref value));
+        }
 
-        [DllImport(DPFPApi, EntryPoint = "DPFPWriteSecretContent", PreserveSig = false)]
-        public static extern void WriteSecret(uint operationHandle, [MarshalAs(UnmanagedType.LPWStr)] string secretName, ref StringBlob secret);
+        [DllImport(DPFPApi)]
+        private static extern int DPFPWriteUserAttribute([MarshalAs(UnmanagedType.LPWStr)] string userName, UserNameType nameType, [MarshalAs(UnmanagedType.LPWStr)] string attributeName, DPUserAttributeAction action, uint operationHandle, ref object value);
+
+        public static void ReadSecret(uint operationHandle, string secretName, ref DataBlob secret)
+        {
+            Check(DPFPReadSecretContent(operationHandle, secretName, ref secret));
+        }
+
+        [DllImport(DPFPApi)]
+        private static extern int DPFPReadSecretContent(uint operationHandle, [MarshalAs(UnmanagedType.LPWStr)] string secretName, ref DataBlob secret);
+
+        public static void WriteSecret(uint operationHandle, string secretName, ref StringBlob secret)
+        {
+            Check(DPFPWriteSecretContent(operationHandle, secretName, ref secret));
+        }
+
+        [DllImport(DPFPApi)]
+        private static extern int DPFPWriteSecretContent(uint operationHandle, [MarshalAs(UnmanagedType.LPWStr)] string secretName, ref StringBlob secret);
 
         [DllImport(DPFPApi, EntryPoint = "DPFPDoesSecretExist")]
         public static extern int DoesSecretExist([MarshalAs(UnmanagedType.LPWStr)] string userName, UserNameType nameType, [MarshalAs(UnmanagedType.LPWStr)] string secretName);
 
-        [DllImport(DPFPApi, EntryPoint = "DPFPDeleteSecret", PreserveSig = false)]
-        public static extern void DeleteSecret(uint operationHandle, [MarshalAs(UnmanagedType.LPWStr)] string secretName);
+        public static void DeleteSecret(uint operationHandle, string secretName)
+        {
+            Check(DPFPDeleteSecret(operationHandle, secretName));
+        }
 
-        [DllImport(DPFPApi, EntryPoint = "DPFPAuthDomainEnum", PreserveSig = false)]
-        public static extern void GetAuthDomains(ref int count, ref IntPtr names);
+        [DllImport(DPFPApi)]
+        private static extern int DPFPDeleteSecret(uint operationHandle, [MarshalAs(UnmanagedType.LPWStr)] string secretName);
+
+        public static void GetAuthDomains(ref int count, ref IntPtr names)
+        {
+            Check(DPFPAuthDomainEnum(ref count, ref names));
+        }
+
+        [DllImport(DPFPApi)]
+        private static extern int DPFPAuthDomainEnum(ref int count, ref IntPtr names);
 
         [DllImport(DPFPApi, EntryPoint = "DPFPAuthDomainGetInfo")]
         public static extern int GetAuthDomainInfo([MarshalAs(UnmanagedType.LPWStr)] string domainName, uint level, ref IntPtr info);
 
-        [DllImport(DPFPApi, EntryPoint = "DPFPAuthDomainSetInfo", PreserveSig = false)]
-        public static extern void SetAuthDomainInfo([MarshalAs(UnmanagedType.LPWStr)] string domainName, uint level, IntPtr info, ref IntPtr error);
+        public static void SetAuthDomainInfo(string domainName, uint level, IntPtr info, ref IntPtr error)
+        {
+            Check(DPFPAuthDomainSetInfo(domainName, level, info, ref error));
+        }
 
-        [DllImport(DPFPApi, EntryPoint = "DPFPAuthDomainEnumUsers", PreserveSig = false)]
-        public static extern void GetAuthDomainUsers([MarshalAs(UnmanagedType.LPWStr)] string domainName, ref int count, ref IntPtr names);
+        [DllImport(DPFPApi)]
+        private static extern int DPFPAuthDomainSetInfo([MarshalAs(UnmanagedType.LPWStr)] string domainName, uint level, IntPtr info, ref IntPtr error);
+
+        public static void GetAuthDomainUsers(string domainName, ref int count, ref IntPtr names)
+        {
+            Check(DPFPAuthDomainEnumUsers(domainName, ref count, ref names));
+        }
+
+        [DllImport(DPFPApi)]
+        private static extern int DPFPAuthDomainEnumUsers([MarshalAs(UnmanagedType.LPWStr)] string domainName, ref int count, ref IntPtr names);
 
         [DllImport(DPFPApi, EntryPoint = "DPFPGetPolicySettingsEx")]
         public static extern int GetPolicySettingsCore(uint count, ref DPServerInfoExInt value);

@@ -218,8 +218,7 @@ namespace NorteNor.Interop.OBVIZA
                 var cardProvider = new VirtualCardProvider();
                 cardProvider.Delete(userOperationCore.ComOperation);
             }
-            
-            if(credentialType == CredentialTypes.BiometricEmergencyKey)
+            else if(credentialType == CredentialTypes.BiometricEmergencyKey)
             {
                 var sparkKey = new SpareKeyProvider();
                 sparkKey.Delete(userOperationCore.ComOperation);
