@@ -89,6 +89,17 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void ComLogKeepsTheCallersLevel()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".txt");
+            CPTLog log = CPTLog.GetLog(enLogType.TextFile, file);
+            new AlleLio.CPTLogEx().LogMessageEx(enLogLevelEx.Critical, "COM", "host", "from a COM host");
+            log.Save();
+
+            Assert.Contains("Critical", File.ReadAllText(file));
+        }
+
+        [Fact]
         public void SupportedKeyboardsListValidatesAndHoldsUsLayout()
         {
             var keyboards = new CPTSupportedKeyboards();

@@ -21,9 +21,8 @@ namespace AlleLio
             PTLog.CPTLog log = PTLog.CPTLog.GetLog();
             if (log != null)
             {
-                // The cast maps by numeric value, so both log level enums must keep the same
-                // numbering.
-                log.LogMessageEx((PTLog.enLogLevel)eLogLevel, sIdentity, sSubIdentity, sMessage);
+                // Mapped by name: Critical and User are numbered differently in the two enums.
+                log.LogMessageEx((PTLog.enLogLevel)System.Enum.Parse(typeof(PTLog.enLogLevel), eLogLevel.ToString()), sIdentity, sSubIdentity, sMessage);
             }
             return 0;
         }
