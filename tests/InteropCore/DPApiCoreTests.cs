@@ -165,5 +165,42 @@ namespace Security.Tests.InteropCore
                 Assert.DoesNotContain(core.GetEnrolledUsers(), p => p.GetFullSamName() == name.GetFullSamName());
             }
         }
+
+        [Fact]
+        public void OnlyOneCoreLivesAtATime()
+        {
+            Fresh();
+            using (new DPApiCore())
+                Assert.Throws<InvalidOperationException>(() => new DPApiCore());
+            new DPApiCore().Dispose();
+        }
+
+        [Fact]
+        public void OperationsOfOneUserShareEnrolledCredentials()
+        {
+            Fresh();
+            var name = NewUserName();
+            using (var core = new DPApiCore())
+            using (var first = core.CreateUser(name, Secure(Password)))
+            using (var second = new UserOperationFactory().Create(name))
+            {
+                var changed = CredentialTypes.Password;
+                second.EnrolledCredentialsChanged += (s, e) => changed = e.CredentialType;
+                core.DeleteCredential(first, CredentialTypes.Password);
+                Assert.Equal(CredentialTypes.None, second.EnrolledCredentials);
+                Assert.Equal(CredentialTypes.None, changed);
+                Assert.Throws<ArgumentException>(() => core.AuthenticatePassword(first, Secure(new string('x', 256))));
+            }
+        }
+
+        [Fact]
+        public void CredentialCombinationsSplitIntoSingleFlags()
+        {
+            Assert.Equal(new[] { CredentialTypes.Password, CredentialTypes.Fingerprint, CredentialTypes.Face }, (CredentialTypes.Face | CredentialTypes.Password | CredentialTypes.Fingerprint).ToArray());
+            Assert.Empty(CredentialTypes.None.ToArray());
+            Assert.True(CredentialTypes.Fingerprint.IsPrimary());
+            Assert.False(CredentialTypes.Password.IsPrimary());
+            Assert.False((CredentialTypes.Fingerprint | CredentialTypes.Password).IsPrimary());
+        }
     }
 }
