@@ -50,11 +50,12 @@ namespace RenvaRa
             finally { DPFPBufferFree(result); }
         }
 
-        /// <summary>The installed token whose credential type is the given flag.</summary>
-        public static Guid GetTokenId(ulong credential)
+        /// <summary>The installed tokens with the credential type each stands for.</summary>
+        private static List<KeyValuePair<Guid, ulong>> Tokens()
         {
             uint count = 0;
             var guids = IntPtr.Zero;
+            var result = new List<KeyValuePair<Guid, ulong>>();
             Check(DPFPTokenEnum(ref count, ref guids));
             try
             {
@@ -63,37 +64,32 @@ namespace RenvaRa
                     var id = (Guid)Marshal.PtrToStructure(guids + 16 * i, typeof(Guid));
                     var info = IntPtr.Zero;
                     Check(DPFPTokenGetInfo(ref id, 1, ref info));
-                    var type = (ulong)Marshal.ReadInt64(info, 256);
+                    result.Add(new KeyValuePair<Guid, ulong>(id, (ulong)Marshal.ReadInt64(info, 256)));
                     DPFPBufferFree(info);
-                    if (type == credential)
-                        return id;
                 }
             }
             finally { DPFPBufferFree(guids); }
+            return result;
+        }
+
+        public static Guid GetTokenId(ulong credential)
+        {
+            foreach (var token in Tokens())
+                if (token.Value == credential)
+                    return token.Key;
             throw new COMException("Credential is not installed.", unchecked((int)0x80070490));
         }
 
         /// <summary>The user's enrolled credentials: each installed token that reports enrolled.</summary>
         public static ulong GetEnrolled(string userName)
         {
-            uint count = 0;
-            var guids = IntPtr.Zero;
             ulong result = 0;
-            Check(DPFPTokenEnum(ref count, ref guids));
-            try
+            foreach (var token in Tokens())
             {
-                for (int i = 0; i < count; i++)
-                {
-                    var id = (Guid)Marshal.PtrToStructure(guids + 16 * i, typeof(Guid));
-                    var info = IntPtr.Zero;
-                    Check(DPFPTokenGetInfo(ref id, 1, ref info));
-                    var type = (ulong)Marshal.ReadInt64(info, 256);
-                    DPFPBufferFree(info);
-                    if (DPFPTokenIsEnrolled(ref id, userName, 3) == 0)
-                        result |= type;
-                }
+                var id = token.Key;
+                if (DPFPTokenIsEnrolled(ref id, userName, 3) == 0)
+                    result |= token.Value;
             }
-            finally { DPFPBufferFree(guids); }
             return result;
         }
 
