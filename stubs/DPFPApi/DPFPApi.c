@@ -9,6 +9,7 @@
  * after each change; operations live in memory. One line per record, fields tab-separated and
  * text hex-encoded (UTF-8):
  *   U <name> <sid> <password> <flags> <enrolled> <domains>   user; name is DOMAIN\sam
+ *   K <user> <token> <data>                                   credential data of a token (hex bytes)
  *   S <user> <secret name> <value>                            secret
  *   D <name> <active> <read-only>                             authentication domain
  *   G <key> <source 0 group policy|1 local|2 default> <type 2 string|4 long|11 array> <value>
@@ -27,7 +28,6 @@ typedef struct { uint32_t d1; uint16_t d2, d3; uint8_t d4[8]; } GUID;
 
 #define S_OK 0
 #define S_FALSE 1
-#define E_NOTIMPL ((HRESULT)0x80004001)
 #define E_INVALIDARG ((HRESULT)0x80070057)
 #define E_FILE_NOT_FOUND ((HRESULT)0x80070002)
 #define E_NOT_FOUND ((HRESULT)0x80070490)
@@ -65,11 +65,13 @@ typedef struct { char *name, *sid, *password; uint32_t flags, domains; uint64_t 
 typedef struct { char *user, *name, *value; } secret_t;
 typedef struct { char *key; int has[3]; int type[3]; char *value[3]; } setting_t;
 typedef struct { uint32_t handle; char *user; uint64_t verified; } operation_t;
+typedef struct { char *user; int token; char *data; } credential_t;
 
 static pthread_mutex_t lock = PTHREAD_MUTEX_INITIALIZER;
 static int initialized;
 static user_t *users; static int user_count;
 static secret_t *secrets; static int secret_count;
+static credential_t *credentials; static int credential_count;
 static setting_t *settings; static int setting_count;
 static operation_t *operations; static int operation_count;
 static uint32_t next_handle = 0x100;
@@ -187,8 +189,31 @@ static int password_meets_policy(const char *p)
     return strlen(p) >= 8 && upper && lower && digit && p[0] != ' ' && p[strlen(p) - 1] != ' ';
 }
 
+static void remove_credential(int i)
+{
+    free(credentials[i].user); free(credentials[i].data);
+    credentials[i] = credentials[--credential_count];
+}
+
+static credential_t *find_credential(const char *user, int token)
+{
+    for (int i = 0; i < credential_count; i++)
+        if (credentials[i].token == token && !strcasecmp(credentials[i].user, user)) return &credentials[i];
+    return NULL;
+}
+
+static char *bytes_hex(const uint8_t *data, int size)
+{
+    char *h = malloc(size * 2 + 2);
+    for (int i = 0; i < size; i++) sprintf(h + i * 2, "%02x", data[i]);
+    strcpy(h + size * 2, size ? "" : "-");
+    return h;
+}
+
 static void remove_user(user_t *u)
 {
+    for (int i = credential_count - 1; i >= 0; i--)
+        if (!strcasecmp(credentials[i].user, u->name)) remove_credential(i);
     for (int i = secret_count - 1; i >= 0; i--)
         if (!strcasecmp(secrets[i].user, u->name)) {
             free(secrets[i].user); free(secrets[i].name); free(secrets[i].value);
@@ -252,6 +277,7 @@ static const char *store_path(void)
 static void clear_store(void)
 {
     while (user_count) remove_user(&users[0]);
+    while (credential_count) remove_credential(0);
     while (secret_count) { secret_count--; free(secrets[secret_count].user); free(secrets[secret_count].name); free(secrets[secret_count].value); }
     for (int i = 0; i < setting_count; i++) { free(settings[i].key); for (int j = 0; j < 3; j++) free(settings[i].value[j]); }
     setting_count = 0;
@@ -265,6 +291,11 @@ static void save_store(void)
         char *n = hex(users[i].name), *s = hex(users[i].sid), *p = hex(users[i].password);
         fprintf(f, "U\t%s\t%s\t%s\t%u\t%llu\t%u\n", n, s, p, users[i].flags, (unsigned long long)users[i].enrolled, users[i].domains);
         free(n); free(s); free(p);
+    }
+    for (int i = 0; i < credential_count; i++) {
+        char *u = hex(credentials[i].user);
+        fprintf(f, "K\t%s\t%d\t%s\n", u, credentials[i].token, credentials[i].data);
+        free(u);
     }
     for (int i = 0; i < secret_count; i++) {
         char *u = hex(secrets[i].user), *n = hex(secrets[i].name), *v = hex(secrets[i].value);
@@ -303,6 +334,9 @@ static void load_store(void)
         if (sscanf(line, "U\t%4095s\t%4095s\t%4095s\t%u\t%llu\t%u", a, b, c, &x, &e, &y) == 6) {
             users = realloc(users, sizeof(user_t) * (user_count + 1));
             users[user_count++] = (user_t){ unhex(a), unhex(b), unhex(c), x, y, e };
+        } else if (sscanf(line, "K\t%4095s\t%u\t%4095s", a, &x, b) == 3) {
+            credentials = realloc(credentials, sizeof(credential_t) * (credential_count + 1));
+            credentials[credential_count++] = (credential_t){ unhex(a), (int)x, strdup(b) };
         } else if (sscanf(line, "S\t%4095s\t%4095s\t%4095s", a, b, c) == 3) {
             secrets = realloc(secrets, sizeof(secret_t) * (secret_count + 1));
             secrets[secret_count++] = (secret_t){ unhex(a), unhex(b), unhex(c) };
@@ -347,6 +381,13 @@ HRESULT DPFPInit(void) { LOCKED(init()); }
 HRESULT DPFPTerm(void) { initialized = 0; return S_OK; }
 HRESULT DPFPBufferFree(void *p) { free(p); return S_OK; }
 
+/* A policy writer tells the service that an application's policy changed: it reads its store again. */
+HRESULT DPFPAppPolicyChanged(int policySource, const WCHAR *dataId)
+{
+    (void)policySource; (void)dataId;
+    LOCKED((load_store(), S_OK));
+}
+
 HRESULT DPFPCheckServiceAvailable(const WCHAR *userName, int nameType)
 {
     (void)userName; (void)nameType;
@@ -384,14 +425,25 @@ static HRESULT token_is_enrolled(const GUID *id, const WCHAR *userName, int name
 }
 HRESULT DPFPTokenIsEnrolled(const GUID *id, const WCHAR *userName, int nameType) { LOCKED(token_is_enrolled(id, userName, nameType)); }
 
-/* DP_PASSWORD_AUTH_INFO: keyboard layout, then Password and OldPassword of 256 characters each. */
+/*
+ * Password: DP_PASSWORD_AUTH_INFO, a keyboard layout, then Password and OldPassword of 256
+ * characters each. Other tokens: the credential data must be the data enrolled.
+ */
 static HRESULT token_authenticate(const GUID *id, uint32_t handle, int size, const uint8_t *data)
 {
     int t = token_index(id);
     operation_t *o = find_operation(handle);
     user_t *u = operation_user(handle);
-    if (!o || !u) return E_INVALIDARG;
-    if (t < 0 || tokens[t].bit != PASSWORD_BIT) return E_NOTIMPL;
+    if (!o || !u || t < 0) return E_INVALIDARG;
+    if (tokens[t].bit != PASSWORD_BIT) {
+        credential_t *c = find_credential(u->name, t);
+        char *given = bytes_hex(data, size > 0 && data ? size : 0);
+        int ok = c && (u->enrolled & tokens[t].bit) && !strcmp(c->data, given);
+        free(given);
+        if (!ok) return E_LOGON_FAILURE;
+        o->verified |= tokens[t].bit;
+        return S_OK;
+    }
     if (size < 516) return E_INVALIDARG;
     char *password = w2u((const WCHAR *)(data + 4));
     int ok = (u->enrolled & PASSWORD_BIT) && !strcmp(password, u->password);
@@ -410,7 +462,7 @@ HRESULT DPFPTokenAuthenticate(const GUID *id, uint32_t handle, int size, const u
 /*
  * Password: a new password needs the current one in OldPassword (none when the user has no
  * password); an empty OldPassword resets it, and an empty Password makes a random one. Other
- * tokens record the enrollment of their data.
+ * tokens keep their credential data.
  */
 static HRESULT token_enroll(const GUID *id, uint32_t handle, int size, const uint8_t *data)
 {
@@ -430,6 +482,15 @@ static HRESULT token_enroll(const GUID *id, uint32_t handle, int size, const uin
         if (hr == S_OK) set_str(&u->password, password);
         free(password); free(old);
         if (hr != S_OK) return hr;
+    } else {
+        credential_t *c = find_credential(u->name, t);
+        if (!c) {
+            credentials = realloc(credentials, sizeof(credential_t) * (credential_count + 1));
+            c = &credentials[credential_count++];
+            *c = (credential_t){ strdup(u->name), t, NULL };
+        }
+        free(c->data);
+        c->data = bytes_hex(data, size > 0 && data ? size : 0);
     }
     u->enrolled |= tokens[t].bit;
     save_store();
@@ -449,6 +510,8 @@ static HRESULT token_delete(const GUID *id, uint32_t handle)
     if (t < 0 || !u) return E_INVALIDARG;
     if (!(u->enrolled & tokens[t].bit)) return E_NOT_FOUND;
     u->enrolled &= ~tokens[t].bit;
+    for (int i = credential_count - 1; i >= 0; i--)
+        if (credentials[i].token == t && !strcasecmp(credentials[i].user, u->name)) remove_credential(i);
     save_store();
     return S_OK;
 }
