@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using System.Windows.Media;
 using Caliburn.Micro;
 using NorteNor.Interop;
 
@@ -85,30 +84,14 @@ namespace NorteNor.OBVIZA
         }
     }
 
-    /// <summary>The tile of one credential in an authentication dialog: a name and an icon.</summary>
-    public class AuthenticationTileViewModel : Screen, IExtension
+    /// <summary>The tile of one credential in an authentication dialog: a name, an icon and a notification.</summary>
+    public class AuthenticationTileViewModel : CredentialTileViewModel
     {
         private readonly INavigationManager navigationManager;
 
         public AuthenticationTileViewModel(INavigationManager navigationManager)
         {
             this.navigationManager = navigationManager;
-        }
-
-        public Geometry Icon { get; private set; }
-
-        public string IconResourceKey { get; private set; }
-
-        public void Configure(string displayName, Geometry icon)
-        {
-            DisplayName = displayName;
-            Icon = icon;
-        }
-
-        public void Configure(string displayName, string iconResourceKey)
-        {
-            DisplayName = displayName;
-            IconResourceKey = iconResourceKey;
         }
     }
 }

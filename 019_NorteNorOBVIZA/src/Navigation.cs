@@ -45,8 +45,9 @@ namespace NorteNor.OBVIZA
 
     /// <summary>
     /// Opens an extension by id: the extension and its parents up to the root are found from the
-    /// registrations' metadata, each is asked through the navigation extension registered under
-    /// its id (a guard), and then each parent conductor activates the next one down.
+    /// registrations' metadata, each is asked through the navigation extensions registered under
+    /// its id (guards, and pages that prepare themselves), and then each parent conductor
+    /// activates the next one down.
     /// </summary>
     public class NavigationManager : PropertyChangedBase, INavigationManager
     {
@@ -92,12 +93,12 @@ namespace NorteNor.OBVIZA
 
             // An id that names no extension (a command such as "next") is left to its navigation
             // extension; an extension whose parents do not lead to the root cannot be shown.
-            if (chain.Count == 0) return await AskGuard(navigationArgs.ExtensionId, navigationArgs, false);
+            if (chain.Count == 0) return await AskGuards(navigationArgs.ExtensionId, navigationArgs) ?? false;
             if (chain[0].Metadata.ParentId != rootExtensionId) return false;
 
             foreach (var extension in chain)
             {
-                if (!await AskGuard(extension.Metadata.Id, navigationArgs, true)) return false;
+                if (await AskGuards(extension.Metadata.Id, navigationArgs) == false) return false;
                 if (navigationArgs.Handled) return true;
             }
 
@@ -112,12 +113,22 @@ namespace NorteNor.OBVIZA
             return true;
         }
 
-        /// <summary>The answer of the navigation extension registered under the id, or the default when there is none.</summary>
-        private async Task<bool> AskGuard(string id, NavigationArgs navigationArgs, bool answerWithoutGuard)
+        /// <summary>
+        /// Asks every navigation extension registered under the id, in registration order, until
+        /// one refuses or handles the navigation; null when none is registered.
+        /// </summary>
+        private async Task<bool?> AskGuards(string id, NavigationArgs navigationArgs)
         {
-            return lifetimeScope.TryResolveNamed(id, typeof(INavigationExtension), out var guard)
-                ? await ((INavigationExtension)guard).NavigateToAsync(navigationArgs)
-                : answerWithoutGuard;
+            var guards = lifetimeScope.ResolveNamed<IEnumerable<INavigationExtension>>(id).ToArray();
+            if (guards.Length == 0) return null;
+
+            foreach (var guard in guards)
+            {
+                if (!await guard.NavigateToAsync(navigationArgs)) return false;
+                if (navigationArgs.Handled) break;
+            }
+
+            return true;
         }
     }
 }

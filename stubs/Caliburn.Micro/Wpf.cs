@@ -27,6 +27,28 @@ namespace Caliburn.Micro
 
         public static bool GetIsGenerated(DependencyObject d) { return (bool)d.GetValue(IsGeneratedProperty); }
 
+        /// <summary>Shows the view of a view model inside a ContentControl: located, bound and set as its content.</summary>
+        public static readonly DependencyProperty ModelProperty =
+            DependencyProperty.RegisterAttached("Model", typeof(object), typeof(View), new PropertyMetadata(null, OnModelChanged));
+
+        public static object GetModel(DependencyObject d) { return d.GetValue(ModelProperty); }
+
+        public static void SetModel(DependencyObject d, object value) { d.SetValue(ModelProperty, value); }
+
+        private static void OnModelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            if (!(d is ContentControl host)) return;
+            if (e.NewValue == null)
+            {
+                host.Content = null;
+                return;
+            }
+
+            var view = ViewLocator.LocateForModel(e.NewValue, host, null);
+            ViewModelBinder.Bind(e.NewValue, view, null);
+            host.Content = view;
+        }
+
         public static void SetIsGenerated(DependencyObject d, bool value) { d.SetValue(IsGeneratedProperty, value); }
     }
 
