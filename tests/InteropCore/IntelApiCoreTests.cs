@@ -91,7 +91,8 @@ namespace Security.Tests.InteropCore
                 Assert.Equal(new[] { CredentialTypes.Password }, operation.GetLogOnPolicy());
             }
 
-            Assert.Throws<COMException>(() => DPEnvironment.UserOperationFactory.Create(UserName.Parse("VM\\nobody")));
+            var unknown = Assert.Throws<COMException>(() => DPEnvironment.UserOperationFactory.Create(UserName.Parse("VM\\nobody")));
+            Assert.Equal(unchecked((int)0x80070525), unknown.ErrorCode);
             Assert.Throws<ArgumentException>(() => DPEnvironment.UserOperationFactory.Create(0u));
         }
 
@@ -105,7 +106,8 @@ namespace Security.Tests.InteropCore
                 core.DeleteCredential(operation, CredentialTypes.Password);
                 Assert.Equal(CredentialTypes.None, operation.EnrolledCredentials);
                 Assert.Throws<COMException>(() => core.DeleteCredential(operation, CredentialTypes.VirtualCard));
-                Assert.Throws<COMException>(() => DPEnvironment.UserOperationFactory.Create(name));
+                var unenrolled = Assert.Throws<COMException>(() => DPEnvironment.UserOperationFactory.Create(name));
+                Assert.Equal(unchecked((int)0x80070525), unenrolled.ErrorCode);
             }
         }
     }
