@@ -130,7 +130,10 @@ namespace Security.Tests
                 Assert.True(CValidator.IsValidSignature(file, file + ".hpsign"));
                 File.AppendAllText(file, "!");
                 Assert.False(CValidator.IsValidSignature(file, file + ".hpsign"));
+                File.WriteAllText(file, "signed content");
             }
+            // The same signature from a signer no longer trusted.
+            Assert.False(CValidator.IsValidSignature(file, file + ".hpsign"));
         }
 
         private static SecureString Secure(string s)
