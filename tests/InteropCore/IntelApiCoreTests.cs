@@ -89,6 +89,12 @@ namespace Security.Tests.InteropCore
                 Assert.True(operation.CanEnroll(name));
                 Assert.False(operation.CanEnroll(other));
                 Assert.Equal(new[] { CredentialTypes.Password }, operation.GetLogOnPolicy());
+
+                using (var byHandle = DPEnvironment.UserOperationFactory.Create(((IUserOperationCore)operation).OperationHandle))
+                {
+                    Assert.Equal(name.GetFullSamName(), byHandle.UserName.GetFullSamName());
+                    Assert.Equal(CredentialTypes.Password, byHandle.VerifiedCredentials);
+                }
             }
 
             var unknown = Assert.Throws<COMException>(() => DPEnvironment.UserOperationFactory.Create(UserName.Parse("VM\\nobody")));
