@@ -34,7 +34,7 @@ namespace NorteNor.Interop.Core
         /// <param name="isInitialized">Whether object is already initialized.</param>
         /// <exception cref="System.ArgumentNullException">Validated object is null, so it need to check for state.</exception>
         /// <exception cref="System.InvalidOperationException">Validated object not initialized.</exception>
-        public static void ValidateInitialized(object validatedObject, bool isInitialized)
+        public static void ValidateInitialized(this object validatedObject, bool isInitialized)
         {
             if (validatedObject == null)
                 throw new ArgumentNullException("validatedObject");
@@ -49,7 +49,7 @@ namespace NorteNor.Interop.Core
         /// <param name="validatedObject">Object which validate, on initialization.</param>
         /// <exception cref="System.ArgumentNullException">Validated object argument is null.</exception>
         /// <exception cref="System.InvalidOperationException">Validated object not initialized.</exception>
-        public static void ValidateInitialized(IInitializable validatedObject)
+        public static void ValidateInitialized(this IInitializable validatedObject)
         {
             if (validatedObject == null)
                 throw new ArgumentNullException("validatedObject");
@@ -65,7 +65,7 @@ namespace NorteNor.Interop.Core
         /// <param name="isInitialized">State of IsInitialized in validated object.</param>
         /// <exception cref="System.ArgumentNullException">Validated object is null.</exception>
         /// <exception cref="System.InvalidOperationException">Validated object already initialized.</exception>
-        public static void ValidateNotInitialized(object validatedObject, bool isInitialized)
+        public static void ValidateNotInitialized(this object validatedObject, bool isInitialized)
         {
             if (validatedObject == null)
                 throw new ArgumentNullException("validatedObject");
@@ -81,7 +81,7 @@ namespace NorteNor.Interop.Core
         /// <param name="validatedObject">Object, which validate.</param>
         /// <exception cref="System.ArgumentNullException">Validated object is null.</exception>
         /// <exception cref="System.InvalidOperationException">Validated object already initialized.</exception>
-        public static void ValidateNotInitialized(IInitializable validatedObject)
+        public static void ValidateNotInitialized(this IInitializable validatedObject)
         {
             if (validatedObject == null)
                 throw new ArgumentNullException("validatedObject");
@@ -96,7 +96,7 @@ namespace NorteNor.Interop.Core
         /// <param name="disposed">Whether object is disposed.</param>
         /// <exception cref="System.ArgumentNullException">Validated object has null value.</exception>
         /// <exception cref="System.ObjectDisposedException">Validated object is disposed.</exception>
-        public static void ValidateNotDisposed(object validatedObject, bool disposed)
+        public static void ValidateNotDisposed(this object validatedObject, bool disposed)
         {
             if (validatedObject == null)
                 throw new ArgumentNullException("validatedObject");
@@ -105,7 +105,7 @@ namespace NorteNor.Interop.Core
                 throw new System.ObjectDisposedException(validatedObject.GetType().ToString());
         }
 
-        public static void ValidateActivated(object validatedObject, bool isActivated)
+        public static void ValidateActivated(this object validatedObject, bool isActivated)
         {
             if (validatedObject == null)
                 throw new ArgumentNullException("validatedObject");
@@ -114,7 +114,7 @@ namespace NorteNor.Interop.Core
                 throw new System.InvalidOperationException("Object " + validatedObject.GetType() + " not activated.");
         }
 
-        public static void ValidateNotActivated(object validatedObject, bool isActivated)
+        public static void ValidateNotActivated(this object validatedObject, bool isActivated)
         {
             if (validatedObject == null)
                 throw new ArgumentNullException("validatedObject");

@@ -178,7 +178,7 @@ namespace NorteNor.Interop.Fingerprint
             }
             catch (Exception ex)
             {
-              currentFinger = FingerPositions.NoFinger;
+              currentFinger = FingerPositions.Unknown;
               DP.Trace.Error(ex);
               throw;
             }

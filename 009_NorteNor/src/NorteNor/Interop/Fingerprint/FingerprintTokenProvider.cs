@@ -20,10 +20,9 @@ namespace NorteNor.Interop.Fingerprint
       using (DP.Trace.Hdr(this))
       {
         this.ValidateNotInitialized();
-        // The COM classes are created by class id, so the native component must be registered on
-        // the machine or this throws.
-        fingerprintSettings = (FingerprintSettings) Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("DE86A7E8-E312-4E5C-B5BF-BCDD9B9BF99C")));
-        fingerprintPreferences = (FingerprintPreferences) Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("E4CFC27B-1CEC-41AB-BCF6-0AB31B70518B")));
+        // The engine's classes are created as .NET classes (there is no COM registration here).
+        fingerprintSettings = new FingerprintSettings(); // CLSID DE86A7E8-E312-4E5C-B5BF-BCDD9B9BF99C
+        fingerprintPreferences = new FingerprintPreferences(); // CLSID E4CFC27B-1CEC-41AB-BCF6-0AB31B70518B
         // We need a synchronization context to run asynchronous tasks on it.
         // Here we create a synchronization context if it does not exist (we are in MTA environment).
         synchronizationContext = SynchronizationContext.Current ?? new SynchronizationContext();
@@ -59,7 +58,7 @@ namespace NorteNor.Interop.Fingerprint
         {
           // A new native enrollment object is created on every call only to read the connection
           // state.
-          var fingerprintEnrollment = (FingerprintEnrollment)Activator.CreateInstance(Type.GetTypeFromCLSID(new Guid("B1B22568-9643-4651-9C9C-196A27EF30EE")));
+          var fingerprintEnrollment = new FingerprintEnrollment(); // CLSID B1B22568-9643-4651-9C9C-196A27EF30EE
           return fingerprintEnrollment.IsReaderConnected;
         }
         catch (Exception ex)

@@ -6,7 +6,7 @@ using NorteNor.Interop.Core;
 
 namespace NorteNor.Interop.Fingerprint
 {
-	internal class MultiFingerEnrollmentScope : IMultiFingerEnrollmentScope
+	internal partial class MultiFingerEnrollmentScope : IMultiFingerEnrollmentScope
 	{
 		public int ScanNumber { get { return _scanNumber; } private set { if (_scanNumber == value) { return; } _scanNumber = value; OnPropertyChanged(); } } int _scanNumber;
 		public ScanQuality[] ScanQuality { get { return _scanQuality; } private set { if (_scanQuality == value) { return; } _scanQuality = value; OnPropertyChanged(); } } ScanQuality[] _scanQuality;

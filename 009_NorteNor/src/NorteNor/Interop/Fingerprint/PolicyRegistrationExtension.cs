@@ -20,7 +20,7 @@ namespace NorteNor.Interop.Fingerprint
 			coreInstance.RegisterPolicy("060182B1-D616-48B8-B44B-97BC84A6EEFD", new FaleAcceptRateLevel());
 			coreInstance.RegisterPolicy("60186104-3EC2-4DA0-A0F5-7EC4E89AB935", new EnrolledFingersPolicy("PolicyKeysFingerprintMinimumEnrolledFingers", "MinNumberOfFingerprints", defaultMinimumFingers));
 			coreInstance.RegisterPolicy("D8332693-1D40-4712-9ACA-145B35DE1A61", new EnrolledFingersPolicy("PolicyKeysFingerprintMaximumEnrolledFingers", "MaxNumberOfFingerprints", defaultMaximumFingers));
-			coreInstance.RegisterPolicy("185D7728-9467-405C-908A-A9ED1FF79190", new EnumPolicy<PowerManagementLevel>("PolicyKeysFingerprintPowerManagementLevel", "EnableSmartSelectiveSuspend", PowerManagementLevel.Level2));
+			coreInstance.RegisterPolicy("185D7728-9467-405C-908A-A9ED1FF79190", new EnumPolicy<PowerManagementLevel>("PolicyKeysFingerprintPowerManagementLevel", "EnableSmartSelectiveSuspend", PowerManagementLevel.SelectiveSuspendOn));
 			coreInstance.RegisterPolicy("ADBE728B-8883-4931-A782-19F368CCA4B9", new SimplePolicy<bool>("PolicyKeysFingerprintIsSoundFeedbackEnabled", "SoundFeedback", PolicyEditRights.Full, true));
 		}
 

@@ -9,7 +9,7 @@ namespace NorteNor.Interop.Fingerprint
 	/// Relays reader-selection feedback to the synchronization context so bindings update on that
 	/// thread.
 	/// </summary>
-	internal class ReaderSelectionScope : IReaderSelectionScope
+	internal partial class ReaderSelectionScope : IReaderSelectionScope
 	{
 		public FeedbackStatus Status { get { return _status; } private set { if (_status == value) { return; } _status = value; OnPropertyChanged(); } } FeedbackStatus _status;
 		public string Message { get { return _message; } private set { if (_message == value) { return; } _message = value; OnPropertyChanged(); } } string _message;
