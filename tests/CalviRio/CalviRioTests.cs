@@ -11,6 +11,7 @@ namespace Security.Tests
     /// Each switch through Program's own method; the window and the switch parsing through the
     /// program's start under Xvfb. Folder paths need MONO_IOMAP=all, as the program does.
     /// </summary>
+    [Collection("Xvfb")]
     public class CalviRioTests
     {
         private const string ProductKey = @"SOFTWARE\IXVEVO\IXVEVO ProtectTools Security Manager";

@@ -12,6 +12,7 @@ namespace Security.Tests
     /// <summary>
     /// The form's own methods, called on an instance whose controls are never built (no display).
     /// </summary>
+    [Collection("Xvfb")]
     public class HstVerTests
     {
         private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
