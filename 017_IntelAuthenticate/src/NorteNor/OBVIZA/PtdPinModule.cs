@@ -63,14 +63,14 @@ namespace NorteNor.OBVIZA
             //Register a new Home page Tile with the unique ID & Import the Tile in control structure, Point to the Settings Page 
             builder.RegisterType<HomeTileViewModel>()
                 .As<IExtension>()
-                .WithExtensionMetadata(PTDPIN_TILE, RegistrationId: "9C24CF2B-8C52-4483-9D7C-ECBFCE641705", Order: 10)
+                .WithExtensionMetadata(PTDPIN_TILE, parentId: "9C24CF2B-8C52-4483-9D7C-ECBFCE641705", order: 10)
                 .OnActivating(p => p.Instance.Configure(PTDPIN_DISPLAY_NAME, PTDPIN_NAVIGATETOPAGEID, PTDPIN_ICON))
                 .InstancePerLifetimeScope();
 
             //Register a new Child menu item with unique ID & Import the Item in control structure, Point to the Settings1 Page (Child menu item of Menu 1)
             builder.RegisterType<SideMenuSubItemViewModel>()
                 .As<IExtension>()
-                .WithExtensionMetadata(PTDPIN_MENUID, RegistrationId: "3BE4563F-C425-4509-9B19-645805DCE722", Order: 10)
+                .WithExtensionMetadata(PTDPIN_MENUID, parentId: "3BE4563F-C425-4509-9B19-645805DCE722", order: 10)
                 .WithNavigationMetadata(PTDPIN_NAVIGATETOPAGEID)
                 .OnActivating(p => p.Instance.Configure(PTDPIN_DISPLAY_NAME))
                 .InstancePerLifetimeScope();
@@ -78,7 +78,7 @@ namespace NorteNor.OBVIZA
             //Register a new Authentication tile with unique ID & Import the new Authentication tile in control structure
             builder.RegisterType<AuthenticationTileViewModel>()
                 .As<IExtension>()
-                .WithExtensionMetadata(PTDPIN_TILE, RegistrationId: "5DCAE828-9F33-4B7B-9E49-E26FC79961FB", Order: 10)
+                .WithExtensionMetadata(PTDPIN_TILE, parentId: "5DCAE828-9F33-4B7B-9E49-E26FC79961FB", order: 10)
                 .WithCredentialTypesMetadata(CredentialTypes.Intel)
                 .OnActivating(p => p.Instance.Configure(PTDPIN_DISPLAY_NAME, PTDPIN_ICON))
                 .InstancePerLifetimeScope();
@@ -94,7 +94,7 @@ namespace NorteNor.OBVIZA
             //Register a new Credential tile with unique ID & Import the Tile & View & ViewModel in control structure
             builder.RegisterType<CredentialTileViewModel>()
                 .As<IExtension>()
-                .WithExtensionMetadata(PTDPIN_TILE, RegistrationId: "4E05B933-90A5-42B5-AA08-8922A752973E", Order: 10)
+                .WithExtensionMetadata(PTDPIN_TILE, parentId: "4E05B933-90A5-42B5-AA08-8922A752973E", order: 10)
                 .WithCredentialTypesMetadata(CredentialTypes.Intel)
                 .WithNavigationMetadata(PTDPIN_NAVIGATETOPAGEID)
                 .OnActivating(p => p.Instance.Configure(PTDPIN_DISPLAY_NAME, PTDPIN_ICON))

@@ -168,7 +168,7 @@ namespace Intel.Authenticate.PtdPin
                     // For Check, SFalse means not enrolled and Ok means already enrolled; any
                     // other code puts the page in UnknownState.
                     if (response.IaReturnCode == MfaReturnValue.SFalse ||
-                        response.IaReturnCode == MfaReturnValue.Ok)
+                        response.IaReturnCode == MfaReturnValue.SOk)
                     {
                         if (response.IaReturnCode == MfaReturnValue.SFalse)
                         {
@@ -194,7 +194,7 @@ namespace Intel.Authenticate.PtdPin
                     break;
 
                 case IaAction.Enroll:
-                    if (response.IaReturnCode == MfaReturnValue.Ok)
+                    if (response.IaReturnCode == MfaReturnValue.SOk)
                     {
                         ResultTextForeColor = Brushes.Green;
                         SetPageState(PageState.UnEnrollment);
@@ -209,7 +209,7 @@ namespace Intel.Authenticate.PtdPin
                     ResultText = response.Message;
                     break;
                 case IaAction.UnEnroll:
-                    if (response.IaReturnCode == MfaReturnValue.Ok)
+                    if (response.IaReturnCode == MfaReturnValue.SOk)
                     {
                         ResultTextForeColor = Brushes.Green;
                         SetPageState(PageState.Enrollment);
