@@ -28,7 +28,7 @@ namespace NorteNor.OBVIZA
             };
         }
 
-        protected NotifyDataErrorInfoHelper Validator { get; }
+        public NotifyDataErrorInfoHelper Validator { get; }
 
         public bool HasErrors => Validator.HasErrors;
 

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.Security;
 using System.Threading.Tasks;
-using Caliburn.Micro.Validation;
 using NorteNor.OBVIZA.Password.Properties;
 using NorteNor.Interop.Core;
 using NorteNor.Interop.OBVIZA;

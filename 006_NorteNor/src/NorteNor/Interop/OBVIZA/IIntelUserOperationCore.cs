@@ -29,5 +29,7 @@ namespace NorteNor.Interop.OBVIZA
 
         void SwitchToEnrollment(CredentialTypes credentialType);
         void SwitchToUac();
+
+        void MatchPassword(System.Security.SecureString password);
     }
 }

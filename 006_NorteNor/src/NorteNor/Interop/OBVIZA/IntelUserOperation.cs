@@ -103,6 +103,11 @@ namespace NorteNor.Interop.OBVIZA
         
 
         public void SwitchToUac() => authOperationCom.SwitchToUacPolicy();
+
+        /// <summary>
+        /// Checks the password against the user of this operation; a wrong one throws.
+        /// </summary>
+        public void MatchPassword(SecureString password) => DPEnvironment.DPApiCore.AuthenticatePassword(this, password);
         
 
         /// <summary>
