@@ -93,5 +93,18 @@ namespace NorteNor.OBVIZA
         {
             this.navigationManager = navigationManager;
         }
+
+        /// <summary>What the credential's pane shows on its tile while the tile is active (null: nothing).</summary>
+        public object Content
+        {
+            get { return content; }
+            set
+            {
+                content = value;
+                NotifyOfPropertyChange(nameof(Content));
+            }
+        }
+
+        private object content;
     }
 }

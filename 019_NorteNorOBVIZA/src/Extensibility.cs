@@ -72,16 +72,20 @@ namespace NorteNor.OBVIZA
     /// <summary>Registration helpers that write the extension metadata.</summary>
     public static class ExtensionRegistrationExtensions
     {
-        /// <summary>
-        /// Metadata from the [Extension] attribute of the registered type, named or inferred
-        /// (WithExtensionMetadata() or WithExtensionMetadata&lt;T&gt;()).
-        /// </summary>
+        /// <summary>Metadata from the [Extension] attribute of the registered type.</summary>
+        public static IRegistrationBuilder<TLimit, TActivatorData, TStyle> WithExtensionMetadata<TLimit, TActivatorData, TStyle>(
+            this IRegistrationBuilder<TLimit, TActivatorData, TStyle> registration)
+        {
+            var attribute = ExtensionAttribute.GetExtensionAttribute<TLimit>();
+            if (attribute == null) throw new ArgumentException($"Type '{typeof(TLimit)}' has no [Extension] attribute.", nameof(registration));
+            return registration.WithExtensionMetadata(attribute.Id, attribute.ParentId, attribute.Order);
+        }
+
+        /// <summary>The same, with the registered type named: WithExtensionMetadata&lt;T&gt;().</summary>
         public static IRegistrationBuilder<T, ConcreteReflectionActivatorData, SingleRegistrationStyle> WithExtensionMetadata<T>(
             this IRegistrationBuilder<T, ConcreteReflectionActivatorData, SingleRegistrationStyle> registration)
         {
-            var attribute = ExtensionAttribute.GetExtensionAttribute<T>();
-            if (attribute == null) throw new ArgumentException($"Type '{typeof(T)}' has no [Extension] attribute.", nameof(T));
-            return registration.WithExtensionMetadata(attribute.Id, attribute.ParentId, attribute.Order);
+            return registration.WithExtensionMetadata<T, ConcreteReflectionActivatorData, SingleRegistrationStyle>();
         }
 
         public static IRegistrationBuilder<TLimit, TActivatorData, TStyle> WithExtensionMetadata<TLimit, TActivatorData, TStyle>(
