@@ -108,7 +108,7 @@ namespace EvdaTo
 
 		private static void Raise(Action handler)
 		{
-			ThreadPool.QueueUserWorkItem(_ => handler?.Invoke());
+			handler?.Invoke();
 		}
 
 		/// <summary>

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using EvdaTo;
 using Microsoft.Win32;
@@ -13,6 +15,74 @@ namespace Security.Tests.PasswordManager
 	[CollectionDefinition("PasswordManager", DisableParallelization = true)]
 	public class PasswordManagerCollection
 	{
+	}
+
+	/// <summary>
+	/// The console's UI thread: one thread running the posted work in order, on which the password
+	/// manager raises its changes and the tests run.
+	/// </summary>
+	internal sealed class UiThread : SynchronizationContext
+	{
+		private static readonly UiThread instance = new UiThread();
+		private readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
+		private readonly List<IDisposable> owned = new List<IDisposable>();
+		private int lastRun;
+
+		private UiThread()
+		{
+			new Thread(() =>
+			{
+				SetSynchronizationContext(this);
+				foreach (var action in queue.GetConsumingEnumerable())
+				{
+					action();
+					lastRun = Environment.TickCount;
+				}
+			}) { IsBackground = true }.Start();
+		}
+
+		public override void Post(SendOrPostCallback d, object state)
+		{
+			queue.Add(() => d(state));
+		}
+
+		/// <summary>
+		/// Keeps an object of the test until the work the test started has come to rest.
+		/// </summary>
+		public static T Own<T>(T disposable) where T : IDisposable
+		{
+			instance.owned.Add(disposable);
+			return disposable;
+		}
+
+		/// <summary>
+		/// Runs a test on the UI thread, lets the work it started there come to rest, then disposes
+		/// the test's objects.
+		/// </summary>
+		public static void Run(Func<Task> test)
+		{
+			var started = new TaskCompletionSource<Task>();
+			instance.Post(_ => started.SetResult(test()), null);
+			try
+			{
+				started.Task.Result.GetAwaiter().GetResult();
+			}
+			finally
+			{
+				for (var i = 0; i < 50 && (instance.queue.Count > 0 || Environment.TickCount - instance.lastRun < 300); i++)
+				{
+					Thread.Sleep(100);
+				}
+				var disposed = new TaskCompletionSource<int>();
+				instance.Post(_ =>
+				{
+					instance.owned.ForEach(o => o.Dispose());
+					instance.owned.Clear();
+					disposed.SetResult(0);
+				}, null);
+				disposed.Task.Wait();
+			}
+		}
 	}
 
 	/// <summary>
@@ -74,9 +144,30 @@ namespace Security.Tests.PasswordManager
 			Assert.True(Holds(condition));
 		}
 
+		/// <summary>
+		/// Waits until the password manager's process-wide lock is free (the reload that an engine
+		/// change started holds it until done).
+		/// </summary>
+		public static Task Unlocked()
+		{
+			return Task.Run(() =>
+			{
+				using (var locker = new EventWaitHandle(true, EventResetMode.AutoReset, "NorteNor.DDP.PasswordManager_4646405C-3E67-42EE-9F40-2AB9EF0B9C47"))
+				{
+					Assert.True(locker.WaitOne(TimeSpan.FromSeconds(10)));
+					locker.Set();
+				}
+			});
+		}
+
+		public static T Owned<T>(T disposable) where T : IDisposable
+		{
+			return UiThread.Own(disposable);
+		}
+
 		public static async Task<PasswordManagerProvider> LoadedProvider()
 		{
-			var provider = new PasswordManagerProvider();
+			var provider = Owned(new PasswordManagerProvider());
 			await provider.LoadProfiles();
 			return provider;
 		}
