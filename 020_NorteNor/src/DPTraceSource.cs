@@ -126,6 +126,12 @@ namespace NorteNor
             Message(string.Format(format, args));
         }
 
+        /// <summary>Traces an error when the condition does not hold.</summary>
+        public void Assert(bool condition)
+        {
+            if (!condition) Error("Assertion failed.");
+        }
+
         public void Error(string error)
         {
             if (!ShouldTrace(TraceEventType.Error)) return;

@@ -5,7 +5,8 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.Threading.Tasks;
 using NorteNor.Interop.Core;
-using DPFPTokenIALib;
+using NorteNor.Interop.Fingerprint;
+using LansaTo;
 
 namespace NorteNor.OBVIZA.Fingerprint {
   [Extension("31C9A1FA-8AE9-4F61-87B9-6DA0F9790B95", "9E162136-3A38-43C0-8A50-6F713CC3F823", Order = 2)]

@@ -5,7 +5,7 @@ using System.Windows.Controls;
 using Caliburn.Micro;
 using NorteNor.Interop;
 using NorteNor.Interop.Core;
-using DPFPTokenIALib;
+using LansaTo;
 
 
 namespace NorteNor.OBVIZA.Fingerprint {

@@ -2,8 +2,8 @@ using System;
 using System.Diagnostics;
 using System.Runtime.InteropServices;
 using NorteNor.Interop.Core;
-using NorteNor.Interop.Elevation;
-using DPFPTokenIALib;
+using NorteNor.Interop.Fingerprint;
+using LansaTo;
 using System.Security;
 
 

@@ -41,7 +41,7 @@ namespace RenvaRa
         ulong VerifiedCredentials { get; }
         bool IsOwner { get; }
         void Create(string userName, uint nameType);
-        void Attach(uint operation, bool takeOwnership);
+        void Attach(uint operation, bool validate);
         void CreateFrom(IDPUserOperationEx userOperation);
         void LoadEnrolledCredentials();
         bool CanEnroll(string userName, uint nameType);
