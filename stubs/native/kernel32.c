@@ -1,5 +1,8 @@
-/* Stand-in for the Windows kernel32.dll functions that the trace (020) calls; Mono loads
-   libkernel32.so in place of kernel32.dll. Not the Windows library: it answers from Linux. */
+/* Stand-in for the Windows kernel32.dll functions that runnable jobs call and Mono lacks: the
+   trace (020), ZenviRen (027) and CalviRio (045), the WMI provider's module loader (001). Mono
+   loads libkernel32.so in place of kernel32.dll. Not the Windows library: it answers from Linux. */
+#include <dlfcn.h>
+#include <stddef.h>
 #include <string.h>
 #include <unistd.h>
 #include <sys/utsname.h>
@@ -38,4 +41,54 @@ int GetVersionEx(OSVERSIONINFOEX *info)
     info->szCSDVersion[0] = 0;
     info->wProductType = 1;
     return 1;
+}
+
+/* Linux paths have no 8.3 short form: the long and the short name are the path itself.
+   Returns the length copied, or the size needed when the buffer is too small (as Windows does).
+   The callers' strings are ANSI (UTF-8 under Mono). */
+static unsigned int CopyPath(const char *src, char *dst, unsigned int cch)
+{
+    unsigned int len;
+    if (src == NULL)
+        return 0;
+    len = (unsigned int)strlen(src);
+    if (dst == NULL || cch <= len)
+        return len + 1;
+    memcpy(dst, src, len + 1);
+    return len;
+}
+
+unsigned int GetLongPathName(const char *shortPath, char *longPath, unsigned int cch)
+{
+    return CopyPath(shortPath, longPath, cch);
+}
+
+unsigned int GetShortPathName(const char *longPath, char *shortPath, unsigned int cch)
+{
+    return CopyPath(longPath, shortPath, cch);
+}
+
+/* A Linux process is never a 32-bit process on a 64-bit Windows. */
+int IsWow64Process(void *process, int *wow64)
+{
+    if (wow64 == NULL)
+        return 0;
+    *wow64 = 0;
+    return 1;
+}
+
+/* The module loader goes through dlopen. */
+void *LoadLibrary(const char *name)
+{
+    return name == NULL ? NULL : dlopen(name, RTLD_NOW);
+}
+
+void *GetProcAddress(void *module, const char *name)
+{
+    return module == NULL ? NULL : dlsym(module, name);
+}
+
+int FreeLibrary(void *module)
+{
+    return module != NULL && dlclose(module) == 0;
 }
