@@ -5,11 +5,8 @@ using Autofac;
 using Caliburn.Micro;
 using NorteNor.Interop;
 using NorteNor.Interop.RecoveryQuestions;
-using NorteNor.Interop.RecoveryQuestions.Abstractions;
 using NorteNor.OBVIZA.Framework;
-using NorteNor.OBVIZA.Sdk;
 using NorteNor.Interop.Core;
-using NorteNor.Interop.Policies;
 
 #endregion
 

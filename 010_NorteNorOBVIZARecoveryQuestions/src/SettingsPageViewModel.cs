@@ -253,9 +253,9 @@ namespace NorteNor.OBVIZA.RecoveryQuestions
         {
             // questions data
             var predefinedQuestion = DPEnvironment.DPApiCore.GetPolicy("133D6508-3DB2-40B1-A194-F3F8593713C2");
-            var preQuestions = (IReadOnlyList<IRecoveryQuestionSetting>)predefinedQuestion.Read();
+            var preQuestions = (IReadOnlyList<IRecoveryQuestionSetting>)predefinedQuestion.Read(PolicySource.EffectivePolicy);
             var customQuestion = DPEnvironment.DPApiCore.GetPolicy("F20B3AAD-5BBC-4216-AEA8-66C6BCA34325");
-            var customQuestions = (IReadOnlyList<IRecoveryQuestionSetting>)customQuestion.Read();
+            var customQuestions = (IReadOnlyList<IRecoveryQuestionSetting>)customQuestion.Read(PolicySource.EffectivePolicy);
 
             // Old rows are detached so discarded items can no longer mark the page changed.
             foreach (var q in Questions)
@@ -291,7 +291,7 @@ namespace NorteNor.OBVIZA.RecoveryQuestions
 
             // is custom  question allowed
             var policy = DPEnvironment.DPApiCore.GetPolicy("C77066C6-C7A4-4887-9BF6-4A73D202F58C");
-            IsCustomQuestionAllowed = (bool) policy.Read();
+            IsCustomQuestionAllowed = (bool) policy.Read(PolicySource.EffectivePolicy);
             IsCustomQuestionAllowedCanEdit = policy.EditRights.HasFlag(PolicyEditRights.Write);
 
         }
