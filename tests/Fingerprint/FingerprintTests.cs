@@ -1,0 +1,197 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Threading;
+using LansaTo;
+using NorteNor.Interop;
+using NorteNor.Interop.Core;
+using NorteNor.Interop.Fingerprint;
+using NorteNor.OBVIZA.Fingerprint;
+using Xunit;
+using static Security.Tests.InteropCore.InteropStore;
+
+namespace Security.Tests.Fingerprint
+{
+    /// <summary>
+    /// 009's token provider and 040's elevated settings over the engine stand-in: the reader is
+    /// plugged in, and fingers touch it, through FingerprintReader.
+    /// </summary>
+    [Collection("DPApiCore")]
+    public class FingerprintTests : IDisposable
+    {
+        private readonly DPApiCore core;
+        private readonly FingerprintTokenProvider provider = new FingerprintTokenProvider();
+
+        public FingerprintTests()
+        {
+            Fresh();
+            DPEnvironment.DPApiCore = core = new DPApiCore();
+            DPEnvironment.UserOperationFactory = new UserOperationFactory();
+            core.RegisterPolicyFingerprint();
+            FingerprintReader.Connect();
+        }
+
+        public void Dispose()
+        {
+            while (FingerprintReader.IsConnected)
+                FingerprintReader.Disconnect();
+            core.Dispose();
+        }
+
+        private static void WaitFor(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition() && watch.ElapsedMilliseconds < 5000)
+                Thread.Sleep(10);
+            Assert.True(condition());
+        }
+
+        /// <summary>Enrolls the finger with this print through the enrollment scope, as the enrollment page does.</summary>
+        private IEnrollmentScope Enroll(IUserOperation operation, FingerPositions finger, string print, Action<ISingleFingerEnrollmentScope> beforeScans = null)
+        {
+            var scope = provider.GetEnrollmentScope(operation);
+            ISingleFingerEnrollmentScope fingerScope = null;
+            var selecting = 0;
+            var completed = false;
+            scope.FingerSelecting += (s, e) => selecting++;
+            scope.FingerEnrollmentStarted += (s, e) => fingerScope = (ISingleFingerEnrollmentScope)e.FingerEnrollmentScope;
+            scope.Activate();
+            WaitFor(() => selecting == 1);
+
+            scope.SelectFinger(finger);
+            WaitFor(() => fingerScope != null);
+            fingerScope.Completed += (s, e) => completed = true;
+            beforeScans?.Invoke(fingerScope);
+            for (var i = 0; i < FingerprintReader.ScansPerFinger; i++)
+                FingerprintReader.Touch(print, 90);
+            WaitFor(() => completed && scope.CanSave);
+            Assert.Equal(FingerprintReader.ScansPerFinger, fingerScope.ScanNumber);
+            scope.Save();
+            return scope;
+        }
+
+        [Fact]
+        public void TokenProviderInitializesAndReportsTheReader()
+        {
+            Assert.Throws<InvalidOperationException>(() => provider.GetAuthenticationScope());
+            provider.Initialize();
+            Assert.Throws<InvalidOperationException>(() => provider.Initialize());
+
+            Assert.True(provider.IsReaderConnected());
+            Assert.True(provider.IsSupported(PolicyKeysFingerprint.PowerManagementLevel));
+            FingerprintReader.Disconnect();
+            Assert.False(provider.IsReaderConnected());
+            Assert.False(provider.IsSupported("CleanupReader"));
+            Assert.Throws<ArgumentException>(() => provider.IsSupported(" "));
+        }
+
+        [Fact]
+        public void FingerIsEnrolledScanByScanAndAPoorScanIsRejected()
+        {
+            provider.Initialize();
+            var operation = core.CreateUser(NewUserName(), Secure(Password));
+            var print = Guid.NewGuid().ToString();
+
+            var scope = Enroll(operation, FingerPositions.RightIndex, print, fingerScope =>
+            {
+                Assert.Equal(FingerPositions.RightIndex, fingerScope.CurrentFinger);
+                Assert.Equal(4, fingerScope.ScanRange);
+                FingerprintReader.Touch(print, 10);
+                WaitFor(() => fingerScope.IsScanFailure);
+                Assert.Contains("quality is too low", fingerScope.Message);
+                Assert.Equal(0, fingerScope.ScanNumber);
+            });
+
+            Assert.Equal(FingerPositions.RightIndex, scope.EnrolledFingers);
+            Assert.Equal(2, scope.RequiredFingersCount);
+            Assert.Equal(ReaderType.Touch, scope.ReaderType);
+            Assert.True(operation.EnrolledCredentials.HasFlag(CredentialTypes.Fingerprint));
+            // One finger enrollment at a time, and only while the scope is active.
+            scope.Deactivate();
+            Assert.Throws<InvalidOperationException>(() => scope.SelectFinger(FingerPositions.LeftIndex));
+            scope.Dispose();
+            Assert.Throws<ObjectDisposedException>(() => scope.Activate());
+        }
+
+        [Fact]
+        public void AuthenticationIdentifiesTheEnrolledFingerAndRefusesAnother()
+        {
+            provider.Initialize();
+            var name = NewUserName();
+            var print = Guid.NewGuid().ToString();
+            Enroll(core.CreateUser(name, Secure(Password)), FingerPositions.LeftThumb, print).Dispose();
+
+            using (var scope = provider.GetAuthenticationScope())
+            {
+                var failed = 0;
+                var succeeded = 0;
+                scope.AuthenticationFailed += (s, e) => failed++;
+                scope.AuthenticationSucceeded += (s, e) => succeeded++;
+                scope.Activate();
+                Assert.True(scope.IsConnected);
+
+                FingerprintReader.Touch(Guid.NewGuid().ToString(), 90);
+                WaitFor(() => failed == 1);
+                Assert.Null(scope.UserOperation);
+
+                FingerprintReader.Touch(print, 90);
+                WaitFor(() => succeeded == 1);
+                Assert.Equal(name.GetFullSamName(), scope.UserOperation.UserName.GetFullSamName());
+                Assert.Equal("Fingerprint recognized.", scope.Message);
+            }
+        }
+
+        [Fact]
+        public void PoliciesAreReadAndWrittenWithinTheirLimits()
+        {
+            core.SetPolicyValue(PolicyKeysFingerprint.FalseAcceptRateLevel, FalseAcceptRateLevel.High);
+            core.SetPolicyValue(PolicyKeysFingerprint.MinimumEnrolledFingers, 3);
+            core.SetPolicyValue(PolicyKeysFingerprint.MaximumEnrolledFingers, 4);
+            core.SetPolicyValue(PolicyKeysFingerprint.PowerManagementLevel, PowerManagementLevel.SelectiveSuspendOff);
+            core.SetPolicyValue(PolicyKeysFingerprint.IsSoundFeedbackEnabled, false);
+
+            Assert.Equal(FalseAcceptRateLevel.High, core.GetPolicyValue(PolicyKeysFingerprint.FalseAcceptRateLevel, FalseAcceptRateLevel.Low));
+            Assert.Equal(3, core.GetPolicyValue(PolicyKeysFingerprint.MinimumEnrolledFingers, 0));
+            Assert.Equal(4, core.GetPolicyValue(PolicyKeysFingerprint.MaximumEnrolledFingers, 0));
+            Assert.Equal(PowerManagementLevel.SelectiveSuspendOff, core.GetPolicyValue(PolicyKeysFingerprint.PowerManagementLevel, PowerManagementLevel.SelectiveSuspendOn));
+            Assert.False(core.GetPolicyValue(PolicyKeysFingerprint.IsSoundFeedbackEnabled, true));
+
+            Assert.Throws<ArgumentOutOfRangeException>(() => core.SetPolicyValue(PolicyKeysFingerprint.MaximumEnrolledFingers, 11));
+            Assert.Throws<ArgumentOutOfRangeException>(() => core.SetPolicyValue(PolicyKeysFingerprint.MinimumEnrolledFingers, 0));
+            Assert.Throws<ArgumentException>(() => core.SetPolicyValue(PolicyKeysFingerprint.MinimumEnrolledFingers, "3"));
+            Assert.Throws<InvalidEnumArgumentException>(() => core.SetPolicyValue(PolicyKeysFingerprint.FalseAcceptRateLevel, (FalseAcceptRateLevel)3));
+            Assert.Equal(4, core.GetPolicyValue(PolicyKeysFingerprint.MaximumEnrolledFingers, 0));
+        }
+
+        [Fact]
+        public void AdminSettingsAreSavedRestoredAndTheReaderIsCleanedUp()
+        {
+            provider.Initialize();
+            var print = Guid.NewGuid().ToString();
+            Enroll(core.CreateUser(NewUserName(), Secure(Password)), FingerPositions.RightThumb, print).Dispose();
+            IFingerprintElevatedSettings settings = new FingerprintElevatedSettings();
+
+            settings.Save(1, 6, (int)FalseAcceptRateLevel.Low);
+            Assert.Equal(1, core.GetPolicyValue(PolicyKeysFingerprint.MinimumEnrolledFingers, 0));
+            Assert.Equal(6, core.GetPolicyValue(PolicyKeysFingerprint.MaximumEnrolledFingers, 0));
+            Assert.Equal(FalseAcceptRateLevel.Low, core.GetPolicyValue(PolicyKeysFingerprint.FalseAcceptRateLevel, FalseAcceptRateLevel.High));
+
+            settings.RestoreDefaults();
+            Assert.Equal(2, core.GetPolicyValue(PolicyKeysFingerprint.MinimumEnrolledFingers, 0));
+            Assert.Equal(10, core.GetPolicyValue(PolicyKeysFingerprint.MaximumEnrolledFingers, 0));
+            Assert.Equal(FalseAcceptRateLevel.Medium, core.GetPolicyValue(PolicyKeysFingerprint.FalseAcceptRateLevel, FalseAcceptRateLevel.High));
+
+            settings.CleanupReader();
+            using (var scope = provider.GetAuthenticationScope())
+            {
+                var failed = false;
+                scope.AuthenticationFailed += (s, e) => failed = true;
+                scope.Activate();
+                FingerprintReader.Touch(print, 90);
+                WaitFor(() => failed);
+            }
+            FingerprintReader.Disconnect();
+            Assert.Throws<InvalidOperationException>(() => settings.CleanupReader());
+        }
+    }
+}
