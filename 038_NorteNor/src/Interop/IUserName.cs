@@ -29,6 +29,7 @@ namespace NorteNor.Interop
     public enum UserType
     {
         ActiveDirectoryUser,
+        eVUT_WINDOWS = ActiveDirectoryUser,
         AltusUser
     }
 

@@ -13,19 +13,7 @@ namespace NorteNor.Interop
         bool CanEnroll(IUserName userName);
     }
 
-    /// <summary>
-    /// The operation's view for token providers: the native handle and COM object behind it.
-    /// </summary>
-    public interface IUserOperationCore : IUserOperation
-    {
-        uint OperationHandle { get; }
-        RenvaRa.IDPUserOperationEx ComOperation { get; }
-        void RaiseVerifiedCredentialsChanged(CredentialTypes credentialType);
-        void SetCredentialEnrollmentState(CredentialTypes credential, bool isEnrolled);
-        void ReleaseOwnership();
-    }
-
-    public interface IIntelUserOperation : IUserOperationCore
+    public interface IIntelUserOperation : Core.IUserOperationCore
     {
         bool StartAuthentication(IntPtr windowHandle, byte[] contextData);
         void CancelAuthentication();

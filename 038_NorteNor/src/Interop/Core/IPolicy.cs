@@ -53,21 +53,6 @@ namespace NorteNor.Interop.Core
     {
     }
 
-    public interface IInitializable
-    {
-        bool IsInitialized { get; }
-        void Initialize();
-    }
-
-    public static class InitializableExtensions
-    {
-        public static void EnsureInitialized(this IInitializable initializable)
-        {
-            if (!initializable.IsInitialized)
-                initializable.Initialize();
-        }
-    }
-
     public static class CurrentUserInformation
     {
         public static bool IsAdministrator()
