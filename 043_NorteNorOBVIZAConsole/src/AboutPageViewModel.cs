@@ -1,6 +1,5 @@
 using Caliburn.Micro;
 using NorteNor.OBVIZA.Console.Properties;
-using NorteNor.OBVIZA.Sdk;
 using Microsoft.Win32;
 using System;
 using System.Runtime.InteropServices;

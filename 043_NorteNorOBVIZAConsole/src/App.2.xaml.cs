@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.IO;
 using System.Reflection;
-using NorteNor.DP;
 using NorteNor.OBVIZA.Console.SecuritySetup;
 using NorteNor.OBVIZA.Framework;
 using Microsoft.Win32;
@@ -19,6 +18,9 @@ using Caliburn.Micro;
 using NorteNor.OBVIZA.SecurityFeatures;
 namespace NorteNor.OBVIZA.Console
 {
+    // Inside the namespace, so that Trace is this assembly's DP.Trace, not System.Diagnostics.Trace.
+    using static NorteNor.DP;
+
     /// <summary>
     /// Caliburn bootstrapper backed by Autofac. It decides between security setup, user enrollment
     /// or the normal console, then registers only that mode's module and plug-ins before the shell
@@ -38,10 +40,15 @@ namespace NorteNor.OBVIZA.Console
         internal IContainer Container { get; private set; } // BootstrapperBase.IoC is not sutable for used versions of Caliburn
         internal bool NeedExit { get; private set; } = false;
 
-        public Bootstrapper() : this(false, null)
+        public Bootstrapper() : this(IsUserEnrollmentMode(Environment.GetCommandLineArgs()), null)
         {
-            isUserEnrollmentMode = Environment.GetCommandLineArgs().Any(p => p.Equals("-mode:UserEnrollment", StringComparison.OrdinalIgnoreCase) ||
-                                                                             p.Equals("-mode:UserReset", StringComparison.OrdinalIgnoreCase));
+        }
+
+        /// <summary>-mode:UserEnrollment and -mode:UserReset both open the enrollment window.</summary>
+        internal static bool IsUserEnrollmentMode(string[] args)
+        {
+            return args.Any(p => p.Equals("-mode:UserEnrollment", StringComparison.OrdinalIgnoreCase) ||
+                                 p.Equals("-mode:UserReset", StringComparison.OrdinalIgnoreCase));
         }
 
         public Bootstrapper(bool isUserEnrollmentMode, IUserOperation userOperation) : base(false)
@@ -53,7 +60,11 @@ namespace NorteNor.OBVIZA.Console
             this.userOperation = userOperation;
         }
 
-        protected override void Configure()
+        /// <summary>
+        /// The non-UI part of Configure: the mode and the container. Container stays null when
+        /// setup needs an elevated restart (NeedExit).
+        /// </summary>
+        internal void BuildContainer()
         {
             using (Trace.Hdr(this))
             {
@@ -183,7 +194,19 @@ namespace NorteNor.OBVIZA.Console
                        .SingleInstance();
 
                 Container = builder.Build();
+            }
+        }
 
+        protected override void Configure()
+        {
+            BuildContainer();
+            if (Container == null)
+            {
+                return;
+            }
+
+            using (Trace.Hdr(this))
+            {
                 ExceptionHandlingExtensions.WindowManager = Container.Resolve<IWindowManager>();
                 CaliburnExtensions.EnableActionMessageExtensions();
                 ViewModelBinder.ApplyConventionsByDefault = false;

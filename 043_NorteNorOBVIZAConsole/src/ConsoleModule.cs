@@ -1,4 +1,5 @@
 using Autofac;
+using NorteNor.Interop.Password;
 using NorteNor.OBVIZA.Authentication;
 using NorteNor.OBVIZA.Console.Properties;
 using NorteNor.OBVIZA.Console.SecuritySetup;
@@ -104,6 +105,9 @@ namespace NorteNor.OBVIZA.Console
                 .As<IExtension>()
                 .WithExtensionMetadata("0FA12EF1-DE5E-45C3-B590-985CCACE63E4", "Root", 0)
                 .InstancePerLifetimeScope();
+
+            // The welcome page signs in and sets the password through it, as in setup mode.
+            builder.RegisterType<PasswordTokenProvider>().As<IPasswordTokenProvider>().OnActivated(p => p.Instance.Initialize()).InstancePerLifetimeScope();
 
             builder
                 .RegisterType<UserInformationViewModel>()

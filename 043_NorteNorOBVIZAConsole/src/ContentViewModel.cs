@@ -1,8 +1,6 @@
 using Autofac;
 using Caliburn.Micro;
 using NorteNor.OBVIZA.Console.Properties;
-using NorteNor.OBVIZA.Sdk;
-using NorteNor.OBVIZA.Sdk.Extensibility;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Composition;
@@ -214,7 +212,7 @@ namespace NorteNor.OBVIZA.Console
 
 		private void NavigationManager_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
 		{
-			if (e.PropertyName == nameof(INavigationManager.CurrentExtensionId))
+			if (e.PropertyName == nameof(NavigationManager.CurrentExtensionId))
 			{
 				RefreshSelectedMenuItem();
 			}

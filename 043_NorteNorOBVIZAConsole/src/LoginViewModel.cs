@@ -53,7 +53,7 @@ namespace NorteNor.OBVIZA.Console {
             options.LoadSelection();
             // Only enrolled primary credentials are offered; the array may be empty.
             var credentials = applicationContext.UserOperation.EnrolledCredentials.ToArray().Where(p => p.IsPrimary()).ToArray();
-            var authenticationGadget = new AuthenticationShellViewModel(lifetimeScope);
+            var authenticationGadget = new AuthenticationShellViewModel(lifetimeScope, PlatformProvider.Current);
             authenticationGadget.ConfigureForAuthenticate(applicationContext.UserOperation, credentials, options);
             ActivateItem(authenticationGadget);
         }

@@ -45,26 +45,7 @@ namespace NorteNor.OBVIZA.Console
                 // launch is a second instance.
                 if (!mutex.WaitOne(0))
                 {
-                    try
-                    {
-                        // Writes the count, then each length-prefixed string, in the layout
-                        // SecondInstanceCall reads. Everything must fit the 10000-byte map the
-                        // first instance created.
-                        using (var map = MemoryMappedFile.OpenExisting("7E0A5780-00D1-4AAC-AD24-D5AF0D2B5AE5"))
-                        using (var stream = map.CreateViewStream())
-                        using (var writer = new BinaryWriter(stream))
-                        {
-                            writer.Write(args.Length);
-                            foreach (string arg in args)
-                            {
-                                writer.Write(arg);
-                            }
-                        }
-                    }
-                    catch (FileNotFoundException)
-                    {
-                        // The other instance was closed, rare case;
-                    }
+                    WriteArguments(args);
 
                     // This is the second instance
                     secondInstanceWait.Set();
@@ -123,10 +104,36 @@ namespace NorteNor.OBVIZA.Console
 
         public static event EventHandler Exit;
 
-        private static void SecondInstanceCall(object state, bool timeout)
+        /// <summary>The second instance's side of the hand-off; kept apart from Main's WPF part.</summary>
+        internal static void WriteArguments(string[] args)
+        {
+            try
+            {
+                // Writes the count, then each length-prefixed string, in the layout
+                // SecondInstanceCall reads. Everything must fit the 10000-byte map the
+                // first instance created.
+                using (var map = MemoryMappedFile.OpenExisting("7E0A5780-00D1-4AAC-AD24-D5AF0D2B5AE5"))
+                using (var stream = map.CreateViewStream())
+                using (var writer = new BinaryWriter(stream))
+                {
+                    writer.Write(args.Length);
+                    foreach (string arg in args)
+                    {
+                        writer.Write(arg);
+                    }
+                }
+            }
+            catch (FileNotFoundException)
+            {
+                // The other instance was closed, rare case;
+            }
+        }
+
+        /// <summary>The first instance's side of the hand-off: the arguments WriteArguments left in the map.</summary>
+        internal static string[] ReadArguments(MemoryMappedFile map)
         {
             string[] args = { };
-            using (var stream = memoryMappedFile.CreateViewStream())
+            using (var stream = map.CreateViewStream())
             {
                 // Length is the view capacity, not the amount written, so this only checks there
                 // is room for the count.
@@ -142,6 +149,12 @@ namespace NorteNor.OBVIZA.Console
                     }
                 }
             }
+            return args;
+        }
+
+        private static void SecondInstanceCall(object state, bool timeout)
+        {
+            var args = ReadArguments(memoryMappedFile);
 
             // The callback runs off the UI thread, so the work is queued to the dispatcher. If no
             // application exists, the arguments are dropped.

@@ -2,7 +2,6 @@ using Autofac;
 using NorteNor.OBVIZA.Authentication;
 using NorteNor.OBVIZA.Console.Extensions;
 using NorteNor.OBVIZA.Console.SecuritySetup;
-using NorteNor.OBVIZA.Sdk;
 using NorteNor.Interop.Password;
 using System;
 using System.Collections.Generic;

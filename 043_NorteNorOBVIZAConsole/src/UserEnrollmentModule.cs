@@ -1,6 +1,5 @@
 using Autofac;
 using NorteNor.OBVIZA.Console.Extensions;
-using NorteNor.OBVIZA.Sdk;
 
 namespace NorteNor.OBVIZA.Console
 {

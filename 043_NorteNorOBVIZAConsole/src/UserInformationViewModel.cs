@@ -1,5 +1,6 @@
 using Caliburn.Micro;
 using NorteNor.Interop;
+using NorteNor.Interop.Core;
 
 namespace NorteNor.OBVIZA.Console
 {

@@ -350,7 +350,14 @@ namespace Caliburn.Micro
             this.useApplication = useApplication;
         }
 
-        protected Application Application { get; set; }
+        // Held as object, so that a bootstrapper's non-UI part loads where WPF is absent (Mono).
+        private object application;
+
+        protected Application Application
+        {
+            get { return (Application)application; }
+            set { application = value; }
+        }
 
         /// <summary>Sets up the platform, the assemblies, the container (Configure) and the service locator, once.</summary>
         public void Initialize()

@@ -1,3 +1,7 @@
+// System.Diagnostics is imported outside the namespace so that Trace (NorteNor.DP's, imported
+// inside it) is found before System.Diagnostics.Trace.
+using System.Diagnostics;
+
 namespace NorteNor.OBVIZA.Authentication
 {
     using Autofac;
@@ -7,11 +11,10 @@ namespace NorteNor.OBVIZA.Authentication
     using System;
     using System.Collections.Generic;
     using System.Collections.ObjectModel;
-    using System.Diagnostics;
     using System.IO;
     using System.Linq;
     using System.Threading.Tasks;
-    using Trace = NorteNor.DP.Trace;
+    using static NorteNor.DP;
 
     public class AuthenticationShellViewModel : Screen, INavigationManager
     {
