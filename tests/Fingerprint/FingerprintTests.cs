@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Threading;
@@ -19,12 +20,13 @@ namespace Security.Tests.Fingerprint
     [Collection("DPApiCore")]
     public class FingerprintTests : IDisposable
     {
+        private readonly string store;
         private readonly DPApiCore core;
         private readonly FingerprintTokenProvider provider = new FingerprintTokenProvider();
 
         public FingerprintTests()
         {
-            Fresh();
+            store = Fresh();
             DPEnvironment.DPApiCore = core = new DPApiCore();
             DPEnvironment.UserOperationFactory = new UserOperationFactory();
             core.RegisterPolicyFingerprint();
@@ -192,6 +194,114 @@ namespace Security.Tests.Fingerprint
             }
             FingerprintReader.Disconnect();
             Assert.Throws<InvalidOperationException>(() => settings.CleanupReader());
+        }
+
+        [Fact]
+        public void StoredPolicyValuesOutsideTheLevelsAndLimitsAreReadAsTheNearest()
+        {
+            core.Dispose();
+            SetGroupPolicy(store, "FalseAcceptRate", 4, "5000");
+            SetGroupPolicy(store, "MinNumberOfFingerprints", 4, "0");
+            SetGroupPolicy(store, "MaxNumberOfFingerprints", 4, "15");
+            using (var seeded = new DPApiCore())
+            {
+                seeded.RegisterPolicyFingerprint();
+                Assert.Equal(FalseAcceptRateLevel.Low, seeded.GetPolicyValue(PolicyKeysFingerprint.FalseAcceptRateLevel, FalseAcceptRateLevel.High));
+                Assert.Equal(1, seeded.GetPolicyValue(PolicyKeysFingerprint.MinimumEnrolledFingers, 0));
+                Assert.Equal(10, seeded.GetPolicyValue(PolicyKeysFingerprint.MaximumEnrolledFingers, 0));
+            }
+            SetGroupPolicy(store, "FalseAcceptRate", 4, "2000000");
+            using (var seeded = new DPApiCore())
+            {
+                seeded.RegisterPolicyFingerprint();
+                Assert.Equal(FalseAcceptRateLevel.High, seeded.GetPolicyValue(PolicyKeysFingerprint.FalseAcceptRateLevel, FalseAcceptRateLevel.Low));
+            }
+        }
+
+        [Fact]
+        public void AnEnrolledFingerIsDeletedOnlyWhenTheUserAnswersYes()
+        {
+            provider.Initialize();
+            var operation = core.CreateUser(NewUserName(), Secure(Password));
+            Enroll(operation, FingerPositions.LeftIndex, Guid.NewGuid().ToString()).Dispose();
+
+            using (var scope = provider.GetEnrollmentScope(operation))
+            {
+                var messages = new List<IMessageScope>();
+                scope.MessageReceived += (s, e) => messages.Add(e.MessageScope);
+                scope.Activate();
+                WaitFor(() => scope.EnrolledFingers == FingerPositions.LeftIndex);
+
+                scope.SelectFinger(FingerPositions.LeftIndex);
+                WaitFor(() => messages.Count == 1);
+                Assert.Equal(MessageType.Question, messages[0].MessageType);
+                Assert.Equal(MessageButtons.Yes | MessageButtons.No, messages[0].MessageButtons);
+                Assert.Throws<ArgumentOutOfRangeException>(() => messages[0].Select(MessageButtons.Yes | MessageButtons.No));
+                messages[0].Select(MessageButtons.No);
+                scope.SelectFinger(FingerPositions.LeftIndex);
+                WaitFor(() => messages.Count == 2);
+                Assert.Equal(FingerPositions.LeftIndex, scope.EnrolledFingers);
+
+                messages[1].Select(MessageButtons.Yes);
+                WaitFor(() => scope.EnrolledFingers == FingerPositions.Unknown && scope.CanSave);
+                scope.Save();
+                Assert.False(operation.EnrolledCredentials.HasFlag(CredentialTypes.Fingerprint));
+
+                FingerprintReader.Disconnect();
+                Assert.Throws<InvalidOperationException>(() => scope.SelectFinger(FingerPositions.LeftIndex));
+            }
+        }
+
+        [Fact]
+        public void WithSeveralReadersTheTouchedOneIsSelectedFirst()
+        {
+            provider.Initialize();
+            FingerprintReader.Connect();
+            using (var scope = provider.GetEnrollmentScope(core.CreateUser(NewUserName(), Secure(Password))))
+            {
+                IReaderSelectionScope readerScope = null;
+                var selected = false;
+                var selecting = false;
+                scope.ReaderSelecting += (s, e) => readerScope = e.ReaderSelectionScope;
+                scope.FingerSelecting += (s, e) => selecting = true;
+                scope.Activate();
+                WaitFor(() => readerScope != null);
+                Assert.Equal(FeedbackStatus.Ready, readerScope.Status);
+                readerScope.ReaderSelected += (s, e) => selected = true;
+                Assert.False(selecting);
+
+                FingerprintReader.Touch("any", 90);
+                WaitFor(() => selected && selecting);
+            }
+        }
+
+        [Fact]
+        public void AuthenticationForAGivenUserRefusesTheFingerOfAnother()
+        {
+            provider.Initialize();
+            var owner = core.CreateUser(NewUserName(), Secure(Password));
+            var ownerPrint = Guid.NewGuid().ToString();
+            var otherPrint = Guid.NewGuid().ToString();
+            Enroll(owner, FingerPositions.RightRing, ownerPrint).Dispose();
+            Enroll(core.CreateUser(NewUserName(), Secure(Password)), FingerPositions.RightRing, otherPrint).Dispose();
+
+            using (var scope = provider.GetAuthenticationScope())
+            {
+                var failed = false;
+                var verified = CredentialTypes.None;
+                owner.VerifiedCredentialsChanged += (s, e) => verified = e.CredentialType;
+                scope.AuthenticationFailed += (s, e) => failed = true;
+                scope.SetUserOperation(owner);
+                scope.Activate();
+                Assert.Throws<InvalidOperationException>(() => scope.Activate());
+
+                FingerprintReader.Touch(otherPrint, 90);
+                WaitFor(() => failed);
+                FingerprintReader.Touch(ownerPrint, 90);
+                WaitFor(() => verified == CredentialTypes.Fingerprint);
+                Assert.Same(owner, scope.UserOperation);
+                scope.Deactivate();
+            }
         }
     }
 }
