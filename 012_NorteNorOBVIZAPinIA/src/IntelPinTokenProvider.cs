@@ -41,7 +41,7 @@ namespace NorteNor.OBVIZA.Pin.IA
                 {
                     // Creates the COM engine by CLSID only to read its raw MFA handle for the
                     // native calls.
-                    var engine = (RenvaRa.AuthEngine)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("89E0E724-E8DB-4C86-8028-8488C0B431A4")));
+                    var engine = new RenvaRa.AuthEngine(); // CLSID 89E0E724-E8DB-4C86-8028-8488C0B431A4
 
                     var fullSamName = userOperation.UserName.GetFullSamName();
                     DP.Trace.Message($"fullSamName: {fullSamName}");
@@ -53,7 +53,7 @@ namespace NorteNor.OBVIZA.Pin.IA
 
                     using (var mfaLib = new IntelInterop())
                     {
-                        var result = mfaLib.CheckFactorEnrollment(new IntPtr(engine.RawMfaHandle), factorName, sidUserName, null, 0);
+                        var result = mfaLib.CheckFactorEnrollment(new IntPtr((long)engine.RawMfaHandle), factorName, sidUserName, null, 0);
                         DP.Trace.Message($"result: {result}");
                         if (result < 0)
                         {
@@ -82,7 +82,7 @@ namespace NorteNor.OBVIZA.Pin.IA
                     // Validated first so a bad operation fails before any engine or native work.
                     var operationCore = userOperation.ValidateUserOperationCore();
 
-                    var engine = (RenvaRa.AuthEngine)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("89E0E724-E8DB-4C86-8028-8488C0B431A4")));
+                    var engine = new RenvaRa.AuthEngine(); // CLSID 89E0E724-E8DB-4C86-8028-8488C0B431A4
 
                     var fullSamName = userOperation.UserName.GetFullSamName();
                     DP.Trace.Message($"fullSamName: {fullSamName}");
@@ -105,7 +105,7 @@ namespace NorteNor.OBVIZA.Pin.IA
                             unmanagedPointer = Marshal.AllocHGlobal(Marshal.SizeOf(uiContext));
                             Marshal.StructureToPtr(uiContext, unmanagedPointer, false);
 
-                            var result = mfaLib.AuthenticatedUnenrollFactor(new IntPtr(engine.RawMfaHandle), factorName, sidUserName, unmanagedPointer);
+                            var result = mfaLib.AuthenticatedUnenrollFactor(new IntPtr((long)engine.RawMfaHandle), factorName, sidUserName, unmanagedPointer);
                             DP.Trace.Message($"result: {result}");
                             if (result < 0)
                             {
@@ -178,7 +178,7 @@ namespace NorteNor.OBVIZA.Pin.IA
                 {
                     var operationCore = userOperation.ValidateUserOperationCore();
 
-                    var engine = (RenvaRa.AuthEngine)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("89E0E724-E8DB-4C86-8028-8488C0B431A4")));
+                    var engine = new RenvaRa.AuthEngine(); // CLSID 89E0E724-E8DB-4C86-8028-8488C0B431A4
 
                     var fullSamName = userOperation.UserName.GetFullSamName();
                     DP.Trace.Message($"fullSamName: {fullSamName}");
@@ -198,7 +198,7 @@ namespace NorteNor.OBVIZA.Pin.IA
                             unmanagedPointer = Marshal.AllocHGlobal(Marshal.SizeOf(uiContext));
                             Marshal.StructureToPtr(uiContext, unmanagedPointer, false);
 
-                            var result = mfaLib.EnrollFactor(new IntPtr(engine.RawMfaHandle), factorName, sidUserName, 0, null, 0, unmanagedPointer);
+                            var result = mfaLib.EnrollFactor(new IntPtr((long)engine.RawMfaHandle), factorName, sidUserName, 0, null, 0, unmanagedPointer);
                             DP.Trace.Message($"result: {result}");
                             if (result < 0)
                             {

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using NorteNor.DP;
+using static NorteNor.DP;
 using NorteNor.Interop;
 using NorteNor.Interop.Core;
 using NorteNor.PInvoke;
@@ -58,7 +58,7 @@ namespace NorteNor.OBVIZA.Pin.IA
                     Trace.Message($"sidUserName: {sidUserName}");
                     // The engine is asked by security identifier, so the SAM name must be
                     // translated first; the factor is always the fixed factorName.
-                    var result = Mfa.CheckFactorEnrollment(new IntPtr(engine.RawMfaHandle), factorName, sidUserName, IntPtr.Zero, 0);
+                    var result = Mfa.CheckFactorEnrollment(new IntPtr((long)engine.RawMfaHandle), factorName, sidUserName, IntPtr.Zero, 0);
                     Trace.Message($"result: {result}");
                     if (result < 0) {
                         // A negative HRESULT is turned into its matching .NET exception and
@@ -114,7 +114,7 @@ namespace NorteNor.OBVIZA.Pin.IA
                         HwndParent = GetForegroundWindow()
                     };
 
-                    var result = Mfa.AuthenticatedUnenrollFactor(new IntPtr(engine.RawMfaHandle), factorName, sidUserName, ref uiContext);
+                    var result = Mfa.AuthenticatedUnenrollFactor(new IntPtr((long)engine.RawMfaHandle), factorName, sidUserName, ref uiContext);
                     Trace.Message($"result: {result}");
                     if (result < 0)
                     {
@@ -220,7 +220,7 @@ namespace NorteNor.OBVIZA.Pin.IA
                     };
 
                     var result = Mfa.EnrollFactor(
-                        new IntPtr(engine.RawMfaHandle),
+                        new IntPtr((long)engine.RawMfaHandle),
                         factorName,
                         sidUserName,
                         0,

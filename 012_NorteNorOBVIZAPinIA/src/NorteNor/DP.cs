@@ -1,4 +1,3 @@
-using NorteNor.Trace;
 
 
 // ReSharper disable once CheckNamespace
