@@ -43,6 +43,7 @@ typedef struct { uint32_t d1; uint16_t d2, d3; uint8_t d4[8]; } GUID;
 enum { T_NONE = 0, T_STRING = 2, T_LONG = 4, T_LONGLONG = 10, T_ARRAY = 11 };
 enum { N_DOMAIN_SAM = 3, N_SAM = 4, N_UPN = 6, N_SID = 8, N_ALTUS = 9 };
 #define PASSWORD_BIT 0x1ULL
+#define FACE_BIT 0x40ULL
 
 static const struct { GUID id; uint64_t bit; const char *name; } tokens[] = {
     { {0x416E8E7A, 0xCC3A, 0x4F3B, {0x8D, 0x0B, 0x70, 0x23, 0xBB, 0x2E, 0x3D, 0xE5}}, 0x1, "Password" },
@@ -435,6 +436,15 @@ static HRESULT token_authenticate(const GUID *id, uint32_t handle, int size, con
     operation_t *o = find_operation(handle);
     user_t *u = operation_user(handle);
     if (!o || !u || t < 0) return E_INVALIDARG;
+    if (tokens[t].bit == FACE_BIT) {
+        /* Face: the data is the SID whose face Windows Hello matched (the RenvaRa stand-in's match). */
+        char *sid = size > 0 && data ? w2u((const WCHAR *)data) : strdup("");
+        int ok = (u->enrolled & FACE_BIT) && !strcasecmp(sid, u->sid);
+        free(sid);
+        if (!ok) return E_LOGON_FAILURE;
+        o->verified |= FACE_BIT;
+        return S_OK;
+    }
     if (tokens[t].bit != PASSWORD_BIT) {
         credential_t *c = find_credential(u->name, t);
         char *given = bytes_hex(data, size > 0 && data ? size : 0);
@@ -516,6 +526,23 @@ static HRESULT token_delete(const GUID *id, uint32_t handle)
     return S_OK;
 }
 HRESULT DPFPTokenDelete(const GUID *id, uint32_t handle) { LOCKED(token_delete(id, handle)); }
+
+/*
+ * Token passthrough: the face token's action 1024 (WH_IS_ENROLLED, data the UTF-16 SID) answers
+ * whether Windows Hello holds the SID's face (as the Winbio stand-in keeps it).
+ */
+#include "../Winbio/WindowsHello.h"
+HRESULT DPFPTokenPassthrough(const GUID *id, int action, int inSize, const uint8_t *in, int *outSize, void **outData)
+{
+    if (outSize) *outSize = 0;
+    if (outData) *outData = NULL;
+    int t = token_index(id);
+    if (t < 0 || tokens[t].bit != FACE_BIT || action != 1024 || !in || inSize < 2) return E_INVALIDARG;
+    char *sid = w2u((const WCHAR *)in);
+    HRESULT hr = windows_hello_face(sid) ? S_OK : S_FALSE;
+    free(sid);
+    return hr;
+}
 
 /* ---- exports: users ---- */
 

@@ -59,7 +59,7 @@ namespace RenvaRa
     /// authentication operation of DPFPApi for one user.
     /// </summary>
     [Guid("A69665E1-12F6-4538-9643-6D3BDAADCCA0")]
-    public class DPUserOperation : IDPUserOperationEx, IAuthOperation2, _IAuthOperationEventsEx_Event
+    public partial class DPUserOperation : IDPUserOperationEx, IAuthOperation2, _IAuthOperationEventsEx_Event
     {
         private const uint DomainSamName = 3;
         private ulong enrolled;

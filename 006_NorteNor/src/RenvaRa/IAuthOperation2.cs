@@ -51,5 +51,19 @@ namespace RenvaRa
             [In]
             [MarshalAs(UnmanagedType.SafeArray, SafeArraySubType = VarEnum.VT_UI1)]
             byte[] Ctx);
+
+        // The face sign-in pane (007) matches the token asynchronously and ends the match by its
+        // cookie; the face token provider enrolls under the operation's id for DPFPApi. Their
+        // DispIds are not known here.
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        void MatchTokenAsyncEx([In] uint Action, [In] uint InSize, [In] ref byte InData,
+            [In, MarshalAs(UnmanagedType.Interface)] ITokenDataAsyncCallback Callback,
+            [In, MarshalAs(UnmanagedType.IUnknown)] object State, out uint Cookie);
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        void DestroyAsyncOperation([In] uint Cookie);
+
+        [MethodImpl(MethodImplOptions.InternalCall)]
+        uint GetOperationId([In] _OperationIdType IdType);
     }
 }

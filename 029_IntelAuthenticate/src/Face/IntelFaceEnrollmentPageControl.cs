@@ -152,7 +152,7 @@ namespace Intel.Authenticate.Face
         {
             if (_applicationContext != null)
             {
-                _applicationContext.UserOperation
+                ((NorteNor.Interop.IIntelUserOperation)_applicationContext.UserOperation)
                     .SetCredentialEnrollmentState(NorteNor.Interop.CredentialTypes.Face, checkedFlag);
             }
            

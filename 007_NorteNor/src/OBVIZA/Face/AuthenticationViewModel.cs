@@ -136,55 +136,55 @@ namespace NorteNor.OBVIZA.Face
 
                 switch (e.Status)
                 {
-                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_QUALITY_POOR_QUALITY:
+                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_POOR_QUALITY:
                         Message = Resources.Face_QualityFeedback_PoorQuality;
                         break;
 
-                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_QUALITY_TOO_BRIGHT:
+                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_TOO_BRIGHT:
                         Message = Resources.Face_QualityFeedback_TooBright;
                         break;
 
-                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_QUALITY_TOO_DARK:
+                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_TOO_DARK:
                         Message = Resources.Face_QualityFeedback_TooDark;
                         break;
 
-                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_QUALITY_SPOOF_DETECTED:
+                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_SPOOF_DETECTED:
                         Message = Resources.Face_QualityFeedback_SpoofDetected;
                         break;
 
-                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_QUALITY_AMBIGUOUS_TARGET:
+                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_AMBIGUOUS_TARGET:
                         Message = Resources.Face_QualityFeedback_AmbiguousTarget;
                         break;
 
-                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_QUALITY_EYES_OCCLUDED:
+                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_EYES_OCCLUDED:
                         Message = Resources.Face_QualityFeedback_EyesOccluded;
                         break;
 
-                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_QUALITY_WRONG_ORIENTATION:
+                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_WRONG_ORIENTATION:
                         Message = Resources.Face_QualityFeedback_WrongOrentation;
                         break;
 
-                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_QUALITY_TOO_HIGH:
+                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_TOO_HIGH:
                         Message = Resources.Face_QualityFeedback_TooHigh;
                         break;
 
-                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_QUALITY_TOO_LOW:
+                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_TOO_LOW:
                         Message = Resources.Face_QualityFeedback_TooLow;
                         break;
 
-                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_QUALITY_TOO_LEFT:
+                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_TOO_LEFT:
                         Message = Resources.Face_QualityFeedback_TooLeft;
                         break;
 
-                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_QUALITY_TOO_RIGHT:
+                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_TOO_RIGHT:
                         Message = Resources.Face_QualityFeedback_TooRight;
                         break;
 
-                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_QUALITY_TOO_NEAR:
+                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_TOO_NEAR:
                         Message = Resources.Face_QualityFeedback_ToNear;
                         break;
 
-                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_QUALITY_TOO_FAR:
+                    case WINBIO_REJECT_DETAIL.WINBIO_FACE_TOO_FAR:
                         Message = Resources.Face_QualityFeedback_TooFar;
                         break;
 

@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.Threading.Tasks;
 using NorteNor.OBVIZA.Face.Properties;
 using NorteNor.Interop;
+using NorteNor.Interop.Core;
 
 namespace NorteNor.OBVIZA.Face
 {

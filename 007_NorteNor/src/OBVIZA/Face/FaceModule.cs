@@ -3,7 +3,6 @@ using Autofac;
 using Caliburn.Micro;
 using NorteNor.OBVIZA.Face.Properties;
 using NorteNor.OBVIZA.Framework;
-using NorteNor.OBVIZA.Sdk;
 using NorteNor.Interop;
 using NorteNor.Interop.Core;
 

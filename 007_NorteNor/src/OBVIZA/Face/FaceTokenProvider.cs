@@ -70,7 +70,7 @@ namespace NorteNor.OBVIZA.Face
                     // A facial-features biometric unit counts as a suitable camera.
                     var hResult = WinBio.WinBioEnumBiometricUnits(
                         WINBIO_BIOMETRIC_TYPE.WINBIO_TYPE_FACIAL_FEATURES,
-                        ref unitArrayPtr, ref unitCount);
+                        out unitArrayPtr, out unitCount);
 
                     if (hResult < 0)
                     {
@@ -117,7 +117,7 @@ namespace NorteNor.OBVIZA.Face
                     // 2 + 2 = 94 bytes.
                     var hResult = DPFPApi.DPFPTokenPassthrough(ref tokenGuid,
                         (int) DPFPApiFace.ACTION_FACE_TOKEN.WH_IS_ENROLLED, sid.Length * 2 + 2, sidPtr,
-                        ref outSize, ref outData);
+                        out outSize, out outData);
 
                     DP.Trace.Message($"hr: {hResult}");
 
@@ -160,7 +160,7 @@ namespace NorteNor.OBVIZA.Face
                     var hResult = DPFPApi.DPFPTokenEnroll(ref tokenGuid,
                         operationId,
                         1,
-                        credentialDataPtr, ref outSize, ref outData);
+                        credentialDataPtr, out outSize, out outData);
 
                     DP.Trace.Message($"hr: {hResult}");
 

@@ -44,6 +44,26 @@ namespace NorteNor.Interop.Core
     {
         public static IDPApiCore DPApiCore { get; set; }
         public static IUserOperationFactory UserOperationFactory { get; set; }
+
+        private static readonly List<CredentialInfo> credentials = new List<CredentialInfo>();
+
+        /// <summary>Modules register the credentials they bring; one entry per credential type.</summary>
+        public static void RegisterCredential(CredentialInfo credential)
+        {
+            lock (credentials)
+            {
+                credentials.RemoveAll(p => p.CredentialType == credential.CredentialType);
+                credentials.Add(credential);
+            }
+        }
+    }
+
+    public class CredentialInfo
+    {
+        public string Name { get; set; }
+        public bool IsPrimary { get; set; }
+        public bool IsMultiValue { get; set; }
+        public CredentialTypes CredentialType { get; set; }
     }
 
     public class KioskUserChangedEventArgs : EventArgs

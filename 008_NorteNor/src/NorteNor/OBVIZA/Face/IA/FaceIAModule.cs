@@ -1,10 +1,9 @@
 using System;
 using Autofac;
-using NorteNor.DP;
+using static NorteNor.DP;
 using NorteNor.OBVIZA;
 using NorteNor.OBVIZA.Face.IA.Properties;
 using NorteNor.Interop;
-using NorteNor.Interop.Abstractions;
 using NorteNor.Interop.Core;
 using Intel.Authenticate.Face.IntelSignCheck;
 using static  NorteNor.PInvoke.Mfa;
@@ -73,7 +72,7 @@ namespace NorteNor.OBVIZA.Face.IA
                     builder.RegisterType<AuthenticationTileViewModel>().As<IExtension>().WithExtensionMetadata(
                             id: "91238D6A-E0D7-4983-BA15-BE450B7E190E",
                             parentId: "5DCAE828-9F33-4B7B-9E49-E26FC79961FB",
-                            priority: 16)
+                            order: 16)
                         // available credential types, see CredentialTypes enumeration for the whole list
                         .WithCredentialTypesMetadata(CredentialTypes.Face)
                         .OnActivating(p =>
@@ -100,7 +99,7 @@ namespace NorteNor.OBVIZA.Face.IA
                         .WithExtensionMetadata(
                             id: "AAA5BB0A-1D50-4244-9308-C2511459D444",
                             parentId: "9C24CF2B-8C52-4483-9D7C-ECBFCE641705",
-                            priority: 16)
+                            order: 16)
                         .OnActivated(args =>
                         {
                             // setup Face specific UI elements, see HomeTileViewModel properties
@@ -118,7 +117,7 @@ namespace NorteNor.OBVIZA.Face.IA
                         .WithExtensionMetadata(
                             id: "BB3B0D6E-E6C5-4A4C-8314-F1E0D849FF43",
                             parentId: "3BE4563F-C425-4509-9B19-645805DCE722",
-                            priority: 16)
+                            order: 16)
                         .WithNavigationMetadata("Face.Page")
                         .OnActivating(args =>
                         {
@@ -141,7 +140,7 @@ namespace NorteNor.OBVIZA.Face.IA
                         .As<IExtension>()
                         .WithExtensionMetadata(
                             id: "Face.Page",
-                            parentId: "F06BF41A-882D-42B5-9C30-8948F62555F3")
+                            parentId: "F06BF41A-882D-42B5-9C30-8948F62555F3", order: 0)
                         .InstancePerLifetimeScope();
                 }
 
@@ -155,7 +154,7 @@ namespace NorteNor.OBVIZA.Face.IA
                         .WithExtensionMetadata(
                             id: "6419686B-C562-4DC0-93BB-BF4AA25D69E6",
                             parentId: "4E05B933-90A5-42B5-AA08-8922A752973E",
-                            priority: 16)
+                            order: 16)
                         .WithCredentialTypesMetadata(CredentialTypes.Face)
                         .WithNavigationMetadata("Face.Page")
                         .OnActivating(args => args.Instance.Configure(Resources.Face_DisplayName, "IntelFaceIcon"))
@@ -167,7 +166,7 @@ namespace NorteNor.OBVIZA.Face.IA
                     .SingleInstance();
 
                 //set Face as primary credential
-                AlviVia.RegisterCredential(new CredentialInfo
+                DPEnvironment.RegisterCredential(new CredentialInfo
                 {
                     IsPrimary = true,
                     CredentialType = CredentialTypes.Face

@@ -172,5 +172,23 @@ namespace NorteNor.OBVIZA.Face.IA.Properties {
                 return ResourceManager.GetString("Plugin_FriendlyName", resourceCulture);
             }
         }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Secure Face sign-in. (The sign-in view names it.)
+        /// </summary>
+        public static string AuthenticationView_Ia_Name {
+            get {
+                return ResourceManager.GetString("AuthenticationView_Ia_Name", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Sign in with face. (The sign-in view's button.)
+        /// </summary>
+        public static string Button_Authentication_Face_Label {
+            get {
+                return ResourceManager.GetString("Button_Authentication_Face_Label", resourceCulture);
+            }
+        }
     }
 }
