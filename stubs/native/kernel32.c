@@ -1,7 +1,10 @@
 /* Stand-in for the Windows kernel32.dll functions that runnable jobs call and Mono lacks: the
-   trace (020), ZenviRen (027) and CalviRio (045), the WMI provider's module loader (001). Mono
+   trace (020), ZenviRen (027) and CalviRio (045), the WMI provider's module loader (001), the
+   password token provider (002). Mono
    loads libkernel32.so in place of kernel32.dll. Not the Windows library: it answers from Linux. */
 #include <dlfcn.h>
+#include <stdint.h>
+#include <sys/syscall.h>
 #include <stddef.h>
 #include <string.h>
 #include <unistd.h>
@@ -91,4 +94,10 @@ void *GetProcAddress(void *module, const char *name)
 int FreeLibrary(void *module)
 {
     return module != NULL && dlclose(module) == 0;
+}
+
+/* The calling thread's id. */
+uint32_t GetCurrentThreadId(void)
+{
+    return (uint32_t)syscall(SYS_gettid);
 }
