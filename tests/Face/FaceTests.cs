@@ -1,0 +1,125 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using Caliburn.Micro;
+using NorteNor.Interop;
+using NorteNor.Interop.Core;
+using NorteNor.OBVIZA;
+using NorteNor.OBVIZA.Face;
+using NorteNor.OBVIZA.Face.Properties;
+using Xunit;
+using static Security.Tests.InteropCore.InteropStore;
+
+namespace Security.Tests.Face
+{
+    /// <summary>
+    /// 007: the face token provider and the face sign-in pane over the DPFPApi, RenvaRa and Winbio
+    /// stand-ins, for a user of a fresh store, as the console's DPEnvironment holds the core.
+    /// </summary>
+    [Collection("Face")]
+    public class FaceTests : IDisposable
+    {
+        private readonly DPApiCore core;
+        private readonly IUserOperation operation;
+        private readonly string sid;
+        private readonly FaceTokenProvider provider = new FaceTokenProvider();
+
+        public FaceTests()
+        {
+            Fresh();
+            DPEnvironment.DPApiCore = core = new DPApiCore();
+            operation = core.CreateUser(NewUserName(), Secure(Password));
+            sid = core.TranslateName(operation.UserName.GetFullSamName(), UserNameType.NT4, UserNameType.Sid);
+        }
+
+        public void Dispose()
+        {
+            operation.Dispose();
+            core.Dispose();
+            DPEnvironment.DPApiCore = null;
+        }
+
+        [Fact]
+        public void FaceIsFoundPreEnrolledEnrolledAndDeleted()
+        {
+            using (new FaceDevice(0))
+            {
+                Assert.True(FaceTokenProvider.IsSupported());
+                Assert.False(provider.IsConnected());
+                Assert.False(provider.IsPreEnrolled(operation));
+            }
+            using (new FaceDevice(1, "S-1-5-21-9-9-9-1000;" + sid))
+            {
+                Assert.True(provider.IsConnected());
+                Assert.True(provider.IsPreEnrolled(operation));
+
+                provider.Enroll(operation);
+                Assert.True(operation.EnrolledCredentials.HasFlag(CredentialTypes.FaceToken));
+                using (var again = new UserOperationFactory().Create(operation.UserName))
+                    Assert.True(again.EnrolledCredentials.HasFlag(CredentialTypes.FaceToken));
+
+                provider.Delete(operation);
+                Assert.False(operation.EnrolledCredentials.HasFlag(CredentialTypes.FaceToken));
+            }
+        }
+
+        [Fact]
+        public void SignInPaneShowsEachRejectedCaptureThenAFailedMatch()
+        {
+            using (new FaceDevice(1, sid, "0x20000,0x3,S-1-5-21-9-9-9-1000"))
+            {
+                provider.Enroll(operation);
+                var pane = SignIn(out var messages);
+                Assert.Equal(AuthenticationViewModel.ErrorState, pane.State);
+                Assert.Equal(new[] { Resources.Authentication_InProgress, Resources.Face_QualityFeedback_TooLow, Resources.Face_QualityFeedback_TooDark, Resources.Authentication_Failed }, messages);
+                Assert.False(operation.VerifiedCredentials.HasFlag(CredentialTypes.FaceToken));
+            }
+        }
+
+        [Fact]
+        public void UsersOwnFaceVerifiesTheOperation()
+        {
+            using (new FaceDevice(1, sid, sid))
+            {
+                provider.Enroll(operation);
+                var pane = SignIn(out var messages);
+                Assert.Equal(AuthenticationViewModel.CompleteState, pane.State);
+                Assert.Equal(Resources.Authentication_Success, pane.Message);
+                Assert.True(operation.VerifiedCredentials.HasFlag(CredentialTypes.FaceToken));
+            }
+        }
+
+        [Fact]
+        public void WithoutCameraTheTileSaysSoAndNothingStarts()
+        {
+            using (new FaceDevice(0))
+            {
+                var pane = SignIn(out var messages);
+                Assert.Equal(AuthenticationViewModel.CompleteState, pane.State);
+                Assert.Equal(Resources.Authentication_NoCameras, pane.Message);
+            }
+        }
+
+        /// <summary>Activates the face tile of the sign-in pane and waits until the match ends.</summary>
+        private AuthenticationViewModel SignIn(out List<string> messages)
+        {
+            var seen = messages = new List<string>();
+            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            var tile = new AuthenticationTileViewModel(null);
+            var pane = new AuthenticationViewModel(new State(operation), provider, tile, new DefaultPlatformProvider());
+            pane.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(pane.Message)) lock (seen) seen.Add(pane.Message); };
+            ((IActivate)tile).Activate();
+            for (var i = 0; i < 100 && pane.State == AuthenticationViewModel.AuthenticationState; i++)
+                Thread.Sleep(50);
+            return pane;
+        }
+
+        private class State : IAuthenticationState
+        {
+            public State(IUserOperation userOperation) { UserOperation = userOperation; }
+            public string UserName { get; set; }
+            public IUserOperation UserOperation { get; }
+            public void SetIdentifiedUser(IUserOperation userOperation, CredentialTypes credentialType) { }
+        }
+    }
+}
