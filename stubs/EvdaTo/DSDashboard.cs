@@ -202,7 +202,11 @@ namespace EvdaTo
 		/// </summary>
 		public ulong KioskUserIdentified2(uint operationHandle)
 		{
-			return Answer(() => "{}");
+			return Answer(() =>
+			{
+				DSStore.KioskUser = operationHandle;
+				return "{}";
+			});
 		}
 
 		/// <summary>

@@ -28,6 +28,9 @@ namespace EvdaTo
 		/// <summary>Settings ({type, show, enable, value}) by setting name.</summary>
 		public static readonly Dictionary<string, JObject> Settings = new Dictionary<string, JObject>();
 
+		/// <summary>Operation handle of the user identified in kiosk mode (0 for none).</summary>
+		public static uint KioskUser;
+
 		/// <summary>Ids of the profiles launched, in order.</summary>
 		public static readonly List<string> Launched = new List<string>();
 
@@ -49,6 +52,7 @@ namespace EvdaTo
 				Notifications.Clear();
 				Settings.Clear();
 				Launched.Clear();
+				KioskUser = 0;
 			}
 		}
 

@@ -184,5 +184,71 @@ namespace Security.Tests.PasswordManager
 			Assert.Throws<InvalidOperationException>(() => DataObject.Factory.CreateNew<Profile>());
 			await Assert.ThrowsAsync<InvalidOperationException>(() => provider.GetAddOperation(new Group { Name = "Home" }));
 		});
+
+		[Fact]
+		public void BrowserIntegration_IsInstalledAndEdited() => UiThread.Run(async () =>
+		{
+			lock (DSStore.Sync)
+			{
+				DSStore.Notifications["chrome"] = Newtonsoft.Json.Linq.JObject.Parse(@"{""path"":""/opt/chrome/chrome"",""integration"":false,""shownotice"":true}");
+			}
+			var provider = Owned(new PasswordManagerProvider());
+			await provider.Initialize();
+			var chrome = provider.BrowserIntegrations.Single();
+			Assert.Equal(BrowserType.Chrome, chrome.Browser);
+
+			await provider.InstallExtension(BrowserType.Chrome);
+			await Until(() => chrome.IsIntegrated);
+			await Unlocked();
+
+			using (var operation = await provider.GetEditOperation(chrome))
+			{
+				chrome.IsNotificationsEnabled = false;
+				await operation.Commit();
+			}
+			Assert.False((bool)DSStore.Notifications["chrome"]["shownotice"]);
+			Assert.True(chrome.IsIntegrated);
+		});
+
+		[Fact]
+		public void Group_IsAddedAndRemovedFromItsProfiles() => UiThread.Run(async () =>
+		{
+			var provider = await LoadedProvider();
+			var home = Group.CreateNew();
+			home.Name = "Home";
+			using (var operation = await provider.GetAddOperation(home))
+			{
+				await operation.Commit();
+			}
+			Assert.Contains("Home", DSStore.Groups);
+			await Until(() => provider.Groups.Any(g => g.Name == "Home"));
+			await Unlocked();
+
+			var mail = provider.Profiles.Single(p => p.Name == "Mail");
+			using (var operation = await provider.GetRemoveOperation(mail.Group))
+			{
+				await operation.Commit();
+			}
+			Assert.Null(mail.Group);
+			Assert.Equal(string.Empty, (string)Stored("Mail")["groupname"]);
+			Assert.DoesNotContain("Work", DSStore.Groups);
+		});
+
+		[Fact]
+		public void CountsAndKioskUser_ComeFromTheEngine() => UiThread.Run(async () =>
+		{
+			lock (DSStore.Sync)
+			{
+				DSStore.Profiles[BankId]["iscompromised"] = true;
+			}
+			var provider = Owned(new PasswordManagerProvider());
+			Assert.Throws<ArgumentOutOfRangeException>(() => provider.SetKioskUser(0));
+			provider.SetKioskUser(5);
+
+			Assert.Equal(1, await provider.GetCompromisedProfilesCount());
+			Assert.False(await provider.IsProfilesEmpty());
+			Assert.Equal(5u, DSStore.KioskUser);
+			Assert.Throws<InvalidOperationException>(() => provider.SetKioskUser(6));
+		});
 	}
 }

@@ -49,7 +49,7 @@ namespace NorteNor.Interop.PasswordManager.Core
 					{
 						try
 						{
-							operationResult = (await dashboardCore.PerformNotificationAction(JsonConvert.SerializeObject(editedObject.OriginalValue, serializerSettings))
+							operationResult = (await dashboardCore.PerformNotificationAction(JsonConvert.SerializeObject(editedObject.ToNewJsonObject(), serializerSettings))
 								.ResultList<BrowserIntegrationJson>(serializerSettings))
 								.Single();
 						}
