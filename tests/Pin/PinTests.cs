@@ -123,16 +123,30 @@ namespace Security.Tests.Pin
         }
 
         [Fact]
-        public void LengthPoliciesAreWrittenThroughTheElevatedSettings()
+        public async Task LengthPoliciesAreWrittenFromTheSettingsPageThroughTheElevatedSettings()
         {
-            var settings = new PinElevatedSettings();
-            settings.Save(6, 8);
+            var page = new SettingsViewModel(new Elevation(), context);
+            Assert.True(await page.NavigateToAsync(null));
+            ((IActivate)page).Activate();
+            Assert.Equal(4, page.MinLength);
+            Assert.Equal(16, page.MaxLength);
+            Assert.True(page.CanSave);
+
+            page.MinLength = 10;
+            page.MaxLength = 8;
+            page.Save();
+            Assert.Contains("Minimum length cannot be greater than a maximum length", page.GetErrors(nameof(page.MaxLength)) as IEnumerable<string>);
+            Assert.Equal(4, provider.MinimumPinLength);
+
+            page.MinLength = 6;
+            page.Save();
+            Assert.Equal("PIN settings have been successfully saved", context.Shown);
             Assert.Equal(6, provider.MinimumPinLength);
-            Assert.Equal(8, core.GetPolicyValue(PolicyKeysPin.MaximumLength, 0));
+            Assert.Equal(8, provider.MaximumPinLength);
             Assert.Throws<ArgumentException>(() => provider.Enroll(operation, Secure("12345")));
 
-            settings.RestoreDefaults();
-            Assert.Equal(4, provider.MinimumPinLength);
+            page.RestoreDefaults();
+            Assert.Equal(4, page.MinLength);
             Assert.Equal(16, provider.MaximumPinLength);
         }
 
@@ -148,7 +162,10 @@ namespace Security.Tests.Pin
                 new PinElevatedSettings().Save(6, 8);
                 Assert.Equal(5, provider.MinimumPinLength);
                 Assert.Equal(8, provider.MaximumPinLength);
-                Assert.False(DPEnvironment.DPApiCore.GetPolicy(PolicyKeysPin.MinimumLength).EditRights.HasFlag(PolicyEditRights.CanEditByAdmin));
+                var page = new SettingsViewModel(new Elevation(), context);
+                ((IActivate)page).Activate();
+                Assert.Equal(5, page.MinLength);
+                Assert.False(page.CanSave);
             }
             finally
             {
@@ -160,6 +177,14 @@ namespace Security.Tests.Pin
         public void ProviderWorksOnlyOnceInitialized()
         {
             Assert.Throws<InvalidOperationException>(() => new PinTokenProvider().Enroll(operation, Secure("4711")));
+        }
+
+        /// <summary>The elevated settings as the elevation moniker hands them over (no COM here).</summary>
+        private class Elevation : IElevationMoniker<IPinElevatedSettings>, IElevated<IPinElevatedSettings>
+        {
+            public IPinElevatedSettings Instance { get; } = new PinElevatedSettings();
+            public IElevated<IPinElevatedSettings> Create() => this;
+            public void Dispose() { }
         }
 
         /// <summary>The application, sign-in state, busy indicator and window manager around the pages.</summary>
