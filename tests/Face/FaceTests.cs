@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 using Caliburn.Micro;
@@ -100,18 +101,35 @@ namespace Security.Tests.Face
             }
         }
 
-        /// <summary>Activates the face tile of the sign-in pane and waits until the match ends.</summary>
+        /// <summary>
+        /// Activates the face tile of the sign-in pane and runs what the match posts, as the UI
+        /// thread would, until the match ends.
+        /// </summary>
         private AuthenticationViewModel SignIn(out List<string> messages)
         {
             var seen = messages = new List<string>();
-            SynchronizationContext.SetSynchronizationContext(new SynchronizationContext());
+            var uiThread = new UiThread();
+            SynchronizationContext.SetSynchronizationContext(uiThread);
             var tile = new AuthenticationTileViewModel(null);
             var pane = new AuthenticationViewModel(new State(operation), provider, tile, new DefaultPlatformProvider());
-            pane.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(pane.Message)) lock (seen) seen.Add(pane.Message); };
+            pane.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(pane.Message)) seen.Add(pane.Message); };
             ((IActivate)tile).Activate();
-            for (var i = 0; i < 100 && pane.State == AuthenticationViewModel.AuthenticationState; i++)
-                Thread.Sleep(50);
+            uiThread.RunUntil(() => pane.State != AuthenticationViewModel.AuthenticationState);
             return pane;
+        }
+
+        private sealed class UiThread : SynchronizationContext
+        {
+            private readonly BlockingCollection<System.Action> posted = new BlockingCollection<System.Action>();
+
+            public override void Post(SendOrPostCallback d, object state) => posted.Add(() => d(state));
+
+            public void RunUntil(Func<bool> done)
+            {
+                System.Action next;
+                while (!done() && posted.TryTake(out next, 5000))
+                    next();
+            }
         }
 
         private class State : IAuthenticationState

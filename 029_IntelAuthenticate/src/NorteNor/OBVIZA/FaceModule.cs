@@ -33,9 +33,9 @@ namespace NorteNor.OBVIZA
 					return;
 				}
 
-				// Creates the COM auth engine by CLSID so its raw handle can be passed to the
-				// policy check.
-				RenvaRa.AuthEngine authEngine = (RenvaRa.AuthEngine)Activator.CreateInstance( System.Runtime.InteropServices.Marshal.GetTypeFromCLSID( new Guid("89E0E724-E8DB-4C86-8028-8488C0B431A4")));
+				// Creates the auth engine (a COM class, here its .NET stand-in) so its raw handle
+				// can be passed to the policy check.
+				RenvaRa.AuthEngine authEngine = new RenvaRa.AuthEngine(); // CLSID 89E0E724-E8DB-4C86-8028-8488C0B431A4
 				// A nonzero code means the policy is not installed, and the plug-in stays
 				// unloaded.
 				uint code = interopHelper.CheckPolicyIsInstalledEx((IntPtr)(long)authEngine.RawMfaHandle);
