@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using LansaTo;
 using NorteNor.Interop;
@@ -35,6 +36,7 @@ namespace Security.Tests.Fingerprint
 
         public void Dispose()
         {
+            FingerprintReader.IsMultifinger = false;
             while (FingerprintReader.IsConnected)
                 FingerprintReader.Disconnect();
             core.Dispose();
@@ -301,6 +303,35 @@ namespace Security.Tests.Fingerprint
                 WaitFor(() => verified == CredentialTypes.Fingerprint);
                 Assert.Same(owner, scope.UserOperation);
                 scope.Deactivate();
+            }
+        }
+
+        [Fact]
+        public void AMultiFingerReaderEnrollsTheToggledFingersTogether()
+        {
+            provider.Initialize();
+            FingerprintReader.IsMultifinger = true;
+            using (var scope = provider.GetEnrollmentScope(core.CreateUser(NewUserName(), Secure(Password))))
+            {
+                IMultiFingerEnrollmentScope fingerScope = null;
+                var completed = false;
+                var selecting = false;
+                scope.FingerEnrollmentStarted += (s, e) => fingerScope = (IMultiFingerEnrollmentScope)e.FingerEnrollmentScope;
+                scope.FingerSelecting += (s, e) => selecting = true;
+                scope.Activate();
+                WaitFor(() => selecting);
+                scope.SelectFinger(FingerPositions.RightIndex);
+                WaitFor(() => fingerScope != null);
+                fingerScope.Completed += (s, e) => completed = true;
+                fingerScope.ToogleFinger(FingerPositions.RightMiddle);
+                WaitFor(() => fingerScope.CurrentFingers == (FingerPositions.RightIndex | FingerPositions.RightMiddle));
+
+                FingerprintReader.Touch("two fingers", 10);
+                WaitFor(() => fingerScope.ScanQuality != null && fingerScope.ScanQuality.All(p => p == ScanQuality.Insufficient));
+                for (var i = 0; i < FingerprintReader.ScansPerFinger; i++)
+                    FingerprintReader.Touch("two fingers", 90);
+                WaitFor(() => completed && scope.EnrolledFingers == (FingerPositions.RightIndex | FingerPositions.RightMiddle));
+                Assert.Equal(ReaderType.TouchMultifinger, scope.ReaderType);
             }
         }
     }

@@ -52,7 +52,8 @@ namespace NorteNor.Interop.Fingerprint
         if (isActivated)
           Deactivate();
         disposed = true;
-        CloseScopes(null);
+        lock (viewLocker)
+          CloseScopes(null);
         if (fingerprintEnrollment != null)
         {
           fingerprintEnrollment.CurrentViewChanged -= FingerprintEnrollment_CurrentViewChanged;
