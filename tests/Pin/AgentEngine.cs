@@ -14,13 +14,14 @@ namespace Security.Tests.Pin
 
     /// <summary>
     /// Points HKLM\SOFTWARE\Intel\Intel Authenticate\Engine : ImagePath at the agent engine's
-    /// stand-in (or at the given path) and puts the previous value back.
+    /// stand-in (or at the given path) and puts the previous value back; keys it made are removed.
     /// </summary>
     internal sealed class AgentEngine : IDisposable
     {
         public const string Key = @"SOFTWARE\Intel\Intel Authenticate\Engine";
         public static readonly string Library = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libAgentEngine.so");
         private readonly object previous;
+        private readonly bool hadIntel = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Intel") != null;
 
         public AgentEngine(string imagePath = null)
         {
@@ -34,6 +35,11 @@ namespace Security.Tests.Pin
 
         public void Dispose()
         {
+            if (!hadIntel)
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Intel", false);
+                return;
+            }
             using (var key = Registry.LocalMachine.CreateSubKey(Key))
             {
                 if (previous == null) key.DeleteValue("ImagePath", false);
