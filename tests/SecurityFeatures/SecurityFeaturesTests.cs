@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
+using Caliburn.Micro;
 using NorteNor.Interop.Core;
 using NorteNor.Interop.OBVIZA;
+using NorteNor.OBVIZA;
 using NorteNor.OBVIZA.SecurityFeatures;
 using Xunit;
 using static Security.Tests.InteropCore.InteropStore;
@@ -10,8 +14,8 @@ using static Security.Tests.InteropCore.InteropStore;
 namespace Security.Tests.SecurityFeatures
 {
     /// <summary>
-    /// The security-features elevated settings on IntelApiCore; the service's authentication domains
-    /// are those of the DPFPApi stand-in (OS, FVE, BIOS). The page and review tiles need WPF.
+    /// The security-features page and its elevated settings on IntelApiCore; the service's authentication domains
+    /// are those of the DPFPApi stand-in (OS, FVE, BIOS). The review tiles need WPF.
     /// </summary>
     [Collection("DPApiCore")]
     public class SecurityFeaturesTests : IDisposable
@@ -61,13 +65,88 @@ namespace Security.Tests.SecurityFeatures
         }
 
         [Fact]
-        public void TheOptionsAreReadOnlyOnlyWhenNeitherDomainMayChange()
+        public async Task TheSettingsPageSwitchesTheDomainsAndOneStepLogonThroughTheElevatedSettings()
         {
-            Start("OS 1 0", "BIOS 0 1");
+            Start("BIOS 0 0");
+            var page = Page();
+            Assert.True(page.WindowsLogonIsChecked && page.OneStepLogonIsChecked && page.OneStepLogonIsEditable && page.CanSave);
+            Assert.False(page.PreBootIsChecked);
+
+            page.WindowsLogonIsChecked = false;
+            page.PreBootIsChecked = true;
+            page.OneStepLogonIsChecked = false;
+            await page.Save();
+
+            Assert.Single(windows.Shown.OfType<PopupMessageViewModel>());
+            Assert.False(IsEnabled(AuthenticationDomains.Windows));
+            Assert.True(IsEnabled(AuthenticationDomains.PreBoot));
+            var again = Page();
+            Assert.False(again.WindowsLogonIsChecked);
+            Assert.True(again.PreBootIsChecked);
+            Assert.False(again.OneStepLogonIsChecked);
+        }
+
+        [Fact]
+        public async Task TheSetupWizardStartsWithWindowsLogonOnAndNextSavesBeforeMovingOn()
+        {
+            Start("OS 0 0");
+            var page = Page(wizard: true);
+            Assert.True(page.WindowsLogonIsChecked);
+            Assert.False(IsEnabled(AuthenticationDomains.Windows));
+
+            await page.Next();
+            Assert.True(IsEnabled(AuthenticationDomains.Windows));
+            Assert.Equal(new[] { "E0FAF2AE-1F8F-4866-B98A-417D2BB41331" }, host.Navigated);
+        }
+
+        [Fact]
+        public void TheOptionsAreReadOnlyOnlyWhenNeitherDomainNorOneStepLogonMayChange()
+        {
+            Start("OS 1 1", "BIOS 0 1");
             Assert.False(SecurityFeaturesOptions.IsReadOnly());
             DPEnvironment.DPApiCore.Dispose();
+            SetGroupPolicy(store, "AllowOSL", 4, "1");
             Start("OS 1 1", "BIOS 0 1");
             Assert.True(SecurityFeaturesOptions.IsReadOnly());
+            DPEnvironment.DPApiCore.Dispose();
+            Start("OS 1 0");
+            Assert.False(SecurityFeaturesOptions.IsReadOnly());
+        }
+
+        private readonly Host host = new Host();
+        private readonly Windows windows = new Windows();
+
+        private SettingsViewModel Page(bool wizard = false)
+        {
+            var page = new SettingsViewModel(host, windows, host, new InProcessElevation(), DPEnvironment.DPApiCore);
+            if (wizard) page.ConfigureForSecuritySetup(); else page.ConfigureForConsole();
+            Assert.True(((INavigationExtension)page).NavigateToAsync(new NavigationArgs()).Result);
+            ((IActivate)page).Activate();
+            return page;
+        }
+
+        /// <summary>The elevated COM server's class, created in this process (no COM here).</summary>
+        private class InProcessElevation : IElevationMoniker<ISecurityFeaturesElevatedSettings>, IElevated<ISecurityFeaturesElevatedSettings>
+        {
+            public ISecurityFeaturesElevatedSettings Instance { get; } = new SecurityFeaturesElevatedSettings();
+            public IElevated<ISecurityFeaturesElevatedSettings> Create() => this;
+            public void Dispose() { }
+        }
+
+        private class Host : INavigationManager, IBusyManager
+        {
+            public List<string> Navigated { get; } = new List<string>();
+            public Task<bool> NavigateToAsync(NavigationArgs navigationArgs) { Navigated.Add(navigationArgs.ExtensionId); return Task.FromResult(true); }
+            public void Block() { }
+            public void Unblock() { }
+        }
+
+        private class Windows : IWindowManager
+        {
+            public List<object> Shown { get; } = new List<object>();
+            public bool? ShowDialog(object rootModel, object context = null, IDictionary<string, object> settings = null) { Shown.Add(rootModel); return false; }
+            public void ShowWindow(object rootModel, object context = null, IDictionary<string, object> settings = null) => Shown.Add(rootModel);
+            public void ShowPopup(object rootModel, object context = null, IDictionary<string, object> settings = null) => Shown.Add(rootModel);
         }
     }
 }

@@ -16,8 +16,9 @@ namespace NorteNor.Interop.Core
         EffectivePolicy,
         Effective = EffectivePolicy,
         Any = EffectivePolicy,
+        /// <summary>044 reads a SimplePolicy with it, which answers only the effective value.</summary>
+        GroupPolicy = EffectivePolicy,
         AppliedGroupPolicy,
-        GroupPolicy = AppliedGroupPolicy,
         LocalSetting,
         DefaultPolicy
     }
@@ -41,7 +42,8 @@ namespace NorteNor.Interop.Core
         PerUser = 0x80,
         Cached = 0x100,
         ProductPolicy = 0x200,
-        ForceReadonly = 0x400,
+        /// <summary>044 takes it for "an administrator may change it" (lost under group policy).</summary>
+        ForceReadonly = CanEditByAdmin,
         DistributeMandatory = 0x800
     }
 
