@@ -29,11 +29,13 @@ namespace NorteNor.OBVIZA
     /// <summary>The name and icon (a geometry or the key of a geometry resource) that every tile shows.</summary>
     public abstract class TileViewModel : Screen, IExtension, IHaveNotification
     {
+        // Kept untyped, so that the tile also loads where WPF's Geometry does not (tests under Mono).
+        private object icon;
         private object notification;
 
-        public Geometry Icon { get; private set; }
+        public Geometry Icon => icon as Geometry;
 
-        public string IconResourceKey { get; private set; }
+        public string IconResourceKey => icon as string;
 
         public object Notification
         {
@@ -47,8 +49,7 @@ namespace NorteNor.OBVIZA
 
         protected void SetIcon(object icon)
         {
-            Icon = icon as Geometry;
-            IconResourceKey = icon as string;
+            this.icon = icon;
         }
     }
 

@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Security;
+using Caliburn.Micro;
+using NorteNor.Interop;
+using NorteNor.Interop.Core;
+using NorteNor.OBVIZA;
+using Xunit;
+using Resources = NorteNor.OBVIZA.Properties.Resources;
+
+namespace Security.Tests
+{
+    /// <summary>A credential's home tile warns while the user's logon policy needs the credential and is not complete.</summary>
+    [Collection("DPApiCore")]
+    public class CredentialNotifierTests : IDisposable
+    {
+        private readonly PolicyCore core = new PolicyCore();
+
+        public CredentialNotifierTests()
+        {
+            DPEnvironment.DPApiCore = core;
+        }
+
+        public void Dispose()
+        {
+            DPEnvironment.DPApiCore = null;
+        }
+
+        [Fact]
+        public void TileWarnsUntilTheLogonPolicyThatNeedsTheCredentialIsComplete()
+        {
+            var user = new UserOperation { EnrolledCredentials = CredentialTypes.Password };
+            var context = new Context { UserOperation = user };
+            var notifications = new NotificationList();
+            var warnings = new CounterWarningViewModel(notifications);
+            var tile = new HomeTileViewModel(null);
+            new PinNotifier(context, notifications).RefreshWith(tile);
+
+            core.LogOnPolicy = new[] { CredentialTypes.Password | CredentialTypes.Pin };
+            ((IActivate)tile).Activate();
+            Assert.Equal(Resources.Notification_UncompletedLogonPolicy, ((TriangleNotificationViewModel)tile.Notification).Message);
+            Assert.Equal(1, warnings.Count);
+
+            ((IDeactivate)tile).Deactivate(false);
+            user.EnrolledCredentials |= CredentialTypes.Pin;
+            ((IActivate)tile).Activate();
+            Assert.Null(tile.Notification);
+            Assert.Equal(0, warnings.Count);
+
+            ((IDeactivate)tile).Deactivate(false);
+            user.EnrolledCredentials = CredentialTypes.Password;
+            core.LogOnPolicy = new[] { CredentialTypes.Password };
+            ((IActivate)tile).Activate();
+            Assert.Null(tile.Notification);
+        }
+
+        private class PinNotifier : CredentialNotifierBase
+        {
+            public PinNotifier(IApplicationContext applicationContext, INotificationManager notificationManager)
+                : base(applicationContext, notificationManager, CredentialTypes.Pin, false)
+            {
+            }
+        }
+
+        private class NotificationList : INotificationManager
+        {
+            public IList<NotificationData> Notifications { get; } = new ObservableCollection<NotificationData>();
+        }
+
+        private class Context : IApplicationContext
+        {
+            public IUserOperation UserOperation { get; set; }
+            public bool IsRebootRequired { get; set; }
+            public void RebootRequired() => IsRebootRequired = true;
+        }
+
+        private class UserOperation : IUserOperation
+        {
+            public IUserName UserName => null;
+            public CredentialTypes[] AuthenticationPolicy => new CredentialTypes[0];
+            public CredentialTypes EnrolledCredentials { get; set; }
+            public CredentialTypes VerifiedCredentials { get; set; }
+            public event EventHandler<CredentialsChangedEventArgs> VerifiedCredentialsChanged;
+            public event EventHandler<CredentialsChangedEventArgs> EnrolledCredentialsChanged;
+            public bool CanEnroll(IUserName userName) => false;
+            public void Dispose() { }
+        }
+
+        /// <summary>Answers the policy reads; nothing else is called.</summary>
+        private class PolicyCore : IDPApiCore
+        {
+            public CredentialTypes[] LogOnPolicy { get; set; } = new CredentialTypes[0];
+            public CredentialTypes[] GetUserLogOnPolicy(IUserName userName) => LogOnPolicy;
+            public CredentialTypes[] GetUserSessionPolicy(IUserName userName) => new CredentialTypes[0];
+            public IUserOperation CurrentKioskUser => throw new NotSupportedException();
+            public bool IsKioskSession => throw new NotSupportedException();
+            public event EventHandler<KioskUserChangedEventArgs> KioskUserChanged;
+            public void SetKioskUser(IUserOperation userOperation) => throw new NotSupportedException();
+            public bool IsServerAvailable(IUserName userName) => throw new NotSupportedException();
+            public IUserOperation AuthenticatePassword(IUserOperation userOperation, SecureString password) => throw new NotSupportedException();
+            public IUserOperation CreateUser(IUserName userName, SecureString password) => throw new NotSupportedException();
+            public void DeleteCredential(IUserOperation userOperation, CredentialTypes credentialType) => throw new NotSupportedException();
+            public void DeleteUser(IUserName userName) => throw new NotSupportedException();
+            public string TranslateName(string userName, UserNameType sourceType, UserNameType destinationType) => throw new NotSupportedException();
+            public bool IsPasswordRandomized(IUserName userName) => throw new NotSupportedException();
+            public void RegisterPolicy(string policyKey, IPolicy policy) => throw new NotSupportedException();
+            public IPolicy GetPolicy(string key) => throw new NotSupportedException();
+            public object GetAttribute(IUserName userName, string attributeName) => throw new NotSupportedException();
+            public void SetAttribute(IUserName userName, string attributeName, object value, IUserOperation userOperation) => throw new NotSupportedException();
+            public string GetSecret(IUserOperation userOperation, string secretName) => throw new NotSupportedException();
+            public void SetSecret(IUserOperation userOperation, string secretName, string value) => throw new NotSupportedException();
+            public bool IsSecretExisted(IUserOperation userOperation, string secretName) => throw new NotSupportedException();
+            public void DeleteSecret(IUserOperation userOperation, string secretName) => throw new NotSupportedException();
+            public IReadOnlyList<IUserName> GetEnrolledUsers() => throw new NotSupportedException();
+            public IReadOnlyList<IAuthenticationDomainInfo> GetAuthenticationDomains() => throw new NotSupportedException();
+            public void SetAuthenticationDomains(IEnumerable<IAuthenticationDomainInfo> domainInfo) => throw new NotSupportedException();
+            public void Dispose() { }
+        }
+    }
+}
