@@ -101,6 +101,35 @@ namespace Security.Tests.Face
             }
         }
 
+        [Fact]
+        public void ScopeStartsOnceUntilStoppedAndNotOnceDisposed()
+        {
+            using (new FaceDevice(1, sid, ""))
+            {
+                SynchronizationContext.SetSynchronizationContext(new UiThread());
+                var scope = provider.GetAuthenticationScope(operation);
+                scope.Stop();
+                scope.Start();
+                Assert.Throws<InvalidOperationException>(() => scope.Start());
+                scope.Stop();
+                scope.Start();
+                scope.Dispose();
+                scope.Dispose();
+                Assert.Throws<ObjectDisposedException>(() => scope.Start());
+            }
+        }
+
+        [Fact]
+        public void DeletingAFaceNotEnrolledFailsAndKeepsTheOtherCredentials()
+        {
+            using (new FaceDevice(1, sid))
+            {
+                var enrolled = operation.EnrolledCredentials;
+                Assert.ThrowsAny<Exception>(() => provider.Delete(operation));
+                Assert.Equal(enrolled, operation.EnrolledCredentials);
+            }
+        }
+
         /// <summary>
         /// Activates the face tile of the sign-in pane and runs what the match posts, as the UI
         /// thread would, until the match ends.
