@@ -78,7 +78,7 @@ namespace Security.Tests.PasswordManager
 			var mail = provider.Profiles.Single(p => p.Name == "Mail");
 			using (var operation = await provider.GetEditOperation(mail))
 			{
-				var rows = FieldViewModelBase.CreateFieldViewModels(mail, provider.Groups, null).ToList();
+				var rows = FieldViewModelBase.CreateFieldViewModels(mail, provider.Groups, new HistoryPicker()).ToList();
 				Assert.Equal(new[] { typeof(NameFieldViewModel), typeof(GroupFieldViewModel), typeof(TextFieldViewModel), typeof(PasswordFieldViewModel), typeof(CompromisedFieldViewModel) },
 					rows.Select(r => r.GetType()));
 				((NameFieldViewModel)rows[0]).Value = "Mail 2";
@@ -87,6 +87,7 @@ namespace Security.Tests.PasswordManager
 				user.Value = "somebody";
 				user.Value = user.Items.Single().ToString();
 				((CheckboxFieldViewModel)rows[4]).IsChecked = true;
+				((PasswordFieldViewModel)rows[3]).ShowPasswordHistory();
 				await operation.Commit();
 			}
 
@@ -94,7 +95,29 @@ namespace Security.Tests.PasswordManager
 			Assert.Equal("Home", (string)stored["groupname"]);
 			Assert.Equal("alice", (string)stored["fields"][0]["value"]);
 			Assert.True((bool)stored["iscompromised"]);
+			Assert.Equal("old1", (string)stored["fields"][1]["value"]);
 			Assert.Contains("Home", DSStore.Groups);
 		});
+
+		/// <summary>
+		/// The user picking the first value of the password history dialog.
+		/// </summary>
+		private class HistoryPicker : Caliburn.Micro.IWindowManager
+		{
+			public bool? ShowDialog(object rootModel, object context = null, System.Collections.Generic.IDictionary<string, object> settings = null)
+			{
+				var history = (PasswordHistoryViewModel)rootModel;
+				history.SelectedValue = history.Values[0];
+				return true;
+			}
+
+			public void ShowWindow(object rootModel, object context = null, System.Collections.Generic.IDictionary<string, object> settings = null)
+			{
+			}
+
+			public void ShowPopup(object rootModel, object context = null, System.Collections.Generic.IDictionary<string, object> settings = null)
+			{
+			}
+		}
 	}
 }
