@@ -187,7 +187,11 @@ namespace EvdaTo
 		{
 			lock (Sync)
 			{
-				Clear();
+				Profiles.Clear();
+				Groups.Clear();
+				IgnoredUrls.Clear();
+				Notifications.Clear();
+				Settings.Clear();
 				foreach (var p in ((JObject)data["profiles"]).Properties())
 				{
 					Profiles[p.Name] = (JObject)p.Value;
