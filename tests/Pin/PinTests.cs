@@ -106,6 +106,29 @@ namespace Security.Tests.Pin
         }
 
         [Fact]
+        public async Task UnidentifiedUserIsIdentifiedByNameAndPin()
+        {
+            await Enroll("4711");
+            var signIn = new Context();
+            var pane = new AuthenticationViewModel(provider, new UserOperationFactory(), signIn, signIn);
+            ((IActivate)pane).Activate();
+            Assert.Equal(AuthenticationViewModel.IdentifyState, pane.State);
+            pane.Pin = Secure("4711");
+            await pane.Enter();
+            Assert.Contains("Username is required", pane.GetErrors(nameof(pane.UserName)) as IEnumerable<string>);
+
+            pane.UserName = operation.UserName.GetFullSamName();
+            pane.Pin = Secure("4711");
+            await pane.Enter();
+            Assert.Equal(AuthenticationViewModel.VerifiedState, pane.State);
+            using (signIn.UserOperation)
+            {
+                Assert.Equal(operation.UserName.GetFullSamName(), signIn.UserOperation.UserName.GetFullSamName());
+                Assert.True(signIn.UserOperation.VerifiedCredentials.HasFlag(CredentialTypes.Pin));
+            }
+        }
+
+        [Fact]
         public async Task DeletedPinNoLongerSignsIn()
         {
             await Enroll("4711");
