@@ -4,6 +4,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using LansaTo;
 using NorteNor.Interop;
 using NorteNor.Interop.Core;
@@ -40,6 +41,31 @@ namespace Security.Tests.Fingerprint
             while (FingerprintReader.IsConnected)
                 FingerprintReader.Disconnect();
             core.Dispose();
+            DPEnvironment.DPApiCore = null;
+            DPEnvironment.UserOperationFactory = null;
+        }
+
+        /// <summary>
+        /// Initializes the provider on a context that runs the posted work in order, as the
+        /// console's UI thread does.
+        /// </summary>
+        private void InitializeProvider()
+        {
+            var previous = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(new OrderedContext());
+            provider.Initialize();
+            SynchronizationContext.SetSynchronizationContext(previous);
+        }
+
+        private sealed class OrderedContext : SynchronizationContext
+        {
+            private Task last = Task.FromResult(0);
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                lock (this)
+                    last = last.ContinueWith(_ => d(state));
+            }
         }
 
         private static void WaitFor(Func<bool> condition)
@@ -92,7 +118,7 @@ namespace Security.Tests.Fingerprint
         [Fact]
         public void FingerIsEnrolledScanByScanAndAPoorScanIsRejected()
         {
-            provider.Initialize();
+            InitializeProvider();
             var operation = core.CreateUser(NewUserName(), Secure(Password));
             var print = Guid.NewGuid().ToString();
 
@@ -120,7 +146,7 @@ namespace Security.Tests.Fingerprint
         [Fact]
         public void AuthenticationIdentifiesTheEnrolledFingerAndRefusesAnother()
         {
-            provider.Initialize();
+            InitializeProvider();
             var name = NewUserName();
             var print = Guid.NewGuid().ToString();
             Enroll(core.CreateUser(name, Secure(Password)), FingerPositions.LeftThumb, print).Dispose();
@@ -170,7 +196,7 @@ namespace Security.Tests.Fingerprint
         [Fact]
         public void AdminSettingsAreSavedRestoredAndTheReaderIsCleanedUp()
         {
-            provider.Initialize();
+            InitializeProvider();
             var print = Guid.NewGuid().ToString();
             Enroll(core.CreateUser(NewUserName(), Secure(Password)), FingerPositions.RightThumb, print).Dispose();
             IFingerprintElevatedSettings settings = new FingerprintElevatedSettings();
@@ -223,7 +249,7 @@ namespace Security.Tests.Fingerprint
         [Fact]
         public void AnEnrolledFingerIsDeletedOnlyWhenTheUserAnswersYes()
         {
-            provider.Initialize();
+            InitializeProvider();
             var operation = core.CreateUser(NewUserName(), Secure(Password));
             Enroll(operation, FingerPositions.LeftIndex, Guid.NewGuid().ToString()).Dispose();
 
@@ -257,7 +283,7 @@ namespace Security.Tests.Fingerprint
         [Fact]
         public void WithSeveralReadersTheTouchedOneIsSelectedFirst()
         {
-            provider.Initialize();
+            InitializeProvider();
             FingerprintReader.Connect();
             using (var scope = provider.GetEnrollmentScope(core.CreateUser(NewUserName(), Secure(Password))))
             {
@@ -280,7 +306,7 @@ namespace Security.Tests.Fingerprint
         [Fact]
         public void AuthenticationForAGivenUserRefusesTheFingerOfAnother()
         {
-            provider.Initialize();
+            InitializeProvider();
             var owner = core.CreateUser(NewUserName(), Secure(Password));
             var ownerPrint = Guid.NewGuid().ToString();
             var otherPrint = Guid.NewGuid().ToString();
@@ -309,7 +335,7 @@ namespace Security.Tests.Fingerprint
         [Fact]
         public void AMultiFingerReaderEnrollsTheToggledFingersTogether()
         {
-            provider.Initialize();
+            InitializeProvider();
             FingerprintReader.IsMultifinger = true;
             using (var scope = provider.GetEnrollmentScope(core.CreateUser(NewUserName(), Secure(Password))))
             {
