@@ -172,7 +172,7 @@ namespace NorteNor.Interop.Fingerprint
                 throw new InvalidOperationException("Can not perform any action, while finger enrollment process is not completed.");
 
               // The finger is recorded before the click so handlers raised by the click can see
-              // it; any failure resets it to NoFinger.
+              // it; any failure resets it to Unknown.
               currentFinger = fingerPosition;
               fingerSelectionView.FingerClicked((uint) fingerPosition);
             }
