@@ -1,8 +1,7 @@
 using Caliburn.Micro;
-using NorteNor.OBVIZA.Interfaces.Models;
 using NorteNor.OBVIZA.Management.Extensions;
 using NorteNor.Interop;
-using NorteNor.DP;
+using static NorteNor.DP;
 using System;
 using System.Diagnostics;
 using System.Linq;
@@ -222,7 +221,7 @@ namespace NorteNor.OBVIZA.Management
                         {
                             // The three login policies below are cleared to null, and the save
                             // includes terminal policies.
-                            policySaver.Instance.SetSavingOptions(withTerminalPolicies: true);
+                            policySaver.Instance.SetSavingOptions(resetSystem: true);
                             policySaver.Instance.SetPolicy("OSLogin", null);
                             policySaver.Instance.SetPolicy("SessLogin", null);
                             policySaver.Instance.SetPolicy("VPNLogin", null);
@@ -296,7 +295,7 @@ namespace NorteNor.OBVIZA.Management
                     {
                         using (var policySaver = policySaverMoniker.Create())
                         {
-                            policySaver.Instance.SetSavingOptions(withTerminalPolicies: true);
+                            policySaver.Instance.SetSavingOptions(resetSystem: true);
                             // Only the saving options are set before Save; no policy values are
                             // changed here.
                             await Task.Run(() => policySaver.Instance.Save());

@@ -6,7 +6,7 @@ namespace NorteNor.OBVIZA.Management
   using System.Linq;
   using System.Runtime.InteropServices;
   using NorteNor.Interop;
-  using DPFPTokenIALib;
+  using LansaTo;
   using RenvaRa;
 
   [ComVisible(true)]
@@ -52,7 +52,7 @@ namespace NorteNor.OBVIZA.Management
     /// One engine instance is shared by all savers in the process; its handle is passed to
     /// MfaPolicy, which then does not finalize it.
     /// </summary>
-    private static readonly AuthEngine authEngine = (AuthEngine)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("89E0E724-E8DB-4C86-8028-8488C0B431A4")));
+    private static readonly AuthEngine authEngine = new AuthEngine(); // CLSID 89E0E724-E8DB-4C86-8028-8488C0B431A4
     private readonly Dictionary<string, string[][]> policies = new Dictionary<string, string[][]>();
 
     private bool resetSystem;
@@ -166,7 +166,7 @@ namespace NorteNor.OBVIZA.Management
         {
           // A fingerprint is mapped by asking the enrollment component at save time whether its
           // secure reader is available.
-          var useIA = ((FingerprintEnrollmentLite)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("80C502F2-3F7C-4DC7-B940-0FE600BF3EDF")))).IsIAAvailable;
+          var useIA = new FingerprintEnrollmentLite().IsIAAvailable; // CLSID 80C502F2-3F7C-4DC7-B940-0FE600BF3EDF
           return useIA ? "SecureFP" : "DP_Fingerprint";
         }
         case CredentialTypes.SmartCard:

@@ -4,14 +4,9 @@ using Caliburn.Micro;
 using Autofac;
 using Autofac.Core;
 
-using NorteNor.PolicyEditorModel;
-using NorteNor.OBVIZA.Framework.PolicyModel;
 using System.Timers;
-using DPHPPTTrace;
 using NorteNor.OBVIZA.Management;
-using NorteNor.OBVIZA.Management.Helpers;
 using System.ComponentModel.Composition.Hosting;
-using NorteNor.OBVIZA.Framework.ComponentModel;
 
 namespace NorteNor.OBVIZA.Management
 {

@@ -1,5 +1,4 @@
 using Caliburn.Micro;
-using NorteNor.OBVIZA.Management.Core;
 using NorteNor.OBVIZA.Management.Properties;
 using NorteNor.Interop.Core;
 using NorteNor.Interop.Core.Policy;

@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using NorteNor.DP;
+using static NorteNor.DP;
 
 namespace NorteNor.OBVIZA.Management
 {

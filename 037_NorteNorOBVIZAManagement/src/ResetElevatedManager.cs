@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using Microsoft.Win32;
-using NorteNor.OBVIZA.Management.Core;
 using RenvaRa;
 
 namespace NorteNor.OBVIZA.Management
@@ -24,13 +23,13 @@ namespace NorteNor.OBVIZA.Management
                 throw new NotSupportedException();
             }
 
-            [COMRegisterFunction]
+            [ComRegisterFunction]
             public static void Register(Type t)
             {
                 ElevationMonikerRegistration.RegisterForElevationOutOfProc(t);
             }
 
-            [COMUnregisterFunction]
+            [ComUnregisterFunction]
             public static void Unregister(Type t)
             {
                 ElevationMonikerRegistration.UnregisterForElevation(t);
@@ -40,8 +39,7 @@ namespace NorteNor.OBVIZA.Management
         private static void ResetIntelAuthenticate()
         {
             // The engine is created from this fixed class identifier.
-            var type = Type.GetTypeFromCLSID(new Guid("89E0E724-E8DB-4C86-8028-8488C0B431A4"));
-            var authToUse = (AuthEngine)Activator.CreateInstance(type);
+            var authToUse = new AuthEngine(); // CLSID 89E0E724-E8DB-4C86-8028-8488C0B431A4
             authToUse.ResetSystem();
             }
 

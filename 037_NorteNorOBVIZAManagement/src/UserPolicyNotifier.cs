@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using NorteNor.DP;
+using static NorteNor.DP;
 using NorteNor.Interop;
 using NorteNor.Interop.Core;
 

@@ -110,6 +110,27 @@ namespace RenvaRa
         }
 
         /// <summary>Reads an integer policy setting through DP_SERVER_INFO_EX; 0 when unset.</summary>
+        [DllImport(Dll)] public static extern int DPFPSetPolicySettingsEx(uint count, IntPtr value);
+
+        /// <summary>DP_SERVER_INFO_EX with no value and source 1 (local) deletes the local setting.</summary>
+        public static void DeleteLocalSetting(string key)
+        {
+            var item = Marshal.AllocHGlobal(40);
+            var id = Marshal.StringToHGlobalUni(key);
+            try
+            {
+                for (int i = 0; i < 40; i++) Marshal.WriteByte(item, i, 0);
+                Marshal.WriteIntPtr(item, 0, id);
+                Marshal.WriteInt32(item, 8, 1);
+                Check(DPFPSetPolicySettingsEx(1, item));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(id);
+                Marshal.FreeHGlobal(item);
+            }
+        }
+
         public static long GetIntegerSetting(string key)
         {
             var item = Marshal.AllocHGlobal(40);

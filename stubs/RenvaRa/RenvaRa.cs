@@ -206,6 +206,12 @@ namespace RenvaRa
             return Native.GetIntegerSetting("MfaPolicyInstalled") != 0;
         }
 
+        /// <summary>Resets the engine: the locally installed MFA policy is removed.</summary>
+        public void ResetSystem()
+        {
+            Native.DeleteLocalSetting("MfaPolicyInstalled");
+        }
+
         public ulong[] GetUserLogonPolicy(string userName, int nameType)
         {
             return Native.GetUserPolicy(Native.Translate(userName, (uint)nameType, 3), Native.LogonLevel);

@@ -139,7 +139,7 @@ namespace NorteNor.OBVIZA.Management
             createMFA = true;
             var initParams = new PInvoke.INIT_MFA_PARAMS { clientVersion = 1 };
             DP.Trace.Message("InitializeMfaEx");
-            var hr = PInvoke.InitializeMfaEx(ref initParams, ref mfaHandle);
+            var hr = PInvoke.InitializeMfaEx(ref initParams, out mfaHandle);
             if (hr < 0) throw new COMException(null, hr);
           }
 
@@ -205,7 +205,7 @@ namespace NorteNor.OBVIZA.Management
           createMFA = true;
           var initParams = new PInvoke.INIT_MFA_PARAMS { clientVersion = 1 };
           DP.Trace.Message("InitializeMfaEx");
-          var hr = PInvoke.InitializeMfaEx(ref initParams, ref mfaHandle);
+          var hr = PInvoke.InitializeMfaEx(ref initParams, out mfaHandle);
           if (hr < 0) throw new COMException(null, hr);
         }
 
@@ -242,7 +242,7 @@ namespace NorteNor.OBVIZA.Management
         try
         {
           DP.Trace.Message("AuthEngine");
-          var authEngine = (AuthEngine)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("89E0E724-E8DB-4C86-8028-8488C0B431A4")));
+          var authEngine = new AuthEngine(); // CLSID 89E0E724-E8DB-4C86-8028-8488C0B431A4
           authEngine.ResetSystem();
         }
         catch (Exception ex)
