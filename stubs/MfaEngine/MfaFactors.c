@@ -1,7 +1,7 @@
 /* Stand-in for the factor part of the agent's engine library (the DLL found through
    HKLM\SOFTWARE\Intel\Intel Authenticate\Engine : ImagePath): enrollment of a user's factors, as
    the PTD PIN and face plug-ins call it. It is built into one library with the engine's policy part
-   (stubs/SiamHost/native/MfaEngine.c, which keeps the library loaded, so enrollments outlive the
+   (MfaEngine.c beside it, which keeps the library loaded, so enrollments outlive the
    handles as the engine's service keeps them). There is no protected display or camera behind it:
    enrolling records the factor for the user, unenrolling removes it. */
 #include <stdlib.h>

@@ -1,12 +1,13 @@
 /* Stand-in for the Windows kernel32.dll functions that runnable jobs call and Mono lacks: the
    trace (020), ZenviRen (027) and CalviRio (045), the WMI provider's module loader (001), the
-   password token provider (002). Mono
+   password token provider (002), the agent engine's exports (032). Mono
    loads libkernel32.so in place of kernel32.dll. Not the Windows library: it answers from Linux. */
 #include <dlfcn.h>
 #include <stdint.h>
 #include <sys/syscall.h>
 #include <stddef.h>
 #include <string.h>
+#include <strings.h>
 #include <unistd.h>
 #include <sys/utsname.h>
 #include <stdlib.h>
@@ -80,10 +81,45 @@ int IsWow64Process(void *process, int *wow64)
     return 1;
 }
 
-/* The module loader goes through dlopen. */
+/* The module loader goes through dlopen; the modules it loaded are kept by path so that
+   GetModuleHandle finds them by file name, as Windows does. */
+#define MAX_MODULES 64
+static struct { char path[512]; void *handle; } modules[MAX_MODULES];
+
+static const char *BaseName(const char *path)
+{
+    const char *slash = strrchr(path, '/');
+    const char *backslash = strrchr(path, '\\');
+    if (backslash != NULL && (slash == NULL || backslash > slash))
+        slash = backslash;
+    return slash == NULL ? path : slash + 1;
+}
+
 void *LoadLibrary(const char *name)
 {
-    return name == NULL ? NULL : dlopen(name, RTLD_NOW);
+    void *handle;
+    int i;
+    if (name == NULL || (handle = dlopen(name, RTLD_NOW)) == NULL)
+        return NULL;
+    for (i = 0; i < MAX_MODULES; i++)
+        if (modules[i].handle == NULL || modules[i].handle == handle)
+        {
+            strncpy(modules[i].path, name, sizeof(modules[i].path) - 1);
+            modules[i].handle = handle;
+            break;
+        }
+    return handle;
+}
+
+void *GetModuleHandle(const char *name)
+{
+    int i;
+    if (name == NULL)
+        return dlopen(NULL, RTLD_NOW);
+    for (i = 0; i < MAX_MODULES; i++)
+        if (modules[i].handle != NULL && strcasecmp(BaseName(modules[i].path), BaseName(name)) == 0)
+            return modules[i].handle;
+    return dlopen(name, RTLD_NOW | RTLD_NOLOAD);
 }
 
 void *GetProcAddress(void *module, const char *name)

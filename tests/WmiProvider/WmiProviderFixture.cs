@@ -20,7 +20,7 @@ namespace Security.Tests.WmiProvider
         public const string Policies = @"SOFTWARE\NorteNor\Policies";
         public const string EngineKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Intel\Intel Authenticate\Engine";
         public readonly string Root = Path.Combine(Path.GetTempPath(), "wmi-provider-" + Guid.NewGuid().ToString("N"));
-        public readonly string Engine = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libMfaEngine.so");
+        public readonly string Engine = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "libAgentEngine.so");
         private readonly object _previousPath;
         private readonly bool _hadIntel = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Intel") != null;
 

@@ -1,4 +1,4 @@
-/* Stand-in for the authentication engine library that 001's IntelMfaApi loads through the
+/* Stand-in for the authentication engine library that 001's IntelMfaApi (and 032's Mfa) loads through the
    registry value ...\Intel Authenticate\Engine : ImagePath (a device engine that can't be had).
    It keeps what the provider hands it: the administrative credential (certificate and thumbprint)
    and the signed policy, which it accepts only once a credential is set. Its state outlives the
