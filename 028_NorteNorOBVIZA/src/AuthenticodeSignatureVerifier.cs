@@ -10,24 +10,39 @@ namespace NorteNor.OBVIZA
     /// <summary>
     /// Checks the Authenticode signature that a plug-in file carries: the PKCS#7 signature in the
     /// PE certificate table must be valid, the image digest it signs must match the file as it is
-    /// now, and the signer must be one of the trusted publishers, by default the publisher that
-    /// signed this assembly. An unsigned, changed or foreign-signed file never passes.
+    /// now, and the signer must be a trusted publisher: the publisher that signed this assembly, or
+    /// one in the user's or the machine's Trusted Publishers store. An unsigned, changed or
+    /// foreign-signed file never passes.
     /// </summary>
     internal sealed class AuthenticodeSignatureVerifier : ISignatureVerifier
     {
         private const string SpcIndirectDataOid = "1.3.6.1.4.1.311.2.1.4";
         private const string MessageDigestOid = "1.2.840.113549.1.9.4";
 
-        private readonly HashSet<string> trustedThumbprints;
+        private readonly HashSet<string> trustedThumbprints = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         public AuthenticodeSignatureVerifier()
-            : this(new[] { GetSigner(typeof(AuthenticodeSignatureVerifier).Assembly.Location) }.Where(p => p != null))
         {
-        }
+            foreach (var location in new[] { StoreLocation.CurrentUser, StoreLocation.LocalMachine })
+            {
+                var store = new X509Store(StoreName.TrustedPublisher, location);
+                try
+                {
+                    store.Open(OpenFlags.ReadOnly | OpenFlags.OpenExistingOnly);
+                    trustedThumbprints.UnionWith(store.Certificates.Cast<X509Certificate2>().Select(p => p.Thumbprint));
+                }
+                catch (CryptographicException)
+                {
+                    // A store that does not exist trusts no one.
+                }
+                finally
+                {
+                    store.Close();
+                }
+            }
 
-        public AuthenticodeSignatureVerifier(IEnumerable<string> trustedThumbprints)
-        {
-            this.trustedThumbprints = new HashSet<string>(trustedThumbprints, StringComparer.OrdinalIgnoreCase);
+            var hostPublisher = GetSigner(typeof(AuthenticodeSignatureVerifier).Assembly.Location);
+            if (hostPublisher != null) trustedThumbprints.Add(hostPublisher);
         }
 
         public bool VerifySignature(string fileName)

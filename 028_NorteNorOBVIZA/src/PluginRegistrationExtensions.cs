@@ -15,14 +15,6 @@ namespace NorteNor.OBVIZA
     {
         public static void RegisterPlugins(this ContainerBuilder builder, string pluginsKey)
         {
-            using (var signatureVerifier = new AuthenticodeSignatureVerifier())
-            {
-                RegisterPlugins(builder, pluginsKey, signatureVerifier);
-            }
-        }
-
-        internal static void RegisterPlugins(ContainerBuilder builder, string pluginsKey, ISignatureVerifier signatureVerifier)
-        {
             if (builder == null) throw new ArgumentNullException(nameof(builder));
 
             using (var key = Registry.LocalMachine.OpenSubKey(pluginsKey))
@@ -45,7 +37,10 @@ namespace NorteNor.OBVIZA
                         ? configurationBuilder.AddXmlFile(fileName)
                         : configurationBuilder.AddJsonFile(fileName)).Build();
 
-                    new CustomModuleRegistrar(fileName, Path.GetDirectoryName(fileName), signatureVerifier).RegisterConfiguredModules(builder, configuration);
+                    using (var signatureVerifier = new AuthenticodeSignatureVerifier())
+                    {
+                        new CustomModuleRegistrar(fileName, Path.GetDirectoryName(fileName), signatureVerifier).RegisterConfiguredModules(builder, configuration);
+                    }
                 }
             }
         }

@@ -13,7 +13,8 @@ namespace Security.Tests
 {
     /// <summary>
     /// A plug-in is registered with PluginRegistrar and loaded by RegisterPlugins from a signed
-    /// copy of this test assembly, whose module adds one extension.
+    /// copy of this test assembly, whose module adds one extension. The test certificate is trusted
+    /// in the user's Trusted Publishers store while a test runs.
     /// </summary>
     public class PluginLoadingTests : IDisposable
     {
@@ -27,18 +28,33 @@ namespace Security.Tests
             Directory.CreateDirectory(folder);
         }
 
+        private X509Certificate2 trustedPublisher;
+
         public void Dispose()
         {
             Registry.LocalMachine.DeleteSubKeyTree(registryKey, false);
             Directory.Delete(folder, true);
+            if (trustedPublisher != null) TrustedPublishers(store => store.Remove(trustedPublisher));
         }
 
-        /// <summary>Writes TestPlugin.dll (signed or not) and its configuration, and registers it.</summary>
-        private string Install(bool sign, out string thumbprint)
+        private static void TrustedPublishers(Action<X509Store> action)
+        {
+            var store = new X509Store(StoreName.TrustedPublisher, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            action(store);
+            store.Close();
+        }
+
+        /// <summary>Writes TestPlugin.dll (signed by a trusted publisher, by another, or not at all) and its configuration, and registers it.</summary>
+        private string Install(bool sign, bool trust)
         {
             var plugin = Path.Combine(folder, "TestPlugin.dll");
             File.Copy(typeof(PluginLoadingTests).Assembly.Location, plugin);
-            thumbprint = sign ? Authenticode.Sign(plugin) : null;
+            if (sign)
+            {
+                var publisher = Authenticode.Sign(plugin);
+                if (trust) TrustedPublishers(store => store.Add(trustedPublisher = publisher));
+            }
 
             var configuration = Path.Combine(folder, "TestPlugin.json");
             File.WriteAllText(configuration, "{ \"defaultAssembly\": \"TestPlugin\", \"modules\": [ { \"type\": \"" + typeof(TestModule).FullName + "\", \"parameters\": { \"mode\": \"console\" } } ] }");
@@ -46,22 +62,19 @@ namespace Security.Tests
             return plugin;
         }
 
-        private IEnumerable<Lazy<IExtension, CredentialExtensionMetadata>> Load(params string[] trustedThumbprints)
+        private IEnumerable<Lazy<IExtension, CredentialExtensionMetadata>> Load()
         {
             var builder = new ContainerBuilder();
-            using (var verifier = new AuthenticodeSignatureVerifier(trustedThumbprints))
-            {
-                PluginRegistrationExtensions.RegisterPlugins(builder, registryKey, verifier);
-            }
+            builder.RegisterPlugins(registryKey);
             return builder.Build().Resolve<IEnumerable<Lazy<IExtension, CredentialExtensionMetadata>>>();
         }
 
         [Fact]
         public void RegisteredSignedPluginModuleIsLoadedAndItsExtensionResolves()
         {
-            Install(true, out var thumbprint);
+            Install(true, true);
 
-            var extension = Assert.Single(Load(thumbprint));
+            var extension = Assert.Single(Load());
 
             Assert.Equal(ExtensionId, extension.Metadata.Id);
             Assert.Equal("console", ((TestExtension)extension.Value).Mode);
@@ -70,24 +83,28 @@ namespace Security.Tests
         [Fact]
         public void PluginWhoseFileChangedAfterSigningIsNotLoaded()
         {
-            var plugin = Install(true, out var thumbprint);
+            var plugin = Install(true, true);
             var bytes = File.ReadAllBytes(plugin);
             bytes[bytes.Length / 3] ^= 0x01;
             File.WriteAllBytes(plugin, bytes);
 
-            Assert.Empty(Load(thumbprint));
+            Assert.Empty(Load());
         }
 
         [Fact]
-        public void UnsignedPluginAndPluginOfAnotherPublisherAreNotLoaded()
+        public void UnsignedPluginIsNotLoaded()
         {
-            var plugin = Install(false, out _);
-            Assert.Null(AuthenticodeSignatureVerifier.GetSigner(plugin));
-            Assert.Empty(Load());
+            Install(false, false);
 
-            var thumbprint = Authenticode.Sign(plugin);
-            Assert.Equal(thumbprint, AuthenticodeSignatureVerifier.GetSigner(plugin));
-            Assert.Empty(Load(new string('0', 40)));
+            Assert.Empty(Load());
+        }
+
+        [Fact]
+        public void PluginOfAPublisherNotTrustedIsNotLoaded()
+        {
+            Install(true, false);
+
+            Assert.Empty(Load());
         }
 
         public class TestExtension : IExtension
@@ -111,10 +128,10 @@ namespace Security.Tests
             }
         }
 
-        /// <summary>Signs a file with Mono's Authenticode signer and a new test certificate.</summary>
+        /// <summary>Signs a file with Mono's Authenticode signer and a new test certificate, which it returns.</summary>
         private static class Authenticode
         {
-            public static string Sign(string file)
+            public static X509Certificate2 Sign(string file)
             {
                 var key = new RSACryptoServiceProvider(2048);
                 var certificate = new Mono.Security.X509.X509CertificateBuilder(3)
@@ -130,7 +147,7 @@ namespace Security.Tests
                 var formatter = new Mono.Security.Authenticode.AuthenticodeFormatter { Hash = "SHA256", RSA = key };
                 formatter.Certificates.Add(new Mono.Security.X509.X509Certificate(certificate));
                 formatter.Sign(file);
-                return new X509Certificate2(certificate).Thumbprint;
+                return new X509Certificate2(certificate);
             }
         }
     }
