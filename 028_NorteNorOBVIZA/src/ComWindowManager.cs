@@ -13,7 +13,7 @@ namespace NorteNor.OBVIZA
     {
         public IntPtr ParentHwnd { get; set; }
 
-        /// <summary>Whether the first window is brought to the front over the host, as a start screen is.</summary>
+        /// <summary>Whether a splash screen covers the time until a window has drawn its content (the first, slow start).</summary>
         public bool ShowSplashScreen { get; set; } = true;
 
         protected override Window CreateWindow(object rootModel, bool isDialog, object context, IDictionary<string, object> settings)
@@ -25,7 +25,13 @@ namespace NorteNor.OBVIZA
                 window.WindowStartupLocation = WindowStartupLocation.CenterOwner;
             }
 
-            if (ShowSplashScreen) window.Topmost = true;
+            if (ShowSplashScreen)
+            {
+                var splashScreen = new SplashScreen(typeof(ComWindowManager).Assembly, "Assets/App.ico");
+                splashScreen.Show(false);
+                window.ContentRendered += (s, e) => splashScreen.Close(TimeSpan.Zero);
+            }
+
             return window;
         }
     }
