@@ -4,7 +4,6 @@ using Caliburn.Micro;
 using NorteNor.OBVIZA.Bluetooth.Properties;
 using NorteNor.Interop.Bluetooth;
 using NorteNor.Interop.Core;
-using NorteNor.Trace;
 
 namespace NorteNor.OBVIZA.Bluetooth
 {

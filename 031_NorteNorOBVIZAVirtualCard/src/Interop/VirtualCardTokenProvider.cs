@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Security;
-using NorteNor.DP;
+using static NorteNor.DP;
 using NorteNor.Interop;
 using NorteNor.Interop.Core;
 
@@ -69,8 +69,7 @@ namespace NorteNor.OBVIZA.VirtualCard.Interop
                     {
                         // The COM provider is created only when supported. Otherwise it stays
                         // null, so ValidateSupported must run before any provider call.
-                        this.virtualCardProvider = (DPTokensVirtualCardLib.VirtualCardProvider)
-                            Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("199BBEC9-A2C8-42F9-8468-A506B850C2D9")));
+                        this.virtualCardProvider = new DPTokensVirtualCardLib.VirtualCardProvider(); // CLSID 199BBEC9-A2C8-42F9-8468-A506B850C2D9
                     }
 
                     this.isInitialized = true;

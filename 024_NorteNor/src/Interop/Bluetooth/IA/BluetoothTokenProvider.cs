@@ -17,7 +17,7 @@ namespace NorteNor.Interop.Bluetooth.IA
             {
                 try
                 {
-                    var result = ((DPTokensHardBTLib.HardBTProvider)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("D678E91B-1FF2-4810-98F6-19B1F8CD10E6")))).IsInstalled;
+                    var result = new DPTokensHardBTLib.HardBTProvider() /* CLSID D678E91B-1FF2-4810-98F6-19B1F8CD10E6 */.IsInstalled;
                     DRATEREX.Trace.Message($"result: {result}");
                     return result;
                 }
@@ -55,7 +55,7 @@ namespace NorteNor.Interop.Bluetooth.IA
                     // Validation runs first, so an unsuitable operation fails before the COM
                     // provider is created.
                     var userOperationCore = userOperation.ValidateUserOperationCore();
-                    ((DPTokensHardBTLib.HardBTProvider)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("D678E91B-1FF2-4810-98F6-19B1F8CD10E6")))).Authenticate(userOperationCore.ComOperation);
+                    new DPTokensHardBTLib.HardBTProvider() /* CLSID D678E91B-1FF2-4810-98F6-19B1F8CD10E6 */.Authenticate(userOperationCore.ComOperation);
                 }
                 catch (Exception ex)
                 {

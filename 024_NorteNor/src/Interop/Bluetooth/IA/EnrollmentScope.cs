@@ -29,7 +29,7 @@ namespace NorteNor.Interop.Bluetooth.IA
                     // The validated core must exist before Initialize2, which needs its operation
                     // handle.
                     userOperationCore = userOperation.ValidateUserOperationCore();
-                    hardBtTokenProvider = (DPTokensHardBTLib.HardBTProvider)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("D678E91B-1FF2-4810-98F6-19B1F8CD10E6")));
+                    hardBtTokenProvider = new DPTokensHardBTLib.HardBTProvider() /* CLSID D678E91B-1FF2-4810-98F6-19B1F8CD10E6 */;
                     hardBtTokenProvider.Initialize2(userOperationCore.OperationHandle);
                 }
                 catch (Exception ex)

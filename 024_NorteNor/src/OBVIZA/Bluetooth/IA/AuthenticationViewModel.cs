@@ -3,6 +3,7 @@ using System.Runtime.InteropServices;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using NorteNor.Interop;
+using NorteNor.Interop.Bluetooth.IA;
 using NorteNor.Interop.OBVIZA;
 
 namespace NorteNor.OBVIZA.Bluetooth.IA

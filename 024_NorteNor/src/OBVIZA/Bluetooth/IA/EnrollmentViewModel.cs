@@ -10,7 +10,7 @@ using NorteNor.Interop.Bluetooth.IA;
 
 namespace NorteNor.OBVIZA.Bluetooth.IA
 {
-    using static NorteNor.DP;
+    using static NorteNor.DRATEREX;
     using Task = Task;
 
     /// <summary>

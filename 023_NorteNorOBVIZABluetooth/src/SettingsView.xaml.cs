@@ -1,0 +1,12 @@
+using System.Windows.Controls;
+
+namespace NorteNor.OBVIZA.Bluetooth
+{
+    public partial class SettingsView : UserControl
+    {
+        public SettingsView()
+        {
+            InitializeComponent();
+        }
+    }
+}
