@@ -28,6 +28,140 @@ namespace NorteNor.OBVIZA.Console
     /// </summary>
     public sealed class Bootstrapper : BootstrapperBase, IDisposable
     {
+        // The mode and the container, apart from the WPF part so that they load where WPF is absent.
+        private readonly ConsoleStartup startup;
+
+        internal IContainer Container => startup.Container; // BootstrapperBase.IoC is not sutable for used versions of Caliburn
+        internal bool NeedExit => startup.NeedExit;
+
+        public Bootstrapper() : this(ConsoleStartup.IsUserEnrollmentMode(Environment.GetCommandLineArgs()), null)
+        {
+        }
+
+        public Bootstrapper(bool isUserEnrollmentMode, IUserOperation userOperation) : base(false)
+        {
+            startup = new ConsoleStartup(isUserEnrollmentMode, userOperation);
+        }
+
+        protected override void Configure()
+        {
+            startup.BuildContainer();
+            if (Container == null)
+            {
+                return;
+            }
+
+            using (Trace.Hdr(this))
+            {
+                ExceptionHandlingExtensions.WindowManager = Container.Resolve<IWindowManager>();
+                CaliburnExtensions.EnableActionMessageExtensions();
+                ViewModelBinder.ApplyConventionsByDefault = false;
+                SimpleViewLocator.Enable();
+
+                // When there is no WPF Application yet, the host must attach it later; otherwise
+                // startup and exception handlers are never wired.
+                if (System.Windows.Application.Current != null)
+                {
+                    Application = System.Windows.Application.Current;
+                    PrepareApplication();
+                }
+            }
+        }
+
+        protected override IEnumerable<Assembly> SelectAssemblies()
+        {
+            // Assemblies already in AssemblySource are left out so they are not added twice.
+            return base.SelectAssemblies().Except(AssemblySource.Instance);
+        }
+
+        protected override object GetInstance(Type service, string key)
+        {
+            // A null or blank key resolves by type; any other key resolves a named registration.
+            // Both paths throw when nothing matches instead of returning null.
+            if (string.IsNullOrWhiteSpace(key))
+            {
+                if (Container.TryResolve(service, out var instance))
+                {
+                    return instance;
+                }
+            }
+            else
+            {
+                if (Container.TryResolveNamed(key, service, out var instance))
+                {
+                    return instance;
+                }
+            }
+
+            throw new InvalidOperationException($"Could not locate any instances of contract {key ?? service.Name}.");
+        }
+
+        protected override IEnumerable<object> GetAllInstances(Type service)
+        {
+            // Autofac returns an empty collection for an unregistered IEnumerable, so this yields
+            // no items rather than failing.
+            return Container.Resolve(typeof(IEnumerable<>).MakeGenericType(service)) as IEnumerable<object>;
+        }
+
+        protected override void OnStartup(object sender, System.Windows.StartupEventArgs e)
+        {
+            DisplayRootViewFor<ShellViewModel>(startup.MainWindowSettings);
+            // Navigation runs after the root view is shown so that the navigation manager already
+            // has a shell to target.
+            NavigateToCmdArgsPage(Environment.GetCommandLineArgs());
+        }
+
+        protected override void OnUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
+        {
+            using (Trace.Hdr(this))
+            {
+                if (Debugger.IsAttached)
+                {
+                    Debugger.Break();
+                }
+
+                Trace.Error(e.Exception);
+                foreach (var line in e.Exception.StackTrace.Split('\n'))
+                {
+                    Trace.Message(line);
+                }
+
+                // The exception is always marked handled and the application shuts down, with the
+                // exception HResult as the exit code.
+                e.Exception.HandleException();
+
+                e.Handled = true;
+                System.Windows.Application.Current.Shutdown(e.Exception.HResult);
+            }
+        }
+
+        public void Dispose()
+        {
+            // Handlers are detached before the container is disposed, so no late event can reach
+            // disposed services. Calling Dispose twice does nothing.
+            if (Application != null)
+            {
+                Application.Startup -= OnStartup;
+                Application.DispatcherUnhandledException -= OnUnhandledException;
+                Application.Exit -= OnExit;
+                Application = null;
+            }
+
+            startup.Dispose();
+        }
+
+        public void NavigateToCmdArgsPage(string[] args)
+        {
+            startup.NavigateToCmdArgsPage(args);
+        }
+    }
+
+    /// <summary>
+    /// The bootstrapper's non-UI part: the mode (security setup, user enrollment or the normal
+    /// console) and the Autofac container with only that mode's module and plug-ins.
+    /// </summary>
+    internal sealed class ConsoleStartup : IDisposable
+    {
         private const string EnrollmentExtensionId = "E8DB6B0A-D1E1-451E-9C49-743417F98E18";
         private const string SetupSettingsPath = "SOFTWARE\\NorteNor\\Applications\\OTAppSettings";
 
@@ -37,11 +171,17 @@ namespace NorteNor.OBVIZA.Console
         private readonly IDictionary<string, object> mainWindowSettings;
         private string startupPage;
 
-        internal IContainer Container { get; private set; } // BootstrapperBase.IoC is not sutable for used versions of Caliburn
+        internal IContainer Container { get; private set; }
         internal bool NeedExit { get; private set; } = false;
+        internal IDictionary<string, object> MainWindowSettings => mainWindowSettings;
 
-        public Bootstrapper() : this(IsUserEnrollmentMode(Environment.GetCommandLineArgs()), null)
+        public ConsoleStartup(bool isUserEnrollmentMode, IUserOperation userOperation)
         {
+            mainWindowSettings = new Dictionary<string, object>();
+            startupPage = EnrollmentExtensionId;
+
+            this.isUserEnrollmentMode = isUserEnrollmentMode;
+            this.userOperation = userOperation;
         }
 
         /// <summary>-mode:UserEnrollment and -mode:UserReset both open the enrollment window.</summary>
@@ -49,15 +189,6 @@ namespace NorteNor.OBVIZA.Console
         {
             return args.Any(p => p.Equals("-mode:UserEnrollment", StringComparison.OrdinalIgnoreCase) ||
                                  p.Equals("-mode:UserReset", StringComparison.OrdinalIgnoreCase));
-        }
-
-        public Bootstrapper(bool isUserEnrollmentMode, IUserOperation userOperation) : base(false)
-        {
-            mainWindowSettings = new Dictionary<string, object>();
-            startupPage = EnrollmentExtensionId;
-
-            this.isUserEnrollmentMode = isUserEnrollmentMode;
-            this.userOperation = userOperation;
         }
 
         /// <summary>
@@ -197,110 +328,8 @@ namespace NorteNor.OBVIZA.Console
             }
         }
 
-        protected override void Configure()
-        {
-            BuildContainer();
-            if (Container == null)
-            {
-                return;
-            }
-
-            using (Trace.Hdr(this))
-            {
-                ExceptionHandlingExtensions.WindowManager = Container.Resolve<IWindowManager>();
-                CaliburnExtensions.EnableActionMessageExtensions();
-                ViewModelBinder.ApplyConventionsByDefault = false;
-                SimpleViewLocator.Enable();
-
-                // When there is no WPF Application yet, the host must attach it later; otherwise
-                // startup and exception handlers are never wired.
-                if (System.Windows.Application.Current != null)
-                {
-                    Application = System.Windows.Application.Current;
-                    PrepareApplication();
-                }
-            }
-        }
-
-        protected override IEnumerable<Assembly> SelectAssemblies()
-        {
-            // Assemblies already in AssemblySource are left out so they are not added twice.
-            return base.SelectAssemblies().Except(AssemblySource.Instance);
-        }
-
-        protected override object GetInstance(Type service, string key)
-        {
-            // A null or blank key resolves by type; any other key resolves a named registration.
-            // Both paths throw when nothing matches instead of returning null.
-            if (string.IsNullOrWhiteSpace(key))
-            {
-                if (Container.TryResolve(service, out var instance))
-                {
-                    return instance;
-                }
-            }
-            else
-            {
-                if (Container.TryResolveNamed(key, service, out var instance))
-                {
-                    return instance;
-                }
-            }
-
-            throw new InvalidOperationException($"Could not locate any instances of contract {key ?? service.Name}.");
-        }
-
-        protected override IEnumerable<object> GetAllInstances(Type service)
-        {
-            // Autofac returns an empty collection for an unregistered IEnumerable, so this yields
-            // no items rather than failing.
-            return Container.Resolve(typeof(IEnumerable<>).MakeGenericType(service)) as IEnumerable<object>;
-        }
-
-        protected override void OnStartup(object sender, System.Windows.StartupEventArgs e)
-        {
-            DisplayRootViewFor<ShellViewModel>(mainWindowSettings);
-            // Navigation runs after the root view is shown so that the navigation manager already
-            // has a shell to target.
-            NavigateToCmdArgsPage(Environment.GetCommandLineArgs());
-        }
-
-        protected override void OnUnhandledException(object sender, System.Windows.Threading.DispatcherUnhandledExceptionEventArgs e)
-        {
-            using (Trace.Hdr(this))
-            {
-                if (Debugger.IsAttached)
-                {
-                    Debugger.Break();
-                }
-
-                Trace.Error(e.Exception);
-                foreach (var line in e.Exception.StackTrace.Split('\n'))
-                {
-                    Trace.Message(line);
-                }
-
-                // The exception is always marked handled and the application shuts down, with the
-                // exception HResult as the exit code.
-                e.Exception.HandleException();
-
-                e.Handled = true;
-                System.Windows.Application.Current.Shutdown(e.Exception.HResult);
-            }
-        }
-
         public void Dispose()
         {
-            // Handlers are detached before the container is disposed, so no late event can reach
-            // disposed services. Calling Dispose twice does nothing.
-            if (Application != null)
-            {
-                Application.Startup -= OnStartup;
-                Application.DispatcherUnhandledException -= OnUnhandledException;
-                Application.Exit -= OnExit;
-                Application = null;
-            }
-
             if(Container != null)
             {
                 Container.Dispose();
@@ -396,7 +425,7 @@ namespace NorteNor.OBVIZA.Console
         }
         private static void LoadEnrollmentCredentialTypes(IUserOperation userOperation)
         {
-            using (Trace.Hdr<Bootstrapper>())
+            using (Trace.Hdr<ConsoleStartup>())
             {
                 try
                 {
