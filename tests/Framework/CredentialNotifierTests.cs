@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Security;
 using Caliburn.Micro;
 using NorteNor.Interop;
@@ -30,9 +29,9 @@ namespace Security.Tests
         [Fact]
         public void TileWarnsUntilTheLogonPolicyThatNeedsTheCredentialIsComplete()
         {
-            var user = new UserOperation { EnrolledCredentials = CredentialTypes.Password };
-            var context = new Context { UserOperation = user };
-            var notifications = new NotificationList();
+            var user = new FrameworkTests.UserOperation { EnrolledCredentials = CredentialTypes.Password };
+            var context = new FrameworkTests.ApplicationContext { UserOperation = user };
+            var notifications = new FrameworkTests.NotificationList();
             var warnings = new CounterWarningViewModel(notifications);
             var tile = new HomeTileViewModel(null);
             new PinNotifier(context, notifications).RefreshWith(tile);
@@ -61,30 +60,6 @@ namespace Security.Tests
                 : base(applicationContext, notificationManager, CredentialTypes.Pin, false)
             {
             }
-        }
-
-        private class NotificationList : INotificationManager
-        {
-            public IList<NotificationData> Notifications { get; } = new ObservableCollection<NotificationData>();
-        }
-
-        private class Context : IApplicationContext
-        {
-            public IUserOperation UserOperation { get; set; }
-            public bool IsRebootRequired { get; set; }
-            public void RebootRequired() => IsRebootRequired = true;
-        }
-
-        private class UserOperation : IUserOperation
-        {
-            public IUserName UserName => null;
-            public CredentialTypes[] AuthenticationPolicy => new CredentialTypes[0];
-            public CredentialTypes EnrolledCredentials { get; set; }
-            public CredentialTypes VerifiedCredentials { get; set; }
-            public event EventHandler<CredentialsChangedEventArgs> VerifiedCredentialsChanged;
-            public event EventHandler<CredentialsChangedEventArgs> EnrolledCredentialsChanged;
-            public bool CanEnroll(IUserName userName) => false;
-            public void Dispose() { }
         }
 
         /// <summary>Answers the policy reads; nothing else is called.</summary>

@@ -228,12 +228,12 @@ namespace Security.Tests
             public void ShowPopup(object rootModel, object context = null, IDictionary<string, object> settings = null) => Shown.Add(rootModel);
         }
 
-        private class NotificationList : INotificationManager
+        internal class NotificationList : INotificationManager
         {
             public IList<NotificationData> Notifications { get; } = new ObservableCollection<NotificationData>();
         }
 
-        private class ApplicationContext : IApplicationContext
+        internal class ApplicationContext : IApplicationContext
         {
             public IUserOperation UserOperation { get; set; }
             public bool IsRebootRequired { get; set; }
@@ -262,7 +262,7 @@ namespace Security.Tests
             public IUserOperation Create(IUserOperation userOperation) => userOperation;
         }
 
-        private class UserOperation : IUserOperation
+        internal class UserOperation : IUserOperation
         {
             public IUserName UserName => null;
             public CredentialTypes[] AuthenticationPolicy => new CredentialTypes[0];
