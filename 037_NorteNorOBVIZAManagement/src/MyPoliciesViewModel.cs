@@ -11,6 +11,7 @@ namespace NorteNor.OBVIZA.Management
     /// in the console or as the root page of user enrollment, where it closes only once the logon
     /// policy is enrolled. The view's reset link resets the agent engine.
     /// </summary>
+    [Extension("40122CE7-9E34-4387-991E-B227DED693C5", "F06BF41A-882D-42B5-9C30-8948F62555F3")]
     public class MyPoliciesViewModel : Screen, IExtension
     {
         private readonly IApplicationContext applicationContext;

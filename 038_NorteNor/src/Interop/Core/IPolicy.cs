@@ -44,7 +44,8 @@ namespace NorteNor.Interop.Core
         ProductPolicy = 0x200,
         /// <summary>044 takes it for "an administrator may change it" (lost under group policy).</summary>
         ForceReadonly = CanEditByAdmin,
-        DistributeMandatory = 0x800
+        /// <summary>Set by administrators for every user (037's allow-recovery policy, which its elevated policy saver writes).</summary>
+        DistributeMandatory = 0x800 | CanReadByAdmin | CanEditByAdmin
     }
 
     /// <summary>
