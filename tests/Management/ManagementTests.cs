@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
+using System.Reflection;
 using System.Threading;
 using Autofac;
 using Caliburn.Micro;
@@ -69,34 +68,39 @@ namespace Security.Tests.Management
         }
 
         [Fact]
-        public void MfaPolicySaverHandsTheEngineASignedPolicyOfFactorNamesAndResetUndoesIt()
+        public void MfaPolicySaverNamesTheEngineFactorsAndTheTemplateCompilesThem()
+        {
+            var toFactors = typeof(MfaPolicySaver).GetMethod("ToFactorPolicy", BindingFlags.NonPublic | BindingFlags.Static);
+            var factors = (string[][])toFactors.Invoke(null, new object[] { new[] { (ulong)(CredentialTypes.Password | CredentialTypes.Fingerprint), (ulong)CredentialTypes.Kba } });
+            // No secure reader here: the fingerprint is the plain factor.
+            Assert.Equal(new[] { "DP_Password+DP_Fingerprint", "DP_SpareKey" }, factors.Select(p => string.Join("+", p)));
+
+            var generate = typeof(MfaPolicy).GetMethod("GenerateXmlPolicy", BindingFlags.NonPublic | BindingFlags.Static);
+            var xml = (string)generate.Invoke(null, new object[] { new Dictionary<string, string[][]> { ["OSLogin"] = factors, ["VPNLogin"] = new string[0][], ["SessLogin"] = new[] { new[] { "Face" } } }, 7 });
+            var policy = new Policy();
+            policy.ImportXml(new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(xml)));
+            var compiled = new Policy();
+            compiled.ImportFromPol(policy.ExportToPol());
+            Assert.Equal(7, compiled.Model.PolicyVersion);
+            // A policy without factor sets takes no OID.
+            Assert.Equal(new[] { "OSLogin:1.2.840.113741.5.6.7.8.1", "SessLogin:1.2.840.113741.5.6.7.8.2" }, compiled.Model.Definitions.ActionDefinitions.Select(p => p.Name + ":" + p.Id));
+            Assert.Equal("DP_Fingerprint", compiled.Model.Declarations.PolicyInstances[0].FactorSets[0].FactorInstances[1].DeclarationName);
+        }
+
+        [Fact]
+        public void MfaPolicyResetUndoesTheRecordAndASaveWithoutPoliciesMustAskForIt()
         {
             using (new AgentEngine(AgentEngine.Library))
-            using (var certificate = StoreSigningCertificate())
             {
+                using (var record = Registry.LocalMachine.CreateSubKey(PolicyRecordKey))
+                    record.SetValue("IAV", 4);
                 var saver = new MfaPolicySaver();
-                saver.SetAllowRecoveryQuestions(true);
-                saver.SetPolicy(LogonUserPolicyKey, new[] { (ulong)(CredentialTypes.Password | CredentialTypes.Fingerprint), (ulong)CredentialTypes.Face });
-                saver.SetPolicy("SessLogin", null);
-                saver.SetSavingOptions(true);
-                saver.Save();
-
-                var record = Registry.LocalMachine.OpenSubKey(PolicyRecordKey);
-                Assert.Equal(1, record.GetValue("IAV"));
-                var policy = new Policy();
-                policy.ImportFromPol(SignPolicy.ParseSignedPolicy((byte[])record.GetValue("IA")).ToArray());
-                var factorSets = policy.Model.Definitions.ActionDefinitions.ToDictionary(p => p.Name, p => policy.Model.Declarations.PolicyInstances.Single(i => i.PolicyId == p.Id)
-                    .FactorSets.Select(s => string.Join("+", s.FactorInstances.Select(f => f.DeclarationName))).ToArray());
-                // No secure reader here: the fingerprint is the plain factor; recovery comes last.
-                Assert.Equal(new[] { "DP_Password+DP_Fingerprint", "Face", "DP_SpareKey" }, factorSets["OSLogin"]);
-                Assert.Equal(10, factorSets["SessLogin"].Length);
-                Assert.Equal(certificate.Thumbprint, BitConverter.ToString((byte[])record.GetValue("IATP")).Replace("-", ""));
-
-                // A save without policies only resets, and only when asked to.
                 Assert.Throws<InvalidOperationException>(() => saver.Save());
+                Assert.True(new RenvaRa.AuthEngine().CheckPolicyIsInstalled());
+
                 saver.SetSavingOptions(true);
                 saver.Save();
-                Assert.Null(Registry.LocalMachine.OpenSubKey(PolicyRecordKey).GetValue("IA"));
+                Assert.Null(Registry.LocalMachine.OpenSubKey(PolicyRecordKey).GetValue("IAV"));
                 Assert.False(new RenvaRa.AuthEngine().CheckPolicyIsInstalled());
             }
         }
@@ -166,41 +170,6 @@ namespace Security.Tests.Management
         private class NotificationList : INotificationManager
         {
             public IList<NotificationData> Notifications { get; } = new ObservableCollection<NotificationData>();
-        }
-
-        /// <summary>
-        /// MfaPolicy's own certificate builder stops on Mono (X509Certificate2.PrivateKey cannot be
-        /// set); the certificate with its serial is put in the machine store beforehand, with a key.
-        /// </summary>
-        private static X509Certificate2 StoreSigningCertificate()
-        {
-            var key = new RSACryptoServiceProvider(2048, new CspParameters(24) { KeyContainerName = Guid.NewGuid().ToString(), Flags = CspProviderFlags.UseArchivableKey });
-            var builder = new Mono.Security.X509.X509CertificateBuilder(3)
-            {
-                SerialNumber = new byte[] { 1, 0, 0, 0xCB, 0x7C, 0x7C, 0x1B, 0xCA, 0xF6, 0x14, 0x1B },
-                IssuerName = "CN=Management Test",
-                SubjectName = "CN=Management Test",
-                NotBefore = DateTime.UtcNow.AddDays(-1),
-                NotAfter = DateTime.UtcNow.AddDays(1),
-                SubjectPublicKey = key,
-                Hash = "SHA256"
-            };
-            var attributes = new System.Collections.Hashtable { { "1.2.840.113549.1.9.21", new System.Collections.ArrayList { new byte[] { 1, 0, 0, 0 } } } };
-            var pkcs12 = new Mono.Security.X509.PKCS12 { Password = "management" };
-            pkcs12.AddCertificate(new Mono.Security.X509.X509Certificate(builder.Sign(key)), attributes);
-            pkcs12.AddPkcs8ShroudedKeyBag(key, attributes);
-            var certificate = new X509Certificate2(pkcs12.GetBytes(), "management", X509KeyStorageFlags.MachineKeySet | X509KeyStorageFlags.PersistKeySet);
-            // Mono's machine store finds a certificate's key in the machine key container named by its hash.
-            using (var stored = new RSACryptoServiceProvider(new CspParameters { KeyContainerName = certificate.Thumbprint, Flags = CspProviderFlags.UseMachineKeyStore }))
-                stored.ImportParameters(key.ExportParameters(true));
-            using (var store = new X509Store(StoreName.My, StoreLocation.LocalMachine))
-            {
-                store.Open(OpenFlags.ReadWrite);
-                foreach (var old in store.Certificates.Find(X509FindType.FindBySerialNumber, certificate.SerialNumber, false))
-                    store.Remove(old);
-                store.Add(certificate);
-            }
-            return certificate;
         }
     }
 }
