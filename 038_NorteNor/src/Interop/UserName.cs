@@ -20,6 +20,15 @@ namespace NorteNor.Interop
             return Environment.UserDomainName;
         }
 
+        /// <summary>The domain a typed name signs in to; this machine's domain while none is typed.</summary>
+        public static string GetDomainName(string userName)
+        {
+            if (string.IsNullOrWhiteSpace(userName))
+                return GetDomainName();
+            var at = userName.IndexOf('@');
+            return at < 0 ? Parse(userName).DomainName : userName.Substring(at + 1);
+        }
+
         /// <summary>
         /// "DOMAIN\sam" and "user@domain" are read as such; a bare name is a local account of
         /// this machine.

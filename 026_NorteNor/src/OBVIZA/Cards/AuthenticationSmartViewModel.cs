@@ -1,7 +1,6 @@
 using Caliburn.Micro;
 using NorteNor.OBVIZA.Cards.Properties;
 using NorteNor.OBVIZA.Framework;
-using NorteNor.OBVIZA.Sdk;
 using NorteNor.Interop;
 using NorteNor.Interop.Cards;
 using System;

@@ -7,10 +7,11 @@ using System.Linq;
 using System.Security;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using NorteNor.DP;
+using static NorteNor.DP;
 using NorteNor.OBVIZA.Cards.Properties;
 using NorteNor.Interop;
 using NorteNor.Interop.Cards;
+using NorteNor.Interop.Core;
 
 namespace NorteNor.OBVIZA.Cards
 {
@@ -231,9 +232,9 @@ namespace NorteNor.OBVIZA.Cards
             base.OnActivate();
 
             var policy = Interop.Core.DPEnvironment.DPApiCore.GetPolicy("A5CC6FBE-77AD-4C45-81C1-74A2344D1667");
-            // policy.Read() must return a boxed bool. Any other type throws InvalidCastException
+            // The effective value must be a boxed bool. Any other type throws InvalidCastException
             // here.
-            LockOnSmartCardRemove = (bool)policy.Read();
+            LockOnSmartCardRemove = (bool)policy.Read(Interop.Core.PolicySource.Effective);
             // Without write rights the toggle is read-only, and CanSave and CanRestoreDefaults
             // also turn false.
             IsLockOnSmartCardRemoveReadOnly =
