@@ -156,5 +156,27 @@ namespace Security.Tests.Cards
             Assert.Equal("The card content was deleted.", context.Shown);
             CardReader.Disconnect("Reader 1");
         }
+
+        [Fact]
+        public void ReadOnlyOrTakenOutCardsAreNotEnrolled()
+        {
+            using (var scope = provider.GetEnrollmentScope(operation))
+            {
+                Assert.Throws<InvalidOperationException>(() => scope.Enroll(null));
+                scope.Activate();
+                CardReader.Insert(Reader, new Card((uint)CredentialTypes.SmartCard, Guid.NewGuid().ToByteArray(), null, readOnly: true));
+                var card = scope.Cards.Single();
+                Assert.False(card.CanEnroll);
+                Assert.Throws<System.Runtime.InteropServices.COMException>(() => scope.Enroll(card));
+
+                IEnrollmentCard removed = null;
+                scope.CardRemoved += (s, e) => removed = (IEnrollmentCard)e.Card;
+                CardReader.Remove(Reader);
+                Assert.Same(card, removed);
+                Assert.False(card.IsConnected);
+                Assert.Throws<ArgumentException>(() => scope.Enroll(card));
+                Assert.False(operation.EnrolledCredentials.HasFlag(CredentialTypes.SmartCard));
+            }
+        }
     }
 }
