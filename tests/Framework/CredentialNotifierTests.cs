@@ -10,7 +10,11 @@ using Resources = NorteNor.OBVIZA.Properties.Resources;
 
 namespace Security.Tests
 {
-    /// <summary>A credential's home tile warns while the user's logon policy needs the credential and is not complete.</summary>
+    /// <summary>
+    /// The jobs that read the signed-in user's policies: a credential's home tile warns while the
+    /// logon policy needs the credential and is not complete; the current-user guard asks for the
+    /// session policy unless one of its entries is verified.
+    /// </summary>
     [Collection("DPApiCore")]
     public class CredentialNotifierTests : IDisposable
     {
@@ -54,6 +58,26 @@ namespace Security.Tests
             Assert.Null(tile.Notification);
         }
 
+        [Fact]
+        public async System.Threading.Tasks.Task CurrentUserGuardAsksForTheSessionPolicyUnlessItIsVerified()
+        {
+            var user = new FrameworkTests.UserOperation { EnrolledCredentials = CredentialTypes.Password | CredentialTypes.Pin };
+            var authentication = new FrameworkTests.AuthenticationManager();
+            var guard = new CurrentUserAuthenticationGuard(new FrameworkTests.ApplicationContext { UserOperation = user }, authentication);
+            guard.Configure(true);
+            core.SessionPolicy = new[] { CredentialTypes.Pin, CredentialTypes.Password | CredentialTypes.Fingerprint };
+
+            Assert.False(await guard.NavigateToAsync(new NavigationArgs()));
+            Assert.Equal(Resources.CurrentUserAuthenticationGuard_Text_Title, authentication.Options.Title);
+
+            authentication.Result = true;
+            Assert.True(await guard.NavigateToAsync(new NavigationArgs()));
+
+            authentication.Result = false;
+            user.VerifiedCredentials = CredentialTypes.Pin;
+            Assert.True(await guard.NavigateToAsync(new NavigationArgs()));
+        }
+
         private class PinNotifier : CredentialNotifierBase
         {
             public PinNotifier(IApplicationContext applicationContext, INotificationManager notificationManager)
@@ -67,7 +91,8 @@ namespace Security.Tests
         {
             public CredentialTypes[] LogOnPolicy { get; set; } = new CredentialTypes[0];
             public CredentialTypes[] GetUserLogOnPolicy(IUserName userName) => LogOnPolicy;
-            public CredentialTypes[] GetUserSessionPolicy(IUserName userName) => new CredentialTypes[0];
+            public CredentialTypes[] SessionPolicy { get; set; } = new CredentialTypes[0];
+            public CredentialTypes[] GetUserSessionPolicy(IUserName userName) => SessionPolicy;
             public IUserOperation CurrentKioskUser => throw new NotSupportedException();
             public bool IsKioskSession => throw new NotSupportedException();
             public event EventHandler<KioskUserChangedEventArgs> KioskUserChanged;

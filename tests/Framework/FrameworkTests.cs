@@ -240,7 +240,7 @@ namespace Security.Tests
             public void RebootRequired() => IsRebootRequired = true;
         }
 
-        private class AuthenticationManager : IAuthenticationManager
+        internal class AuthenticationManager : IAuthenticationManager
         {
             public bool Result { get; set; }
 
