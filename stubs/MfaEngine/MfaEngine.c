@@ -47,6 +47,14 @@ int InitializeMfa(void **hmfa)
     return MFA_OK;
 }
 
+/* INIT_MFA_PARAMS (struct and client version): any version is served. */
+int InitializeMfaEx(const void *params, void **hmfa)
+{
+    if (params == NULL)
+        return MFA_INVALID_PARAMETER;
+    return InitializeMfa(hmfa);
+}
+
 int FinalizeMfa(void *hmfa)
 {
     return hmfa == NULL ? MFA_INVALID_PARAMETER : MFA_OK;

@@ -111,6 +111,7 @@ namespace RenvaRa
 
         /// <summary>Reads an integer policy setting through DP_SERVER_INFO_EX; 0 when unset.</summary>
         [DllImport(Dll)] public static extern int DPFPSetPolicySettingsEx(uint count, IntPtr value);
+        [DllImport("kernel32.dll", CharSet = CharSet.Ansi)] public static extern IntPtr LoadLibrary(string fileName);
 
         /// <summary>DP_SERVER_INFO_EX with no value and source 1 (local) deletes the local setting.</summary>
         public static void DeleteLocalSetting(string key)

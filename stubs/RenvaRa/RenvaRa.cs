@@ -199,6 +199,14 @@ namespace RenvaRa
     [Guid("89E0E724-E8DB-4C86-8028-8488C0B431A4")]
     public class AuthEngine
     {
+        /// <summary>Like the agent's in-process engine, it loads the engine library the registry names.</summary>
+        public AuthEngine()
+        {
+            var enginePath = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Intel\Intel Authenticate\Engine", "ImagePath", null) as string;
+            if (!string.IsNullOrEmpty(enginePath))
+                Native.LoadLibrary(enginePath);
+        }
+
         public ulong RawMfaHandle => CheckPolicyIsInstalled() ? (ulong)Native.EngineHandle : 0UL;
 
         public bool CheckPolicyIsInstalled()

@@ -29,6 +29,8 @@ namespace Security.Tests.Management
         private const string RecoveryAllowedKey = "EB6EF132-E01C-40C0-95D0-88854ABA26A9";
         private const string PolicyRecordKey = @"SOFTWARE\NorteNor\Policies\Intel\IntelAuthenticate";
         private readonly DPApiCore core;
+        // 032 reads the engine's path once, so it is in place before any test touches the engine.
+        private readonly AgentEngine engine = new AgentEngine(AgentEngine.Library);
 
         public ManagementTests()
         {
@@ -45,6 +47,7 @@ namespace Security.Tests.Management
             SynoVex.IsIntelAuthenticateEnabled = false;
             DPEnvironment.DPApiCore = null;
             core.Dispose();
+            engine.Dispose();
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\NorteNor\Policies", false);
         }
 
@@ -90,19 +93,20 @@ namespace Security.Tests.Management
         [Fact]
         public void MfaPolicyResetUndoesTheRecordAndASaveWithoutPoliciesMustAskForIt()
         {
-            using (new AgentEngine(AgentEngine.Library))
-            {
-                using (var record = Registry.LocalMachine.CreateSubKey(PolicyRecordKey))
-                    record.SetValue("IAV", 4);
-                var saver = new MfaPolicySaver();
-                Assert.Throws<InvalidOperationException>(() => saver.Save());
-                Assert.True(new RenvaRa.AuthEngine().CheckPolicyIsInstalled());
+            using (var record = Registry.LocalMachine.CreateSubKey(PolicyRecordKey))
+                record.SetValue("IAV", 4);
+            var saver = new MfaPolicySaver();
+            Assert.Throws<InvalidOperationException>(() => saver.Save());
+            Assert.True(new RenvaRa.AuthEngine().CheckPolicyIsInstalled());
 
-                saver.SetSavingOptions(true);
-                saver.Save();
-                Assert.Null(Registry.LocalMachine.OpenSubKey(PolicyRecordKey).GetValue("IAV"));
-                Assert.False(new RenvaRa.AuthEngine().CheckPolicyIsInstalled());
-            }
+            saver.SetSavingOptions(true);
+            saver.Save();
+            Assert.Null(Registry.LocalMachine.OpenSubKey(PolicyRecordKey).GetValue("IAV"));
+            Assert.False(new RenvaRa.AuthEngine().CheckPolicyIsInstalled());
+
+            // Without an installed policy the engine has no handle: one is opened and closed.
+            saver.SetSavingOptions(true);
+            saver.Save();
         }
 
         [Fact]
