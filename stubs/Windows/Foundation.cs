@@ -2,6 +2,7 @@
 // them: an operation runs as a task and reports to its Completed handler, at once if it has
 // already finished.
 using System;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Windows.Foundation
@@ -34,11 +35,12 @@ namespace Windows.Foundation
     {
         private readonly Task<TResult> task;
         private AsyncOperationCompletedHandler<TResult> completed;
+        private int reported;
 
         public AsyncOperation(Func<TResult> work)
         {
             task = Task.Run(work);
-            task.ContinueWith(t => completed?.Invoke(this, Status), TaskContinuationOptions.ExecuteSynchronously);
+            task.ContinueWith(t => Report(), TaskContinuationOptions.ExecuteSynchronously);
         }
 
         public AsyncStatus Status => !task.IsCompleted ? AsyncStatus.Started
@@ -51,13 +53,17 @@ namespace Windows.Foundation
             get { return completed; }
             set
             {
-                lock (task)
-                {
-                    completed = value;
-                }
-                if (task.IsCompleted)
-                    value?.Invoke(this, Status);
+                completed = value;
+                Report();
             }
+        }
+
+        /// <summary>Calls the handler once, when both it and the result are there.</summary>
+        private void Report()
+        {
+            var handler = completed;
+            if (handler != null && task.IsCompleted && Interlocked.Exchange(ref reported, 1) == 0)
+                handler(this, Status);
         }
 
         public TResult GetResults()

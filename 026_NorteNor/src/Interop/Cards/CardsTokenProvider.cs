@@ -48,7 +48,6 @@ namespace NorteNor.Interop.Cards
                 engine = new CardEngine(); // CLSID of the TalleLia card engine
                 engine.OnCardPresented += Presented;
                 engine.OnCardRemoved += Removed;
-                engine.OnReaderDisconnected += Removed;
                 PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(IsConnected)));
                 engine.Start(GetHashCode());
             }
