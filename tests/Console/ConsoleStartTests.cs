@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text.RegularExpressions;
 using Autofac;
 using Caliburn.Micro;
 using Microsoft.Win32;
@@ -26,6 +29,7 @@ namespace Security.Tests.Console
     {
         private const string SettingsPath = @"SOFTWARE\NorteNor\Applications\OTAppSettings";
         private const string HomeId = "E8DB6B0A-D1E1-451E-9C49-743417F98E18";
+        private const string MyPoliciesId = "40122CE7-9E34-4387-991E-B227DED693C5";
 
         public ConsoleStartTests()
         {
@@ -38,13 +42,73 @@ namespace Security.Tests.Console
             Registry.LocalMachine.CreateSubKey(SettingsPath).SetValue("MachineConfigured", 1);
         }
 
+        private readonly List<Tuple<string, string>> pluginValues = new List<Tuple<string, string>>();
+        private string pluginFolder;
+        private X509Certificate2 publisher;
+
         public void Dispose()
         {
+            foreach (var value in pluginValues)
+            {
+                Registry.LocalMachine.OpenSubKey(value.Item1, true)?.DeleteValue(value.Item2, false);
+            }
+            if (publisher != null) TrustedPublishers(store => store.Remove(publisher));
+            if (pluginFolder != null) Directory.Delete(pluginFolder, true);
             DPEnvironment.DPApiCore?.Dispose();
             DPEnvironment.DPApiCore = null;
             DPEnvironment.UserOperationFactory = null;
-            Registry.LocalMachine.DeleteSubKeyTree(SettingsPath, false);
-            Registry.CurrentUser.DeleteSubKeyTree(SettingsPath, false);
+            Registry.LocalMachine.OpenSubKey(SettingsPath, true)?.DeleteValue("MachineConfigured", false);
+            Registry.CurrentUser.OpenSubKey(SettingsPath, true)?.DeleteValue("UserEnrollmentComplete", false);
+        }
+
+        private static void TrustedPublishers(Action<X509Store> action)
+        {
+            var store = new X509Store(StoreName.TrustedPublisher, StoreLocation.CurrentUser);
+            store.Open(OpenFlags.ReadWrite);
+            action(store);
+            store.Close();
+        }
+
+        /// <summary>
+        /// Installs the plug-ins that the program ships, as README tells: each configuration file
+        /// with its module's assembly (signed by a publisher that the machine trusts), registered
+        /// under the key its name gives: "X.plugin.json" Console, "X.plugin.KEY.json" KEY.
+        /// </summary>
+        private void InstallPlugins()
+        {
+            pluginFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(pluginFolder);
+            var key = new RSACryptoServiceProvider(2048);
+            var certificate = new Mono.Security.X509.X509CertificateBuilder(3)
+            {
+                SerialNumber = new byte[] { 4, 3 },
+                IssuerName = "CN=Console Plug-in Test",
+                SubjectName = "CN=Console Plug-in Test",
+                NotBefore = DateTime.UtcNow.AddDays(-1),
+                NotAfter = DateTime.UtcNow.AddDays(1),
+                SubjectPublicKey = key,
+                Hash = "SHA256"
+            }.Sign(key);
+            TrustedPublishers(store => store.Add(publisher = new X509Certificate2(certificate)));
+
+            var program = Path.GetDirectoryName(typeof(ConsoleStartup).Assembly.Location);
+            foreach (var file in Directory.GetFiles(program, "*.plugin*.json"))
+            {
+                var name = Path.GetFileName(file).Split(new[] { ".plugin" }, StringSplitOptions.None);
+                var pluginsKey = (string)typeof(PluginIds).GetProperty(name[1] == ".json" ? "Console" : name[1].Split('.')[1]).GetValue(null);
+                var configuration = Path.Combine(pluginFolder, Path.GetFileName(file));
+                File.Copy(file, configuration);
+                var assembly = Path.Combine(pluginFolder, Regex.Match(File.ReadAllText(file), "\"defaultAssembly\": \"([^\"]+)\"").Groups[1].Value + ".dll");
+                if (!File.Exists(assembly))
+                {
+                    File.Copy(Path.Combine(program, Path.GetFileName(assembly)), assembly);
+                    var formatter = new Mono.Security.Authenticode.AuthenticodeFormatter { Hash = "SHA256", RSA = key };
+                    formatter.Certificates.Add(new Mono.Security.X509.X509Certificate(certificate));
+                    formatter.Sign(assembly);
+                }
+                PluginRegistrar.AddConfigurationFile(pluginsKey, name[0], configuration);
+                pluginValues.Add(Tuple.Create(pluginsKey, name[0]));
+            }
         }
 
         private static void SetUserEnrollmentComplete(bool complete)
@@ -56,7 +120,23 @@ namespace Security.Tests.Console
         {
             var startup = new ConsoleStartup(ConsoleStartup.IsUserEnrollmentMode(args), null);
             startup.BuildContainer();
+
+            // The WPF window manager does not load here; views are not shown anyway.
+            var windows = new ContainerBuilder();
+            windows.RegisterType<NoWindows>().As<IWindowManager>().SingleInstance();
+#pragma warning disable 618
+            windows.Update(startup.Container);
+#pragma warning restore 618
             return startup;
+        }
+
+        private class NoWindows : IWindowManager
+        {
+            public bool? ShowDialog(object rootModel, object context = null, IDictionary<string, object> settings = null) => null;
+
+            public void ShowWindow(object rootModel, object context = null, IDictionary<string, object> settings = null) { }
+
+            public void ShowPopup(object rootModel, object context = null, IDictionary<string, object> settings = null) { }
         }
 
         private static object Page(IContainer container, string id)
@@ -70,13 +150,12 @@ namespace Security.Tests.Console
             Assert.True(ConsoleStartup.IsUserEnrollmentMode(new[] { "console.exe", "-MODE:userenrollment" }));
             Assert.False(ConsoleStartup.IsUserEnrollmentMode(new[] { "console.exe", "-extension:" + HomeId }));
 
-            // Enrollment not yet complete: the setup wizard, opening on its welcome step.
+            // Enrollment not yet complete: the setup wizard, from its welcome step to the review.
+            // (Not shown: the welcome step would try the account's empty password at once.)
             SetUserEnrollmentComplete(false);
             using (var setup = Build("console.exe").Container)
             {
-                var shell = setup.Resolve<ShellViewModel>();
-                ((IActivate)shell).Activate();
-                var wizard = Assert.IsType<SecuritySetupViewModel>(shell.ActiveItem);
+                var wizard = Assert.IsType<SecuritySetupViewModel>(Page(setup, "F06BF41A-882D-42B5-9C30-8948F62555F3"));
                 Assert.IsType<WelcomeViewModel>(wizard.ActiveItem);
                 Assert.IsType<ReviewViewModel>(wizard.Items.Last());
             }
@@ -102,10 +181,10 @@ namespace Security.Tests.Console
             }
 
             // An account the store does not know: setup, whatever the settings say.
-            using (var user = DPEnvironment.UserOperationFactory.Create(UserName.GetCurrent()))
-            {
-                DPEnvironment.DPApiCore.DeleteCredential(user, CredentialTypes.Password);
-            }
+            DPEnvironment.DPApiCore.Dispose();
+            DPEnvironment.DPApiCore = null;
+            DPEnvironment.UserOperationFactory = null;
+            Fresh();
             using (var unknownUser = Build("console.exe").Container)
             {
                 Assert.IsType<SecuritySetupViewModel>(Page(unknownUser, "F06BF41A-882D-42B5-9C30-8948F62555F3"));
@@ -127,6 +206,61 @@ namespace Security.Tests.Console
 
             // With no first instance left, the second launch writes nothing and does not fail.
             Program.WriteArguments(new[] { "-extension:" + HomeId });
+        }
+    
+
+        [Fact]
+        public void ContainerOfEachModeResolvesTheShellAndThePlugInsExtensions()
+        {
+            InstallPlugins();
+            // (Setup mode is left out here: the setup classes of the modules hold WPF types, which do not load on Mono.)
+            SetUserEnrollmentComplete(true);
+            foreach (var mode in new[] { "console", "-mode:UserEnrollment" })
+            {
+                using (var container = Build("console.exe", mode).Container)
+                {
+                    // The sign-in pages and tiles are resolved by the authentication shell, in its own scope.
+                    var extensions = container.Resolve<IEnumerable<Lazy<IExtension, CredentialExtensionMetadata>>>()
+                        .Where(p => p.Metadata.ParentId != "31183B31-37D0-4AFA-B581-FDAC3E3A239D" && p.Metadata.ParentId != "5DCAE828-9F33-4B7B-9E49-E26FC79961FB")
+                        .ToDictionary(p => p.Metadata.Id, p => p.Value);
+                    Assert.Same(container.Resolve<ShellViewModel>(), extensions["Root"]);
+                    var modules = extensions.Values.Select(p => p.GetType().Assembly.GetName().Name).ToArray();
+                    if (mode == "console")
+                    {
+                        Assert.Contains("NorteNor.OBVIZA.SecurityFeatures", modules);
+                        Assert.Equal("NorteNor.OBVIZA.Management.MyPoliciesViewModel", extensions[MyPoliciesId].GetType().FullName);
+                    }
+                    else
+                    {
+                        // The management module's policies are the enrollment window's start page.
+                        Assert.Equal("NorteNor.OBVIZA.Management.MyPoliciesViewModel", extensions[HomeId].GetType().FullName);
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void ExtensionArgumentOpensThatPage()
+        {
+            InstallPlugins();
+            SetUserEnrollmentComplete(true);
+            var startup = Build("console.exe");
+            using (var container = startup.Container)
+            {
+                var shell = container.Resolve<ShellViewModel>();
+                ((IActivate)shell).Activate();
+                var content = (ContentViewModel)shell.ActiveItem;
+                var myPolicies = Page(container, MyPoliciesId);
+
+                // The prefix is case-sensitive; only the first -extension: counts.
+                startup.NavigateToCmdArgsPage(new[] { "console.exe", "-Extension:" + MyPoliciesId });
+                Assert.IsType<HomeViewModel>(content.ActiveItem);
+                startup.NavigateToCmdArgsPage(new[] { "console.exe", "-extension:" + MyPoliciesId, "-extension:" + HomeId });
+                System.Threading.SpinWait.SpinUntil(() => content.ActiveItem == myPolicies, 5000);
+                Assert.Same(myPolicies, content.ActiveItem);
+                Assert.True(((IActivate)myPolicies).IsActive);
+                Assert.Equal(MyPoliciesId, container.Resolve<NavigationManager>().CurrentExtensionId);
+            }
         }
     }
 }
