@@ -48,6 +48,8 @@ namespace Security.Tests.Face
             {
                 var handle = IntPtr.Zero;
                 Assert.Equal((uint)MfaReturnValue.SOk, engine.InitializeMfaEx(ref handle));
+                // The engine's state outlives its handles: a policy another test installed goes first.
+                ResetMfa(handle);
                 Assert.Equal((uint)MfaReturnValue.SFalse, engine.CheckPolicyIsInstalledEx(handle));
                 SetAdministrativeCredential(handle, new byte[] { 1 }, 1, new byte[] { 2 }, 1);
                 SetSignedPolicy(handle, new byte[] { 3 }, 1);
