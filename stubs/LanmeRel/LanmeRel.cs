@@ -5,6 +5,15 @@ using System.Runtime.InteropServices;
 
 namespace LanmeRel
 {
+    /// <summary>
+    /// Shadows the embedded-type marker on 025's declaration compiled here, so it is a plain
+    /// interop type that other assemblies can name and implement.
+    /// </summary>
+    [AttributeUsage(AttributeTargets.All)]
+    internal sealed class TypeIdentifierAttribute : Attribute
+    {
+    }
+
     public interface IDynamicPolicyConfig
     {
         void SetAdditionalPolicy(object additionalPolicy);

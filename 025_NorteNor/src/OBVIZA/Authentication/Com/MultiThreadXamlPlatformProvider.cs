@@ -4,6 +4,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
 using Caliburn.Micro;
+using Action = System.Action;
 
 namespace NorteNor.OBVIZA.Authentication.Com
 {

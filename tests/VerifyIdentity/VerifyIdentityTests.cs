@@ -1,0 +1,85 @@
+using System;
+using System.Reflection;
+using LanmeRel;
+using NorteNor.Interop;
+using NorteNor.Interop.Core;
+using NorteNor.Interop.OBVIZA;
+using NorteNor.OBVIZA.Authentication;
+using Xunit;
+using static Security.Tests.InteropCore.InteropStore;
+
+namespace Security.Tests.VerifyIdentity
+{
+    /// <summary>
+    /// The verify-identity COM server (025). Its dialog is the authentication shell's WPF window,
+    /// which does not run here, so the COM calls are followed up to it and the policy rules that
+    /// the dialog is handed are checked on their own.
+    /// </summary>
+    [Collection("DPApiCore")]
+    public class VerifyIdentityTests : IDisposable
+    {
+        private readonly string store = Fresh();
+        private readonly IUserOperation operation;
+
+        public VerifyIdentityTests()
+        {
+            DPEnvironment.DPApiCore = new IntelApiCore();
+            DPEnvironment.UserOperationFactory = new IntelUserOperationFactory();
+            operation = DPEnvironment.DPApiCore.CreateUser(NewUserName(), Secure(Password));
+        }
+
+        public void Dispose()
+        {
+            operation.Dispose();
+            DPEnvironment.DPApiCore?.Dispose();
+            DPEnvironment.DPApiCore = null;
+            DPEnvironment.UserOperationFactory = null;
+        }
+
+        [Fact]
+        public void IdentifyAndAuthenticateAnswerNoUserAndFalseWhenTheDialogCannotBeShown()
+        {
+            var verifyIdentity = new NorteNor.OBVIZA.Authentication.Com.VerifyIdentity { Title = "Sign in", DynamicPolicy = new DynamicPolicy() };
+            Assert.Equal(0u, verifyIdentity.Identify(operation.UserName.SamName, (int)UserType.eVUT_WINDOWS));
+            Assert.False(verifyIdentity.Authenticate(((IUserOperationCore)operation).OperationHandle));
+        }
+
+        [Fact]
+        public void ADynamicPolicyOverridesTheOperationsPolicyUnlessItIsEmpty()
+        {
+            var wrapperType = typeof(NorteNor.OBVIZA.Authentication.Com.VerifyIdentity).GetNestedType("VerifyIdentityWrapper", BindingFlags.NonPublic);
+            var wrapper = Activator.CreateInstance(wrapperType);
+            Func<string, object[], CredentialTypes[]> policy = (name, args) => (CredentialTypes[])wrapperType.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wrapper, args);
+
+            Assert.Equal(operation.AuthenticationPolicy, policy("GetPolicyForAuthenticate", new object[] { operation }));
+            Assert.Equal(AuthenticationConfiguration.DefaultIdentificationPolicy, policy("GetPolicyForIdentify", new object[0]));
+
+            var dynamicPolicy = new DynamicPolicy { Policy = new[] { (ulong)(CredentialTypes.Password | CredentialTypes.Face) } };
+            wrapperType.GetProperty("DynamicPolicy").SetValue(wrapper, dynamicPolicy);
+            Assert.Equal(new[] { CredentialTypes.Password | CredentialTypes.Face }, policy("GetPolicyForAuthenticate", new object[] { operation }));
+            Assert.Equal(((IUserOperationCore)operation).OperationHandle, dynamicPolicy.Operation);
+            Assert.Equal(new[] { CredentialTypes.Password | CredentialTypes.Face }, policy("GetPolicyForIdentify", new object[0]));
+
+            dynamicPolicy.Policy = new ulong[0];
+            Assert.Equal(operation.AuthenticationPolicy, policy("GetPolicyForAuthenticate", new object[] { operation }));
+        }
+
+        /// <summary>The host's dynamic policy: one policy for every operation and for identification.</summary>
+        private class DynamicPolicy : IDynamicPolicyCompute
+        {
+            public ulong[] Policy { get; set; } = new ulong[0];
+
+            public uint Operation { get; private set; }
+
+            public ulong[] GetPolicyByUserName(string userName, uint type) => Policy;
+
+            public ulong[] GetPolicyByOperation(uint hOperation)
+            {
+                Operation = hOperation;
+                return Policy;
+            }
+
+            public ulong[] GetIdentificationPolicy() => Policy;
+        }
+    }
+}
