@@ -36,7 +36,9 @@ namespace Security.Tests.Management
         {
             // The engine's policy counts as installed (a local setting), so the savers work on the
             // engine's own handle.
-            System.IO.File.AppendAllText(Fresh(), "G\t" + Hex("MfaPolicyInstalled") + "\t1\t4\t" + Hex("1") + "\n");
+            var store = Fresh();
+            new DPApiCore().Dispose();
+            System.IO.File.AppendAllText(store, "G\t" + Hex("MfaPolicyInstalled") + "\t1\t4\t" + Hex("1") + "\n");
             core = new DPApiCore();
             DPEnvironment.DPApiCore = core;
             PolicyRegistrationExtension.RegisterManagementPolicy(core);
@@ -116,19 +118,28 @@ namespace Security.Tests.Management
             core.SetPolicyValue(LogonUserPolicyKey, new[] { CredentialTypes.Password });
             core.SetPolicyValue("559FCB1B-5483-42BF-9B70-2664C3AAA858", new[] { CredentialTypes.Fingerprint, CredentialTypes.SmartCard });
             var notifications = new NotificationList();
-            var builder = new ContainerBuilder();
-            builder.RegisterModule(new ManagementModule("console"));
-            builder.RegisterInstance(new Context { UserOperation = user }).As<IApplicationContext>();
-            builder.RegisterInstance(notifications).As<INotificationManager>();
-            builder.RegisterType<NavigationManager>().As<INavigationManager>();
-            using (var container = builder.Build())
+            using (var container = Console(notifications, user))
             {
-                var tile = (SettingsTileViewModel)container.Resolve<IEnumerable<Lazy<IExtension, CredentialExtensionMetadata>>>()
-                    .Single(p => p.Metadata.Id == "E017A1B3-8A49-443E-A22A-D63F5B2A96CF").Value;
+                var tile = Tile(container, "E017A1B3-8A49-443E-A22A-D63F5B2A96CF");
                 ((IActivate)tile).Activate();
                 SpinWait.SpinUntil(() => tile.Notification != null, 5000);
                 Assert.Equal(NorteNor.OBVIZA.Management.Properties.Resources.MyPolicy_Notification_UncompletedSessionPolicy, ((TriangleNotificationViewModel)tile.Notification).Message);
                 Assert.Single(notifications.Notifications);
+            }
+        }
+
+        [Fact]
+        public void UsersTileWarnsWhileAnEnrolledUserLacksTheLogonPolicy()
+        {
+            core.CreateUser(NewUserName(), Secure(Password)).Dispose();
+            core.SetPolicyValue(LogonUserPolicyKey, new[] { CredentialTypes.Fingerprint });
+            using (var container = Console(new NotificationList()))
+            {
+                // Users unknown to the machine are no administrators: the user policies tile checks them.
+                var tile = Tile(container, "176BB069-87D2-4874-A557-E735E5AE8B21");
+                ((IActivate)tile).Activate();
+                SpinWait.SpinUntil(() => tile.Notification != null, 5000);
+                Assert.Equal(NorteNor.OBVIZA.Management.Properties.Resources.PolicyEditor_Notification_UncompletedLogonPolicy, ((TriangleNotificationViewModel)tile.Notification).Message);
             }
         }
 
@@ -160,6 +171,24 @@ namespace Security.Tests.Management
             {
                 Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\NorteNor\Applications", false);
             }
+        }
+
+        /// <summary>The management module loaded as the console loads it, with the services it takes.</summary>
+        private IContainer Console(INotificationManager notifications, IUserOperation user = null)
+        {
+            var builder = new ContainerBuilder();
+            builder.RegisterModule(new ManagementModule("console"));
+            builder.RegisterInstance(new Context { UserOperation = user }).As<IApplicationContext>();
+            builder.RegisterInstance(notifications).As<INotificationManager>();
+            builder.RegisterInstance(core).As<IDPApiCore>();
+            builder.RegisterType<UserOperationFactory>().As<IUserOperationFactory>();
+            builder.RegisterType<NavigationManager>().As<INavigationManager>();
+            return builder.Build();
+        }
+
+        private static SettingsTileViewModel Tile(IContainer container, string id)
+        {
+            return (SettingsTileViewModel)container.Resolve<IEnumerable<Lazy<IExtension, CredentialExtensionMetadata>>>().Single(p => p.Metadata.Id == id).Value;
         }
 
         private static string Hex(string text) => string.Concat(System.Text.Encoding.UTF8.GetBytes(text).Select(b => b.ToString("x2")));
