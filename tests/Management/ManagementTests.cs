@@ -50,7 +50,7 @@ namespace Security.Tests.Management
             DPEnvironment.DPApiCore = null;
             core.Dispose();
             engine.Dispose();
-            Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\NorteNor\Policies", false);
+            Registry.LocalMachine.DeleteSubKeyTree(PolicyRecordKey, false);
         }
 
         [Fact]
@@ -169,7 +169,7 @@ namespace Security.Tests.Management
             }
             finally
             {
-                Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\NorteNor\Applications", false);
+                Registry.LocalMachine.DeleteSubKeyTree(tiles + @"\S-1-5-21-1", false);
             }
         }
 
