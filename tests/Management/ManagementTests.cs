@@ -59,7 +59,8 @@ namespace Security.Tests.Management
             var saver = new PolicySaver();
             saver.SetPolicy(LogonUserPolicyKey, new[] { (ulong)(CredentialTypes.Password | CredentialTypes.Fingerprint), (ulong)CredentialTypes.SmartCard });
             saver.SetAllowRecoveryQuestions(false);
-            Assert.Equal(new CredentialTypes[0], core.GetPolicyValue(LogonUserPolicyKey, new CredentialTypes[0]).Where(p => p == CredentialTypes.SmartCard));
+            // Staged only: nothing is written before Save.
+            Assert.DoesNotContain(CredentialTypes.SmartCard, core.GetPolicyValue(LogonUserPolicyKey, new CredentialTypes[0]));
             saver.Save();
             Assert.Equal(new[] { CredentialTypes.Password | CredentialTypes.Fingerprint, CredentialTypes.SmartCard }, core.GetPolicyValue(LogonUserPolicyKey, new CredentialTypes[0]));
             Assert.False(core.GetPolicyValue(RecoveryAllowedKey, true));
