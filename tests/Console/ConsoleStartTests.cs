@@ -92,6 +92,9 @@ namespace Security.Tests.Console
             TrustedPublishers(store => store.Add(publisher = new X509Certificate2(certificate)));
 
             var program = Path.GetDirectoryName(typeof(ConsoleStartup).Assembly.Location);
+            // The plug-ins' native stand-ins and .dll.config maps go beside them, as the program ships them.
+            foreach (var library in Directory.GetFiles(program, "lib*.so"))
+                File.Copy(library, Path.Combine(pluginFolder, Path.GetFileName(library)));
             foreach (var file in Directory.GetFiles(program, "*.plugin*.json"))
             {
                 var name = Path.GetFileName(file).Split(new[] { ".plugin" }, StringSplitOptions.None);
@@ -102,6 +105,8 @@ namespace Security.Tests.Console
                 if (!File.Exists(assembly))
                 {
                     File.Copy(Path.Combine(program, Path.GetFileName(assembly)), assembly);
+                    if (File.Exists(Path.Combine(program, Path.GetFileName(assembly) + ".config")))
+                        File.Copy(Path.Combine(program, Path.GetFileName(assembly) + ".config"), assembly + ".config");
                     var formatter = new Mono.Security.Authenticode.AuthenticodeFormatter { Hash = "SHA256", RSA = key };
                     formatter.Certificates.Add(new Mono.Security.X509.X509Certificate(certificate));
                     formatter.Sign(assembly);
