@@ -53,7 +53,7 @@ namespace Security.Tests.Console
                 Registry.LocalMachine.OpenSubKey(value.Item1, true)?.DeleteValue(value.Item2, false);
             }
             if (publisher != null) TrustedPublishers(store => store.Remove(publisher));
-            if (pluginFolder != null) Directory.Delete(pluginFolder, true);
+            // The signed plug-in copies stay loaded for the rest of the run, so their folder stays too.
             DPEnvironment.DPApiCore?.Dispose();
             DPEnvironment.DPApiCore = null;
             DPEnvironment.UserOperationFactory = null;
@@ -76,7 +76,7 @@ namespace Security.Tests.Console
         /// </summary>
         private void InstallPlugins()
         {
-            pluginFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            pluginFolder = Path.Combine(Path.GetDirectoryName(typeof(ConsoleStartTests).Assembly.Location), "SignedPlugins", Guid.NewGuid().ToString());
             Directory.CreateDirectory(pluginFolder);
             var key = new RSACryptoServiceProvider(2048);
             var certificate = new Mono.Security.X509.X509CertificateBuilder(3)
