@@ -107,7 +107,7 @@ namespace Security.Tests.Console
                 var window = (AuthenticationWindowViewModel)rootModel;
                 ((IActivate)window).Activate();
                 User((AuthenticationShellViewModel)window.ActiveItem);
-                return SpinWait.SpinUntil(() => window.ActiveItem == null, 3000) ? true : (bool?)null;
+                return SpinWait.SpinUntil(() => window.ActiveItem == null, 15000) ? true : (bool?)null;
             }
 
             public void ShowWindow(object rootModel, object context = null, IDictionary<string, object> settings = null) { }

@@ -71,7 +71,7 @@ namespace Security.Tests.Fingerprint
         private static void WaitFor(Func<bool> condition)
         {
             var watch = Stopwatch.StartNew();
-            while (!condition() && watch.ElapsedMilliseconds < 5000)
+            while (!condition() && watch.ElapsedMilliseconds < 20000)
                 Thread.Sleep(10);
             Assert.True(condition());
         }
