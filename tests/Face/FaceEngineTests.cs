@@ -5,10 +5,13 @@ using Intel.Authenticate.Face;
 using Intel.Authenticate.Face.ExternalCalls;
 using Intel.Authenticate.Face.IntelSignCheck;
 using Microsoft.Win32;
+using NorteNor.Interop;
+using NorteNor.Interop.Core;
 using NorteNor.OBVIZA;
 using NorteNor.OBVIZA.Face.IA;
 using Security.Tests.Pin;
 using Xunit;
+using static Security.Tests.InteropCore.InteropStore;
 
 namespace Security.Tests.Face
 {
@@ -60,6 +63,36 @@ namespace Security.Tests.Face
                 Assert.Equal((uint)MfaReturnValue.SOk, engine.CheckFactorEnrollmentEx(handle, factor, sid, null, 0));
                 Assert.Equal((uint)MfaReturnValue.SOk, engine.AuthenticatedUnenrollFactorEx(handle, factor, sid, IntPtr.Zero));
                 Assert.Equal((uint)MfaReturnValue.SFalse, engine.CheckFactorEnrollmentEx(handle, factor, sid, null, 0));
+            }
+        }
+
+        [Fact]
+        public void SecureFaceIsEnrolledAndUnenrolledThroughTheEngineForTheUsersSid()
+        {
+            SetGroupPolicy(Fresh(), "MfaPolicyInstalled", 4, "1");
+            var core = DPEnvironment.DPApiCore = new DPApiCore();
+            try
+            {
+                using (var operation = core.CreateUser(NewUserName(), Secure(Password)))
+                {
+                    var sid = core.TranslateName(operation.UserName.GetFullSamName(), UserNameType.SamUser, UserNameType.Sid);
+                    var provider = new SecureFaceTokenProvider(core);
+                    provider.Enroll(operation);
+                    Assert.True(operation.EnrolledCredentials.HasFlag(CredentialTypes.Face));
+                    Assert.Equal(0, NorteNor.PInvoke.Mfa.CheckFactorEnrollment(new IntPtr(1), "Face", sid));
+                    // Enrolled twice: the engine's "already enrolled" error, and the state stays.
+                    Assert.Equal(unchecked((int)0xA0000037), Assert.ThrowsAny<Exception>(() => provider.Enroll(operation)).HResult);
+
+                    provider.Delete(operation);
+                    Assert.False(operation.EnrolledCredentials.HasFlag(CredentialTypes.Face));
+                    Assert.Equal(1, NorteNor.PInvoke.Mfa.CheckFactorEnrollment(new IntPtr(1), "Face", sid));
+                    Assert.ThrowsAny<Exception>(() => provider.Delete(operation));
+                }
+            }
+            finally
+            {
+                core.Dispose();
+                DPEnvironment.DPApiCore = null;
             }
         }
 
