@@ -79,16 +79,7 @@ namespace Security.Tests.Console
             pluginFolder = Path.Combine(Path.GetDirectoryName(typeof(ConsoleStartTests).Assembly.Location), "SignedPlugins", Guid.NewGuid().ToString());
             Directory.CreateDirectory(pluginFolder);
             var key = new RSACryptoServiceProvider(2048);
-            var certificate = new Mono.Security.X509.X509CertificateBuilder(3)
-            {
-                SerialNumber = new byte[] { 4, 3 },
-                IssuerName = "CN=Console Plug-in Test",
-                SubjectName = "CN=Console Plug-in Test",
-                NotBefore = DateTime.UtcNow.AddDays(-1),
-                NotAfter = DateTime.UtcNow.AddDays(1),
-                SubjectPublicKey = key,
-                Hash = "SHA256"
-            }.Sign(key);
+            var certificate = TestCertificate.SelfSigned("Console Plug-in Test", key);
             TrustedPublishers(store => store.Add(publisher = new X509Certificate2(certificate)));
 
             var program = Path.GetDirectoryName(typeof(ConsoleStartup).Assembly.Location);

@@ -134,16 +134,7 @@ namespace Security.Tests
             public static X509Certificate2 Sign(string file)
             {
                 var key = new RSACryptoServiceProvider(2048);
-                var certificate = new Mono.Security.X509.X509CertificateBuilder(3)
-                {
-                    SerialNumber = new byte[] { 7, 1, 9 },
-                    IssuerName = "CN=Plug-in Test",
-                    SubjectName = "CN=Plug-in Test",
-                    NotBefore = DateTime.UtcNow.AddDays(-1),
-                    NotAfter = DateTime.UtcNow.AddDays(1),
-                    SubjectPublicKey = key,
-                    Hash = "SHA256"
-                }.Sign(key);
+                var certificate = TestCertificate.SelfSigned("Plug-in Test", key);
                 var formatter = new Mono.Security.Authenticode.AuthenticodeFormatter { Hash = "SHA256", RSA = key };
                 formatter.Certificates.Add(new Mono.Security.X509.X509Certificate(certificate));
                 formatter.Sign(file);

@@ -78,20 +78,10 @@ namespace Security.Tests.PolicyCompiler
         {
             var key = new RSACryptoServiceProvider(2048, new CspParameters(24) { KeyContainerName = Guid.NewGuid().ToString(), Flags = CspProviderFlags.UseArchivableKey });
             key.PersistKeyInCsp = false;
-            var builder = new Mono.Security.X509.X509CertificateBuilder(3)
-            {
-                SerialNumber = new byte[] { 1, 2, 3 },
-                IssuerName = "CN=Policy Test",
-                SubjectName = "CN=Policy Test",
-                NotBefore = DateTime.UtcNow.AddDays(-1),
-                NotAfter = DateTime.UtcNow.AddDays(1),
-                SubjectPublicKey = key,
-                Hash = "SHA256"
-            };
             var keyId = new System.Collections.ArrayList { new byte[] { 1, 0, 0, 0 } };
             var attributes = new System.Collections.Hashtable { { "1.2.840.113549.1.9.21", keyId } };
             var pkcs12 = new Mono.Security.X509.PKCS12 { Password = "policy" };
-            pkcs12.AddCertificate(new Mono.Security.X509.X509Certificate(builder.Sign(key)), attributes);
+            pkcs12.AddCertificate(new Mono.Security.X509.X509Certificate(TestCertificate.SelfSigned("Policy Test", key)), attributes);
             pkcs12.AddPkcs8ShroudedKeyBag(key, attributes);
             return new X509Certificate2(pkcs12.GetBytes(), "policy", X509KeyStorageFlags.Exportable);
         }

@@ -16,17 +16,7 @@ namespace Security.Tests
         public HpSign(string file)
         {
             var key = new RSACryptoServiceProvider(2048);
-            var builder = new Mono.Security.X509.X509CertificateBuilder(3)
-            {
-                SerialNumber = new byte[] { 4, 5, 6 },
-                IssuerName = "CN=HPSign Test",
-                SubjectName = "CN=HPSign Test",
-                NotBefore = DateTime.UtcNow.AddDays(-1),
-                NotAfter = DateTime.UtcNow.AddDays(1),
-                SubjectPublicKey = key,
-                Hash = "SHA256"
-            };
-            m_cert = new X509Certificate2(builder.Sign(key));
+            m_cert = new X509Certificate2(TestCertificate.SelfSigned("HPSign Test", key));
             byte[] signature = key.SignData(File.ReadAllBytes(file), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             File.WriteAllText(file + ".hpsign", "<HPSign><Certificate>" + Convert.ToBase64String(m_cert.RawData) +
                 "</Certificate><Signature>" + Convert.ToBase64String(signature) + "</Signature></HPSign>");
