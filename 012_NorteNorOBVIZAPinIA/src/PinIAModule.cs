@@ -44,7 +44,7 @@ namespace NorteNor.OBVIZA.Pin.IA
             // Authentication tile and screen
             builder.RegisterType<AuthenticationTileViewModel>()
                 .As<IExtension>()
-                .WithExtensionMetadata("6096C994-0B54-4C23-9C76-0B3131F08DC8", "5DCAE828-9F33-4B7B-9E49-E26FC79961FB", 0)
+                .WithExtensionMetadata("6096C994-0B54-4C23-9C76-0B3131F08DC8", "5DCAE828-9F33-4B7B-9E49-E26FC79961FB")
                 .WithCredentialTypesMetadata(NorteNor.Interop.CredentialTypes.Pin)
                 .OnActivating(p => p.Instance.Configure(Properties.Resources.Pin_DisplayName, "IntelPinIcon"))
                 .InstancePerLifetimeScope();
@@ -63,14 +63,14 @@ namespace NorteNor.OBVIZA.Pin.IA
                 builder.RegisterType<HomeTileViewModel>()
                     .As<IExtension>()
                     .WithExtensionMetadata("CD4A3FD8-4068-4D0A-924C-CBAB647D4C12",
-                        "9C24CF2B-8C52-4483-9D7C-ECBFCE641705", 0)
+                        "9C24CF2B-8C52-4483-9D7C-ECBFCE641705")
                     .OnActivated(p => p.Instance.Configure(Properties.Resources.Pin_DisplayName, "80D9D31D-8AA7-4D15-950B-102F4C5863A1", "IntelPinIcon"))
                     .OnActivating(p => p.Context.Resolve<PinIANotifier>().RefreshWith(p.Instance))
                     .InstancePerLifetimeScope();
 
                 builder.RegisterType<SideMenuSubItemViewModel>()
                     .As<IExtension>()
-                    .WithExtensionMetadata("BB3B0D6E-E6C5-4A4C-8314-F1E0D849FF43", "3BE4563F-C425-4509-9B19-645805DCE722", 0)
+                    .WithExtensionMetadata("BB3B0D6E-E6C5-4A4C-8314-F1E0D849FF43", "3BE4563F-C425-4509-9B19-645805DCE722")
                     .WithNavigationMetadata("80D9D31D-8AA7-4D15-950B-102F4C5863A1")
                     .OnActivating(p => p.Instance.Configure(Properties.Resources.Pin_DisplayName))
                     .InstancePerLifetimeScope();

@@ -87,11 +87,9 @@ namespace NorteNor.OBVIZA
     /// <summary>The tile of one credential in an authentication dialog: a name, an icon and a notification.</summary>
     public class AuthenticationTileViewModel : CredentialTileViewModel
     {
-        private readonly INavigationManager navigationManager;
-
+        /// <summary>The first commit's modules create it with the dialog's navigation manager, which the tile does not need.</summary>
         public AuthenticationTileViewModel(INavigationManager navigationManager)
         {
-            this.navigationManager = navigationManager;
         }
 
         /// <summary>What the credential's pane shows on its tile while the tile is active (null: nothing).</summary>

@@ -89,7 +89,7 @@ namespace NorteNor.OBVIZA
         }
 
         public static IRegistrationBuilder<TLimit, TActivatorData, TStyle> WithExtensionMetadata<TLimit, TActivatorData, TStyle>(
-            this IRegistrationBuilder<TLimit, TActivatorData, TStyle> registration, string id, string parentId, int order)
+            this IRegistrationBuilder<TLimit, TActivatorData, TStyle> registration, string id, string parentId, int order = 0)
         {
             return registration
                 .WithMetadata(nameof(CredentialExtensionMetadata.Id), id)

@@ -1152,7 +1152,7 @@ namespace NorteNor.Interop.PasswordManager.Core
 		{
 			if (disposedValue)
 			{
-				// disposedValue is only read here, so this throws only once disposal has set it.
+				// Dispose sets disposedValue, so this throws only once disposal has set it.
 				throw new ObjectDisposedException(GetType().ToString());
 			}
 		}

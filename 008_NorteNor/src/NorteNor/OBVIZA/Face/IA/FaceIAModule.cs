@@ -140,7 +140,7 @@ namespace NorteNor.OBVIZA.Face.IA
                         .As<IExtension>()
                         .WithExtensionMetadata(
                             id: "Face.Page",
-                            parentId: "F06BF41A-882D-42B5-9C30-8948F62555F3", order: 0)
+                            parentId: "F06BF41A-882D-42B5-9C30-8948F62555F3")
                         .InstancePerLifetimeScope();
                 }
 
