@@ -30,12 +30,8 @@ namespace NorteNor.OBVIZA
                         continue;
                     }
 
-                    // JSON files by default, XML for .xml and .config, laid out as Autofac.Configuration reads them.
-                    var extension = Path.GetExtension(fileName);
-                    var configurationBuilder = new ConfigurationBuilder();
-                    var configuration = (extension.Equals(".xml", StringComparison.OrdinalIgnoreCase) || extension.Equals(".config", StringComparison.OrdinalIgnoreCase)
-                        ? configurationBuilder.AddXmlFile(fileName)
-                        : configurationBuilder.AddJsonFile(fileName)).Build();
+                    // A JSON file (each plug-in ships <Assembly>.plugin.json), laid out as Autofac.Configuration reads it.
+                    var configuration = new ConfigurationBuilder().AddJsonFile(fileName).Build();
 
                     using (var signatureVerifier = new AuthenticodeSignatureVerifier())
                     {
