@@ -1,12 +1,12 @@
 using System.Windows.Forms;
 using System.Xml;
-using CalviRio.Properties;
+using AlleLio.GalraRo.Xml;
 
 namespace CalviRio
 {
     /// <summary>
-    /// The /ShowUI window: the keyboard layouts this helper knows (its PTSupportedKeyboardsData
-    /// resource), read-only.
+    /// The /ShowUI window: the supported keyboard layouts, as ZenviRen's CPTSupportedKeyboards
+    /// gives them (name and text), read-only.
     /// </summary>
     public class CalviRio : Form
     {
@@ -16,11 +16,11 @@ namespace CalviRio
         {
             lbKeyboards = new ListBox();
             lbKeyboards.Dock = DockStyle.Fill;
-            XmlDocument xDoc = new XmlDocument();
-            xDoc.LoadXml(Resources.PTSupportedKeyboardsData);
-            foreach (XmlNode xnLayout in xDoc.DocumentElement.ChildNodes)
+            CPTSupportedKeyboards supported = new CPTSupportedKeyboards();
+            foreach (XmlNode layout in supported.Document.SelectNodes("//" + supported.pt("KeyboardLayout"), supported.NSMgr))
             {
-                lbKeyboards.Items.Add(xnLayout["Name"].InnerText + "  " + xnLayout["Text"].InnerText);
+                lbKeyboards.Items.Add(layout.SelectSingleNode(supported.pt("Name"), supported.NSMgr).InnerText + "  "
+                    + layout.SelectSingleNode(supported.pt("Text"), supported.NSMgr).InnerText);
             }
             Controls.Add(lbKeyboards);
             Text = "CalviRio";
