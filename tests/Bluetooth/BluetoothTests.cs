@@ -54,8 +54,7 @@ namespace Security.Tests.Bluetooth
             string shown = null;
             SynchronizationContext.SetSynchronizationContext(new UiContext());
             await scope.Pair(IntPtr.Zero, device, code => shown = code);
-            for (var i = 0; shown == null && i < 100; i++)
-                await Task.Delay(20);
+            await Wait.Until(() => shown != null);
             return shown;
         }
 

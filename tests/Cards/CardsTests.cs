@@ -7,10 +7,10 @@ using NorteNor.Interop.Cards;
 using NorteNor.Interop.Core;
 using NorteNor.OBVIZA;
 using NorteNor.OBVIZA.Cards;
-using Security.Tests.Bluetooth;
 using TalleLia;
 using Xunit;
 using static Security.Tests.InteropCore.InteropStore;
+using static Security.Tests.Wait;
 
 namespace Security.Tests.Cards
 {
@@ -60,12 +60,6 @@ namespace Security.Tests.Cards
             }
             CardReader.Remove(Reader);
             return card;
-        }
-
-        private static async Task Until(Func<bool> condition)
-        {
-            for (var i = 0; !condition() && i < 200; i++)
-                await Task.Delay(10);
         }
 
         [Fact]

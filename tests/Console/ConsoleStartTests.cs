@@ -52,21 +52,13 @@ namespace Security.Tests.Console
             {
                 Registry.LocalMachine.OpenSubKey(value.Item1, true)?.DeleteValue(value.Item2, false);
             }
-            if (publisher != null) TrustedPublishers(store => store.Remove(publisher));
+            if (publisher != null) TestCertificate.TrustedPublishers(store => store.Remove(publisher));
             // The signed plug-in copies stay loaded for the rest of the run, so their folder stays too.
             DPEnvironment.DPApiCore?.Dispose();
             DPEnvironment.DPApiCore = null;
             DPEnvironment.UserOperationFactory = null;
             Registry.LocalMachine.OpenSubKey(SettingsPath, true)?.DeleteValue("MachineConfigured", false);
             Registry.CurrentUser.OpenSubKey(SettingsPath, true)?.DeleteValue("UserEnrollmentComplete", false);
-        }
-
-        private static void TrustedPublishers(Action<X509Store> action)
-        {
-            var store = new X509Store(StoreName.TrustedPublisher, StoreLocation.CurrentUser);
-            store.Open(OpenFlags.ReadWrite);
-            action(store);
-            store.Close();
         }
 
         /// <summary>
@@ -80,7 +72,7 @@ namespace Security.Tests.Console
             Directory.CreateDirectory(pluginFolder);
             var key = new RSACryptoServiceProvider(2048);
             var certificate = TestCertificate.SelfSigned("Console Plug-in Test", key);
-            TrustedPublishers(store => store.Add(publisher = new X509Certificate2(certificate)));
+            TestCertificate.TrustedPublishers(store => store.Add(publisher = new X509Certificate2(certificate)));
 
             var program = Path.GetDirectoryName(typeof(ConsoleStartup).Assembly.Location);
             // The plug-ins' native stand-ins and .dll.config maps go beside them, as the program ships them.
@@ -98,9 +90,7 @@ namespace Security.Tests.Console
                     File.Copy(Path.Combine(program, Path.GetFileName(assembly)), assembly);
                     if (File.Exists(Path.Combine(program, Path.GetFileName(assembly) + ".config")))
                         File.Copy(Path.Combine(program, Path.GetFileName(assembly) + ".config"), assembly + ".config");
-                    var formatter = new Mono.Security.Authenticode.AuthenticodeFormatter { Hash = "SHA256", RSA = key };
-                    formatter.Certificates.Add(new Mono.Security.X509.X509Certificate(certificate));
-                    formatter.Sign(assembly);
+                    TestCertificate.SignAuthenticode(assembly, key, certificate);
                 }
                 PluginRegistrar.AddConfigurationFile(pluginsKey, name[0], configuration);
                 pluginValues.Add(Tuple.Create(pluginsKey, name[0]));

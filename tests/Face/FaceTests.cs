@@ -140,7 +140,7 @@ namespace Security.Tests.Face
             var uiThread = new UiThread();
             SynchronizationContext.SetSynchronizationContext(uiThread);
             var tile = new AuthenticationTileViewModel(null);
-            var pane = new AuthenticationViewModel(new State(operation), provider, tile, new DefaultPlatformProvider());
+            var pane = new AuthenticationViewModel(new ModuleContext { UserOperation = operation }, provider, tile, new DefaultPlatformProvider());
             pane.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(pane.Message)) seen.Add(pane.Message); };
             ((IActivate)tile).Activate();
             uiThread.RunUntil(() => pane.State != AuthenticationViewModel.AuthenticationState);
@@ -159,14 +159,6 @@ namespace Security.Tests.Face
                 while (!done() && posted.TryTake(out next, 5000))
                     next();
             }
-        }
-
-        private class State : IAuthenticationState
-        {
-            public State(IUserOperation userOperation) { UserOperation = userOperation; }
-            public string UserName { get; set; }
-            public IUserOperation UserOperation { get; }
-            public void SetIdentifiedUser(IUserOperation userOperation, CredentialTypes credentialType) { }
         }
     }
 }

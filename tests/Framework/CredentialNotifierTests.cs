@@ -5,6 +5,7 @@ using Caliburn.Micro;
 using NorteNor.Interop;
 using NorteNor.Interop.Core;
 using NorteNor.OBVIZA;
+using NorteNor.OBVIZA.Face;
 using Xunit;
 using Resources = NorteNor.OBVIZA.Properties.Resources;
 
@@ -34,19 +35,19 @@ namespace Security.Tests
         public void TileWarnsUntilTheLogonPolicyThatNeedsTheCredentialIsComplete()
         {
             var user = new FrameworkTests.UserOperation { EnrolledCredentials = CredentialTypes.Password };
-            var context = new FrameworkTests.ApplicationContext { UserOperation = user };
-            var notifications = new FrameworkTests.NotificationList();
+            var context = new NorteNor.OBVIZA.Console.ApplicationContext { UserOperation = user };
+            var notifications = new NorteNor.OBVIZA.Console.NotificationManager();
             var warnings = new CounterWarningViewModel(notifications);
             var tile = new HomeTileViewModel(null);
-            new PinNotifier(context, notifications).RefreshWith(tile);
+            new FaceNotifier(context, notifications).RefreshWith(tile);
 
-            core.LogOnPolicy = new[] { CredentialTypes.Password | CredentialTypes.Pin };
+            core.LogOnPolicy = new[] { CredentialTypes.Password | CredentialTypes.Face };
             ((IActivate)tile).Activate();
             Assert.Equal(Resources.Notification_UncompletedLogonPolicy, ((TriangleNotificationViewModel)tile.Notification).Message);
             Assert.Equal(1, warnings.Count);
 
             ((IDeactivate)tile).Deactivate(false);
-            user.EnrolledCredentials |= CredentialTypes.Pin;
+            user.EnrolledCredentials |= CredentialTypes.Face;
             ((IActivate)tile).Activate();
             Assert.Null(tile.Notification);
             Assert.Equal(0, warnings.Count);
@@ -63,7 +64,7 @@ namespace Security.Tests
         {
             var user = new FrameworkTests.UserOperation { EnrolledCredentials = CredentialTypes.Password | CredentialTypes.Pin };
             var authentication = new FrameworkTests.AuthenticationManager();
-            var guard = new CurrentUserAuthenticationGuard(new FrameworkTests.ApplicationContext { UserOperation = user }, authentication);
+            var guard = new CurrentUserAuthenticationGuard(new NorteNor.OBVIZA.Console.ApplicationContext { UserOperation = user }, authentication);
             guard.Configure(true);
             core.SessionPolicy = new[] { CredentialTypes.Pin, CredentialTypes.Password | CredentialTypes.Fingerprint };
 
@@ -76,14 +77,6 @@ namespace Security.Tests
             authentication.Result = false;
             user.VerifiedCredentials = CredentialTypes.Pin;
             Assert.True(await guard.NavigateToAsync(new NavigationArgs()));
-        }
-
-        private class PinNotifier : CredentialNotifierBase
-        {
-            public PinNotifier(IApplicationContext applicationContext, INotificationManager notificationManager)
-                : base(applicationContext, notificationManager, CredentialTypes.Pin, false)
-            {
-            }
         }
 
         /// <summary>Answers the policy reads; nothing else is called.</summary>

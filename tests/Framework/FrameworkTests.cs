@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using System.Linq;
@@ -29,7 +28,7 @@ namespace Security.Tests
             builder.RegisterType<Page>().As<IExtension>().WithExtensionMetadata("Page", "Content", 1).SingleInstance();
             builder.RegisterType<Page>().As<IExtension>().WithExtensionMetadata("Guarded", "Content", 2).SingleInstance();
             builder.RegisterType<AuthenticationGuard>().Named<INavigationExtension>("Guarded").OnActivating(p => p.Instance.Configure(CredentialTypes.Fingerprint));
-            builder.RegisterInstance(new ApplicationContext { UserOperation = user }).As<IApplicationContext>();
+            builder.RegisterInstance(new NorteNor.OBVIZA.Console.ApplicationContext { UserOperation = user }).As<IApplicationContext>();
             builder.RegisterInstance(authentication).As<IAuthenticationManager>();
             builder.RegisterInstance(new UserOperationFactory()).As<IUserOperationFactory>();
             var container = builder.Build();
@@ -37,7 +36,7 @@ namespace Security.Tests
             var navigation = container.Resolve<NavigationManager>();
             ((IActivate)extensions["Shell"]).Activate();
 
-            var counter = new CounterCriticalViewModel(new NotificationList(), navigation);
+            var counter = new CounterCriticalViewModel(new NorteNor.OBVIZA.Console.NotificationManager(), navigation);
             counter.Configure("Page");
             await counter.Navigate();
 
@@ -101,7 +100,7 @@ namespace Security.Tests
         [Fact]
         public void NotificationReachesTheCountersOfItsLevel()
         {
-            var notifications = new NotificationList();
+            var notifications = new NorteNor.OBVIZA.Console.NotificationManager();
             var warnings = new CounterWarningViewModel(notifications);
 
             notifications.Add(NotificationLevel.Warning, "face");
@@ -226,18 +225,6 @@ namespace Security.Tests
             public void ShowWindow(object rootModel, object context = null, IDictionary<string, object> settings = null) => Shown.Add(rootModel);
 
             public void ShowPopup(object rootModel, object context = null, IDictionary<string, object> settings = null) => Shown.Add(rootModel);
-        }
-
-        internal class NotificationList : INotificationManager
-        {
-            public IList<NotificationData> Notifications { get; } = new ObservableCollection<NotificationData>();
-        }
-
-        internal class ApplicationContext : IApplicationContext
-        {
-            public IUserOperation UserOperation { get; set; }
-            public bool IsRebootRequired { get; set; }
-            public void RebootRequired() => IsRebootRequired = true;
         }
 
         internal class AuthenticationManager : IAuthenticationManager

@@ -34,15 +34,7 @@ namespace Security.Tests
         {
             Registry.LocalMachine.DeleteSubKeyTree(registryKey, false);
             Directory.Delete(folder, true);
-            if (trustedPublisher != null) TrustedPublishers(store => store.Remove(trustedPublisher));
-        }
-
-        private static void TrustedPublishers(Action<X509Store> action)
-        {
-            var store = new X509Store(StoreName.TrustedPublisher, StoreLocation.CurrentUser);
-            store.Open(OpenFlags.ReadWrite);
-            action(store);
-            store.Close();
+            if (trustedPublisher != null) TestCertificate.TrustedPublishers(store => store.Remove(trustedPublisher));
         }
 
         /// <summary>Writes TestPlugin.dll (signed by a trusted publisher, by another, or not at all) and its configuration, and registers it.</summary>
@@ -52,8 +44,10 @@ namespace Security.Tests
             File.Copy(typeof(PluginLoadingTests).Assembly.Location, plugin);
             if (sign)
             {
-                var publisher = Authenticode.Sign(plugin);
-                if (trust) TrustedPublishers(store => store.Add(trustedPublisher = publisher));
+                var key = new RSACryptoServiceProvider(2048);
+                var certificate = TestCertificate.SelfSigned("Plug-in Test", key);
+                TestCertificate.SignAuthenticode(plugin, key, certificate);
+                if (trust) TestCertificate.TrustedPublishers(store => store.Add(trustedPublisher = new X509Certificate2(certificate)));
             }
 
             var configuration = Path.Combine(folder, "TestPlugin.json");
@@ -125,20 +119,6 @@ namespace Security.Tests
             {
                 builder.Register(p => new TestExtension { Mode = mode }).As<IExtension>()
                     .WithExtensionMetadata(ExtensionId, "F06BF41A-882D-42B5-9C30-8948F62555F3", 1);
-            }
-        }
-
-        /// <summary>Signs a file with Mono's Authenticode signer and a new test certificate, which it returns.</summary>
-        private static class Authenticode
-        {
-            public static X509Certificate2 Sign(string file)
-            {
-                var key = new RSACryptoServiceProvider(2048);
-                var certificate = TestCertificate.SelfSigned("Plug-in Test", key);
-                var formatter = new Mono.Security.Authenticode.AuthenticodeFormatter { Hash = "SHA256", RSA = key };
-                formatter.Certificates.Add(new Mono.Security.X509.X509Certificate(certificate));
-                formatter.Sign(file);
-                return new X509Certificate2(certificate);
             }
         }
     }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -118,7 +117,7 @@ namespace Security.Tests.Management
             var user = core.CreateUser(NewUserName(), Secure(Password));
             core.SetPolicyValue(LogonUserPolicyKey, new[] { CredentialTypes.Password });
             core.SetPolicyValue("559FCB1B-5483-42BF-9B70-2664C3AAA858", new[] { CredentialTypes.Fingerprint, CredentialTypes.SmartCard });
-            var notifications = new NotificationList();
+            var notifications = new NorteNor.OBVIZA.Console.NotificationManager();
             using (var container = Console(notifications, user))
             {
                 var tile = Tile(container, "E017A1B3-8A49-443E-A22A-D63F5B2A96CF");
@@ -134,7 +133,7 @@ namespace Security.Tests.Management
         {
             core.CreateUser(NewUserName(), Secure(Password)).Dispose();
             core.SetPolicyValue(LogonUserPolicyKey, new[] { CredentialTypes.Fingerprint });
-            using (var container = Console(new NotificationList()))
+            using (var container = Console(new NorteNor.OBVIZA.Console.NotificationManager()))
             {
                 // Users unknown to the machine are no administrators: the user policies tile checks them.
                 var tile = Tile(container, "176BB069-87D2-4874-A557-E735E5AE8B21");
@@ -179,7 +178,7 @@ namespace Security.Tests.Management
         {
             var builder = new ContainerBuilder();
             builder.RegisterModule(new ManagementModule("console"));
-            builder.RegisterInstance(new Context { UserOperation = user }).As<IApplicationContext>();
+            builder.RegisterInstance(new NorteNor.OBVIZA.Console.ApplicationContext { UserOperation = user }).As<IApplicationContext>();
             builder.RegisterInstance(notifications).As<INotificationManager>();
             builder.RegisterInstance(core).As<IDPApiCore>();
             builder.RegisterType<UserOperationFactory>().As<IUserOperationFactory>();
@@ -193,17 +192,5 @@ namespace Security.Tests.Management
         }
 
         private static string Hex(string text) => string.Concat(System.Text.Encoding.UTF8.GetBytes(text).Select(b => b.ToString("x2")));
-
-        private class Context : IApplicationContext
-        {
-            public IUserOperation UserOperation { get; set; }
-            public bool IsRebootRequired { get; set; }
-            public void RebootRequired() => IsRebootRequired = true;
-        }
-
-        private class NotificationList : INotificationManager
-        {
-            public IList<NotificationData> Notifications { get; } = new ObservableCollection<NotificationData>();
-        }
     }
 }

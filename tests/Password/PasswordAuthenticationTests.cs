@@ -25,7 +25,7 @@ namespace Security.Tests.PasswordDialog
             DPEnvironment.DPApiCore = new IntelApiCore();
             DPEnvironment.UserOperationFactory = new IntelUserOperationFactory();
             user = DPEnvironment.DPApiCore.CreateUser(NewUserName(), Secure(Password));
-            dialog = new PasswordAuthenticationViewModel(new State { UserOperation = user }, DPEnvironment.DPApiCore);
+            dialog = new PasswordAuthenticationViewModel(new ModuleContext { UserOperation = user }, DPEnvironment.DPApiCore);
             var window = new Conductor<IScreen>();
             ((IActivate)window).Activate();
             window.ActivateItem(dialog);
@@ -74,14 +74,6 @@ namespace Security.Tests.PasswordDialog
             Assert.Equal(new[] { "Password is required." }, dialog.GetErrors(nameof(dialog.Password)).Cast<string>());
             Assert.False(dialog.IsBusy);
             Assert.Equal(CredentialTypes.None, user.VerifiedCredentials);
-        }
-
-        /// <summary>The authentication window's state, as it hands the operation to its pages.</summary>
-        private class State : IAuthenticationState
-        {
-            public string UserName { get; set; }
-            public IUserOperation UserOperation { get; set; }
-            public void SetIdentifiedUser(IUserOperation userOperation, CredentialTypes credentialType) { }
         }
     }
 }

@@ -2,13 +2,14 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
-using System.Security;
 using System.Threading.Tasks;
 using EvdaTo;
 using NorteNor.Interop.PasswordManager;
 using PrireVia;
 using Xunit;
+using static Security.Tests.InteropCore.InteropStore;
 using static Security.Tests.PasswordManager.PasswordManagerEngine;
+using static Security.Tests.Wait;
 
 namespace Security.Tests.PasswordManager
 {
@@ -104,15 +105,5 @@ namespace Security.Tests.PasswordManager
 				File.Delete(file);
 			}
 		});
-
-		internal static SecureString Secure(string text)
-		{
-			var result = new SecureString();
-			foreach (var c in text)
-			{
-				result.AppendChar(c);
-			}
-			return result;
-		}
 	}
 }

@@ -7,6 +7,7 @@ using EvdaTo;
 using NorteNor.Interop.PasswordManager;
 using Xunit;
 using static Security.Tests.PasswordManager.PasswordManagerEngine;
+using static Security.Tests.Wait;
 
 namespace Security.Tests.PasswordManager
 {

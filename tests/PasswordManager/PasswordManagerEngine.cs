@@ -133,18 +133,6 @@ namespace Security.Tests.PasswordManager
 		}
 
 		/// <summary>
-		/// Waits for a change that the engine's events bring in on other threads.
-		/// </summary>
-		public static async Task Until(Func<bool> condition)
-		{
-			for (var i = 0; i < 200 && !Holds(condition); i++)
-			{
-				await Task.Delay(50);
-			}
-			Assert.True(Holds(condition));
-		}
-
-		/// <summary>
 		/// Waits until the password manager's process-wide lock is free (the reload that an engine
 		/// change started holds it until done).
 		/// </summary>
@@ -170,18 +158,6 @@ namespace Security.Tests.PasswordManager
 			var provider = Owned(new PasswordManagerProvider());
 			await provider.LoadProfiles();
 			return provider;
-		}
-
-		private static bool Holds(Func<bool> condition)
-		{
-			try
-			{
-				return condition();
-			}
-			catch (InvalidOperationException)
-			{
-				return false;
-			}
 		}
 
 		private static T Also<T>(this T value, Action<T> action)

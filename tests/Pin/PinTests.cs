@@ -25,7 +25,7 @@ namespace Security.Tests.Pin
         private readonly IDPApiCore core;
         private readonly IUserOperation operation;
         private readonly PinTokenProvider provider = new PinTokenProvider();
-        private readonly Context context = new Context();
+        private readonly ModuleContext context = new ModuleContext { Confirm = false };
 
         public PinTests()
         {
@@ -109,7 +109,7 @@ namespace Security.Tests.Pin
         public async Task UnidentifiedUserIsIdentifiedByNameAndPin()
         {
             await Enroll("4711");
-            var signIn = new Context();
+            var signIn = new ModuleContext { Confirm = false };
             var pane = new AuthenticationViewModel(provider, new UserOperationFactory(), signIn, signIn);
             ((IActivate)pane).Activate();
             Assert.Equal(AuthenticationViewModel.IdentifyState, pane.State);
@@ -148,7 +148,7 @@ namespace Security.Tests.Pin
         [Fact]
         public async Task LengthPoliciesAreWrittenFromTheSettingsPageThroughTheElevatedSettings()
         {
-            var page = new SettingsViewModel(new Elevation(), context);
+            var page = new SettingsViewModel(ModuleContext.Moniker<IPinElevatedSettings, PinElevatedSettings>(), context);
             Assert.True(await page.NavigateToAsync(null));
             ((IActivate)page).Activate();
             Assert.Equal(4, page.MinLength);
@@ -185,7 +185,7 @@ namespace Security.Tests.Pin
                 new PinElevatedSettings().Save(6, 8);
                 Assert.Equal(5, provider.MinimumPinLength);
                 Assert.Equal(8, provider.MaximumPinLength);
-                var page = new SettingsViewModel(new Elevation(), context);
+                var page = new SettingsViewModel(ModuleContext.Moniker<IPinElevatedSettings, PinElevatedSettings>(), context);
                 ((IActivate)page).Activate();
                 Assert.Equal(5, page.MinLength);
                 Assert.False(page.CanSave);
@@ -200,40 +200,6 @@ namespace Security.Tests.Pin
         public void ProviderWorksOnlyOnceInitialized()
         {
             Assert.Throws<InvalidOperationException>(() => new PinTokenProvider().Enroll(operation, Secure("4711")));
-        }
-
-        /// <summary>The elevated settings as the elevation moniker hands them over (no COM here).</summary>
-        private class Elevation : IElevationMoniker<IPinElevatedSettings>, IElevated<IPinElevatedSettings>
-        {
-            public IPinElevatedSettings Instance { get; } = new PinElevatedSettings();
-            public IElevated<IPinElevatedSettings> Create() => this;
-            public void Dispose() { }
-        }
-
-        /// <summary>The application, sign-in state, busy indicator and window manager around the pages.</summary>
-        private class Context : IApplicationContext, IAuthenticationState, IBusyManager, IWindowManager
-        {
-            public IUserOperation UserOperation { get; set; }
-            public bool IsRebootRequired { get; set; }
-            public string UserName { get; set; }
-            public bool Confirm { get; set; }
-            public string Shown { get; private set; }
-
-            public void RebootRequired() { }
-            public void SetIdentifiedUser(IUserOperation userOperation, CredentialTypes credentialType) => UserOperation = userOperation;
-            public void Block() { }
-            public void Unblock() { }
-
-            public bool? ShowDialog(object rootModel, object context = null, IDictionary<string, object> settings = null)
-            {
-                var message = (MessageBoxViewModel)rootModel;
-                if (Confirm) message.Select(message.Commands[0]);
-                return Confirm;
-            }
-
-            public void ShowWindow(object rootModel, object context = null, IDictionary<string, object> settings = null) { }
-
-            public void ShowPopup(object rootModel, object context = null, IDictionary<string, object> settings = null) => Shown = ((PopupMessageViewModel)rootModel).Content;
         }
     }
 }

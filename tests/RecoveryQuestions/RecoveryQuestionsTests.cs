@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading.Tasks;
@@ -25,7 +24,7 @@ namespace Security.Tests.RecoveryQuestions
     {
         private readonly IUserOperation user;
         private readonly IRecoveryQuestionsProvider provider;
-        private readonly Windows windows = new Windows();
+        private readonly RecordingWindowManager windows = new RecordingWindowManager();
 
         public RecoveryQuestionsTests()
         {
@@ -153,7 +152,7 @@ namespace Security.Tests.RecoveryQuestions
 
         private SettingsPageViewModel SettingsPage()
         {
-            var page = new SettingsPageViewModel(new InProcessElevation(), windows, new Busy());
+            var page = new SettingsPageViewModel(ModuleContext.Moniker<IRecoveryQuestionsElevatedSettings, RecoveryQuestionsElevatedSettings>(), windows, new Busy());
             Assert.True(page.NavigateToAsync(new NavigationArgs()).Result);
             ((IActivate)page).Activate();
             return page;
@@ -164,27 +163,10 @@ namespace Security.Tests.RecoveryQuestions
             public string Text { get; set; }
         }
 
-        /// <summary>The elevated COM server's class, created in this process (no COM here).</summary>
-        private class InProcessElevation : IElevationMoniker<IRecoveryQuestionsElevatedSettings>, IElevated<IRecoveryQuestionsElevatedSettings>
-        {
-            public IRecoveryQuestionsElevatedSettings Instance { get; } = new RecoveryQuestionsElevatedSettings();
-            public IElevated<IRecoveryQuestionsElevatedSettings> Create() => this;
-            public void Dispose() { }
-        }
-
         private class Busy : IBusyManager
         {
             public void Block() { }
             public void Unblock() { }
-        }
-
-        /// <summary>Records what is shown; a message box is closed without a choice.</summary>
-        private class Windows : IWindowManager
-        {
-            public List<object> Shown { get; } = new List<object>();
-            public bool? ShowDialog(object rootModel, object context = null, IDictionary<string, object> settings = null) { Shown.Add(rootModel); return false; }
-            public void ShowWindow(object rootModel, object context = null, IDictionary<string, object> settings = null) => Shown.Add(rootModel);
-            public void ShowPopup(object rootModel, object context = null, IDictionary<string, object> settings = null) => Shown.Add(rootModel);
         }
     }
 }

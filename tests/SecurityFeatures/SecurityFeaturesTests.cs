@@ -114,23 +114,15 @@ namespace Security.Tests.SecurityFeatures
         }
 
         private readonly Host host = new Host();
-        private readonly Windows windows = new Windows();
+        private readonly RecordingWindowManager windows = new RecordingWindowManager();
 
         private SettingsViewModel Page(bool wizard = false)
         {
-            var page = new SettingsViewModel(host, windows, host, new InProcessElevation(), DPEnvironment.DPApiCore);
+            var page = new SettingsViewModel(host, windows, host, ModuleContext.Moniker<ISecurityFeaturesElevatedSettings, SecurityFeaturesElevatedSettings>(), DPEnvironment.DPApiCore);
             if (wizard) page.ConfigureForSecuritySetup(); else page.ConfigureForConsole();
             Assert.True(((INavigationExtension)page).NavigateToAsync(new NavigationArgs()).Result);
             ((IActivate)page).Activate();
             return page;
-        }
-
-        /// <summary>The elevated COM server's class, created in this process (no COM here).</summary>
-        private class InProcessElevation : IElevationMoniker<ISecurityFeaturesElevatedSettings>, IElevated<ISecurityFeaturesElevatedSettings>
-        {
-            public ISecurityFeaturesElevatedSettings Instance { get; } = new SecurityFeaturesElevatedSettings();
-            public IElevated<ISecurityFeaturesElevatedSettings> Create() => this;
-            public void Dispose() { }
         }
 
         private class Host : INavigationManager, IBusyManager
@@ -139,14 +131,6 @@ namespace Security.Tests.SecurityFeatures
             public Task<bool> NavigateToAsync(NavigationArgs navigationArgs) { Navigated.Add(navigationArgs.ExtensionId); return Task.FromResult(true); }
             public void Block() { }
             public void Unblock() { }
-        }
-
-        private class Windows : IWindowManager
-        {
-            public List<object> Shown { get; } = new List<object>();
-            public bool? ShowDialog(object rootModel, object context = null, IDictionary<string, object> settings = null) { Shown.Add(rootModel); return false; }
-            public void ShowWindow(object rootModel, object context = null, IDictionary<string, object> settings = null) => Shown.Add(rootModel);
-            public void ShowPopup(object rootModel, object context = null, IDictionary<string, object> settings = null) => Shown.Add(rootModel);
         }
     }
 }

@@ -20,20 +20,12 @@ namespace Security.Tests
             byte[] signature = key.SignData(File.ReadAllBytes(file), HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             File.WriteAllText(file + ".hpsign", "<HPSign><Certificate>" + Convert.ToBase64String(m_cert.RawData) +
                 "</Certificate><Signature>" + Convert.ToBase64String(signature) + "</Signature></HPSign>");
-            Store(store => store.Add(m_cert));
+            TestCertificate.TrustedPublishers(store => store.Add(m_cert));
         }
 
         public void Dispose()
         {
-            Store(store => store.Remove(m_cert));
-        }
-
-        private static void Store(Action<X509Store> action)
-        {
-            var store = new X509Store(StoreName.TrustedPublisher, StoreLocation.CurrentUser);
-            store.Open(OpenFlags.ReadWrite);
-            action(store);
-            store.Close();
+            TestCertificate.TrustedPublishers(store => store.Remove(m_cert));
         }
     }
 }

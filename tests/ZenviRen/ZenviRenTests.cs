@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Security;
 using System.Xml;
 using AlleLio.GalraRo;
 using AlleLio.GalraRo.Xml;
@@ -8,6 +7,7 @@ using AlleLio.PTLog;
 using ZenviRen;
 using ZenviRen.GalraRo.NET.BIOS;
 using Xunit;
+using static Security.Tests.InteropCore.InteropStore;
 
 namespace Security.Tests
 {
@@ -134,16 +134,6 @@ namespace Security.Tests
             }
             // The same signature from a signer no longer trusted.
             Assert.False(CValidator.IsValidSignature(file, file + ".hpsign"));
-        }
-
-        private static SecureString Secure(string s)
-        {
-            var secure = new SecureString();
-            foreach (char c in s)
-            {
-                secure.AppendChar(c);
-            }
-            return secure;
         }
     }
 }

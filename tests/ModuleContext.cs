@@ -4,7 +4,7 @@ using Caliburn.Micro;
 using NorteNor.Interop;
 using NorteNor.OBVIZA;
 
-namespace Security.Tests.Bluetooth
+namespace Security.Tests
 {
     /// <summary>
     /// What the console hands a module's pages: its application context, authentication state,
