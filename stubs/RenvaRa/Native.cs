@@ -1,4 +1,5 @@
-// Stand-in plumbing: the calls that the RenvaRa stand-in makes into the DPFPApi stand-in.
+// Stand-in plumbing: the calls that the RenvaRa stand-in makes into the DPFPApi stand-in, and
+// kernel32's module loader through which AuthEngine reaches the engine library.
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -9,7 +10,6 @@ namespace RenvaRa
     {
         private const string Dll = "DPFPApi.dll";
         public const uint LogonLevel = 4, SessionLevel = 5, VpnLevel = 6;
-        public static readonly IntPtr EngineHandle = new IntPtr(0x4D4641);
 
         [DllImport(Dll)] public static extern int DPFPCreateAuthentication([MarshalAs(UnmanagedType.LPWStr)] string userName, uint nameType, out uint operation);
         [DllImport(Dll)] public static extern int DPFPDestroyAuthentication(uint operation);
@@ -20,7 +20,6 @@ namespace RenvaRa
         [DllImport(Dll)] public static extern int DPFPTokenGetInfo(ref Guid tokenId, uint level, ref IntPtr info);
         [DllImport(Dll)] public static extern int DPFPGetUserInfo([MarshalAs(UnmanagedType.LPWStr)] string userName, uint nameType, uint level, ref IntPtr info);
         [DllImport(Dll)] public static extern int DPFPTranslateName([MarshalAs(UnmanagedType.LPWStr)] string userName, uint from, uint to, ref IntPtr translated);
-        [DllImport(Dll)] public static extern int DPFPGetPolicySettingsEx(uint count, IntPtr value);
         [DllImport(Dll)] public static extern void DPFPBufferFree(IntPtr buffer);
 
         public static void Check(int hresult)
@@ -109,45 +108,7 @@ namespace RenvaRa
             finally { DPFPBufferFree(info); }
         }
 
-        /// <summary>Reads an integer policy setting through DP_SERVER_INFO_EX; 0 when unset.</summary>
-        [DllImport(Dll)] public static extern int DPFPSetPolicySettingsEx(uint count, IntPtr value);
         [DllImport("kernel32.dll", CharSet = CharSet.Ansi)] public static extern IntPtr LoadLibrary(string fileName);
-
-        /// <summary>DP_SERVER_INFO_EX with no value and source 1 (local) deletes the local setting.</summary>
-        public static void DeleteLocalSetting(string key)
-        {
-            var item = Marshal.AllocHGlobal(40);
-            var id = Marshal.StringToHGlobalUni(key);
-            try
-            {
-                for (int i = 0; i < 40; i++) Marshal.WriteByte(item, i, 0);
-                Marshal.WriteIntPtr(item, 0, id);
-                Marshal.WriteInt32(item, 8, 1);
-                Check(DPFPSetPolicySettingsEx(1, item));
-            }
-            finally
-            {
-                Marshal.FreeHGlobal(id);
-                Marshal.FreeHGlobal(item);
-            }
-        }
-
-        public static long GetIntegerSetting(string key)
-        {
-            var item = Marshal.AllocHGlobal(40);
-            var id = Marshal.StringToHGlobalUni(key);
-            try
-            {
-                for (int i = 0; i < 40; i++) Marshal.WriteByte(item, i, 0);
-                Marshal.WriteIntPtr(item, 0, id);
-                DPFPGetPolicySettingsEx(1, item);
-                return Marshal.ReadInt32(item, 8) < 0 ? 0 : Marshal.ReadInt64(item, 24);
-            }
-            finally
-            {
-                Marshal.FreeHGlobal(id);
-                Marshal.FreeHGlobal(item);
-            }
-        }
+        [DllImport("kernel32.dll", CharSet = CharSet.Ansi)] public static extern IntPtr GetProcAddress(IntPtr module, string name);
     }
 }

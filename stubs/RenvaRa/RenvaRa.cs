@@ -192,32 +192,45 @@ namespace RenvaRa
     }
 
     /// <summary>
-    /// The agent's policy engine (CLSID 89E0E724-E8DB-4C86-8028-8488C0B431A4). Its policies are
-    /// the DPFPApi policy settings; an MFA policy counts as installed when "MfaPolicyInstalled"
-    /// is set there.
+    /// The agent's policy engine (CLSID 89E0E724-E8DB-4C86-8028-8488C0B431A4). Its MFA policy is
+    /// the one installed in the engine library the registry names: it holds a handle from that
+    /// engine and asks its exports.
     /// </summary>
     [Guid("89E0E724-E8DB-4C86-8028-8488C0B431A4")]
     public class AuthEngine
     {
+        private delegate int InitializeMfa(out IntPtr handle);
+        private delegate int EngineCall(IntPtr handle);
+        private readonly IntPtr module, handle;
+
         /// <summary>Like the agent's in-process engine, it loads the engine library the registry names.</summary>
         public AuthEngine()
         {
             var enginePath = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Intel\Intel Authenticate\Engine", "ImagePath", null) as string;
             if (!string.IsNullOrEmpty(enginePath))
-                Native.LoadLibrary(enginePath);
+                module = Native.LoadLibrary(enginePath);
+            if (module != IntPtr.Zero)
+                Native.Check(Export<InitializeMfa>(nameof(InitializeMfa))(out handle));
         }
 
-        public ulong RawMfaHandle => CheckPolicyIsInstalled() ? (ulong)Native.EngineHandle : 0UL;
+        public ulong RawMfaHandle => CheckPolicyIsInstalled() ? (ulong)handle : 0UL;
 
+        /// <summary>Without an engine no policy is installed.</summary>
         public bool CheckPolicyIsInstalled()
         {
-            return Native.GetIntegerSetting("MfaPolicyInstalled") != 0;
+            return module != IntPtr.Zero && Export<EngineCall>(nameof(CheckPolicyIsInstalled))(handle) == 0;
         }
 
-        /// <summary>Resets the engine: the locally installed MFA policy is removed.</summary>
+        /// <summary>Resets the engine: its installed MFA policy is removed. Without an engine there is none.</summary>
         public void ResetSystem()
         {
-            Native.DeleteLocalSetting("MfaPolicyInstalled");
+            if (module != IntPtr.Zero)
+                Native.Check(Export<EngineCall>("ResetMfa")(handle));
+        }
+
+        private T Export<T>(string name)
+        {
+            return Marshal.GetDelegateForFunctionPointer<T>(Native.GetProcAddress(module, name));
         }
 
         public ulong[] GetUserLogonPolicy(string userName, int nameType)

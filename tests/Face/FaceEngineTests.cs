@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using Autofac;
 using Intel.Authenticate.Face;
 using Intel.Authenticate.Face.ExternalCalls;
@@ -24,10 +23,6 @@ namespace Security.Tests.Face
     public class FaceEngineTests : IDisposable
     {
         private const string RaisaKey = @"Software\Intel\Authenticate\RAISA\InstallData";
-
-        [DllImport("AgentEngine")] private static extern int SetAdministrativeCredential(IntPtr handle, byte[] p7b, int p7bSize, byte[] thumbprint, int thumbprintSize);
-        [DllImport("AgentEngine")] private static extern int SetSignedPolicy(IntPtr handle, byte[] policy, int size);
-        [DllImport("AgentEngine")] private static extern int ResetMfa(IntPtr handle);
 
         // Set before a test method is compiled: Mono runs Mfa's type initializer, which reads the
         // engine path once, as early as that.
@@ -69,7 +64,8 @@ namespace Security.Tests.Face
         [Fact]
         public void SecureFaceIsEnrolledAndUnenrolledThroughTheEngineForTheUsersSid()
         {
-            SetGroupPolicy(Fresh(), "MfaPolicyInstalled", 4, "1");
+            Fresh();
+            InstallEnginePolicy();
             var core = DPEnvironment.DPApiCore = new DPApiCore();
             try
             {

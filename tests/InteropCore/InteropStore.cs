@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Security;
 using System.Text;
 using NorteNor.Interop;
@@ -15,6 +16,20 @@ namespace Security.Tests.InteropCore
     internal static class InteropStore
     {
         public const string Password = "Secret123";
+
+        [DllImport("AgentEngine")] public static extern int SetAdministrativeCredential(IntPtr handle, byte[] p7b, int p7bSize, byte[] thumbprint, int thumbprintSize);
+        [DllImport("AgentEngine")] public static extern int SetSignedPolicy(IntPtr handle, byte[] policy, int size);
+        [DllImport("AgentEngine")] public static extern int ResetMfa(IntPtr handle);
+
+        /// <summary>
+        /// Installs a policy in the agent engine's stand-in as 037's MfaPolicy does (administrative
+        /// credential, then the signed policy). The engine's state is process-wide: ResetMfa removes it.
+        /// </summary>
+        public static void InstallEnginePolicy()
+        {
+            SetAdministrativeCredential(new IntPtr(1), new byte[] { 1 }, 1, new byte[] { 2 }, 1);
+            SetSignedPolicy(new IntPtr(1), new byte[] { 3 }, 1);
+        }
 
         public static string Fresh()
         {

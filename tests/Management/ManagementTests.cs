@@ -34,11 +34,10 @@ namespace Security.Tests.Management
 
         public ManagementTests()
         {
-            // The engine's policy counts as installed (a local setting), so the savers work on the
-            // engine's own handle.
+            // A policy is installed in the engine, so the savers work on the engine's own handle.
             var store = Fresh();
             new DPApiCore().Dispose();
-            System.IO.File.AppendAllText(store, "G\t" + Hex("MfaPolicyInstalled") + "\t1\t4\t" + Hex("1") + "\n");
+            InstallEnginePolicy();
             core = new DPApiCore();
             DPEnvironment.DPApiCore = core;
             PolicyRegistrationExtension.RegisterManagementPolicy(core);
@@ -191,8 +190,6 @@ namespace Security.Tests.Management
         {
             return (SettingsTileViewModel)container.Resolve<IEnumerable<Lazy<IExtension, CredentialExtensionMetadata>>>().Single(p => p.Metadata.Id == id).Value;
         }
-
-        private static string Hex(string text) => string.Concat(System.Text.Encoding.UTF8.GetBytes(text).Select(b => b.ToString("x2")));
 
         private class Context : IApplicationContext
         {

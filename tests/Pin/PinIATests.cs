@@ -23,13 +23,15 @@ namespace Security.Tests.Pin
 
         public PinIATests()
         {
-            SetGroupPolicy(Fresh(), "MfaPolicyInstalled", 4, "1");
+            Fresh();
+            InstallEnginePolicy();
             core = DPEnvironment.DPApiCore = new DPApiCore();
         }
 
         public void Dispose()
         {
             SynoVex.IsIntelAuthenticateEnabled = false;
+            ResetMfa(new IntPtr(1));
             core.Dispose();
             DPEnvironment.DPApiCore = null;
         }
