@@ -574,6 +574,17 @@ static HRESULT get_user_info(const WCHAR *userName, int nameType, uint32_t level
 }
 HRESULT DPFPGetUserInfo(const WCHAR *userName, int nameType, uint32_t level, void **info) { LOCKED(get_user_info(userName, nameType, level, info)); }
 
+/* A new user's RID is one more than the highest in use (1000 for the first), so no two users share a SID. */
+static long next_rid(void)
+{
+    long rid = 999;
+    for (int i = 0; i < user_count; i++) {
+        const char *dash = strrchr(users[i].sid, '-');
+        if (dash && strtol(dash + 1, NULL, 10) > rid) rid = strtol(dash + 1, NULL, 10);
+    }
+    return rid + 1;
+}
+
 static HRESULT create_user(const WCHAR *userName, int nameType, const WCHAR *password)
 {
     char *name = w2u(userName), *pwd = w2u(password), sid[64], canonical[600];
@@ -590,7 +601,7 @@ static HRESULT create_user(const WCHAR *userName, int nameType, const WCHAR *pas
             for (char *p = at + 1; *p; p++) if (*p >= 'a' && *p <= 'z') *p -= 32;
             snprintf(canonical, sizeof canonical, "%s\\%s", at + 1, name);
         } else snprintf(canonical, sizeof canonical, "%s", name);
-        snprintf(sid, sizeof sid, "S-1-5-21-3623811015-3361044348-30300820-%d", 1000 + user_count);
+        snprintf(sid, sizeof sid, "S-1-5-21-3623811015-3361044348-30300820-%ld", next_rid());
         users = realloc(users, sizeof(user_t) * (user_count + 1));
         users[user_count++] = (user_t){ strdup(canonical), strdup(sid), strdup(pwd), 0, 1u, PASSWORD_BIT };
         save_store();
