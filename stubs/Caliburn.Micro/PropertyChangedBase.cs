@@ -10,22 +10,13 @@ using System.Runtime.CompilerServices;
 
 namespace Caliburn.Micro
 {
-    public interface INotifyPropertyChangedEx : INotifyPropertyChanged
-    {
-        bool IsNotifying { get; set; }
-        void NotifyOfPropertyChange(string propertyName);
-        void Refresh();
-    }
-
-    public class PropertyChangedBase : INotifyPropertyChangedEx
+    public class PropertyChangedBase : INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public bool IsNotifying { get; set; } = true;
-
         public virtual void NotifyOfPropertyChange([CallerMemberName] string propertyName = null)
         {
-            if (IsNotifying) OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
+            OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
         }
 
         public void NotifyOfPropertyChange<TProperty>(Expression<Func<TProperty>> property)
@@ -55,10 +46,9 @@ namespace Caliburn.Micro
         }
     }
 
-    public interface IObservableCollection<T> : IList<T>, INotifyPropertyChangedEx, INotifyCollectionChanged
+    public interface IObservableCollection<T> : IList<T>, INotifyPropertyChanged, INotifyCollectionChanged
     {
         void AddRange(IEnumerable<T> items);
-        void RemoveRange(IEnumerable<T> items);
     }
 
     public class BindableCollection<T> : ObservableCollection<T>, IObservableCollection<T>
@@ -88,15 +78,6 @@ namespace Caliburn.Micro
             var notifying = IsNotifying;
             IsNotifying = false;
             foreach (var item in items) Add(item);
-            IsNotifying = notifying;
-            Refresh();
-        }
-
-        public virtual void RemoveRange(IEnumerable<T> items)
-        {
-            var notifying = IsNotifying;
-            IsNotifying = false;
-            foreach (var item in new List<T>(items)) Remove(item);
             IsNotifying = notifying;
             Refresh();
         }

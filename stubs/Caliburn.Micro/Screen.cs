@@ -62,7 +62,7 @@ namespace Caliburn.Micro
         event EventHandler<ViewAttachedEventArgs> ViewAttached;
     }
 
-    public interface IScreen : IHaveDisplayName, IActivate, IDeactivate, IGuardClose, IClose, INotifyPropertyChangedEx
+    public interface IScreen : IHaveDisplayName, IActivate, IDeactivate, IGuardClose, IClose, System.ComponentModel.INotifyPropertyChanged
     {
     }
 

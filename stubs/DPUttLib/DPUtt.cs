@@ -1,7 +1,7 @@
 // Stand-in for the engine's form-capture COM server DPUttLib.DPUtt, created as a .NET class. The
-// browser extension's requests (edit or add a captured profile, pick a profile, change a password,
-// icon settings) come in through the static Request* methods, which play the browser and reach every
-// connected client; the client's answers are stored in the engine stand-in's store (EvdaTo.DSStore).
+// browser extension's request to edit or add a captured profile comes in through the static
+// RequestEditProfile, which plays the browser and reaches every connected client; the client's
+// answers are stored in the engine stand-in's store (EvdaTo.DSStore).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,9 +38,6 @@ namespace DPUttLib
 
 		public event _IDPUttEvents_OnShowIconSettingsEventHandler OnShowIconSettings;
 
-		/// <summary>Name of the profile picked last ("" for a new one).</summary>
-		public static string SelectedProfile { get; private set; }
-
 		/// <summary>Id of the field highlighted on the page (-1 for none).</summary>
 		public static int HighlightedField { get; private set; } = -1;
 
@@ -50,21 +47,6 @@ namespace DPUttLib
 		public static void RequestEditProfile(string profileJson, bool isNew)
 		{
 			Request(utt => utt.OnEditProfile?.Invoke(profileJson, isNew));
-		}
-
-		public static void RequestSelectProfile(string profileNamesJson)
-		{
-			Request(utt => utt.OnSelectProfile?.Invoke(profileNamesJson));
-		}
-
-		public static void RequestChangePassword(string profileJson, string policy)
-		{
-			Request(utt => utt.OnChangePassword?.Invoke(profileJson, policy));
-		}
-
-		public static void RequestIconSettings(string settingsJson)
-		{
-			Request(utt => utt.OnShowIconSettings?.Invoke(settingsJson));
 		}
 
 		/// <summary>
@@ -83,9 +65,9 @@ namespace DPUttLib
 			DSStore.OnSettingsChanged();
 		}
 
+		/// <summary>The pick answers a browser's request; no browser here reads it.</summary>
 		public void ProfileSelected(string profileName)
 		{
-			SelectedProfile = profileName;
 		}
 
 		/// <summary>

@@ -78,30 +78,23 @@ namespace TalleLia
     }
 
     /// <summary>
-    /// The engine: reports readers and cards to its listener, identifies a card's user.
+    /// The engine: reports cards to its listener, identifies a card's user.
     /// </summary>
     public class CardEngine
     {
         private int listener;
 
-        public event _ICardEngineEvents_OnReaderConnectedEventHandler OnReaderConnected;
-        public event _ICardEngineEvents_OnReaderDisconnectedEventHandler OnReaderDisconnected;
         public event _ICardEngineEvents_OnCardPresentedEventHandler OnCardPresented;
         public event _ICardEngineEvents_OnCardRemovedEventHandler OnCardRemoved;
-        public event _ICardEngineEvents_OnCardReadyEventHandler OnCardReady;
-        public event _ICardEngineEvents_OnEnrollmentStatusReceivedEventHandler OnEnrollmentStatusReceived;
 
-        /// <summary>Reports the readers and the cards in them, then every change, to the listener.</summary>
+        /// <summary>Reports the cards in the readers, then every change, to the listener.</summary>
         public void Start(int listenerHash)
         {
             listener = listenerHash;
             CardReader.Changed += ReaderChanged;
             foreach (var reader in CardReader.Readers)
-            {
-                OnReaderConnected?.Invoke(reader.Key);
                 if (reader.Value != null)
                     ReaderChanged(reader.Key, reader.Value);
-            }
         }
 
         public void Stop()
@@ -125,11 +118,7 @@ namespace TalleLia
                 OnCardRemoved?.Invoke(readerName);
                 return;
             }
-            var inserted = new InsertedCard(readerName, card);
-            OnCardPresented?.Invoke(listener, readerName, inserted);
-            var tokenId = card.TokenId.ToByteArray();
-            OnEnrollmentStatusReceived?.Invoke(readerName, (int)inserted.EnrollmentStatus, ref tokenId);
-            OnCardReady?.Invoke(readerName);
+            OnCardPresented?.Invoke(listener, readerName, new InsertedCard(readerName, card));
         }
     }
 
