@@ -38,6 +38,7 @@ namespace DPTokensHardBTLib
     public class HardBTProvider : IHardBtProvider
     {
         private const int NotPaired = unchecked((int)0x80070490);
+        private const ulong Bluetooth = 0x20;
         private static Guid bluetoothToken = new Guid("B4EF3639-E115-42C2-93FE-31A592D32C89");
         private RenvaRa.DPUserOperation operation;
 
@@ -67,12 +68,12 @@ namespace DPTokensHardBTLib
                 throw new ArgumentException("Not a device of this provider.", nameof(device));
             if (!data.IsPaired)
                 throw new COMException("The device is not paired.", NotPaired);
-            Call(Operation.Operation, data.MacAddress, DPFPTokenEnroll);
+            RenvaRa.TokenCall.Enroll(bluetoothToken, Operation.Operation, data.MacAddress);
         }
 
         public void Unenroll(int parentWindow)
         {
-            Check(DPFPTokenDelete(ref bluetoothToken, Operation.Operation));
+            RenvaRa.TokenDeletion.Delete(Operation, Bluetooth);
         }
 
         /// <summary>Verifies the user with the first paired device in range that is theirs.</summary>
@@ -83,7 +84,7 @@ namespace DPTokensHardBTLib
             var last = unchecked((int)0x8007052E);
             foreach (var device in BluetoothRadio.Devices.Where(d => d.IsPaired))
             {
-                last = Call(userOperation.Operation, device.MacAddress, DPFPTokenAuthenticate, false);
+                last = RenvaRa.TokenCall.Authenticate(bluetoothToken, userOperation.Operation, device.MacAddress, false);
                 if (last >= 0)
                     return;
             }
@@ -107,25 +108,6 @@ namespace DPTokensHardBTLib
             return hresult;
         }
 
-        private delegate int TokenCall(ref Guid tokenId, uint operation, int size, IntPtr data, out int outSize, out IntPtr outData);
-
-        /// <summary>The device's address goes to the token as a null-terminated UTF-16 string.</summary>
-        private static int Call(uint operation, string address, TokenCall call, bool check = true)
-        {
-            var data = Marshal.StringToHGlobalUni(address);
-            try
-            {
-                int outSize;
-                IntPtr outData;
-                var hresult = call(ref bluetoothToken, operation, (address.Length + 1) * 2, data, out outSize, out outData);
-                return check ? Check(hresult) : hresult;
-            }
-            finally
-            {
-                Marshal.FreeHGlobal(data);
-            }
-        }
-
         private sealed class DeviceData : IBtDeviceData
         {
             private readonly RadioDevice device;
@@ -141,9 +123,6 @@ namespace DPTokensHardBTLib
             public bool IsPaired => device.IsPaired;
         }
 
-        [DllImport("DPFPApi.dll")] private static extern int DPFPTokenAuthenticate(ref Guid tokenId, uint operation, int size, IntPtr data, out int outSize, out IntPtr outData);
-        [DllImport("DPFPApi.dll")] private static extern int DPFPTokenEnroll(ref Guid tokenId, uint operation, int size, IntPtr data, out int outSize, out IntPtr outData);
-        [DllImport("DPFPApi.dll")] private static extern int DPFPTokenDelete(ref Guid tokenId, uint operation);
         [DllImport("DPFPApi.dll")] private static extern int DPFPTokenIsEnrolled(ref Guid tokenId, [MarshalAs(UnmanagedType.LPWStr)] string userName, uint nameType);
     }
 }

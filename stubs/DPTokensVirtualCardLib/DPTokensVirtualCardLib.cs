@@ -19,14 +19,15 @@ namespace DPTokensVirtualCardLib
         private const ulong VirtualCard = 0x200;
         private static Guid virtualCardToken = new Guid("5D4862E6-E8EB-4B18-B22A-DB1F5ED82C71");
 
+        /// <summary>The PIN goes to the token as a null-terminated UTF-16 string.</summary>
         public void Authenticate(RenvaRa.IDPUserOperation userOperation, string pin)
         {
-            Call(userOperation, pin, DPFPTokenAuthenticate);
+            RenvaRa.TokenCall.Authenticate(virtualCardToken, Operation(userOperation), pin ?? string.Empty);
         }
 
         public void Enroll(RenvaRa.IDPUserOperation userOperation, string pin)
         {
-            Call(userOperation, pin, DPFPTokenEnroll);
+            RenvaRa.TokenCall.Enroll(virtualCardToken, Operation(userOperation), pin ?? string.Empty);
         }
 
         /// <summary>Deletes the operation user's virtual smart card.</summary>
@@ -35,29 +36,11 @@ namespace DPTokensVirtualCardLib
             RenvaRa.TokenDeletion.Delete(userOperation, VirtualCard);
         }
 
-        private delegate int TokenCall(ref Guid tokenId, uint operation, int size, IntPtr data, out int outSize, out IntPtr outData);
-
-        /// <summary>The PIN goes to the token as a null-terminated UTF-16 string.</summary>
-        private static void Call(RenvaRa.IDPUserOperation userOperation, string pin, TokenCall call)
+        private static uint Operation(RenvaRa.IDPUserOperation userOperation)
         {
             if (userOperation == null)
                 throw new ArgumentNullException(nameof(userOperation));
-            var data = Marshal.StringToHGlobalUni(pin ?? string.Empty);
-            try
-            {
-                int outSize;
-                IntPtr outData;
-                var hresult = call(ref virtualCardToken, userOperation.Operation, ((pin ?? string.Empty).Length + 1) * 2, data, out outSize, out outData);
-                if (hresult < 0)
-                    Marshal.ThrowExceptionForHR(hresult);
-            }
-            finally
-            {
-                Marshal.ZeroFreeGlobalAllocUnicode(data);
-            }
+            return userOperation.Operation;
         }
-
-        [DllImport("DPFPApi.dll")] private static extern int DPFPTokenAuthenticate(ref Guid tokenId, uint operation, int size, IntPtr data, out int outSize, out IntPtr outData);
-        [DllImport("DPFPApi.dll")] private static extern int DPFPTokenEnroll(ref Guid tokenId, uint operation, int size, IntPtr data, out int outSize, out IntPtr outData);
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in plumbing shared with the token-provider stand-ins (SyvaLor, DPTokensVirtualCardLib):
+// Stand-in plumbing shared with the token-provider stand-ins (SyvaLor, DPTokensVirtualCardLib, DPTokensHardBTLib):
 // deleting one credential's token for an operation in the DPFPApi stand-in.
 using System;
 

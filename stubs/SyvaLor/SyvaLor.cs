@@ -80,20 +80,7 @@ namespace SyvaLor
                 throw new COMException("Each answer needs its own question.", InvalidArgument);
 
             var data = Encoding.Unicode.GetBytes(string.Join("\0", answers.Select(p => p.Question + "\0" + p.Answer)));
-            var buffer = Marshal.AllocHGlobal(data.Length);
-            try
-            {
-                Marshal.Copy(data, 0, buffer, data.Length);
-                int outSize;
-                IntPtr outData;
-                var hresult = DPFPTokenEnroll(ref spareKeyToken, userOperation.Operation, data.Length, buffer, out outSize, out outData);
-                if (hresult < 0)
-                    Marshal.ThrowExceptionForHR(hresult);
-            }
-            finally
-            {
-                Marshal.FreeHGlobal(buffer);
-            }
+            RenvaRa.TokenCall.Enroll(spareKeyToken, userOperation.Operation, data);
         }
 
         /// <summary>Deletes the operation user's spare key.</summary>
@@ -101,7 +88,5 @@ namespace SyvaLor
         {
             RenvaRa.TokenDeletion.Delete(userOperation, SpareKey);
         }
-
-        [DllImport("DPFPApi.dll")] private static extern int DPFPTokenEnroll(ref Guid tokenId, uint operation, int size, IntPtr data, out int outSize, out IntPtr outData);
     }
 }
