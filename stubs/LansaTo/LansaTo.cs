@@ -1,7 +1,8 @@
 // Stand-in for the fingerprint engine's COM type library LansaTo (called DPFPTokenIALib by 040 and
 // 037): authentication, enrollment with its views, settings and preferences. There is no COM
 // here, so they are .NET classes over the reader stand-in (FingerprintReader.cs); an identified
-// user gets an authentication operation of the DPFPApi stand-in through RenvaRa.
+// user gets an authentication operation of the DPFPApi stand-in through RenvaRa, and enrolled
+// fingers are the credential data of its fingerprint token.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,11 +24,42 @@ namespace LansaTo
 
     internal static class Operations
     {
-        public static string GetUser(uint operation)
+        private const ulong Fingerprint = 0x2;
+        private static readonly Guid fingerprintToken = new Guid("13646B11-6C11-42AD-990F-5737E38F41D8");
+
+        public static string GetUser(uint operation) => Attach(operation).UserName.UserName;
+
+        /// <summary>Enrolls the fingers for the operation's user in the service; with none, its fingerprint is deleted.</summary>
+        public static void Enroll(uint operation, Dictionary<uint, string> fingers)
+        {
+            var userOperation = Attach(operation);
+            if (fingers.Count > 0)
+            {
+                RenvaRa.TokenCall.Enroll(fingerprintToken, operation, Data(fingers));
+                return;
+            }
+            userOperation.LoadEnrolledCredentials();
+            if ((userOperation.EnrolledCredentials & Fingerprint) != 0)
+                RenvaRa.TokenDeletion.Delete(userOperation, Fingerprint);
+        }
+
+        /// <summary>Verifies the operation with the enrolled fingers that a print matched; false when the service refuses.</summary>
+        public static bool Authenticate(uint operation, Dictionary<uint, string> fingers)
+        {
+            return RenvaRa.TokenCall.Authenticate(fingerprintToken, operation, Data(fingers), false) >= 0;
+        }
+
+        private static RenvaRa.DPUserOperation Attach(uint operation)
         {
             var userOperation = new RenvaRa.DPUserOperation();
             userOperation.Attach(operation, false);
-            return userOperation.UserName.UserName;
+            return userOperation;
+        }
+
+        /// <summary>The token's data: each finger and its template, one a line (UTF-8).</summary>
+        private static byte[] Data(Dictionary<uint, string> fingers)
+        {
+            return System.Text.Encoding.UTF8.GetBytes(string.Join("\n", fingers.OrderBy(p => p.Key).Select(p => p.Key + "\t" + p.Value)));
         }
     }
 
@@ -65,7 +97,15 @@ namespace LansaTo
             {
                 var userOperation = new RenvaRa.DPUserOperation();
                 userOperation.Create(user, 3);
-                OperationHandle = userOperation.Operation;
+                recognized = Operations.Authenticate(userOperation.Operation, FingerprintReader.GetTemplates(user));
+                if (recognized)
+                    OperationHandle = userOperation.Operation;
+                else
+                    userOperation.Destroy();
+            }
+            else if (recognized)
+            {
+                recognized = Operations.Authenticate(OperationHandle, FingerprintReader.GetTemplates(user));
             }
             view.SetFeedback(recognized ? "Fingerprint recognized." : "Fingerprint not recognized. Touch the reader again.");
             if (recognized)
@@ -198,8 +238,10 @@ namespace LansaTo
                 enrollment.Show(new FingerEnrollmentView(this, finger));
         }
 
+        /// <summary>The fingers go to the service first, then to the reader.</summary>
         public void CommitChanges()
         {
+            Operations.Enroll(enrollment.OperationHandle, fingers);
             FingerprintReader.SetTemplates(user, fingers);
             SetCommitEnabled(false);
         }

@@ -1,5 +1,5 @@
-// Stand-in plumbing shared with the token-provider stand-ins (SyvaLor, DPTokensVirtualCardLib, DPTokensHardBTLib):
-// deleting one credential's token for an operation in the DPFPApi stand-in.
+// Stand-in plumbing shared with the token-provider stand-ins (SyvaLor, DPTokensVirtualCardLib,
+// DPTokensHardBTLib, LansaTo): deleting one credential's token for an operation in the DPFPApi stand-in.
 using System;
 
 namespace RenvaRa

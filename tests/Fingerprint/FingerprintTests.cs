@@ -168,6 +168,8 @@ namespace Security.Tests.Fingerprint
                 WaitFor(() => succeeded == 1);
                 Assert.Equal(name.GetFullSamName(), scope.UserOperation.UserName.GetFullSamName());
                 Assert.Equal("Fingerprint recognized.", scope.Message);
+                // The service verified the operation with the enrolled finger.
+                Assert.Equal(CredentialTypes.Fingerprint, scope.UserOperation.VerifiedCredentials);
             }
         }
 
