@@ -59,11 +59,6 @@ namespace Caliburn.Micro
 
         public bool IsNotifying { get; set; } = true;
 
-        public void NotifyOfPropertyChange(string propertyName)
-        {
-            if (IsNotifying) OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
-        }
-
         public void Refresh()
         {
             if (!IsNotifying) return;

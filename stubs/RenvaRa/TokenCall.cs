@@ -1,6 +1,6 @@
 // Stand-in plumbing shared with the token-provider stand-ins (SyvaLor, DPTokensVirtualCardLib,
-// DPTokensHardBTLib, LansaTo): a credential's data handed to its token in the DPFPApi stand-in, to
-// enroll it for an operation's user or to authenticate the operation with it.
+// DPTokensHardBTLib, LansaTo, TalleLia.CardEngine): a credential's data handed to its token in the
+// DPFPApi stand-in, to enroll it for an operation's user or to authenticate the operation with it.
 using System;
 using System.Runtime.InteropServices;
 using System.Text;

@@ -148,7 +148,7 @@ namespace TalleLia
         {
             CheckPresent();
             CheckPin(bsPIN);
-            Native.Token(Native.DPFPTokenAuthenticate, card.Type, pUserOperation.Operation, card.Uid);
+            RenvaRa.TokenCall.Authenticate(Native.TokenOf(card.Type), pUserOperation.Operation, card.Uid);
         }
 
         /// <summary>Writes the user, nickname and a new token id on the card and enrolls its id.</summary>
@@ -158,7 +158,7 @@ namespace TalleLia
             if (card.ReadOnly)
                 throw new COMException("The card is read-only.", WriteProtected);
             CheckPin(bsPIN);
-            Native.Token(Native.DPFPTokenEnroll, card.Type, pUserOperation.Operation, card.Uid);
+            RenvaRa.TokenCall.Enroll(Native.TokenOf(card.Type), pUserOperation.Operation, card.Uid);
             card.UserName = pUserOperation.UserName.UserName;
             card.Nickname = bsNickname;
             card.TokenId = Guid.NewGuid();
@@ -207,10 +207,8 @@ namespace TalleLia
         private const ulong ProximityCard = 0x10;
         private const uint DomainSamName = 3;
 
-        public delegate int TokenCall(ref Guid tokenId, uint operation, int size, byte[] data, out int outSize, out IntPtr outData);
-
         /// <summary>The token of a card kind: the card's own kind, a vendor card counts as a smart card.</summary>
-        private static Guid TokenOf(uint type)
+        public static Guid TokenOf(uint type)
         {
             switch ((ulong)type)
             {
@@ -218,14 +216,6 @@ namespace TalleLia
                 case ProximityCard: return new Guid("88C9B624-BA20-44CD-9E00-53660D6865AB");
                 default: return new Guid("CB566B91-9D0E-44A1-9323-ECBE3FF55C9D");
             }
-        }
-
-        public static void Token(TokenCall call, uint type, uint operation, byte[] uid)
-        {
-            var token = TokenOf(type);
-            int outSize;
-            IntPtr outData;
-            Check(call(ref token, operation, uid.Length, uid, out outSize, out outData));
         }
 
         public static void Delete(uint type, uint operation)
@@ -254,8 +244,6 @@ namespace TalleLia
                 Marshal.ThrowExceptionForHR(hresult);
         }
 
-        [DllImport("DPFPApi.dll")] public static extern int DPFPTokenAuthenticate(ref Guid tokenId, uint operation, int size, byte[] data, out int outSize, out IntPtr outData);
-        [DllImport("DPFPApi.dll")] public static extern int DPFPTokenEnroll(ref Guid tokenId, uint operation, int size, byte[] data, out int outSize, out IntPtr outData);
         [DllImport("DPFPApi.dll")] private static extern int DPFPTokenDelete(ref Guid tokenId, uint operation);
         [DllImport("DPFPApi.dll")] private static extern int DPFPTranslateName([MarshalAs(UnmanagedType.LPWStr)] string userName, uint from, uint to, out IntPtr translated);
         [DllImport("DPFPApi.dll")] private static extern void DPFPBufferFree(IntPtr buffer);
