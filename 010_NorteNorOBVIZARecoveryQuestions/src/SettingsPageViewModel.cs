@@ -19,7 +19,7 @@ namespace NorteNor.OBVIZA.RecoveryQuestions
         "A6A905F3-1243-468F-8748-24A05079C5C6",
         "60993403-DD19-4885-B6DC-B26A83711405",
         Order = 2)]
-    public class SettingsPageViewModel : ScreenWithValidation, INavigationExtension, IValidatableObject
+    public class SettingsPageViewModel : ScreenWithValidation, IExtension, INavigationExtension, IValidatableObject
     {
         readonly IWindowManager windowManager;
         readonly IBusyManager busyManager;

@@ -462,11 +462,20 @@ static HRESULT token_authenticate(const GUID *id, uint32_t handle, int size, con
     o->verified |= PASSWORD_BIT;
     return S_OK;
 }
+static void (*agent_verified)(uint32_t handle);
+
+/* A verified credential is told to the agent (below), outside the lock, so that it can read the operation. */
+static HRESULT verified(HRESULT hr, uint32_t handle)
+{
+    if (hr == S_OK && agent_verified) agent_verified(handle);
+    return hr;
+}
+static HRESULT authenticate(const GUID *id, uint32_t handle, int size, const uint8_t *data) { LOCKED(token_authenticate(id, handle, size, data)); }
 HRESULT DPFPTokenAuthenticate(const GUID *id, uint32_t handle, int size, const uint8_t *data, int *outSize, void **outData)
 {
     if (outSize) *outSize = 0;
     if (outData) *outData = NULL;
-    LOCKED(token_authenticate(id, handle, size, data));
+    return verified(authenticate(id, handle, size, data), handle);
 }
 
 /*
@@ -876,3 +885,20 @@ static HRESULT get_authentication_info(uint32_t handle, int level, void **info)
     return S_OK;
 }
 HRESULT DPFPGetAuthenticationInfo(uint32_t handle, int level, void **info) { LOCKED(get_authentication_info(handle, level, info)); }
+
+/*
+ * The agent's channel to the service, not exports of the real DLL: the agent (the RenvaRa
+ * stand-in) hears each credential verified for an operation, and records one that its own
+ * prompt verified.
+ */
+HRESULT DPFPAgentAdvise(void (*callback)(uint32_t handle)) { agent_verified = callback; return S_OK; }
+
+static HRESULT agent_verify(uint32_t handle, uint64_t credential)
+{
+    operation_t *o = find_operation(handle);
+    if (!o) return E_INVALIDARG;
+    o->verified |= credential;
+    return S_OK;
+}
+static HRESULT record(uint32_t handle, uint64_t credential) { LOCKED(agent_verify(handle, credential)); }
+HRESULT DPFPAgentVerify(uint32_t handle, uint64_t credential) { return verified(record(handle, credential), handle); }

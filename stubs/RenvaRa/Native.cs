@@ -21,6 +21,11 @@ namespace RenvaRa
         [DllImport(Dll)] public static extern int DPFPGetUserInfo([MarshalAs(UnmanagedType.LPWStr)] string userName, uint nameType, uint level, ref IntPtr info);
         [DllImport(Dll)] public static extern int DPFPTranslateName([MarshalAs(UnmanagedType.LPWStr)] string userName, uint from, uint to, ref IntPtr translated);
         [DllImport(Dll)] public static extern void DPFPBufferFree(IntPtr buffer);
+        [DllImport(Dll)] public static extern int DPFPAgentAdvise(VerifiedCallback callback);
+        [DllImport(Dll)] public static extern int DPFPAgentVerify(uint operation, ulong credential);
+
+        /// <summary>The service tells the agent that a credential of the operation was verified.</summary>
+        public delegate void VerifiedCallback(uint operation);
 
         public static void Check(int hresult)
         {

@@ -62,6 +62,17 @@ namespace RenvaRa
     public partial class DPUserOperation : IDPUserOperationEx, IAuthOperation2, _IAuthOperationEventsEx_Event
     {
         private const uint DomainSamName = 3;
+        private const int E_NOT_FOUND = unchecked((int)0x80070490), E_LOGON_FAILURE = unchecked((int)0x8007052E);
+
+        /// <summary>The operations of this process by native handle, each told when a credential of it is verified.</summary>
+        private static readonly Dictionary<uint, List<WeakReference<DPUserOperation>>> attached = new Dictionary<uint, List<WeakReference<DPUserOperation>>>();
+        private static readonly Native.VerifiedCallback onVerified = OnVerified;
+
+        static DPUserOperation()
+        {
+            Native.Check(Native.DPFPAgentAdvise(onVerified));
+        }
+
         private ulong enrolled;
         private ulong[] policy;
         private ulong selected;
@@ -81,6 +92,7 @@ namespace RenvaRa
             Native.Check(Native.DPFPCreateAuthentication(userName, nameType, out handle));
             Operation = handle;
             IsOwner = true;
+            Track();
         }
 
         public void Attach(uint operation, bool takeOwnership)
@@ -88,6 +100,7 @@ namespace RenvaRa
             Native.GetOperationUser(operation);
             Operation = operation;
             IsOwner = takeOwnership;
+            Track();
         }
 
         public void CreateFrom(IDPUserOperationEx userOperation)
@@ -122,7 +135,44 @@ namespace RenvaRa
         public void Destroy()
         {
             Native.Check(Native.DPFPDestroyAuthentication(Operation));
+            lock (attached)
+                attached.Remove(Operation);
             Operation = 0;
+        }
+
+        private void Track()
+        {
+            lock (attached)
+            {
+                List<WeakReference<DPUserOperation>> operations;
+                if (!attached.TryGetValue(Operation, out operations))
+                    attached.Add(Operation, operations = new List<WeakReference<DPUserOperation>>());
+                operations.Add(new WeakReference<DPUserOperation>(this));
+            }
+        }
+
+        /// <summary>
+        /// As the agent does, each operation on the handle raises its state change once a credential
+        /// of it is verified (a token, the password, or the agent's own prompt).
+        /// </summary>
+        private static void OnVerified(uint operation)
+        {
+            var operations = new List<DPUserOperation>();
+            lock (attached)
+            {
+                List<WeakReference<DPUserOperation>> references;
+                DPUserOperation target;
+                if (attached.TryGetValue(operation, out references))
+                    foreach (var reference in references)
+                        if (reference.TryGetTarget(out target) && target.Operation == operation)
+                            operations.Add(target);
+            }
+            foreach (var target in operations)
+            {
+                // The native caller is below this frame: no exception may go back into it.
+                try { target.StateChangedEx(false); }
+                catch (Exception) { }
+            }
         }
 
         public void DeleteToken(ulong token)
@@ -140,9 +190,13 @@ namespace RenvaRa
             return next & (~next + 1);
         }
 
+        /// <summary>
+        /// Before enrolling the token the user proves who they are: the policy becomes the user's
+        /// session policies that don't need it.
+        /// </summary>
         public void SwitchToEnrollmentPolicy(ulong token)
         {
-            policy = new[] { token };
+            policy = Native.GetUserPolicy(UserName.UserName, Native.SessionLevel).Where(p => (p & token) == 0).ToArray();
             StateChangedEx(true);
         }
 
@@ -163,12 +217,23 @@ namespace RenvaRa
         }
 
         /// <summary>
-        /// There is no device behind the stand-in: the selected credential is authenticated by its
-        /// token provider, so starting only reports whether one is selected and still unverified.
+        /// The agent asks for the selected credential with its own prompt (protected display, secure
+        /// camera). There is none here: AGENT_PROMPT_USER names who answers it, and only the
+        /// operation's user (DOMAIN\name or SID) verifies it. A credential that the user has not
+        /// enrolled, as a DPFPApi token or as a factor of the agent's engine, is refused unasked.
         /// </summary>
         public bool StartTokenAuthentication2(IntPtr ownerWindow, byte[] ctx)
         {
-            return selected != 0 && (selected & VerifiedCredentials) == 0;
+            if (selected == 0)
+                return false;
+            var sid = Native.Translate(UserName.UserName, DomainSamName, 8);
+            if ((Native.GetEnrolled(UserName.UserName) & selected) == 0 && !new AuthEngine().IsEnrolled(selected, sid))
+                throw new COMException("The credential is not enrolled.", E_NOT_FOUND);
+            var answer = Environment.GetEnvironmentVariable("AGENT_PROMPT_USER");
+            if (!string.Equals(answer, UserName.UserName, StringComparison.OrdinalIgnoreCase) && !string.Equals(answer, sid, StringComparison.OrdinalIgnoreCase))
+                throw new COMException("The credential was not verified.", E_LOGON_FAILURE);
+            Native.Check(Native.DPFPAgentVerify(Operation, selected));
+            return true;
         }
 
         public void GetSubjectEx(int desiredNameType, out string desiredUserName)
@@ -201,6 +266,15 @@ namespace RenvaRa
     {
         private delegate int InitializeMfa(out IntPtr handle);
         private delegate int EngineCall(IntPtr handle);
+        private delegate int CheckFactorEnrollment(IntPtr handle, string factor, string user, byte[] data, int size);
+
+        /// <summary>The engine factors that the plug-ins enroll each credential as (008, 012, 017, 029).</summary>
+        private static readonly Dictionary<ulong, string[]> factors = new Dictionary<ulong, string[]>
+        {
+            { 0x40, new[] { "Face", "296E9121-7EFD-4FA3-AB22-2CDB30FD28DB" } },
+            { 0x80, new[] { "PtdFactor_Decl" } },
+            { 0x400, new[] { "PtdFactor_Decl" } },
+        };
         private readonly IntPtr module, handle;
 
         /// <summary>Like the agent's in-process engine, it loads the engine library the registry names.</summary>
@@ -228,6 +302,14 @@ namespace RenvaRa
                 Native.Check(Export<EngineCall>("ResetMfa")(handle));
         }
 
+        /// <summary>Whether the engine holds a factor of the credential for the SID.</summary>
+        internal bool IsEnrolled(ulong credential, string sid)
+        {
+            string[] names;
+            return module != IntPtr.Zero && factors.TryGetValue(credential, out names)
+                && names.Any(f => Export<CheckFactorEnrollment>(nameof(CheckFactorEnrollment))(handle, f, sid, null, 0) == 0);
+        }
+
         private T Export<T>(string name)
         {
             return Marshal.GetDelegateForFunctionPointer<T>(Native.GetProcAddress(module, name));
@@ -248,12 +330,12 @@ namespace RenvaRa
             return Native.GetUserPolicy(Native.Translate(userName, (uint)nameType, 3), Native.VpnLevel);
         }
 
-        /// <summary>The logon-policy credentials the user has not enrolled yet.</summary>
+        /// <summary>The credential types that the user's logon, session and VPN policies name, enrolled or not.</summary>
         public ulong GetCredentialsToEnroll(string userName, int nameType)
         {
             var name = Native.Translate(userName, (uint)nameType, 3);
-            var required = Native.GetUserPolicy(name, Native.LogonLevel).Aggregate(0UL, (a, p) => a | p);
-            return required & ~Native.GetEnrolled(name);
+            return new[] { Native.LogonLevel, Native.SessionLevel, Native.VpnLevel }
+                .SelectMany(level => Native.GetUserPolicy(name, level)).Aggregate(0UL, (a, p) => a | p);
         }
     }
 }

@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using Autofac;
 using NorteNor.Interop;
 using NorteNor.Interop.Core;
+using NorteNor.Interop.OBVIZA;
 using NorteNor.OBVIZA;
 using NorteNor.OBVIZA.Pin;
 using NorteNor.OBVIZA.Pin.IA;
@@ -53,6 +54,42 @@ namespace Security.Tests.Pin
                 provider.Delete(operation);
                 Assert.False(provider.IsEnrolled(operation));
                 Assert.False(operation.EnrolledCredentials.HasFlag(CredentialTypes.Pin));
+            }
+        }
+
+        /// <summary>
+        /// The agent asks for the PTD PIN with its own prompt (answered as AGENT_PROMPT_USER says): a
+        /// factor the user has not enrolled is refused unasked, an enrolled one only for its user.
+        /// </summary>
+        [Fact]
+        public void AgentVerifiesAnEnrolledPtdPinOnlyWhenItsUserAnswers()
+        {
+            var provider = new IntelPinTokenProvider(core);
+            using (new AgentEngine(AgentEngine.Library))
+            using (var created = core.CreateUser(NewUserName(), Secure(InteropStore.Password)))
+            using (var operation = (IIntelUserOperationCore)new IntelUserOperationFactory().Create(created))
+            {
+                void Authenticate(string answer)
+                {
+                    Environment.SetEnvironmentVariable("AGENT_PROMPT_USER", answer);
+                    operation.SelectCredential(CredentialTypes.Pin);
+                    provider.Authenticate(operation);
+                }
+
+                var verified = new System.Collections.Generic.List<CredentialTypes>();
+                operation.VerifiedCredentialsChanged += (sender, e) => verified.Add(e.CredentialType);
+                Authenticate(operation.UserName.GetFullSamName());
+                Assert.Empty(verified);
+
+                provider.Enroll(operation);
+                Authenticate(@"VM\someone else");
+                Assert.Empty(verified);
+                Authenticate(operation.UserName.GetFullSamName());
+                Assert.Equal(CredentialTypes.Pin, Assert.Single(verified));
+                Assert.True(operation.VerifiedCredentials.HasFlag(CredentialTypes.Pin));
+                Environment.SetEnvironmentVariable("AGENT_PROMPT_USER", null);
+                // The engine keeps enrollments for the process, and the next store's first user has this SID.
+                provider.Delete(operation);
             }
         }
 
