@@ -7,7 +7,8 @@ using NorteNor.Interop.Core;
 using NorteNor.Interop.OBVIZA;
 
 namespace NorteNor.OBVIZA.Password {
-	public class PasswordAuthenticationViewModel : ScreenWithValidation, IBusyManager {
+	[Extension( "863EFDDD-803B-4D29-AC3E-81BEA7F2C796", "31183B31-37D0-4AFA-B581-FDAC3E3A239D" )]
+	public class PasswordAuthenticationViewModel : ScreenWithValidation, IExtension, IBusyManager {
 		private readonly IAuthenticationState authenticationState;
 		private readonly IDPApiCore apiCore;
 		private bool _isBusy;

@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.IO.MemoryMappedFiles;
 using System.Linq;
-using System.Security.Cryptography;
-using System.Security.Cryptography.X509Certificates;
-using System.Text.RegularExpressions;
 using Autofac;
 using Caliburn.Micro;
 using Microsoft.Win32;
@@ -42,59 +38,13 @@ namespace Security.Tests.Console
             Registry.LocalMachine.CreateSubKey(SettingsPath).SetValue("MachineConfigured", 1);
         }
 
-        private readonly List<Tuple<string, string>> pluginValues = new List<Tuple<string, string>>();
-        private string pluginFolder;
-        private X509Certificate2 publisher;
-
         public void Dispose()
         {
-            foreach (var value in pluginValues)
-            {
-                Registry.LocalMachine.OpenSubKey(value.Item1, true)?.DeleteValue(value.Item2, false);
-            }
-            if (publisher != null) TestCertificate.TrustedPublishers(store => store.Remove(publisher));
-            // The signed plug-in copies stay loaded for the rest of the run, so their folder stays too.
             DPEnvironment.DPApiCore?.Dispose();
             DPEnvironment.DPApiCore = null;
             DPEnvironment.UserOperationFactory = null;
             Registry.LocalMachine.OpenSubKey(SettingsPath, true)?.DeleteValue("MachineConfigured", false);
             Registry.CurrentUser.OpenSubKey(SettingsPath, true)?.DeleteValue("UserEnrollmentComplete", false);
-        }
-
-        /// <summary>
-        /// Installs the plug-ins that the program ships, as README tells: each configuration file
-        /// with its module's assembly (signed by a publisher that the machine trusts), registered
-        /// under the key its name gives: "X.plugin.json" Console, "X.plugin.KEY.json" KEY.
-        /// </summary>
-        private void InstallPlugins()
-        {
-            pluginFolder = Path.Combine(Path.GetDirectoryName(typeof(ConsoleStartTests).Assembly.Location), "SignedPlugins", Guid.NewGuid().ToString());
-            Directory.CreateDirectory(pluginFolder);
-            var key = new RSACryptoServiceProvider(2048);
-            var certificate = TestCertificate.SelfSigned("Console Plug-in Test", key);
-            TestCertificate.TrustedPublishers(store => store.Add(publisher = new X509Certificate2(certificate)));
-
-            var program = Path.GetDirectoryName(typeof(ConsoleStartup).Assembly.Location);
-            // The plug-ins' native stand-ins and .dll.config maps go beside them, as the program ships them.
-            foreach (var library in Directory.GetFiles(program, "lib*.so"))
-                File.Copy(library, Path.Combine(pluginFolder, Path.GetFileName(library)));
-            foreach (var file in Directory.GetFiles(program, "*.plugin*.json"))
-            {
-                var name = Path.GetFileName(file).Split(new[] { ".plugin" }, StringSplitOptions.None);
-                var pluginsKey = (string)typeof(PluginIds).GetProperty(name[1] == ".json" ? "Console" : name[1].Split('.')[1]).GetValue(null);
-                var configuration = Path.Combine(pluginFolder, Path.GetFileName(file));
-                File.Copy(file, configuration);
-                var assembly = Path.Combine(pluginFolder, Regex.Match(File.ReadAllText(file), "\"defaultAssembly\": \"([^\"]+)\"").Groups[1].Value + ".dll");
-                if (!File.Exists(assembly))
-                {
-                    File.Copy(Path.Combine(program, Path.GetFileName(assembly)), assembly);
-                    if (File.Exists(Path.Combine(program, Path.GetFileName(assembly) + ".config")))
-                        File.Copy(Path.Combine(program, Path.GetFileName(assembly) + ".config"), assembly + ".config");
-                    TestCertificate.SignAuthenticode(assembly, key, certificate);
-                }
-                PluginRegistrar.AddConfigurationFile(pluginsKey, name[0], configuration);
-                pluginValues.Add(Tuple.Create(pluginsKey, name[0]));
-            }
         }
 
         private static void SetUserEnrollmentComplete(bool complete)
@@ -104,16 +54,7 @@ namespace Security.Tests.Console
 
         private static ConsoleStartup Build(params string[] args)
         {
-            var startup = new ConsoleStartup(ConsoleStartup.IsUserEnrollmentMode(args), null);
-            startup.BuildContainer();
-
-            // The WPF window manager does not load here; views are not shown anyway.
-            var windows = new ContainerBuilder();
-            windows.RegisterType<NoWindows>().As<IWindowManager>().SingleInstance();
-#pragma warning disable 618
-            windows.Update(startup.Container);
-#pragma warning restore 618
-            return startup;
+            return InstalledConsole.Start(new NoWindows(), args);
         }
 
         private class NoWindows : IWindowManager
@@ -198,28 +139,30 @@ namespace Security.Tests.Console
         [Fact]
         public void ContainerOfEachModeResolvesTheShellAndThePlugInsExtensions()
         {
-            InstallPlugins();
-            // (Setup mode is left out here: the setup classes of the modules hold WPF types, which do not load on Mono.)
-            SetUserEnrollmentComplete(true);
-            foreach (var mode in new[] { "console", "-mode:UserEnrollment" })
+            using (new InstalledConsole())
             {
-                using (var container = Build("console.exe", mode).Container)
+                // (Setup mode is left out here: the setup classes of the modules hold WPF types, which do not load on Mono.)
+                SetUserEnrollmentComplete(true);
+                foreach (var mode in new[] { "console", "-mode:UserEnrollment" })
                 {
-                    // The sign-in pages and tiles are resolved by the authentication shell, in its own scope.
-                    var extensions = container.Resolve<IEnumerable<Lazy<IExtension, CredentialExtensionMetadata>>>()
-                        .Where(p => p.Metadata.ParentId != "31183B31-37D0-4AFA-B581-FDAC3E3A239D" && p.Metadata.ParentId != "5DCAE828-9F33-4B7B-9E49-E26FC79961FB")
-                        .ToDictionary(p => p.Metadata.Id, p => p.Value);
-                    Assert.Same(container.Resolve<ShellViewModel>(), extensions["Root"]);
-                    var modules = extensions.Values.Select(p => p.GetType().Assembly.GetName().Name).ToArray();
-                    if (mode == "console")
+                    using (var container = Build("console.exe", mode).Container)
                     {
-                        Assert.Contains("NorteNor.OBVIZA.SecurityFeatures", modules);
-                        Assert.Equal("NorteNor.OBVIZA.Management.MyPoliciesViewModel", extensions[MyPoliciesId].GetType().FullName);
-                    }
-                    else
-                    {
-                        // The management module's policies are the enrollment window's start page.
-                        Assert.Equal("NorteNor.OBVIZA.Management.MyPoliciesViewModel", extensions[HomeId].GetType().FullName);
+                        // The sign-in pages and tiles are resolved by the authentication shell, in its own scope.
+                        var extensions = container.Resolve<IEnumerable<Lazy<IExtension, CredentialExtensionMetadata>>>()
+                            .Where(p => p.Metadata.ParentId != "31183B31-37D0-4AFA-B581-FDAC3E3A239D" && p.Metadata.ParentId != "5DCAE828-9F33-4B7B-9E49-E26FC79961FB")
+                            .ToDictionary(p => p.Metadata.Id, p => p.Value);
+                        Assert.Same(container.Resolve<ShellViewModel>(), extensions["Root"]);
+                        var modules = extensions.Values.Select(p => p.GetType().Assembly.GetName().Name).ToArray();
+                        if (mode == "console")
+                        {
+                            Assert.Contains("NorteNor.OBVIZA.SecurityFeatures", modules);
+                            Assert.Equal("NorteNor.OBVIZA.Management.MyPoliciesViewModel", extensions[MyPoliciesId].GetType().FullName);
+                        }
+                        else
+                        {
+                            // The management module's policies are the enrollment window's start page.
+                            Assert.Equal("NorteNor.OBVIZA.Management.MyPoliciesViewModel", extensions[HomeId].GetType().FullName);
+                        }
                     }
                 }
             }
@@ -228,24 +171,26 @@ namespace Security.Tests.Console
         [Fact]
         public void ExtensionArgumentOpensThatPage()
         {
-            InstallPlugins();
-            SetUserEnrollmentComplete(true);
-            var startup = Build("console.exe");
-            using (var container = startup.Container)
+            using (new InstalledConsole())
             {
-                var shell = container.Resolve<ShellViewModel>();
-                ((IActivate)shell).Activate();
-                var content = (ContentViewModel)shell.ActiveItem;
-                var myPolicies = Page(container, MyPoliciesId);
+                SetUserEnrollmentComplete(true);
+                var startup = Build("console.exe");
+                using (var container = startup.Container)
+                {
+                    var shell = container.Resolve<ShellViewModel>();
+                    ((IActivate)shell).Activate();
+                    var content = (ContentViewModel)shell.ActiveItem;
+                    var myPolicies = Page(container, MyPoliciesId);
 
-                // The prefix is case-sensitive; only the first -extension: counts.
-                startup.NavigateToCmdArgsPage(new[] { "console.exe", "-Extension:" + MyPoliciesId });
-                Assert.IsType<HomeViewModel>(content.ActiveItem);
-                startup.NavigateToCmdArgsPage(new[] { "console.exe", "-extension:" + MyPoliciesId, "-extension:" + HomeId });
-                System.Threading.SpinWait.SpinUntil(() => content.ActiveItem == myPolicies, 5000);
-                Assert.Same(myPolicies, content.ActiveItem);
-                Assert.True(((IActivate)myPolicies).IsActive);
-                Assert.Equal(MyPoliciesId, container.Resolve<NavigationManager>().CurrentExtensionId);
+                    // The prefix is case-sensitive; only the first -extension: counts.
+                    startup.NavigateToCmdArgsPage(new[] { "console.exe", "-Extension:" + MyPoliciesId });
+                    Assert.IsType<HomeViewModel>(content.ActiveItem);
+                    startup.NavigateToCmdArgsPage(new[] { "console.exe", "-extension:" + MyPoliciesId, "-extension:" + HomeId });
+                    System.Threading.SpinWait.SpinUntil(() => content.ActiveItem == myPolicies, 5000);
+                    Assert.Same(myPolicies, content.ActiveItem);
+                    Assert.True(((IActivate)myPolicies).IsActive);
+                    Assert.Equal(MyPoliciesId, container.Resolve<NavigationManager>().CurrentExtensionId);
+                }
             }
         }
     }

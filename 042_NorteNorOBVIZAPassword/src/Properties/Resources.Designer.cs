@@ -42,5 +42,14 @@ namespace NorteNor.OBVIZA.Password.Properties {
             }
         }
 
+        /// <summary>
+        ///   Looks up a localized string similar to Password.
+        /// </summary>
+        public static string Password_DisplayName {
+            get {
+                return ResourceManager.GetString("Password_DisplayName", resourceCulture);
+            }
+        }
+
     }
 }
