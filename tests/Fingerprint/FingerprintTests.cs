@@ -227,6 +227,24 @@ namespace Security.Tests.Fingerprint
         }
 
         [Fact]
+        public void AdminSettingsAreEditableUnlessGroupPolicyOwnsThem()
+        {
+            core.Dispose();
+            SetGroupPolicy(store, "MinNumberOfFingerprints", 4, "3");
+            using (var seeded = new DPApiCore())
+            {
+                DPEnvironment.DPApiCore = seeded;
+                seeded.RegisterPolicyFingerprint();
+                var page = new AdminSettingsViewModel(ModuleContext.Moniker<IFingerprintElevatedSettings, FingerprintElevatedSettings>(), new RecordingWindowManager());
+
+                ((Caliburn.Micro.IActivate)page).Activate();
+
+                Assert.False(page.IsEditableMinimumFingers);
+                Assert.True(page.IsEditableMaximumFingers && page.IsEditableFalseAcceptRateValue && page.CanSave);
+            }
+        }
+
+        [Fact]
         public void StoredPolicyValuesOutsideTheLevelsAndLimitsAreReadAsTheNearest()
         {
             core.Dispose();

@@ -41,7 +41,8 @@ namespace NorteNor.Interop.Core
         SimpleInterface = 0x40,
         PerUser = 0x80,
         Cached = 0x100,
-        ProductPolicy = 0x200,
+        /// <summary>040 takes it for "an administrator may change the product's policy here" (lost under group policy).</summary>
+        ProductPolicy = CanEditByAdmin,
         /// <summary>044 takes it for "an administrator may change it" (lost under group policy).</summary>
         ForceReadonly = CanEditByAdmin,
         /// <summary>Set by administrators for every user (037's allow-recovery policy, which its elevated policy saver writes).</summary>
