@@ -80,6 +80,27 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void InstallKeyboardMapsTakesTheAdministratorsLayouts()
+        {
+            using (RegistryKey policy = Registry.LocalMachine.CreateSubKey(ProductKey + @"\PTPolicy"))
+            {
+                policy.SetValue("LoadTheseKeyboardLayouts", "00000409,00000407");
+                policy.Flush();
+                try
+                {
+                    Assert.Equal(0, Start("/InstallKeyboardMaps", 60));
+                }
+                finally
+                {
+                    policy.DeleteValue("LoadTheseKeyboardLayouts");
+                }
+            }
+
+            using (RegistryKey de = Registry.LocalMachine.OpenSubKey(MapsKey + @"\00000407"))
+                Assert.NotNull(de);
+        }
+
+        [Fact]
         public void RemoveKeyboardMapsDeletesThem()
         {
             Run("TryInstallKeyboardMaps");

@@ -42,6 +42,9 @@ namespace Security.Tests.Face
             var sid = "S-1-5-21-29-" + Environment.TickCount;
             using (var key = Registry.LocalMachine.CreateSubKey(RaisaKey))
                 key.SetValue("IAFactorDll", AgentEngine.Library);
+            // The agent's own engine key names no file: the sample reads only RAISA's.
+            using (var key = Registry.LocalMachine.CreateSubKey(AgentEngine.Key))
+                key.SetValue("ImagePath", "missing.so");
             using (var engine = new InteropHelper())
             {
                 var handle = IntPtr.Zero;
