@@ -74,6 +74,11 @@ namespace Security.Tests.Cards
             CardReader.Insert(Reader, card);
             Assert.NotNull(pane.SelectedCard);
 
+            pane.UserName = operation.UserName.DomainName + "\\";
+            pane.Pin = Secure("2468");
+            await pane.EnterPin();
+            Assert.NotEmpty(pane.GetErrors(nameof(pane.UserName)).Cast<object>());
+
             pane.UserName = operation.UserName.GetFullSamName();
             pane.Pin = Secure("1357");
             await pane.EnterPin();

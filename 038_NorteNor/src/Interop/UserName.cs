@@ -31,7 +31,7 @@ namespace NorteNor.Interop
 
         /// <summary>
         /// "DOMAIN\sam" and "user@domain" are read as such; a bare name is a local account of
-        /// this machine.
+        /// this machine. A name with an empty part or a second separator throws FormatException.
         /// </summary>
         public static IUserName Parse(string userName)
         {
@@ -56,11 +56,15 @@ namespace NorteNor.Interop
                     result.SamName = userName;
                     break;
                 case UserNameType.UpnName:
+                    if (userName.Split('@').Length != 2 || userName.StartsWith("@") || userName.EndsWith("@"))
+                        throw new FormatException("Malformed user name: " + userName);
                     result.UpnName = userName;
                     break;
                 case UserNameType.DomainSamName:
                 case UserNameType.SamUserName:
                     var i = userName.IndexOf('\\');
+                    if (i == 0 || i != userName.LastIndexOf('\\') || userName.EndsWith("\\"))
+                        throw new FormatException("Malformed user name: " + userName);
                     result.DomainName = i < 0 ? null : userName.Substring(0, i);
                     result.SamName = userName.Substring(i + 1);
                     break;
