@@ -20,11 +20,12 @@ namespace LanmeRel
     }
 
     /// <summary>
-    /// CLSID 4CD473FD-B6D8-4EB1-883F-FD157005C625: the policy that applies to one operation, each
-    /// entry of the user's logon policy with the additional credentials added.
+    /// CLSID 4CD473FD-B6D8-4EB1-883F-FD157005C625: the policy that applies to one operation or user,
+    /// each entry of the user's logon policy with the additional credentials added. Identification
+    /// has no user yet, so it has no dynamic policy (an empty one: the caller keeps its default).
     /// </summary>
     [Guid("4CD473FD-B6D8-4EB1-883F-FD157005C625")]
-    public class DynamicPolicyImpl : IDynamicPolicyConfig
+    public class DynamicPolicyImpl : IDynamicPolicyConfig, IDynamicPolicyCompute
     {
         private ulong additional;
 
@@ -35,11 +36,24 @@ namespace LanmeRel
 
         public ulong[] GetPolicyByOperation(uint operation)
         {
-            IntPtr auth, info = IntPtr.Zero;
+            IntPtr auth;
             Check(DPFPGetAuthenticationInfo(operation, 1, out auth));
             try
             {
-                Check(DPFPGetUserInfo(Marshal.PtrToStringUni(Marshal.ReadIntPtr(auth)), 3, 4, ref info));
+                return GetPolicyByUserName(Marshal.PtrToStringUni(Marshal.ReadIntPtr(auth)), 3);
+            }
+            finally
+            {
+                DPFPBufferFree(auth);
+            }
+        }
+
+        public ulong[] GetPolicyByUserName(string userName, uint type)
+        {
+            IntPtr info = IntPtr.Zero;
+            Check(DPFPGetUserInfo(userName, type, 4, ref info));
+            try
+            {
                 var result = new ulong[Marshal.ReadInt32(info, 4)];
                 for (int i = 0; i < result.Length; i++)
                     result[i] = (ulong)Marshal.ReadInt64(info, 8 + 8 * i) | additional;
@@ -47,10 +61,13 @@ namespace LanmeRel
             }
             finally
             {
-                DPFPBufferFree(auth);
-                if (info != IntPtr.Zero)
-                    DPFPBufferFree(info);
+                DPFPBufferFree(info);
             }
+        }
+
+        public ulong[] GetIdentificationPolicy()
+        {
+            return new ulong[0];
         }
 
         private static void Check(int hresult)

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Reflection;
 using LanmeRel;
 using NorteNor.Interop;
@@ -39,13 +40,13 @@ namespace Security.Tests.VerifyIdentity
         [Fact]
         public void IdentifyAndAuthenticateAnswerNoUserAndFalseWhenTheDialogCannotBeShown()
         {
-            var verifyIdentity = new NorteNor.OBVIZA.Authentication.Com.VerifyIdentity { Title = "Sign in", DynamicPolicy = new DynamicPolicy() };
+            var verifyIdentity = new NorteNor.OBVIZA.Authentication.Com.VerifyIdentity { Title = "Sign in", DynamicPolicy = new DynamicPolicyImpl() };
             Assert.Equal(0u, verifyIdentity.Identify(operation.UserName.SamName, (int)UserType.eVUT_WINDOWS));
             Assert.False(verifyIdentity.Authenticate(((IUserOperationCore)operation).OperationHandle));
         }
 
         [Fact]
-        public void ADynamicPolicyOverridesTheOperationsPolicyUnlessItIsEmpty()
+        public void TheAgentsDynamicPolicyOverridesTheOperationsPolicyAndIdentificationKeepsTheDefault()
         {
             var wrapperType = typeof(NorteNor.OBVIZA.Authentication.Com.VerifyIdentity).GetNestedType("VerifyIdentityWrapper", BindingFlags.NonPublic);
             var wrapper = Activator.CreateInstance(wrapperType);
@@ -54,32 +55,11 @@ namespace Security.Tests.VerifyIdentity
             Assert.Equal(operation.AuthenticationPolicy, policy("GetPolicyForAuthenticate", new object[] { operation }));
             Assert.Equal(AuthenticationConfiguration.DefaultIdentificationPolicy, policy("GetPolicyForIdentify", new object[0]));
 
-            var dynamicPolicy = new DynamicPolicy { Policy = new[] { (ulong)(CredentialTypes.Password | CredentialTypes.Face) } };
+            var dynamicPolicy = new DynamicPolicyImpl();
+            ((IDynamicPolicyConfig)dynamicPolicy).SetAdditionalPolicy((ulong)CredentialTypes.Face);
             wrapperType.GetProperty("DynamicPolicy").SetValue(wrapper, dynamicPolicy);
-            Assert.Equal(new[] { CredentialTypes.Password | CredentialTypes.Face }, policy("GetPolicyForAuthenticate", new object[] { operation }));
-            Assert.Equal(((IUserOperationCore)operation).OperationHandle, dynamicPolicy.Operation);
-            Assert.Equal(new[] { CredentialTypes.Password | CredentialTypes.Face }, policy("GetPolicyForIdentify", new object[0]));
-
-            dynamicPolicy.Policy = new ulong[0];
-            Assert.Equal(operation.AuthenticationPolicy, policy("GetPolicyForAuthenticate", new object[] { operation }));
-        }
-
-        /// <summary>The host's dynamic policy: one policy for every operation and for identification.</summary>
-        private class DynamicPolicy : IDynamicPolicyCompute
-        {
-            public ulong[] Policy { get; set; } = new ulong[0];
-
-            public uint Operation { get; private set; }
-
-            public ulong[] GetPolicyByUserName(string userName, uint type) => Policy;
-
-            public ulong[] GetPolicyByOperation(uint hOperation)
-            {
-                Operation = hOperation;
-                return Policy;
-            }
-
-            public ulong[] GetIdentificationPolicy() => Policy;
+            Assert.Equal(operation.GetLogOnPolicy().Select(p => p | CredentialTypes.Face).ToArray(), policy("GetPolicyForAuthenticate", new object[] { operation }));
+            Assert.Equal(AuthenticationConfiguration.DefaultIdentificationPolicy, policy("GetPolicyForIdentify", new object[0]));
         }
     }
 }
