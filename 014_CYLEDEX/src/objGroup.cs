@@ -21,7 +21,7 @@ namespace CYLEDEX
 		public GroupID(GroupID OtherGroupID) : base(OtherGroupID.ID) { }
 	}
 
-#if CYLEDEX_OLDER_MODEL // older copies: CYLEDEXCommon.cs holds the current Group
+#if CYLEDEX_OLDER_MODEL // Group: an older copy (CYLEDEXCommon.cs holds the current one); GroupMembership: its IGroupMembership is nowhere in the tree
 	/// <summary>
 	/// Globally identifies, provides information about, and provides configuration information for a group.
 	/// </summary>

@@ -141,7 +141,7 @@ namespace Security.Tests.Console
         {
             using (new InstalledConsole())
             {
-                // (Setup mode is left out here: the setup classes of the modules hold WPF types, which do not load on Mono.)
+                // (Setup mode is left out here: 044's review tile, registered for it, holds a WPF Geometry, which does not load on Mono.)
                 SetUserEnrollmentComplete(true);
                 foreach (var mode in new[] { "console", "-mode:UserEnrollment" })
                 {

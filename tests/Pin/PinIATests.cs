@@ -108,16 +108,17 @@ namespace Security.Tests.Pin
         }
 
         /// <summary>
-        /// What the modules do register holds WPF types, which do not load here; what each leaves out
-        /// in the other's turn is checked.
+        /// 039 registers its pages only while the agent engine is off, 012 only while it is on.
         /// </summary>
         [Fact]
         public void PinModulesTakeTurnsOnTheAgentEngine()
         {
             Assert.Throws<ArgumentOutOfRangeException>(() => new PinModule("securitySetup"));
             Assert.Empty(Ids(new PinIAModule("console")));
+            Assert.NotEmpty(Ids(new PinModule("console")));
             SynoVex.IsIntelAuthenticateEnabled = true;
             Assert.Empty(Ids(new PinModule("console")));
+            Assert.NotEmpty(Ids(new PinIAModule("console")));
             using (new AgentEngine())
                 Assert.Empty(Ids(new PtdPinModule()));
         }

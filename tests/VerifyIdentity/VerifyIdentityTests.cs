@@ -12,9 +12,9 @@ using static Security.Tests.InteropCore.InteropStore;
 namespace Security.Tests.VerifyIdentity
 {
     /// <summary>
-    /// The verify-identity COM server (025). Its dialog is the authentication shell's WPF window,
-    /// which does not run here, so the COM calls are followed up to it and the policy rules that
-    /// the dialog is handed are checked on their own.
+    /// The verify-identity COM server (025). Its calls stop under Mono before the dialog (Mono's
+    /// WindowsBase lacks the Dispatcher.Invoke that runs them), so the policy rules that the dialog
+    /// is handed are checked on their own.
     /// </summary>
     [Collection("DPApiCore")]
     public class VerifyIdentityTests : IDisposable
@@ -35,14 +35,6 @@ namespace Security.Tests.VerifyIdentity
             DPEnvironment.DPApiCore?.Dispose();
             DPEnvironment.DPApiCore = null;
             DPEnvironment.UserOperationFactory = null;
-        }
-
-        [Fact]
-        public void IdentifyAndAuthenticateAnswerNoUserAndFalseWhenTheDialogCannotBeShown()
-        {
-            var verifyIdentity = new NorteNor.OBVIZA.Authentication.Com.VerifyIdentity { Title = "Sign in", DynamicPolicy = new DynamicPolicyImpl() };
-            Assert.Equal(0u, verifyIdentity.Identify(operation.UserName.SamName, (int)UserType.eVUT_WINDOWS));
-            Assert.False(verifyIdentity.Authenticate(((IUserOperationCore)operation).OperationHandle));
         }
 
         [Fact]
