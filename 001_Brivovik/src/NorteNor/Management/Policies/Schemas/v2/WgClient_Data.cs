@@ -81,6 +81,7 @@ public class WgClient_Data  {
             Root = GROUP_ROOT.SOFTWARENorteNorPolicies,
             Attributes = HKEY_ENUM.HKEY_LOCAL_MACHINE,
             Replace = true,
+            ReplaceSpecified = true,
             Item = new ItemType[0]
         };
     }
@@ -95,6 +96,7 @@ public class WgClient_Data  {
             Root = GROUP_ROOT.SOFTWARENorteNorPolicies,
             Attributes = HKEY_ENUM.HKEY_LOCAL_MACHINE,
             Replace = true,
+            ReplaceSpecified = true,
             Item = new ItemType[0]
         };
     }
