@@ -37,6 +37,8 @@ namespace Brivovik.WMI.Provider
         /// </summary>
         static CM_AuthenticationPolicies _this;
 
+        static bool _handlersAdded;
+
         #region File Names
 
         private const string _LogonPolicyAdmin = "LogonPolicyAdmin";
@@ -69,8 +71,11 @@ namespace Brivovik.WMI.Provider
                 // Loading the file first lets early reads return stored values.
                 Reset();
 
-                // These handlers are added on every bind and never removed, so several binds leave
-                // duplicate handlers that all write args.Response.
+                // These handlers are added once, on the first bind, and reach the latest instance
+                // through _this.
+                if (!_handlersAdded)
+                {
+                    _handlersAdded = true;
                 SiamSingletonService.OnGetMethodCalled += (sender, args) =>
                 {
                     trace.verbose("OnGet");
@@ -109,8 +114,9 @@ namespace Brivovik.WMI.Provider
                     if (args != null)
                     {
                         // Count() forces the lazy Select to run; without it no put would ever
-                        // execute. Nothing is written to disk here.
+                        // execute. DoApply then writes the values to disk.
                         args.Policy.Cast<SiamPut>().Select(_this.ProcessPut).Count();
+                        _this.DoApply();
                     }
                 };
 
@@ -121,14 +127,15 @@ namespace Brivovik.WMI.Provider
                     // Order matters: clear the properties, delete the file, clear the
                     // registry-side local policies, then Reset, which finds no file and leaves
                     // everything null.
-                    Clear();
+                    _this.Clear();
 
-                    PolicyStore.Delete( PolicyFile );
+                    PolicyStore.Delete( _this.PolicyFile );
 
                     PolicyStore.ClearLocalPolicies( null, "Applications\\{5ED04F3F-AC3E-4BE0-A157-782B204E2B8C}" );
 
-                    Reset();
+                    _this.Reset();
                 };
+                }
 
                 _this = this;
             }
@@ -160,10 +167,9 @@ namespace Brivovik.WMI.Provider
 
                 try
                 {
-                    // The loaded data is only parsed; a corrupt file throws here and fails the
+                    // The stored data is reloaded; a corrupt file throws here and fails the
                     // request before the SIAM lookup.
-                    var data = PolicyStore.Load( Serialize.PolicyFileName );
-                    var ap = Serialize.FromXml(data);
+                    _this.Reload( PolicyStore.Load( Serialize.PolicyFileName ) );
                     return SiamSingletonService.getImpl(xmlDocument, out xmlResponse);
                 }
                 catch (Exception ex)
@@ -295,8 +301,8 @@ namespace Brivovik.WMI.Provider
             {
                 try
                 {
-                    // A load or parse failure is only logged, which leaves the properties as they
-                    // were before.
+                    // A load or parse failure is only logged; a file that does not parse leaves
+                    // every property null, because Reload clears them first.
                     this.Reload( PolicyStore.Load( Serialize.PolicyFileName ) );
                 }
                 catch (Exception ex)
@@ -334,7 +340,7 @@ namespace Brivovik.WMI.Provider
                     // load the data so we can tinker with it
                     var policies = load( Serialize.PolicyFileName );
                     // When the file cannot be loaded, policies is null and Serialize.ToXml is
-                    // given null.
+                    // given null; Save refuses it, so the file is kept and the failure rethrown.
                     if (policies != null)
                     {
                         // extract each property, formalize a policy type and get 'er done
