@@ -101,6 +101,8 @@ namespace Brivovik.WMI.Provider
         /// </summary>
         private static CM_Policies _this;
 
+        static bool _handlersAdded;
+
         [ManagementBind]
         public CM_Policies()
         {
@@ -110,6 +112,11 @@ namespace Brivovik.WMI.Provider
                 // stored values rather than nulls.
                 this.Reset();
 
+                // The handlers are added once, on the first bind, and reach the latest instance
+                // through _this.
+                if (!_handlersAdded)
+                {
+                    _handlersAdded = true;
                 SiamSingletonService.OnGetMethodCalled +=
                     (sender, args) =>
                     {
@@ -177,14 +184,15 @@ namespace Brivovik.WMI.Provider
                         // Leaving managed mode wipes all three copies of the settings: the
                         // in-memory properties, the local policies under each mapped name, and the
                         // policy file itself.
-                        Clear();
+                        _this.Clear();
                         PolicyStore.ClearLocalPolicies(
-                            GetPolicyProperties()
+                            _this.GetPolicyProperties()
                                 .Map()
                                 .Select(p => p.Map.Name),
                             null);
-                        PolicyStore.Delete(PolicyFile);
+                        PolicyStore.Delete(_this.PolicyFile);
                     };
+                }
 
                 // Assigned last, after Reset and the handler registrations. Handlers run only when
                 // the service raises its events, and by then this reference is set.
@@ -226,9 +234,9 @@ namespace Brivovik.WMI.Provider
                         trace.info(@"Empty request");
                         return 1;
                     }
-                    // Parsing the stored file first means a file that cannot be read or parsed
+                    // Reloading the stored file first means a file that cannot be read or parsed
                     // fails the request with that exception's HResult before any item is answered.
-                    Serialize.FromXml(PolicyStore.Load(Serialize.PolicyFileName));
+                    _this.Reload(PolicyStore.Load(Serialize.PolicyFileName));
                     return SiamSingletonService.getImpl(xmlDocument, out xmlResponse);
                 }
                 catch (Exception e)
@@ -475,8 +483,8 @@ namespace Brivovik.WMI.Provider
             {
                 try
                 {
-                    // If loading throws, the error is only logged. Clear inside Reload has not run
-                    // yet, so the properties keep whatever values they held before.
+                    // If loading throws, the error is only logged. A file that does not parse
+                    // leaves every property null, because Reload clears them first.
                     Reload(PolicyStore.Load(Serialize.PolicyFileName));
                 }
                 catch (Exception e) { trace.error(e.Message); }
@@ -502,9 +510,10 @@ namespace Brivovik.WMI.Provider
             try
             {
                 // Reads the stored file again to get its group layout. A null result from load
-                // skips the mapping step, and the groups written out are only those already in the
-                // file.
+                // stops the apply before anything is saved, and the groups written out are only
+                // those already in the file.
                 var data = load(Serialize.PolicyFileName);
+                if (data == null) throw new InvalidOperationException(@"Policy data could not be loaded");
                 if (data != null)
                 {
                     var properties = GetPolicyProperties().Map();
@@ -737,8 +746,8 @@ namespace Brivovik.WMI.Provider
         {
             using (var trace = ClassExtensions.scope<CM_Policies>(SiamSingletonService.logger, LogLevel.Info, "load"))
             {
-                // Any read or parse failure is logged and turned into null, which DoApply treats
-                // as having no stored layout.
+                // Any read or parse failure is logged and turned into null, which stops DoApply
+                // before anything is saved.
                 try { return Serialize.FromXml(PolicyStore.Load(name)); }
                 catch (Exception e)
                 {
