@@ -29,8 +29,8 @@ namespace Brivovik.WMI.Provider.Policies.Authentication
         }
 
         /// <summary>
-        /// Never returns null: blank input, a parse failure or a null result all fall back to a
-        /// new, empty policy document.
+        /// Never returns null: blank input or a null result fall back to a new, empty policy
+        /// document; a parse failure is logged and rethrown.
         /// </summary>
         public static AuthenticationPolicies FromXml(string xml)
         {
@@ -53,9 +53,10 @@ namespace Brivovik.WMI.Provider.Policies.Authentication
                 }
                 catch (Exception ex)
                 {
-                    // Malformed XML is logged at info level and swallowed; the caller gets an
-                    // empty document and cannot tell a parse failure from no data.
-                    log.info(ex.Message);
+                    // Malformed XML is logged and rethrown, so the caller can tell a parse
+                    // failure from no data.
+                    log.error(ex.Message);
+                    throw;
                 }
 
                 if (policies == null)
