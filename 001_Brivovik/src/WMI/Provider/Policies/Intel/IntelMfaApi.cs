@@ -140,13 +140,14 @@ namespace Brivovik.WMI.Provider.Policies.Intel
         }
 
         /// <summary>
-        /// Release calls FinalizeMfa only while the module that provides it is still loaded.
+        /// Release calls FinalizeMfa only while the module that provides it is still loaded and
+        /// exports it.
         /// </summary>
         [ReliabilityContract(System.Runtime.ConstrainedExecution.Consistency.WillNotCorruptState, System.Runtime.ConstrainedExecution.Cer.MayFail)]
         [PrePrepareMethod]
         protected override bool ReleaseHandle()
         {
-            if (_Module != null && !_Module.IsInvalid && !_Module.IsClosed)
+            if (_FinalizeMfa != null && _Module != null && !_Module.IsInvalid && !_Module.IsClosed)
             {
                 _FinalizeMfa(handle);
             }
@@ -161,7 +162,8 @@ namespace Brivovik.WMI.Provider.Policies.Intel
         {
             if (_Module != null)
             {
-                ReleaseHandle();
+                if (!IsInvalid)
+                    ReleaseHandle();
                 _Module.Dispose();
             }
         }
