@@ -175,6 +175,8 @@ namespace Intel.Authenticate.Face.IntelSignCheck
 
             IntPtr lpActionIdPtr = IntPtr.Zero;
             IntPtr winTrustDataPtr = IntPtr.Zero;
+            IntPtr fileInfoPtr = IntPtr.Zero;
+            bool fileInfoMarshaled = false;
             try
             {
                 // All unmanaged blocks are allocated inside the try, so a failure part way leaves
@@ -200,7 +202,7 @@ namespace Intel.Authenticate.Face.IntelSignCheck
                     DwUnionChoice = WTD_CHOICE_FILE,
                     FdwRevocationChecks = WTD_REVOKE_NONE,
                     HWvtStateData = IntPtr.Zero,
-                    PFile = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WINTRUST_FILE_INFO))),
+                    PFile = fileInfoPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WINTRUST_FILE_INFO))),
                     PPolicyCallbackData = IntPtr.Zero,
                     PSipClientData = IntPtr.Zero,
                     PwszUrlReference = IntPtr.Zero,
@@ -217,6 +219,7 @@ namespace Intel.Authenticate.Face.IntelSignCheck
                 // The file info must be copied before the trust data, because the trust data
                 // carries the PFile pointer to it.
                 Marshal.StructureToPtr(fileInfo, winTrustData.PFile, false);
+                fileInfoMarshaled = true;
                 Marshal.StructureToPtr(WINTRUST_ACTION_GENERIC_VERIFY_V2, lpActionIdPtr, true);
                 Marshal.StructureToPtr(winTrustData, winTrustDataPtr, true);
 
@@ -239,6 +242,15 @@ namespace Intel.Authenticate.Face.IntelSignCheck
                 if (IntPtr.Zero != winTrustDataPtr)
                 {
                     Marshal.FreeHGlobal(winTrustDataPtr);
+                }
+
+                if (IntPtr.Zero != fileInfoPtr)
+                {
+                    if (fileInfoMarshaled)
+                    {
+                        Marshal.DestroyStructure(fileInfoPtr, typeof(WINTRUST_FILE_INFO));
+                    }
+                    Marshal.FreeHGlobal(fileInfoPtr);
                 }
             }
         }
@@ -368,6 +380,10 @@ namespace Intel.Authenticate.Face.IntelSignCheck
                 throw new ArgumentException();
             }
             var thumbprint = X509Certificate.CreateFromSignedFile(fileName).GetCertHashString();
+            if (!VerifyFileTrust(fileName))
+            {
+                return false;
+            }
             foreach (var h in hashList)
             {
                 if (string.Equals(h, thumbprint, StringComparison.InvariantCultureIgnoreCase))
