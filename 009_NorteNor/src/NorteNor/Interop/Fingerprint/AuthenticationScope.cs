@@ -56,11 +56,11 @@ namespace NorteNor.Interop.Fingerprint
 				try
 				{
 					this.ValidateNotDisposed(disposed);
-					// A null operation only clears the reader handle; UserOperation keeps its
-					// previous value.
+					// A null operation clears both the reader handle and UserOperation.
 					if (userOperation == null)
 					{
 						fingerprintAuth.OperationHandle = 0;
+						UserOperation = null;
 					}
 					else
 					{
