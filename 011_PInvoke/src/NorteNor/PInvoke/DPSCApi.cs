@@ -187,9 +187,14 @@ namespace NorteNor.PInvoke
 		public static extern int /*WINAPI*/DPSCGetReaderInfo(
 			[In, MarshalAs(UnmanagedType.LPWStr)] string szReaderName,
 			[In, Out] ref DPCE_GETREADERINFO ReaderInfo);
-		[DllImport("DPSCApi.dll", CallingConvention = CallingConvention.StdCall)]
-		public static extern int /*WINAPI*/DPSCSubscribeCallbacks(
-			[In] DPSC_SUBSCRIBE_CALLBACK pSubscriptionInfo);
+		[DllImport("DPSCApi.dll", EntryPoint = "DPSCSubscribeCallbacks", CallingConvention = CallingConvention.StdCall)]
+		private static extern int /*WINAPI*/DPSCSubscribeCallbacksNative(
+			[In] ref DPSC_SUBSCRIBE_CALLBACK pSubscriptionInfo);
+		public static int /*WINAPI*/DPSCSubscribeCallbacks(
+			DPSC_SUBSCRIBE_CALLBACK pSubscriptionInfo)
+		{
+			return DPSCSubscribeCallbacksNative(ref pSubscriptionInfo);
+		}
 		/// <summary>
 		/// The card name comes back as a BSTR, which the marshaller copies into a string and then
 		/// frees.
