@@ -47,12 +47,12 @@ static void wide(uint16_t *to, const char *from)
     while ((*to++ = (unsigned char)*from++));
 }
 
-HRESULT WinBioEnumBiometricUnits(uint32_t factor, unit_schema **units, uint32_t *count)
+HRESULT WinBioEnumBiometricUnits(uint32_t factor, unit_schema **units, size_t *count)
 {
     if (!units || !count) return E_INVALIDARG;
     *count = (factor & FACIAL_FEATURES) ? face_units() : 0;
     *units = *count ? calloc(*count, sizeof(unit_schema)) : NULL;
-    for (uint32_t i = 0; i < *count; i++) {
+    for (size_t i = 0; i < *count; i++) {
         (*units)[i] = (unit_schema){ .id = i + 1, .pool = 1, .factor = FACIAL_FEATURES, .capabilities = 0xF };
         wide((*units)[i].description, "Face camera");
     }

@@ -97,20 +97,18 @@ namespace NorteNor.PInvoke
             DATABASE = 0x00000004,
             PROCESSING = 0x00000008,
             /// <summary>
-            /// This value equals PROCESSING plus MATCHING, so a flag test on it also matches units
-            /// that report only those two bits.
+            /// This value is its own single bit, so a flag test on it matches only units that
+            /// report encryption.
             /// </summary>
-            ENCRYPTION = 0x0000000A,
+            ENCRYPTION = 0x00000010,
             /// <summary>
-            /// This value covers the bits of NAVIGATION and the processing and database flags
-            /// together, so test with exact equality rather than HasFlag.
+            /// This value is its own single bit, so HasFlag can test it directly.
             /// </summary>
-            NAVIGATION = 0x00000014,
+            NAVIGATION = 0x00000020,
             /// <summary>
-            /// This value overlaps the bits of other members, so a HasFlag test can match on their
-            /// bits alone.
+            /// This value is its own single bit, so a HasFlag test matches only units that report it.
             /// </summary>
-            INDICATOR = 0x00000028,
+            INDICATOR = 0x00000040,
             INTEL_AUTHENTICATE = 0x00040000
         }
 
@@ -262,11 +260,23 @@ namespace NorteNor.PInvoke
         /// The schema array is allocated by the native side; after reading UnitCount entries of
         /// WINBIO_UNIT_SCHEMA, release it with WinBioFree.
         /// </summary>
-        [DllImport("Winbio.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern int WinBioEnumBiometricUnits(
+        public static int WinBioEnumBiometricUnits(
             WINBIO_BIOMETRIC_TYPE Factor,
             out IntPtr UnitSchemaArray,
             out int UnitCount
+            )
+        {
+            IntPtr count;
+            int result = WinBioEnumBiometricUnitsNative(Factor, out UnitSchemaArray, out count);
+            UnitCount = (int)count.ToInt64();
+            return result;
+        }
+
+        [DllImport("Winbio.dll", EntryPoint = "WinBioEnumBiometricUnits", CallingConvention = CallingConvention.StdCall)]
+        private static extern int WinBioEnumBiometricUnitsNative(
+            WINBIO_BIOMETRIC_TYPE Factor,
+            out IntPtr UnitSchemaArray,
+            out IntPtr UnitCount
             );
 
         [DllImport("Winbio.dll", CallingConvention = CallingConvention.StdCall)]
@@ -322,13 +332,27 @@ namespace NorteNor.PInvoke
         /// The subfactor array is allocated by the native side and must be released with
         /// WinBioFree.
         /// </summary>
-        [DllImport("Winbio.dll", CallingConvention = CallingConvention.StdCall)]
-        public static extern int WinBioEnumEnrollments(
+        public static int WinBioEnumEnrollments(
             IntPtr SessionHandle,
             int UnitId,
             ref WINBIO_IDENTITY Identity,
             out IntPtr SubFactorArray,
             out int SubFactorCount
+            )
+        {
+            IntPtr count;
+            int result = WinBioEnumEnrollmentsNative(SessionHandle, UnitId, ref Identity, out SubFactorArray, out count);
+            SubFactorCount = (int)count.ToInt64();
+            return result;
+        }
+
+        [DllImport("Winbio.dll", EntryPoint = "WinBioEnumEnrollments", CallingConvention = CallingConvention.StdCall)]
+        private static extern int WinBioEnumEnrollmentsNative(
+            IntPtr SessionHandle,
+            int UnitId,
+            ref WINBIO_IDENTITY Identity,
+            out IntPtr SubFactorArray,
+            out IntPtr SubFactorCount
             );
 
         [DllImport("Winbio.dll", CallingConvention = CallingConvention.StdCall)]
