@@ -66,6 +66,8 @@ namespace NorteNor.Toolkit.Wpf
             }
 
             notifyErrorInfo = e.NewValue as INotifyDataErrorInfo;
+            notifyErrorInfoCache.Clear();
+            UpdateErrors();
 
             if (notifyErrorInfo != null)
             {
