@@ -160,6 +160,8 @@ namespace System.ComponentModel
                 return true;
             }
 
+            ResetAll();
+
             // A result with no member names is stored under the empty key. If several results name
             // the same member, the last one wins.
             foreach (var validationResult in validationResults)
