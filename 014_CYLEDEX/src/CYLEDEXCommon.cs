@@ -588,8 +588,7 @@ namespace CYLEDEX
         }
 
         /// <summary>
-        /// This writes m_Data directly rather than going through the Data setter, so DataSize is
-        /// not updated here.
+        /// This goes through the Data setter, so DataSize is updated to the new length here.
         /// </summary>
         public Int32 SetDataString(String szData)
         {
@@ -598,7 +597,7 @@ namespace CYLEDEX
                 // Encoders.GetBytes runs before m_Data is assigned, so if it throws, the old data
                 // stays and the caller gets the failure code instead of an exception. COM scripts
                 // only ever see an HRESULT.
-                m_Data = Encoders.GetBytes(szData);
+                Data = Encoders.GetBytes(szData);
                 // If the hash step fails, the new data is still kept and S_OK is still returned.
                 // m_szHash then keeps whatever value it had before.
                 try  // this is not critical to compute the hash 
@@ -629,7 +628,7 @@ namespace CYLEDEX
         }
 
         /// <summary>
-        /// Like SetDataString, this bypasses the Data setter, so DataSize keeps its previous value.
+        /// Like SetDataString, this goes through the Data setter, so DataSize follows the new data.
         /// </summary>
         public Int32 SetDataBase64(String szData)
         {
@@ -638,7 +637,7 @@ namespace CYLEDEX
                 // Malformed base64 throws a FormatException and null throws an
                 // ArgumentNullException. Both are caught below, so m_Data is left unchanged and
                 // the failure code is returned.
-                m_Data = Convert.FromBase64String(szData);
+                Data = Convert.FromBase64String(szData);
                 try  // this is not critical to compute the hash
                 {
                     CRC32 crc = new CRC32();
