@@ -35,7 +35,7 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
                              | FieldEditRights.CanEdit;
             }
 
-            // The options are the fields' values, while SelectedValue is set from a field's Name
+            // The options are the fields' values, and SelectedValue is set from a field's Value
             // below.
             Values = fields.Select(p => p.Value).ToList().AsReadOnly();
             // "&&" is shown as a single "&".
@@ -43,7 +43,7 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
             var selfField = fields.FirstOrDefault(p => !p.Ignore);
             if (selfField != null)
             {
-                SelectedValue = selfField.Name;
+                SelectedValue = selfField.Value;
             }
         }
 
