@@ -31,9 +31,10 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
 
         public override object ReadJson(JsonReader reader, System.Type objectType, object existingValue, JsonSerializer serializer)
         {
-            // Reads the token as a string. This suits entries stored as plain strings, while an
-            // object of the form written above cannot convert to a string.
-            var uri = JToken.Load(reader).ToObject<string>(serializer);
+            // Reads entries stored as plain strings, and objects of the form written above
+            // by their "url" value.
+            var token = JToken.Load(reader);
+            var uri = token.Type == JTokenType.Object ? (string)token["url"] : token.ToObject<string>(serializer);
             return new IgnoredUriJson
             {
                 Uri = uri,
