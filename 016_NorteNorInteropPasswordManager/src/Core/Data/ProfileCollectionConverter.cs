@@ -50,7 +50,7 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
 			var profileProperty = root.Children<JProperty>().FirstOrDefault(p => propertyNamesForRead.Contains(p.Name));
 			// Returns an empty collection if root not contains profile container.
 			if (profileProperty == null)
-				return new List<ProfileJson>().AsReadOnly();
+				return ToTargetType(new List<ProfileJson>(), objectType);
 			System.Collections.Generic.List<ProfileJson> value;
 			// "uttprofile" holds one profile object directly, not a map keyed by id.
 			if (profileProperty.Name == uttProfilePropertyName)
@@ -112,7 +112,19 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
 				}
 			}
 
-			return value.AsReadOnly();
+			return ToTargetType(value, objectType);
+		}
+
+		/// <summary>
+		/// Returns the profiles as an array, a read-only collection or a list, matching the requested type.
+		/// </summary>
+		private static object ToTargetType(List<ProfileJson> value, System.Type objectType)
+		{
+			if (objectType.IsArray)
+				return value.ToArray();
+			if (objectType.IsAssignableFrom(typeof(System.Collections.ObjectModel.ReadOnlyCollection<ProfileJson>)))
+				return value.AsReadOnly();
+			return value;
 		}
 
 		/// <summary>
