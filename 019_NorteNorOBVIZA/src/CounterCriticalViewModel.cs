@@ -37,9 +37,8 @@ namespace NorteNor.OBVIZA
 
         public int Count
         {
-            // The getter is private while the setter is public, the reverse of
-            // CounterWarningViewModel.
-            private get { return _count; }
+            // Both the getter and the setter are public so the view can bind to the count.
+            get { return _count; }
             set
             {
                 if (_count != value)
