@@ -193,11 +193,11 @@ namespace NorteNor
                             if (subKey == null)
                                 continue;
 
-                            // The cast throws when the value is not a string; only I/O and
-                            // security errors are caught here, so other errors pass up to the
+                            // Values of any registry type are written in their text form; only I/O
+                            // and security errors are caught here, so other errors pass up to the
                             // constructor.
-                            var productName = (string)subKey.GetValue("ProductCaption", subKeyName);
-                            var versionNumber = (string)subKey.GetValue("Version", "(unknown version)");
+                            var productName = Convert.ToString(subKey.GetValue("ProductCaption", subKeyName), System.Globalization.CultureInfo.InvariantCulture);
+                            var versionNumber = Convert.ToString(subKey.GetValue("Version", "(unknown version)"), System.Globalization.CultureInfo.InvariantCulture);
                             WriteRawString(string.Format("Product: {0} {1}\r\n", productName, versionNumber));
                         }
                     }
