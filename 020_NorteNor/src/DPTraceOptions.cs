@@ -135,13 +135,24 @@ namespace NorteNor
                     if (rkTraceKey == null)
                         return false;
 
-                    // The cast throws when DoTrace is not a DWORD.
-                    IsEnabled = ((int)rkTraceKey.GetValue("DoTrace", 0) != 0);
+                    // DoTrace may be stored as a DWORD, a QWORD or a numeric string.
+                    IsEnabled = ReadFlag(rkTraceKey, "DoTrace");
                     OutputPath = rkTraceKey.GetValue("TracePath", null) as string;
-                    OverwriteExistFile = ((int)rkTraceKey.GetValue("NewFileAlways", 0) != 0);
+                    OverwriteExistFile = ReadFlag(rkTraceKey, "NewFileAlways");
                     return true;
                 }
             }
+        }
+
+        private static bool ReadFlag(RegistryKey key, string name)
+        {
+            object value = key.GetValue(name, 0);
+            long number;
+            if (value is int)
+                return (int)value != 0;
+            if (value is long)
+                return (long)value != 0;
+            return long.TryParse(value as string, out number) && number != 0;
         }
 
         [DllImport("kernel32.dll", SetLastError = false)]
