@@ -133,6 +133,8 @@ namespace NorteNor.Interop.Bluetooth.IA
                 // Both lookups always run. Classic device information is preferred, and the LE one
                 // is used when the classic lookup returns null.
                 var bleDevice = await Windows.Devices.Bluetooth.BluetoothLEDevice.FromBluetoothAddressAsync(address);
+                if (btDevice == null && bleDevice == null)
+                    throw new InvalidOperationException($"Bluetooth device {bluetoothDevice.MacAddress} was not found.");
                 var deviceInformation = btDevice == null ? bleDevice.DeviceInformation : btDevice.DeviceInformation;
 
                 // A device that is already paired or cannot pair ends the call quietly, without an
@@ -168,7 +170,9 @@ namespace NorteNor.Interop.Bluetooth.IA
                     }
                 };
                 // Offers only the kinds that the handler above accepts.
-                await customPairing.PairAsync(DevicePairingKinds.ConfirmOnly | DevicePairingKinds.DisplayPin | DevicePairingKinds.ConfirmPinMatch);
+                var pairingResult = await customPairing.PairAsync(DevicePairingKinds.ConfirmOnly | DevicePairingKinds.DisplayPin | DevicePairingKinds.ConfirmPinMatch);
+                if (pairingResult.Status != DevicePairingResultStatus.Paired && pairingResult.Status != DevicePairingResultStatus.AlreadyPaired)
+                    throw new InvalidOperationException($"Pairing with the device {deviceInformation.Id} failed: {pairingResult.Status}");
             }
         }
 
