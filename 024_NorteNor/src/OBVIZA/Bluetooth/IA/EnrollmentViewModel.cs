@@ -266,7 +266,8 @@ namespace NorteNor.OBVIZA.Bluetooth.IA
             {
                 // Cleared before the await, so the list stays empty while the scan runs.
                 Devices.Clear();
-                var devices = await Task.Run(() => enrollmentScope.GetDevices());
+                var localEnrollmentScope = enrollmentScope;
+                var devices = await Task.Run(() => localEnrollmentScope.GetDevices());
                 foreach (var device in devices)
                 {
                     Devices.Add(new BluetoothDeviceViewModel
