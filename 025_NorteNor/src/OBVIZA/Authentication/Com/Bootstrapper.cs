@@ -59,7 +59,7 @@ namespace NorteNor.OBVIZA.Authentication.Com
             builder.RegisterInstance(DPEnvironment.DPApiCore).As<IDPApiCore>().SingleInstance();
             builder.RegisterInstance(DPEnvironment.UserOperationFactory).As<IUserOperationFactory>().SingleInstance();
             builder.RegisterType<AuthenticationManager>().As<IAuthenticationManager>().InstancePerLifetimeScope();
-            builder.RegisterType<MessageBoxViewModel>().AsSelf().InstancePerRequest();
+            builder.RegisterType<MessageBoxViewModel>().AsSelf().InstancePerDependency();
             builder.RegisterPlugins(PluginIds.VerifyIdentity);
             Container = builder.Build();
 
