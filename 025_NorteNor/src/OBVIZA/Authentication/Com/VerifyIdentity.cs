@@ -464,7 +464,11 @@ namespace NorteNor.OBVIZA.Authentication.Com
                 computation.result = default(T);
                 try
                 {
-                    var thread = new System.Threading.Thread(new System.Threading.ThreadStart(computation.Run));
+                    var thread = new System.Threading.Thread(() =>
+                    {
+                        System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(computation.Run));
+                        System.Windows.Threading.Dispatcher.Run();
+                    });
                     thread.IsBackground = true;
                     // WPF windows need an STA thread.
                     thread.SetApartmentState(System.Threading.ApartmentState.STA);
