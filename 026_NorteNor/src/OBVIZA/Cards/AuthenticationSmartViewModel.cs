@@ -59,6 +59,7 @@ namespace NorteNor.OBVIZA.Cards
                 _selectedCard = value;
 
                 NotifyOfPropertyChange(() => SelectedCard);
+                NotifyOfPropertyChange(() => CanEnterPin);
             }
         }
 
