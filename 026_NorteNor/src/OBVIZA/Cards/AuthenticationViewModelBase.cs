@@ -124,7 +124,10 @@ namespace NorteNor.OBVIZA.Cards
                 authenticationScope = null;
             }
             // Card entries point at the released scope, so they are dropped with it.
+            var removedCards = Cards.ToList();
             Cards.Clear();
+            foreach (var removedCard in removedCards)
+                OnCardRemoved(removedCard);
         }
 
         private void OnCardAddedCore(IAuthenticationCard card)
