@@ -87,6 +87,7 @@ namespace AlleLio.GalraRo
         {
 
             m_uFlags = rhpqEncrypt.m_uFlags;
+            m_bIsEncrypted = rhpqEncrypt.m_bIsEncrypted;
             CopyBlob(ref m_dataClear, rhpqEncrypt.m_dataClear);
             CopyBlob(ref m_dataEncrypted, rhpqEncrypt.m_dataEncrypted);
             CopyBlob(ref m_entropy, rhpqEncrypt.m_entropy);
