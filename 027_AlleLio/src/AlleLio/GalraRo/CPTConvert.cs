@@ -552,7 +552,7 @@ namespace AlleLio.GalraRo
                 // allocate the blob that will contain the clear text
                 blobSource.cbData = nBytes;
                 // LocalAlloc is used for the input blob; false below tells CHPQEncrypt not to
-                // clean it up, and this method never frees it.
+                // clean it up, so this method zeroes and frees it.
                 blobSource.pbData = ChpqPlatformSDKFun.LocalAlloc(0, (IntPtr)blobSource.cbData);
                 if (blobSource.pbData != IntPtr.Zero)
                 {
@@ -627,6 +627,11 @@ namespace AlleLio.GalraRo
             abContainer = null;
 
             // cleanup outstanding memory
+            if (blobSource.pbData != IntPtr.Zero)
+            {
+                CHPQEncrypt.SafeZeroMemory(blobSource.pbData, (int)blobSource.cbData);
+                Marshal.FreeHGlobal(blobSource.pbData);
+            }
             blobSource.pbData = IntPtr.Zero;
             blobEncrypted.pbData = IntPtr.Zero;
             blobProperties.pbData = IntPtr.Zero;
