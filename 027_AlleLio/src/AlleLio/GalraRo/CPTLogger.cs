@@ -15,8 +15,8 @@ namespace AlleLio.GalraRo
     {
         /// <summary>
         /// Marked volatile because it is replaced by SetLog and CreateLog and read by the instance
-        /// log methods; readers copy nothing, so a null check and a later use may see different
-        /// objects.
+        /// log methods; readers copy it into a local once, so a null check and a later use see the
+        /// same object.
         /// </summary>
         protected volatile CPTLog m_log;
 
@@ -110,12 +110,13 @@ namespace AlleLio.GalraRo
         /// <param name="list">object params</param>
         public void LogFormatTraceInMessage(string sIdentity, string sSubIdentity, string sFormat, params object[] list)
         {
-            if ( m_log != null )
+            CPTLog log = m_log;
+            if ( log != null )
             {
                 // 0 is trace in
-                if ((uint)enLogLevel.TraceIn >= (uint)m_log.MinLogLevel)
+                if ((uint)enLogLevel.TraceIn >= (uint)log.MinLogLevel)
                 {
-                    LogFormatTraceInMessage(m_log, sIdentity, sSubIdentity, sFormat, list);
+                    LogFormatTraceInMessage(log, sIdentity, sSubIdentity, sFormat, list);
                 }
             }
         }
@@ -150,12 +151,13 @@ namespace AlleLio.GalraRo
         /// <param name="list">object params</param>
         public void LogFormatTraceOutMessage(string sIdentity, string sSubIdentity, string sFormat, params object[] list)
         {
-            if ( m_log != null )
+            CPTLog log = m_log;
+            if ( log != null )
             {
                 // 1 is trace out
-                if ((uint)enLogLevel.TraceOut >= (uint)m_log.MinLogLevel)
+                if ((uint)enLogLevel.TraceOut >= (uint)log.MinLogLevel)
                 {
-                    LogFormatTraceOutMessage(m_log, sIdentity, sSubIdentity, sFormat, list);
+                    LogFormatTraceOutMessage(log, sIdentity, sSubIdentity, sFormat, list);
                 }
             }
         }
@@ -187,12 +189,13 @@ namespace AlleLio.GalraRo
         /// <param name="list">object params</param>
         public void LogFormatInformationMessage(string sIdentity, string sSubIdentity, string sFormat, params object[] list)
         {
-            if ( m_log != null )
+            CPTLog log = m_log;
+            if ( log != null )
             {                
                 // 2 is informational
-                if ((uint)enLogLevel.Information >= (uint)m_log.MinLogLevel)
+                if ((uint)enLogLevel.Information >= (uint)log.MinLogLevel)
                 {
-                    LogFormatInformationMessage(m_log, sIdentity, sSubIdentity, sFormat, list);
+                    LogFormatInformationMessage(log, sIdentity, sSubIdentity, sFormat, list);
                 }
             }
         }
@@ -224,12 +227,13 @@ namespace AlleLio.GalraRo
         /// <param name="list">object params</param>
         public void LogFormatWarningMessage(string sIdentity, string sSubIdentity, string sFormat, params object[] list)
         {
-            if ( m_log != null ) 
+            CPTLog log = m_log;
+            if ( log != null ) 
             {
                 // 3 is warning
-                if ((uint)enLogLevel.Warning >= (uint)m_log.MinLogLevel)
+                if ((uint)enLogLevel.Warning >= (uint)log.MinLogLevel)
                 {
-                    LogFormatWarningMessage(m_log, sIdentity, sSubIdentity, sFormat, list);
+                    LogFormatWarningMessage(log, sIdentity, sSubIdentity, sFormat, list);
                 }
             }
         }
@@ -261,12 +265,13 @@ namespace AlleLio.GalraRo
         /// <param name="list">object params</param>
         public void LogFormatErrorMessage(string sIdentity, string sSubIdentity, string sFormat, params object[] list)
         {
-            if ( m_log != null )
+            CPTLog log = m_log;
+            if ( log != null )
             {
                 // 4 is error
-                if ((uint)enLogLevel.Error >= (uint)m_log.MinLogLevel)
+                if ((uint)enLogLevel.Error >= (uint)log.MinLogLevel)
                 {
-                    LogFormatErrorMessage(m_log, sIdentity, sSubIdentity, sFormat, list);
+                    LogFormatErrorMessage(log, sIdentity, sSubIdentity, sFormat, list);
                 }
             }
         }
@@ -298,12 +303,13 @@ namespace AlleLio.GalraRo
         /// <param name="list">object params</param>
         public void LogFormatCriticalMessage(string sIdentity, string sSubIdentity, string sFormat, params object[] list)
         {
-            if ( m_log != null )
+            CPTLog log = m_log;
+            if ( log != null )
             {
                 // 100 is critical
-                if ((uint)enLogLevel.Critical >= (uint)m_log.MinLogLevel)
+                if ((uint)enLogLevel.Critical >= (uint)log.MinLogLevel)
                 {
-                    LogFormatCriticalMessage(m_log, sIdentity, sSubIdentity, sFormat, list);
+                    LogFormatCriticalMessage(log, sIdentity, sSubIdentity, sFormat, list);
                 }
             }
         }
@@ -335,12 +341,13 @@ namespace AlleLio.GalraRo
         /// <param name="list">object params</param>
         public void LogFormatUserMessage(string sIdentity, string sSubIdentity, string sFormat, params object[] list)
         {
-            if ( m_log != null )
+            CPTLog log = m_log;
+            if ( log != null )
             {
                 // 101 is user
-                if ((uint)enLogLevel.User >= (uint)m_log.MinLogLevel)
+                if ((uint)enLogLevel.User >= (uint)log.MinLogLevel)
                 {
-                    LogFormatUserMessage(m_log, sIdentity, sSubIdentity, sFormat, list);
+                    LogFormatUserMessage(log, sIdentity, sSubIdentity, sFormat, list);
                 }
             }
         }
@@ -390,12 +397,13 @@ namespace AlleLio.GalraRo
         }
         public void LogTraceInMessage(string sIdentity, string sSubIdentity, string sMessage)
         {
-            if ( m_log != null )
+            CPTLog log = m_log;
+            if ( log != null )
             {
                 // 0 is trace in
-                if ((uint)enLogLevel.TraceIn >= (uint)m_log.MinLogLevel)
+                if ((uint)enLogLevel.TraceIn >= (uint)log.MinLogLevel)
                 {
-                    LogTraceInMessage(m_log, sIdentity, sSubIdentity, sMessage);
+                    LogTraceInMessage(log, sIdentity, sSubIdentity, sMessage);
                 }
             }
         }
@@ -428,13 +436,14 @@ namespace AlleLio.GalraRo
         }
         public void LogTraceOutMessage(string sIdentity, string sSubIdentity, string sMessage)
         {
-            // Reads m_log twice, so a concurrent SetLog to null between the check and the call is
-            // passed on to the static overload, which checks it again.
-            if ( m_log != null )
+            // Reads m_log once into a local, so a concurrent SetLog or CreateLog cannot change the
+            // log between the check and the call.
+            CPTLog log = m_log;
+            if ( log != null )
             {
-                if ((uint)enLogLevel.TraceOut >= (uint)m_log.MinLogLevel)
+                if ((uint)enLogLevel.TraceOut >= (uint)log.MinLogLevel)
                 {
-                    LogTraceOutMessage(m_log, sIdentity, sSubIdentity, sMessage);
+                    LogTraceOutMessage(log, sIdentity, sSubIdentity, sMessage);
                 }
             }
         }
@@ -466,12 +475,13 @@ namespace AlleLio.GalraRo
         }
         public void LogInformationMessage(string sIdentity, string sSubIdentity, string sMessage)
         {
-            if ( m_log != null )
+            CPTLog log = m_log;
+            if ( log != null )
             {
                 // 2 is informational
-                if ((uint)enLogLevel.Information >= (uint)m_log.MinLogLevel)
+                if ((uint)enLogLevel.Information >= (uint)log.MinLogLevel)
                 {
-                    LogInformationMessage(m_log, sIdentity, sSubIdentity, sMessage);
+                    LogInformationMessage(log, sIdentity, sSubIdentity, sMessage);
                 }
             }
         }
@@ -502,12 +512,13 @@ namespace AlleLio.GalraRo
         }
         public void LogUserMessage(string sIdentity, string sSubIdentity, string sMessage)
         {
-            if ( m_log != null )
+            CPTLog log = m_log;
+            if ( log != null )
             {
                 // 101 is user
-                if ((uint)enLogLevel.User >= (uint)m_log.MinLogLevel)
+                if ((uint)enLogLevel.User >= (uint)log.MinLogLevel)
                 {
-                    LogUserMessage(m_log, sIdentity, sSubIdentity, sMessage);
+                    LogUserMessage(log, sIdentity, sSubIdentity, sMessage);
                 }
             }
         }
@@ -538,12 +549,13 @@ namespace AlleLio.GalraRo
         }
         public void LogErrorMessage(string sIdentity, string sSubIdentity, string sMessage)
         {
-            if ( m_log != null )
+            CPTLog log = m_log;
+            if ( log != null )
             {
                 // 4 is error
-                if ((uint)enLogLevel.Error >= (uint)m_log.MinLogLevel)
+                if ((uint)enLogLevel.Error >= (uint)log.MinLogLevel)
                 {
-                    LogErrorMessage(m_log, sIdentity, sSubIdentity, sMessage);
+                    LogErrorMessage(log, sIdentity, sSubIdentity, sMessage);
                 }
             }
         }
@@ -574,12 +586,13 @@ namespace AlleLio.GalraRo
         }
         public void LogCriticalMessage(string sIdentity, string sSubIdentity, string sMessage)
         {
-            if ( m_log != null )
+            CPTLog log = m_log;
+            if ( log != null )
             {
                 // 100 is critical
-                if ((uint)enLogLevel.Critical >= (uint)m_log.MinLogLevel)
+                if ((uint)enLogLevel.Critical >= (uint)log.MinLogLevel)
                 {
-                    LogCriticalMessage(m_log, sIdentity, sSubIdentity, sMessage);
+                    LogCriticalMessage(log, sIdentity, sSubIdentity, sMessage);
                 }
             }
         }
@@ -610,12 +623,13 @@ namespace AlleLio.GalraRo
         }
         public void LogWarningMessage(string sIdentity, string sSubIdentity, string sMessage)
         {
-            if ( m_log != null )
+            CPTLog log = m_log;
+            if ( log != null )
             {
                 // 3 is warning
-                if ((uint)enLogLevel.Warning >= (uint)m_log.MinLogLevel)
+                if ((uint)enLogLevel.Warning >= (uint)log.MinLogLevel)
                 {
-                    LogWarningMessage(m_log, sIdentity, sSubIdentity, sMessage);
+                    LogWarningMessage(log, sIdentity, sSubIdentity, sMessage);
                 }
             }
         }
