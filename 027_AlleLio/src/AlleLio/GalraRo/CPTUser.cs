@@ -197,8 +197,8 @@ namespace AlleLio.GalraRo
         }
 
         /// <summary>
-        /// This applies to the whole current AppDomain, not just the calling thread. Every factory
-        /// calls it first so that the constructor's principal check sees a WindowsPrincipal.
+        /// This applies to the whole current AppDomain, not just the calling thread. The constructor
+        /// and every factory call it first so that the principal check sees a WindowsPrincipal.
         /// </summary>
         public static void SetAppDomainPermission()
         {
@@ -485,9 +485,10 @@ namespace AlleLio.GalraRo
         public CPTUser()
             : base()
         {
+            SetAppDomainPermission();
             PrincipalPermissionAttribute user = new PrincipalPermissionAttribute(SecurityAction.Demand);
             // Demand user principal authentication
-            if (!user.Authenticated)
+            if (!user.Authenticated || System.Threading.Thread.CurrentPrincipal == null || !System.Threading.Thread.CurrentPrincipal.Identity.IsAuthenticated)
             {
                 throw new System.Security.SecurityException("The Windows principal of the code that instantiated the CPTUser object is not authenticated.");
             }
@@ -669,6 +670,10 @@ namespace AlleLio.GalraRo
                     if (m_secFullName != null)
                     {
                         m_secFullName.Dispose();
+                    }
+                    if (m_secPassword != null)
+                    {
+                        m_secPassword.Dispose();
                     }
                 }
 
