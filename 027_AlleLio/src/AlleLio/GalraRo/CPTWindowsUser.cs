@@ -310,6 +310,7 @@ namespace AlleLio.GalraRo
                     impersonatedUser = null;
                 }
 
+                try {
                 // Get the administrators group SecurityIdentifier
                 bIsAdmin = IsUser(WellKnownSidType.BuiltinAdministratorsSid, null);
 
@@ -345,8 +346,12 @@ namespace AlleLio.GalraRo
                         }
                     }
                 }
-                if (impersonatedUser != null) {
-                    impersonatedUser.Undo();
+                }
+                finally {
+                    if (impersonatedUser != null) {
+                        impersonatedUser.Undo();
+                        impersonatedUser.Dispose();
+                    }
                 }
                 return bIsAdmin;
             }
