@@ -176,10 +176,10 @@ namespace AlleLio.GalraRo
 
                     // Create Windows Event for "Everyone" Access (Cross LUA UAC instances)
                     EventWaitHandleSecurity objSecurity = new EventWaitHandleSecurity();
-                    // Granting full control to the world SID lets processes under other accounts
-                    // or elevation levels open the same event.
+                    // Granting Modify and Synchronize to the world SID lets processes under other
+                    // accounts or elevation levels open and use the same event.
                     SecurityIdentifier sid = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-                    EventWaitHandleAccessRule rule = new EventWaitHandleAccessRule(sid, EventWaitHandleRights.FullControl, AccessControlType.Allow);
+                    EventWaitHandleAccessRule rule = new EventWaitHandleAccessRule(sid, EventWaitHandleRights.Modify | EventWaitHandleRights.Synchronize, AccessControlType.Allow);
                     objSecurity.SetAccessRule(rule);
                     bool bCreated = false;
                     // With auto-reset, one Set releases a single waiter. If an event with this
