@@ -23,8 +23,7 @@ namespace AlleLio.GalraRo.Xml
         private enKnown domain = enKnown.Unknown;
 
         /// <summary>
-        /// Null and empty names both hash to 0. Hashing is case sensitive while Equals ignores
-        /// case, so names that differ only in case can hash differently.
+        /// Null and empty names both hash to 0. Hashing ignores case, as Equals does.
         /// </summary>
         public override int GetHashCode()
         {
@@ -40,7 +39,7 @@ namespace AlleLio.GalraRo.Xml
             }
             else
             {
-                iHashCode = sDomain.GetHashCode();
+                iHashCode = sDomain.ToLowerInvariant().GetHashCode();
             }
             return iHashCode;
         }
@@ -64,7 +63,7 @@ namespace AlleLio.GalraRo.Xml
             if (aValue != null)
             {
                 // Values with the same known domain are equal, even if their text differs in case.
-                if (aValue.domain == domain)
+                if (aValue.domain == domain && domain != enKnown.Unknown)
                 {
                     bRet = true;
                 }
@@ -72,7 +71,7 @@ namespace AlleLio.GalraRo.Xml
                 {
                     try
                     {
-                        // When the known domains differ, the names are compared ignoring case.
+                        // Otherwise, the names are compared ignoring case.
                         if (aValue.Unknown.ToLowerInvariant() == Unknown.ToLowerInvariant())
                         {
                             bRet = true;
