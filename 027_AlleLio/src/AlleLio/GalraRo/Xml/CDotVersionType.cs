@@ -8,10 +8,10 @@ namespace AlleLio.GalraRo.Xml
         public const uint uMaxLenAllowed = 1024;
         
         /// <summary>
-        /// Every part can be empty and '.' matches any character, so this pattern also matches an
-        /// empty string.
+        /// Anchored at both ends, because Regex.IsMatch is not. Every part can be empty, so this
+        /// pattern also matches an empty string.
         /// </summary>
-        public const string sDotVersionPattern = "[0-9]*(.[0-9]*)*";
+        public const string sDotVersionPattern = "^[0-9]*(\\.[0-9]*)*$";
 
         public CDotVersionType()
         {
