@@ -178,7 +178,13 @@ namespace AlleLio.GalraRo.Xml
                 {
                     XmlNode node = null;
 
-                    foreach (XmlNode nd in hplpNodes)
+                    XmlNode[] ndArray = new XmlNode[hplpNodes.Count];
+                    for (int i = 0; i < ndArray.Length; i++)
+                    {
+                        ndArray[i] = hplpNodes[i];
+                    }
+
+                    foreach (XmlNode nd in ndArray)
                     {
                         node = nd.SelectSingleNode(pt("Supported"), NSMgr);
                         // Matching is case-insensitive, so "No", "no" and "NO" all purge the
