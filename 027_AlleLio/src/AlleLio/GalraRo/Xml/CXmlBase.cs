@@ -1137,17 +1137,16 @@ namespace AlleLio.GalraRo.Xml
 				// if the current root is not null...
 				if (m_xDoc.DocumentElement != null)
 				{
-					// An existing node just before the root, usually an old declaration or a
-					// comment, is replaced rather than added to, so repeated calls leave a single
-					// declaration.
-					XmlNode n = prev.PreviousSibling;
-					if (n != null)
+					// An existing declaration at the start of the document is replaced rather
+					// than added to, so repeated calls leave a single declaration.
+					XmlNode n = m_xDoc.FirstChild;
+					if (n != null && n.NodeType == XmlNodeType.XmlDeclaration)
 					{
 						m_xDoc.ReplaceChild(d, n);
 					}
 					else
 					{
-						m_xDoc.InsertBefore(d, prev);
+						m_xDoc.InsertBefore(d, n);
 					}
 				}
 				else
@@ -1353,9 +1352,8 @@ namespace AlleLio.GalraRo.Xml
 			XmlNode xmlParentNode,
 			string sTokenName)
 		{
-			// GetToken searches with "//", which starts from the document root, not from
-			// xmlParentNode. A token of the same name under another parent is found and reused,
-			// and no new one is added here.
+			// GetToken searches below xmlParentNode only, so a token of the same name under
+			// another parent is not reused.
 			XmlNode nTokenDefinition = GetToken(xmlParentNode, sTokenName);
 			if (nTokenDefinition == null)
 			{			
@@ -1377,10 +1375,10 @@ namespace AlleLio.GalraRo.Xml
 			XmlNode myXmlParentNode = xmlParentNode;
 			XmlNode nTokenDefinition;
 
-			// The leading "//" makes this a document-wide search despite the parent argument. Only
+			// The leading ".//" limits the search to descendants of the parent argument. Only
 			// the first match in document order is returned.
 			nTokenDefinition = myXmlParentNode.SelectSingleNode(
-				"//" + pt(enNodes.Token.ToString()) + "[" +
+				".//" + pt(enNodes.Token.ToString()) + "[" +
 				pt(enNodes.Name.ToString()) + "=\"" +
 				sTokenName + "\"]",
 				NSMgr);
