@@ -262,7 +262,7 @@ namespace AlleLio.GalraRo.Xml
                     }
                     else
                     {
-                        bValidCmds = false;
+                        // No override command; keep the result of the spare key command
 
                     }
 
@@ -284,6 +284,7 @@ namespace AlleLio.GalraRo.Xml
             }
             catch (Exception ex)
             {
+                ulRetVal = 18;
                 m_log.LogFormatErrorMessage(GetType().ToString(), "SetSpareKeyPolicy", "Exception occurred: '{0}'", ex.Message);
             }
 
