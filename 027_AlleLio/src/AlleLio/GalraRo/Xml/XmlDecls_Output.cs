@@ -574,6 +574,8 @@ namespace AlleLio.GalraRo.Xml
                 {
                     foreach (XmlNode xnToken in xnlTokens)
                     {
+                        eTokenName = enTokenNameValue.Invalid;
+                        iId = int.MaxValue;
                         xnTokenName = xnToken.SelectSingleNode(NameXpath, NSMgr);
                         if (null != xnTokenName)
                         {
