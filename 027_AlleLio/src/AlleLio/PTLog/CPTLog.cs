@@ -856,6 +856,8 @@ namespace AlleLio.PTLog
                         } else {
                             m_sLastErrorMessage = "Invalid file name";
                         }
+                    } else if (eLogType == enLogType.EventLog) {
+                        m_eLogType = eLogType;
                     }
                     
                 }
@@ -2044,6 +2046,7 @@ namespace AlleLio.PTLog
 
                     case enLogType.XmlFileThreadSafe:
                         CloseStaticWriter();
+                        bResult = true;
                         break;
                     default:
                         m_sLastErrorMessage = "Invalid log type";
