@@ -31,6 +31,10 @@ namespace ZenviRen
         /// </summary>
         private static volatile Dictionary<string, CHostServicesData> m_opsDict;
         /// <summary>
+        /// Guards every read and write of the shared operation table.
+        /// </summary>
+        private static readonly object m_opsLock = new object();
+        /// <summary>
         /// Set by the Mutex constructor. It is true only when this process created the named mutex
         /// rather than opening one that already existed.
         /// </summary>
@@ -69,11 +73,14 @@ namespace ZenviRen
                 // stays empty, and the XML save paths below begin with a bare backslash.
                 CPTLog.SetLoggingLocation(ref m_LogggingLocation);
             }
-            // This check-then-assign is not guarded by a lock. Two instances constructed at the
-            // same moment can each assign a new table, and only the last assignment remains.
-            if (m_opsDict == null)
+            // The check-then-assign is guarded, so instances constructed at the same moment
+            // share one table.
+            lock (m_opsLock)
             {
-                m_opsDict = new Dictionary<string, CHostServicesData>();
+                if (m_opsDict == null)
+                {
+                    m_opsDict = new Dictionary<string, CHostServicesData>();
+                }
             }
             try
             {
@@ -145,7 +152,7 @@ namespace ZenviRen
             {
                 newGuid = Guid.NewGuid().ToString();
 
-                m_opsDict[newGuid] = ocData;
+                lock (m_opsLock) { m_opsDict[newGuid] = ocData; }
 
                 // CallDo blocks until Do has finished, either inline or by joining the worker
                 // thread. This is why the entry can be read back right after.
@@ -153,7 +160,7 @@ namespace ZenviRen
 
                 // Do replaces the entry in the table, so the results must be read from the table
                 // again rather than from the local object.
-                ocData = m_opsDict[newGuid];
+                lock (m_opsLock) { ocData = m_opsDict[newGuid]; }
                 eCommand = ocData.eGetCommand;
                 iResult = ocData.iResult;
                 opvarReserved = ocData.opvarReserved;
@@ -163,7 +170,7 @@ namespace ZenviRen
                 pbstrError = ocData.pbstrError;
                 int iReturn = ocData.iReturn;
                 // Removing the entry keeps the shared table from growing by one item per call.
-                m_opsDict.Remove(newGuid);
+                lock (m_opsLock) { m_opsDict.Remove(newGuid); }
             }
 
             // This is the transport-level code. Get2 always sets it to S_OK; the command outcome
@@ -186,7 +193,7 @@ namespace ZenviRen
             try
             {
                 sGuid = (string)oData;
-                ocData = m_opsDict[sGuid];
+                lock (m_opsLock) { ocData = m_opsDict[sGuid]; }
                 if (ocData.eCommandType == eCommandType.GET)
                 {
                     // The out arguments write straight into the public fields of the shared data
@@ -198,7 +205,7 @@ namespace ZenviRen
                     ocData.iReturn = Set2(ocData.eSetCommand, ocData.ovarInput, out ocData.ovarOutput, out ocData.iResult, out ocData.pbstrError, ocData.ovarReserved, out ocData.opvarReserved);
                 }
 
-                m_opsDict[sGuid] = ocData;
+                lock (m_opsLock) { m_opsDict[sGuid] = ocData; }
             }
             catch (ThreadAbortException taexc)
             {
@@ -237,7 +244,7 @@ namespace ZenviRen
                     // finally block never throws.
                     try
                     {
-                        m_opsDict[sGuid] = ocData;
+                        lock (m_opsLock) { m_opsDict[sGuid] = ocData; }
                     }
                     catch
                     {
@@ -706,8 +713,8 @@ namespace ZenviRen
             xmlDoc.DocumentElement.AppendChild(statusNode);
         }
         /// <summary>
-        /// Reads one global policy by name into iResult. The policy data itself is read but not
-        /// copied to sPolicyData, so the caller's output stays null.
+        /// Reads one global policy by name into iResult. The policy data itself is copied to
+        /// sPolicyData.
         /// </summary>
         private void GetHostPolicy(object sPolicyName, ref object sPolicyData, ref int iResult, object ovarLocation)
         {
@@ -724,6 +731,7 @@ namespace ZenviRen
             string sSettingsRespXml = null;
 
             iResult = policy.Get(sStringPolicyName, out obPolicyData, out sSettingsResponse, out sSettingsReqXml, out sSettingsRespXml, out sLocResponse);
+            sPolicyData = obPolicyData;
 
             LogTraceOutMessage(this.GetType().ToString(), "GetHostPolicy", "Completed");
         }
@@ -857,11 +865,11 @@ namespace ZenviRen
             {
                 newGuid = Guid.NewGuid().ToString();
 
-                m_opsDict[newGuid] = ocData;
+                lock (m_opsLock) { m_opsDict[newGuid] = ocData; }
 
                 CallDo(newGuid);
 
-                ocData = m_opsDict[newGuid];
+                lock (m_opsLock) { ocData = m_opsDict[newGuid]; }
                 eCommand = ocData.eSetCommand;
                 iResult = ocData.iResult;
                 opvarReserved = ocData.opvarReserved;
@@ -870,7 +878,7 @@ namespace ZenviRen
                 ovarReserved = ocData.ovarReserved;
                 pbstrError = ocData.pbstrError;
                 iReturn = ocData.iReturn;
-                m_opsDict.Remove(newGuid);
+                lock (m_opsLock) { m_opsDict.Remove(newGuid); }
             }
 
             return iReturn;
