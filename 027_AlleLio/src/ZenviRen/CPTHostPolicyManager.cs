@@ -306,7 +306,7 @@ namespace ZenviRen
                 m_cPTPolicy = CPTPolicy.GetPolicy(CPTPolicy.enPolicyType.Global);
             }
 
-            m_bIsSavingXMLAllowed = m_cPTPolicy.BIsSavingXMLEnabled;
+            m_bIsSavingXMLAllowed = m_cPTPolicy != null && m_cPTPolicy.BIsSavingXMLEnabled;
             if (m_bIsSavingXMLAllowed)
             {
                 // Sets the folder that AllInterfaces.xml is written to. The file goes directly
@@ -1022,7 +1022,12 @@ namespace ZenviRen
                                 }
                                 else if (bDefinitelyMerge)
                                 {
-                                    xTempNode.InnerText = xTokenIn2.InnerText;
+                                    XmlNode xOldTokenDomains = xTempNode.SelectSingleNode(b.pt(enNodes.Domains.ToString()), b.NSMgr);
+                                    xTempNode3.ReplaceChild(xTokenOut, xTempNode);
+                                    if (xOldTokenDomains != null)
+                                    {
+                                        xTokenOut.AppendChild(xOldTokenDomains);
+                                    }
                                 }
                             }
                         }
@@ -1143,10 +1148,15 @@ namespace ZenviRen
                                 }
                                 else if (bDefinitelyMerge)
                                 {
-                                    // Setting InnerText on an existing BIOS token replaces all of
-                                    // its child elements with plain text, including any Domains
-                                    // entries already recorded.
-                                    xTempNode.InnerText = xTokenIn2.InnerText;
+                                    // An existing BIOS token is replaced by the incoming copy,
+                                    // keeping any Domains entries already recorded.
+                                    XmlNode xOldTokenDomains = xTempNode.SelectSingleNode(b.pt(enNodes.Domains.ToString()), b.NSMgr);
+                                    xTempNode3.ReplaceChild(xTokenOut, xTempNode);
+                                    xTempNode = xTokenOut;
+                                    if (xOldTokenDomains != null)
+                                    {
+                                        xTempNode.AppendChild(xOldTokenDomains);
+                                    }
                                 }
                                 //Append the tokens domain info to the new merged file.
                                 XmlNode xTempNodeTokenDomain = xTempNode.SelectSingleNode(b.pt(enNodes.Domains.ToString()), b.NSMgr);
@@ -1533,9 +1543,9 @@ namespace ZenviRen
         private bool m_bGetSuppressedDomainInformation;
 
         /// <summary>
-        /// bIsSupported is reset for each interface, so the result reflects only the last interface
-        /// in the array, and an empty array gives false. The domain test is a substring match: for
-        /// example, "OS" matches any Domain text containing it.
+        /// The result is true only when every interface in the array lists the domain, and an empty
+        /// array gives false. The domain test is a prefix match: for example, "OS" matches any
+        /// Domain text starting with it.
         /// </summary>
         public bool IsDomainInterfacesSupported(string sDomainName, enProtectToolsInterfaces[] ePTInterfaces)
         {
@@ -1564,13 +1574,18 @@ namespace ZenviRen
                 {
                     foreach (XmlNode cXmlDomainNode in cXmlDomainNodeList)
                     {
-                        // The match is a case-sensitive substring test.
-                        if (cXmlDomainNode.InnerText.Contains(sDomainName))
+                        // The match is a case-sensitive prefix test.
+                        if (cXmlDomainNode.InnerText.StartsWith(sDomainName))
                         {
                             bIsSupported = true;
                             break;
                         }
                     }
+                }
+
+                if (!bIsSupported)
+                {
+                    break;
                 }
             }
 
