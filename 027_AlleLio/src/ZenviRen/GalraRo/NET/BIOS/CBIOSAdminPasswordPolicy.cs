@@ -284,8 +284,8 @@ public class CBIOSAdminPasswordPolicy
             }
         }
 
-        // This drops only the local reference; the characters stay in memory until the array is
-        // collected.
+        // Overwrite the decoded characters before dropping the local reference.
+        Array.Clear(aPassword, 0, aPassword.Length);
         aPassword = null;
 
         // 0 means every active rule passed. Otherwise 36 is length, 37 symbol, 38 number, 39 upper
