@@ -83,7 +83,7 @@ namespace NorteNor.OBVIZA
 
                     DP.Trace.Message($"{fileName}: {typeName}: creating");
                     using (var activator = new ReflectionActivator(
-                        moduleConfiguration.GetType("type", defaultAssembly),
+                        type,
                         new DefaultConstructorFinder(),
                         new MostParametersConstructorSelector(),
                         moduleConfiguration.GetParameters("parameters"),
