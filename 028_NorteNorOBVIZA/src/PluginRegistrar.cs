@@ -36,27 +36,29 @@ namespace NorteNor.OBVIZA
         }
 
         /// <summary>
-        /// Opens only the view that matches the current process's bitness.
+        /// Removes the value from both the 32-bit and the 64-bit HKLM views.
         /// </summary>
         static void DeleteValue (string valueName, string keyName)
         {
-            const RegistryView view = RegistryView.Default;
             const RegistryHive hive = RegistryHive.LocalMachine;
 
-            using (RegistryKey key = RegistryKey.OpenBaseKey(hive, view))
+            foreach (RegistryView view in new[] { RegistryView.Registry32, RegistryView.Registry64 })
             {
-                using (RegistryKey subKey = key.OpenSubKey(keyName, true))
+                using (RegistryKey key = RegistryKey.OpenBaseKey(hive, view))
                 {
-                    // If the key does not exist, there is nothing to remove, so the call is a
-                    // no-op.
-                    if (subKey == null)
+                    using (RegistryKey subKey = key.OpenSubKey(keyName, true))
                     {
-                        return;
-                    }
+                        // If the key does not exist in this view, there is nothing to remove
+                        // there.
+                        if (subKey == null)
+                        {
+                            continue;
+                        }
 
-                    // With false, a value that is already absent is ignored rather than raising an
-                    // error.
-                    subKey.DeleteValue(valueName, false);
+                        // With false, a value that is already absent is ignored rather than raising an
+                        // error.
+                        subKey.DeleteValue(valueName, false);
+                    }
                 }
             }
         }
