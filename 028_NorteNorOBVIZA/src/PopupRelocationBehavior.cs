@@ -20,7 +20,7 @@ namespace NorteNor.OBVIZA
             if (this.AssociatedObject.PlacementTarget == null) return;
 
             this.window = Window.GetWindow(this.AssociatedObject);
-            this.window.LocationChanged += Window_LocationChanged;
+            if (this.window != null) this.window.LocationChanged += Window_LocationChanged;
         }
 
         protected override void OnDetaching()
