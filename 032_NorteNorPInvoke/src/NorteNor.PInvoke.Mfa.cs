@@ -97,7 +97,7 @@ namespace NorteNor.PInvoke
             public int structVersion;
             [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 8)]
             public byte[] nonce;
-            [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 128)]
+            [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 256)]
             public byte[] dataSignature;
         }
         public struct DistributedAuthenticationSettings
