@@ -301,6 +301,7 @@ namespace HstVer
                 }
                 catch (Exception ex)
                 {
+                    sStatus = "Md5 check error";
                     MessageBox.Show(ex.Message, "Exception in CheckFile", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
@@ -414,8 +415,8 @@ namespace HstVer
         }
 
         /// <summary>
-        /// Values are inserted as raw text, so one containing &lt; or &amp; makes LoadXml fail. The
-        /// error is shown and a document without a root is returned.
+        /// Values are escaped before they are inserted. Any load error is shown and a document
+        /// without a root is returned.
         /// </summary>
         private XmlDocument CreateOuputStub()
         {
@@ -425,9 +426,9 @@ namespace HstVer
                 string sOutBase = "<?xml version=\"1.0\" standalone=\"yes\"?>";
                 sOutBase = sOutBase + "<FileList>";
                 sOutBase = sOutBase + "<Softpaq>";
-                sOutBase = sOutBase + "<Number>" + m_sSoftPaqNumber + "</Number>";
-                sOutBase = sOutBase + "<Name>" + m_sSoftPaqName + "</Name>";
-                sOutBase = sOutBase + "<Version>" + m_sSoftPaqVersion + "</Version>";
+                sOutBase = sOutBase + "<Number>" + System.Security.SecurityElement.Escape(m_sSoftPaqNumber) + "</Number>";
+                sOutBase = sOutBase + "<Name>" + System.Security.SecurityElement.Escape(m_sSoftPaqName) + "</Name>";
+                sOutBase = sOutBase + "<Version>" + System.Security.SecurityElement.Escape(m_sSoftPaqVersion) + "</Version>";
                 sOutBase = sOutBase + "</Softpaq>";
                 sOutBase = sOutBase + "</FileList>";
                 xOutBase.LoadXml(sOutBase);
