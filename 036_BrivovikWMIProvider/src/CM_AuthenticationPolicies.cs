@@ -131,7 +131,7 @@ namespace Brivovik.WMI.Provider
 
                 // Subscribing per call and unsubscribing in finally keeps handlers from piling up
                 // across requests; a request that throws still detaches them.
-                Instance.Subscribe();
+                Instance?.Subscribe();
                 try
                 {
                     if (String.IsNullOrWhiteSpace(xmlDocument))
@@ -142,10 +142,10 @@ namespace Brivovik.WMI.Provider
                         return 1;
                     }
 
-                    // Parses the stored file before answering; the result is discarded, so a
+                    // Reloads the instance from the stored file before answering, so a
                     // malformed file surfaces here as an exception whose HResult becomes the
                     // return code.
-                    Serialize.FromXml(PolicyStore.Load(Serialize.PolicyFileName));
+                    Instance.Reload(PolicyStore.Load(Serialize.PolicyFileName));
 
                     Int32 result = SiamSingletonService.getImpl(xmlDocument, out xmlResponse);
 
@@ -160,7 +160,7 @@ namespace Brivovik.WMI.Provider
                 }
                 finally
                 {
-                    Instance.Unsubscribe();
+                    Instance?.Unsubscribe();
                 }
             }
         }
@@ -179,7 +179,7 @@ namespace Brivovik.WMI.Provider
                 scope.verbose(xmlDocument ?? "<null request>");
                 xmlResponse = null;
 
-                Instance.Subscribe();
+                Instance?.Subscribe();
                 try
                 {
                     if (String.IsNullOrWhiteSpace(xmlDocument))
@@ -208,7 +208,7 @@ namespace Brivovik.WMI.Provider
                 }
                 finally
                 {
-                    Instance.Unsubscribe();
+                    Instance?.Unsubscribe();
                 }
             }
         }
@@ -227,7 +227,7 @@ namespace Brivovik.WMI.Provider
                 scope.verbose(xmlDocument ?? "<null request>");
                 xmlResponse = null;
 
-                Instance.Subscribe();
+                Instance?.Subscribe();
                 try
                 {
                     if (String.IsNullOrWhiteSpace(xmlDocument))
@@ -253,7 +253,7 @@ namespace Brivovik.WMI.Provider
                 }
                 finally
                 {
-                    Instance.Unsubscribe();
+                    Instance?.Unsubscribe();
                 }
             }
         }
@@ -372,8 +372,8 @@ namespace Brivovik.WMI.Provider
         #region Siam Methods
 
         /// <summary>
-        /// Can be null if no live instance exists; every static entry point dereferences it without
-        /// a check.
+        /// Can be null if no live instance exists; the static entry points then fail inside their
+        /// try blocks and report a return code.
         /// </summary>
         private static CM_AuthenticationPolicies Instance { get { return _singleton.Target as CM_AuthenticationPolicies; } }
 
