@@ -262,7 +262,7 @@ namespace Brivovik.WMI.Provider
 
         #region Policy Processing
 
-        static private CM_IntelAuthenticatePolicies Instance => _singleton.Target as CM_IntelAuthenticatePolicies;
+        static private CM_IntelAuthenticatePolicies Instance => _singleton.Target as CM_IntelAuthenticatePolicies ?? new CM_IntelAuthenticatePolicies();
 
         private void Subscribe()
         {
