@@ -81,18 +81,20 @@ namespace Brivovik.WMI.Provider
 				// even on the early return. Without the detach, handlers would pile up on the
 				// static events and every later request would be processed once per leftover
 				// subscription.
-				Instance.Subscribe();
+				var instance = Instance;
 				try
 				{
+					instance.Subscribe();
 					if (string.IsNullOrWhiteSpace(xmlDocument))
 					{
 						scope.info("Empty request");
 						// An empty or whitespace request returns 1 with xmlResponse left null.
 						return 1;
 					}
-					// The parsed result is discarded. A malformed policy file therefore throws
-					// here and its HResult is returned before the request is handled.
-					Serialize.FromXml(PolicyStore.Load(Serialize.PolicyFileName));
+					// Reloads the instance from the stored file before answering. A malformed
+					// policy file therefore throws here and its HResult is returned before the
+					// request is handled.
+					instance.Reload(PolicyStore.Load(Serialize.PolicyFileName));
 					return SiamSingletonService.getImpl(xmlDocument, out xmlResponse);
 				}
 				catch (Exception e)
@@ -102,7 +104,7 @@ namespace Brivovik.WMI.Provider
 				}
 				finally
 				{
-					Instance.Unsubscribe();
+					instance?.Unsubscribe();
 				}
 			}
 		}
@@ -114,9 +116,10 @@ namespace Brivovik.WMI.Provider
 			{
 				scope.verbose(xmlDocument ?? "<null request>");
 				xmlResponse = null;
-				Instance.Subscribe();
+				var instance = Instance;
 				try
 				{
+					instance.Subscribe();
 					if (string.IsNullOrWhiteSpace(xmlDocument))
 					{
 						scope.warn("Empty request");
@@ -140,7 +143,7 @@ namespace Brivovik.WMI.Provider
 				}
 				finally
 				{
-					Instance.Unsubscribe();
+					instance?.Unsubscribe();
 				}
 			}
 		}
@@ -152,9 +155,10 @@ namespace Brivovik.WMI.Provider
 			{
 				scope.verbose(xmlDocument ?? "<null request>");
 				xmlResponse = null;
-				Instance.Subscribe();
+				var instance = Instance;
 				try
 				{
+					instance.Subscribe();
 					if (string.IsNullOrWhiteSpace(xmlDocument))
 					{
 						scope.warn("Empty request");
@@ -174,7 +178,7 @@ namespace Brivovik.WMI.Provider
 				}
 				finally
 				{
-					Instance.Unsubscribe();
+					instance?.Unsubscribe();
 				}
 			}
 		}
@@ -401,8 +405,8 @@ namespace Brivovik.WMI.Provider
 			{
 				try
 				{
-					// If loading throws, the error is only logged and the properties keep their
-					// previous values, because Reload never ran its Clear.
+					// If loading throws, the error is only logged. A file that does not parse
+					// leaves every property null, because Reload clears them first.
 					Reload(PolicyStore.Load(Serialize.PolicyFileName));
 				}
 				catch (Exception e)
@@ -519,8 +523,8 @@ namespace Brivovik.WMI.Provider
 			{
 				try
 				{
-					// A failed load yields null. The loop is then skipped, but the steps below
-					// still run with that null.
+					// A failed load yields null. The loop is then skipped, and Save below refuses
+					// the null document, so the file is kept and the failure is rethrown.
 					var policyData = load(Serialize.PolicyFileName);
 					if (policyData != null)
 					{
