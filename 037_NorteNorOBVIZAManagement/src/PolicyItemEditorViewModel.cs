@@ -133,6 +133,7 @@ namespace NorteNor.OBVIZA.Management
             // and box 3 is cleared.
             if (p1 == CredentialTypes.Password && onlyPrimary && !SynoVex.IsIntelAuthenticateEnabled)
             {
+                Credentials02.Refresh();
                 Credentials02.MoveCurrentTo(Credentials02.Cast<CredentialItem>().First(p => p.CredentialType == CredentialTypes.Fingerprint));
                 Credentials03.MoveCurrentToFirst();
             }
