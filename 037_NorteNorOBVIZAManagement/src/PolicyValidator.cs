@@ -16,7 +16,7 @@ namespace NorteNor.OBVIZA.Management {
 				return false;
 			if (policy.All(p => p == CredentialTypes.None))
 				return false;
-			return !policy.Where(p => p != CredentialTypes.Swipe && p != CredentialTypes.Rfid)
+			return !policy.Where(p => p != CredentialTypes.Swipe && p != CredentialTypes.Rfid && p != CredentialTypes.None)
 				.Any(p=> userOperation.EnrolledCredentials.HasFlag(p));
 		}	
 	}
