@@ -53,10 +53,28 @@ namespace NorteNor.Interop.Core
                     // reach it. The core is initialized before the credential query, which calls
                     // into it.
                     currentInstance = this;
-                    NativeMethods.InitializeCore();
-                    InitializeInstalledCredentials();
-                    InitializeKiosk();
-                    InitializePolicy();
+                    try
+                    {
+                        NativeMethods.InitializeCore();
+                    }
+                    catch
+                    {
+                        // The core did not start, so there is nothing to terminate.
+                        currentInstance = null;
+                        GC.SuppressFinalize(this);
+                        throw;
+                    }
+                    try
+                    {
+                        InitializeInstalledCredentials();
+                        InitializeKiosk();
+                        InitializePolicy();
+                    }
+                    catch
+                    {
+                        Dispose();
+                        throw;
+                    }
                 }
             }
         }
@@ -797,7 +815,7 @@ namespace NorteNor.Interop.Core
                             // is true only for S_OK, so a result of 1 still lists the domain with
                             // that flag false.
                             if (hresult != NativeMethods.S_OK && hresult != 1)
-                                Marshal.GetExceptionForHR(hresult);
+                                Marshal.ThrowExceptionForHR(hresult);
 
                             var info = (NativeMethods.DPDomainInfo0)Marshal.PtrToStructure(infoPtr, typeof(NativeMethods.DPDomainInfo0));
 
