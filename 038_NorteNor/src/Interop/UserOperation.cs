@@ -455,7 +455,11 @@ namespace NorteNor.Interop
                 {
                     // Leaving the cache may tear down the entry if this was the user's last
                     // operation.
-                    userCache[fullSamName].RemoveOperation(this);
+                    UserOperationCacheItem cacheItem;
+                    if (fullSamName != null && userCache.TryGetValue(fullSamName, out cacheItem))
+                    {
+                        cacheItem.RemoveOperation(this);
+                    }
                     if (userOperationCore.IsOwner)
                     {
                         userOperationCore.Destroy();
