@@ -124,7 +124,7 @@ namespace PolicyCompiler
         {
             // Sections are serialized in the order they are added here, so this order is the
             // element order in the saved XML.
-            var sections = new System.Collections.ObjectModel.ObservableCollection<Section>();
+            var sections = new DefaultSectionCollection();
             sections.Add(new Section
             {
                 Name = "General_Management",
@@ -192,7 +192,38 @@ namespace PolicyCompiler
             }
             );
 
+            sections.MarkDefaults();
             Sections = sections;
+        }
+
+        /// <summary>
+        /// Holds the default sections; a section added later with the same name as a default takes its place.
+        /// </summary>
+        [Serializable]
+        private class DefaultSectionCollection : System.Collections.ObjectModel.ObservableCollection<Section>
+        {
+            private readonly System.Collections.Generic.List<Section> defaults = new System.Collections.Generic.List<Section>();
+
+            public void MarkDefaults()
+            {
+                defaults.AddRange(this);
+            }
+
+            protected override void InsertItem(int index, Section item)
+            {
+                var old = item == null ? null : defaults.Find(d => d != null && d.Name == item.Name);
+                if (old != null)
+                {
+                    defaults.Remove(old);
+                    int at = IndexOf(old);
+                    if (at >= 0)
+                    {
+                        RemoveItem(at);
+                        if (at < index) index--;
+                    }
+                }
+                base.InsertItem(index, item);
+            }
         }
         #endregion
     }
