@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Reflection;
 
 namespace PolicyCompiler
@@ -136,8 +137,8 @@ namespace PolicyCompiler
 
             if (propertyInfo.PropertyType.Name.Equals(typeof(List<>).Name) )
             {
-                IEnumerable<object> l1 = (IEnumerable<object>)value1;
-                IEnumerable<object> l2 = (IEnumerable<object>)value2;
+                IEnumerable<object> l1 = (value1 as IEnumerable)?.Cast<object>() ?? Enumerable.Empty<object>();
+                IEnumerable<object> l2 = (value2 as IEnumerable)?.Cast<object>() ?? Enumerable.Empty<object>();
 
                 foreach (var v1 in l1)
                 {
@@ -146,7 +147,7 @@ namespace PolicyCompiler
                         var item = v1 as MfaBase;
                         if (item.IsFindable())
                         {
-                            var v2 = item.Find((IEnumerable<MfaBase>)l2);
+                            var v2 = item.Find(l2.OfType<MfaBase>());
                             if (v2 == null)
                             {
                                 LogErrorMessage(propertyInfo, value1, value2, "Parameter is missing");
@@ -156,6 +157,14 @@ namespace PolicyCompiler
                                 CompareObjects(v1, v2);
                             }
                         }
+                    }
+                }
+                foreach (var v2 in l2)
+                {
+                    var item = v2 as MfaBase;
+                    if (item != null && item.IsFindable() && item.Find(l1.OfType<MfaBase>()) == null)
+                    {
+                        LogErrorMessage(propertyInfo, value2, value1, "Parameter is missing");
                     }
                 }
                 return false;
