@@ -83,7 +83,7 @@ namespace PolicyCompiler
         }
 
         /// <summary>
-        /// Compare two tlv trees by their number of top-level fields
+        /// Compare two tlv trees by their top-level fields, tags and values
         /// </summary>
         private bool CompareTlv(byte[] tlvA, byte[] tlvB)
         {
@@ -95,6 +95,16 @@ namespace PolicyCompiler
             {
                 Console.WriteLine("CompareTlv Tlv LenA={0} LenB={1}", tagValuesA.TagValues.Count, tagValuesB.TagValues.Count);
                 return false;
+            }
+
+            for (var i = 0; i < tagValuesA.TagValues.Count; i++)
+            {
+                var a = tagValuesA.TagValues[i];
+                var b = tagValuesB.TagValues[i];
+                if (!Equals(a.Tag, b.Tag) || !a.Value.SequenceEqual(b.Value))
+                {
+                    return false;
+                }
             }
 
             return true;
