@@ -310,6 +310,10 @@ namespace PolicyCompiler
             }
 
             var signature = SignData(cert, compiledPolicy);
+            if (signature == null)
+            {
+                throw new Exception("Unable to sign policy");
+            }
             var arr = new List<byte>();
             arr.Add(0x30); //SEQUENCE identifier
             arr.AddRange(GetASN1Length(13));
@@ -431,7 +435,7 @@ namespace PolicyCompiler
             var publicKey = new RSACryptoServiceProvider();
             publicKey.ImportParameters(rsaParams);
 
-            if (validatCertificate && !ValidateData(publicKey, arrVersion.ToArray(), arrSignature.ToArray()))
+            if (validatCertificate && !ValidateData(csp ?? publicKey, arrVersion.ToArray(), arrSignature.ToArray()))
             {
                 throw new Exception("Failed to verify policy signature");
             }
