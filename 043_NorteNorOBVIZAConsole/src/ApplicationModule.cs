@@ -16,7 +16,7 @@ namespace NorteNor.OBVIZA.Console
             //Dialog
             builder.RegisterType<MessageBoxViewModel>()
                 .AsSelf()
-                .InstancePerRequest();
+                .InstancePerDependency();
 
             //caliburn
             builder.RegisterType<DefaultWindowManager>().As<IWindowManager>().SingleInstance();
