@@ -179,7 +179,7 @@ namespace NorteNor.OBVIZA.Console
                     {
                         // An unmatched top-level entry means the tree no longer fits the view
                         // model, so selection is abandoned.
-                        return;
+                        break;
                     }
 
                     if (item == viewModel.SelectedMenuItem)
