@@ -184,10 +184,10 @@ namespace NorteNor.OBVIZA.Console
 			{
 				// Every entry at both levels is added to a conductor of this view model so the
 				// extensions behind them share its lifecycle.
-				menuItemsConductor.Items.Add(menuItem1);
+				menuItemsConductor.Items.Add(menuItem1.Content);
 				foreach (var menuItem2 in menuItem1.Items)
 				{
-					menuItemsConductor.Items.Add(menuItem2);
+					menuItemsConductor.Items.Add(menuItem2.Content);
 				}
 			}
 		}
