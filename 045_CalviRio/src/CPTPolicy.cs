@@ -1454,11 +1454,9 @@ namespace AlleLio.PTPolicy {
         {
             // type will probably be string or int32.
             RegistryKey oKey;
-            // This stays null on a 64-bit OS unless eUseBoth is passed. In that case the foreach
-            // below throws NullReferenceException, which is not caught here; Set's caller receives
-            // the exception.
+            // Only the native path is used unless this is a 64-bit OS and eUseBoth is passed.
             string[] sAdditionalRegPath = null; // We use this so as to be able to add reg entries in multiple places.
-            if (CPTObject.Is32BitOs)
+            if (CPTObject.Is32BitOs || eRegLocation != enPtPolicyRegistry.eUseBoth)
             {
                 sAdditionalRegPath = new string[1];
                 sAdditionalRegPath[0] = @"Software\IXVEVO\IXVEVO ProtectTools Security Manager";
