@@ -149,7 +149,9 @@ namespace CalviRio
                 if (xList != null)
                 {
                     XmlNode xNameNode = null;
-                    foreach (XmlNode xNode in xList)
+                    XmlNode[] xNodes = new XmlNode[xList.Count];
+                    for (int i = 0; i < xNodes.Length; i++) xNodes[i] = xList[i];
+                    foreach (XmlNode xNode in xNodes)
                     {
                         xNameNode = xNode.SelectSingleNode(pt("Supported"), NSMgr);
                         // The match is case-insensitive against the name of enYesNoType.No, so
@@ -157,10 +159,8 @@ namespace CalviRio
                         // other value, keeps it.
                         if (xNameNode != null && xNameNode.InnerText != null && xNameNode.InnerText.ToLowerInvariant() == enYesNoType.No.ToString().ToLowerInvariant())
                         {
-                            // Removing a node while enumerating the list relies on SelectNodes
-                            // returning a list that still yields every matched node after removal.
-                            // A change to a live child enumeration could skip the sibling after
-                            // each removed layout.
+                            // The loop enumerates a copy of the matched nodes, so removing a
+                            // layout does not skip the sibling after it.
                             xNode.ParentNode.RemoveChild(xNode);
                         }
                     }
