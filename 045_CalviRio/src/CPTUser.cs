@@ -622,7 +622,7 @@ namespace CalviRio
 		{
 			PrincipalPermissionAttribute	attrPrinAuth = new PrincipalPermissionAttribute(SecurityAction.Demand);
 		
-			if(!attrPrinAuth.Authenticated)
+			if(!attrPrinAuth.Authenticated || !System.Threading.Thread.CurrentPrincipal.Identity.IsAuthenticated)
 			{
 				throw new SecurityException(@"The Windows principal of the code that instantiated the CPTUser object is not authenticated.");
 			
@@ -793,6 +793,11 @@ namespace CalviRio
 					if( m_secFullName != null)
 					{
 						m_secFullName.Dispose();
+					}	// if...then
+
+					if( m_secPassword != null)
+					{
+						m_secPassword.Dispose();
 					}	// if...then
 
 				}	// if...then
