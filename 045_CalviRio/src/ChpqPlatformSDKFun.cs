@@ -40,7 +40,7 @@ namespace AlleLio.GalraRo
 		// Advapi32.dll
 		//
 		[DllImport("Advapi32.dll")]
-		public static extern long RegNotifyChangeKeyValue(
+		public static extern int RegNotifyChangeKeyValue(
 			IntPtr hKey,
 			bool bWatchSubtree,
 			int dwNotifyFilter,
@@ -77,14 +77,14 @@ namespace AlleLio.GalraRo
 		/// success.
 		/// </summary>
 		[DllImport("Advapi32.dll")]
-		public static extern long RegOpenKeyEx(
+		public static extern int RegOpenKeyEx(
 			IntPtr hKey,
 			string lpSubKey,
 			int ulOptions,
 			int samDesired,
 			out IntPtr phkResult);
 		[DllImport("Advapi32.dll")]
-		public static extern long RegCloseKey(IntPtr hKey);
+		public static extern int RegCloseKey(IntPtr hKey);
 
 		// ***************************************************
 		// Crypt32.dll
@@ -513,7 +513,7 @@ namespace AlleLio.GalraRo
 		// ***************************************************
 		// Advapi32.dll
 		//
-		[DllImport("Advapi32.dll")]
+		[DllImport("Advapi32.dll", CharSet=CharSet.Unicode)]
 		public static extern bool ChangeServiceConfig2(
 			System.Runtime.InteropServices.SafeHandle hService,
 			[MarshalAs(UnmanagedType.U4)]
