@@ -507,12 +507,32 @@ namespace CalviRio
         }
 
         /// <summary>
-        /// Returns the incoming flag unchanged when the service is already stopped. StopPtService
-        /// passes false, so a service that was already stopped leads to no copy.
+        /// Returns true when the service is already stopped or is not installed, so the copy
+        /// can go ahead.
         /// </summary>
         static bool StopPtService(bool bServiceStopped, ServiceController controller)
         {
-            if (ServiceControllerStatus.Stopped != controller.Status)
+            ServiceControllerStatus status;
+            try
+            {
+                status = controller.Status;
+            }
+            catch (InvalidOperationException ex)
+            {
+                System.ComponentModel.Win32Exception w32 = ex.InnerException as System.ComponentModel.Win32Exception;
+                //ERROR_SERVICE_DOES_NOT_EXIST
+                if (null != w32 && 1060 == w32.NativeErrorCode)
+                {
+                    return true;
+                }
+                throw;
+            }
+
+            if (ServiceControllerStatus.Stopped == status)
+            {
+                bServiceStopped = true;
+            }
+            else
             {
                 //Stop the IXVEVO ProtectTools Service
                 controller.Stop();
