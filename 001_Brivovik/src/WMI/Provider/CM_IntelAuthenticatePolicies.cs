@@ -24,6 +24,9 @@ namespace Brivovik.WMI.Provider
     public class CM_IntelAuthenticatePolicies : CM_PolicyProviderBase, ICM_IntelAuthPolicy
     {
         private static CM_IntelAuthenticatePolicies _this;
+
+        static bool _handlersAdded;
+
         /// <summary>
         /// This name is matched against the method name in ProcessExec.
         /// </summary>
@@ -38,6 +41,11 @@ namespace Brivovik.WMI.Provider
                 // supplies values.
                 Reset();
 
+                // The handlers are added once, on the first bind, and reach the latest instance
+                // through _this.
+                if (!_handlersAdded)
+                {
+                    _handlersAdded = true;
                 OnGetMethodCalled += (sender, args) =>
                 {
                     trace.verbose("OnGet");
@@ -63,15 +71,16 @@ namespace Brivovik.WMI.Provider
                     // even if it answers with an error code. DoApply runs only when the policy had
                     // at least one item; an empty policy changes nothing on the device.
                     if (args != null && args.Policy.Cast<SiamPut>().Select<SiamPut, SiamPutItemResponse>(_this.ProcessPut).Count<SiamPutItemResponse>() > 0)
-                        DoApply();
+                        _this.DoApply();
                 };
 
                 OnExitManagedMode += (sender, args) =>
                 {
                     trace.verbose("OnExitManagedMode");
                     // Leaving managed mode clears both the stored values and the device policy.
-                    ResetMfa();
+                    _this.ResetMfa();
                 };
+                }
 
                 // The handlers and the static get, put and exec tasks all go through _this, so
                 // they act on the most recently built instance and not on the sender of the event.
