@@ -25,8 +25,8 @@ namespace Brivovik.WMI.Provider.Policies.WgClient
         }
 
         /// <summary>
-        /// Never returns null: blank input, a parse failure or a null result all fall back to a new
-        /// default document with Version "1".
+        /// Never returns null: blank input or a null result fall back to a new default document
+        /// with Version "1"; a parse failure is logged and rethrown.
         /// </summary>
         public static WgClient_Data FromXml(string xml)
         {
@@ -49,9 +49,10 @@ namespace Brivovik.WMI.Provider.Policies.WgClient
                 }
                 catch (Exception ex)
                 {
-                    // Malformed XML is logged at info level and swallowed; the caller gets
-                    // defaults and cannot tell a parse failure from an empty store.
-                    log.info(ex.Message);
+                    // Malformed XML is logged and rethrown, so the caller can tell a parse
+                    // failure from an empty store.
+                    log.error(ex.Message);
+                    throw;
                 }
 
                 if (data == null)
