@@ -545,6 +545,9 @@ namespace AlleLio.GalraRo
                         m_winId.Dispose();
                     }
                     m_winId = null;
+                    if (m_secPassword != null) {
+                        m_secPassword.Dispose();
+                    }
                 }
 
                 // Keep this block anyway...
