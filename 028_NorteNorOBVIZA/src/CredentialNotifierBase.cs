@@ -58,7 +58,7 @@ namespace NorteNor.OBVIZA
         /// <summary>The policy names this credential and none of its entries is fully enrolled.</summary>
         private bool IsUncompleted(IUserOperation userOperation, CredentialTypes[] policy)
         {
-            return policy.Any(p => p.HasFlag(credentialType)) && !policy.Any(p => userOperation.EnrolledCredentials.HasFlag(p));
+            return policy.Any(p => p.HasFlag(credentialType)) && !policy.Any(p => p != CredentialTypes.None && userOperation.EnrolledCredentials.HasFlag(p));
         }
     }
 }
