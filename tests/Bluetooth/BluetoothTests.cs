@@ -120,6 +120,17 @@ namespace Security.Tests.Bluetooth
         }
 
         [Fact]
+        public async Task PairingADeviceThatLeftTheRadioReportsItNotFound()
+        {
+            BluetoothRadio.Add(Address, "Phone", false);
+            var scope = provider.GetEnrollmentScope(operation);
+            var device = scope.GetDevices().Single(d => d.Name == "Phone");
+            BluetoothRadio.Remove(Address);
+
+            await Assert.ThrowsAsync<InvalidOperationException>(() => scope.Pair(IntPtr.Zero, device, code => { }));
+        }
+
+        [Fact]
         public void SilentAuthenticationIsSavedThroughTheElevatedSettings()
         {
             NorteNor.Interop.Bluetooth.PolicyRegistrationExtension.RegisterPolicyBluetooth(core);
