@@ -101,6 +101,27 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void KeyboardLayoutsPolicyOverrideIsWrittenAtTheDefaultLocation()
+        {
+            using (RegistryKey policy = Registry.LocalMachine.CreateSubKey(ProductKey + @"\PTPolicy"))
+            {
+                policy.DeleteValue("LoadTheseKeyboardLayouts", false);
+                try
+                {
+                    string error;
+                    var global = AlleLio.PTPolicy.CPTPolicy.enPolicyType.Global;
+                    Assert.Equal(0, AlleLio.PTPolicy.CPTPolicy.GetPolicy(global).Set(global, "LoadTheseKeyboardLayouts", "00000409", "string", out error, AlleLio.PTPolicy.enPtPolicyRegistry.eUseDefault));
+
+                    Assert.Equal("00000409", policy.GetValue("LoadTheseKeyboardLayouts"));
+                }
+                finally
+                {
+                    policy.DeleteValue("LoadTheseKeyboardLayouts", false);
+                }
+            }
+        }
+
+        [Fact]
         public void RemoveKeyboardMapsDeletesThem()
         {
             Run("TryInstallKeyboardMaps");
