@@ -97,6 +97,23 @@ namespace Security.Tests.Cards
         }
 
         [Fact]
+        public void SmartCardLeftInTheReaderIsSelectedAgainWhenTheTileReopens()
+        {
+            var card = Enrolled(CredentialTypes.SmartCard, "2468");
+            var tile = new AuthenticationTileViewModel(null);
+            var pane = new AuthenticationSmartViewModel(context, null, provider, new DefaultPlatformProvider(), context, new UserOperationFactory(), tile);
+            ((IActivate)tile).Activate();
+            ((IActivate)pane).Activate();
+            CardReader.Insert(Reader, card);
+            Assert.NotNull(pane.SelectedCard);
+
+            ((IDeactivate)tile).Deactivate(false);
+            ((IActivate)tile).Activate();
+
+            Assert.Same(pane.Cards.Single(), pane.SelectedCard);
+        }
+
+        [Fact]
         public async Task ContactlessCardIdentifiesItsUserAndProximityBadgeOfNobodyIsRefused()
         {
             var card = Enrolled(CredentialTypes.ContactlessCard, null);
