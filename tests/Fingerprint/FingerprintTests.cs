@@ -353,6 +353,30 @@ namespace Security.Tests.Fingerprint
         }
 
         [Fact]
+        public void AuthenticationWithTheUserOperationClearedIdentifiesTheTouchedUser()
+        {
+            InitializeProvider();
+            var owner = core.CreateUser(NewUserName(), Secure(Password));
+            var name = NewUserName();
+            var print = Guid.NewGuid().ToString();
+            Enroll(core.CreateUser(name, Secure(Password)), FingerPositions.LeftThumb, print).Dispose();
+
+            using (var scope = provider.GetAuthenticationScope())
+            {
+                var succeeded = false;
+                scope.AuthenticationSucceeded += (s, e) => succeeded = true;
+                scope.SetUserOperation(owner);
+                scope.SetUserOperation(null);
+                scope.Activate();
+
+                FingerprintReader.Touch(print, 90);
+                WaitFor(() => succeeded);
+                Assert.Equal(name.GetFullSamName(), scope.UserOperation.UserName.GetFullSamName());
+                scope.Deactivate();
+            }
+        }
+
+        [Fact]
         public void AMultiFingerReaderEnrollsTheToggledFingersTogether()
         {
             InitializeProvider();
