@@ -38,7 +38,7 @@ namespace Security.Tests
         }
 
         /// <summary>Writes TestPlugin.dll (signed by a trusted publisher, by another, or not at all) and its configuration, and registers it.</summary>
-        private string Install(bool sign, bool trust)
+        private string Install(bool sign, bool trust, string moduleType = null)
         {
             var plugin = Path.Combine(folder, "TestPlugin.dll");
             File.Copy(typeof(PluginLoadingTests).Assembly.Location, plugin);
@@ -51,7 +51,7 @@ namespace Security.Tests
             }
 
             var configuration = Path.Combine(folder, "TestPlugin.json");
-            File.WriteAllText(configuration, "{ \"defaultAssembly\": \"TestPlugin\", \"modules\": [ { \"type\": \"" + typeof(TestModule).FullName + "\", \"parameters\": { \"mode\": \"console\" } } ] }");
+            File.WriteAllText(configuration, "{ \"defaultAssembly\": \"TestPlugin\", \"modules\": [ { \"type\": \"" + (moduleType ?? typeof(TestModule).FullName) + "\", \"parameters\": { \"mode\": \"console\" } } ] }");
             PluginRegistrar.AddConfigurationFile(registryKey, "TestPlugin", configuration);
             return plugin;
         }
@@ -71,6 +71,16 @@ namespace Security.Tests
             var extension = Assert.Single(Load());
 
             Assert.Equal(ExtensionId, extension.Metadata.Id);
+            Assert.Equal("console", ((TestExtension)extension.Value).Mode);
+        }
+
+        [Fact]
+        public void ModuleNamedWithItsAssemblyIsCreatedFromTheVerifiedFile()
+        {
+            Install(true, true, typeof(TestModule).FullName + ", TestPlugin");
+
+            var extension = Assert.Single(Load());
+
             Assert.Equal("console", ((TestExtension)extension.Value).Mode);
         }
 
