@@ -50,6 +50,19 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void SoftpaqNameWithAmpersandKeepsTheOutputAndItsRows()
+        {
+            var form = (CPTFileValidtorForm)FormatterServices.GetUninitializedObject(typeof(CPTFileValidtorForm));
+            typeof(CPTFileValidtorForm).GetField("m_sSoftPaqName", Any).SetValue(form, "Tools & Drivers");
+            typeof(CPTFileValidtorForm).GetField("xDocOutput", Any).SetValue(form, Call(form, "CreateOuputStub"));
+            Call(form, "CheckFile", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()), EmptyMd5);
+
+            var output = (XmlDocument)typeof(CPTFileValidtorForm).GetField("xDocOutput", Any).GetValue(form);
+            Assert.Equal("Tools & Drivers", output.SelectSingleNode("/FileList/Softpaq/Name").InnerText);
+            Assert.Equal("File Doesn't exist", output.SelectSingleNode("/FileList/FileInfo/Status").InnerText);
+        }
+
+        [Fact]
         public void ValidateTellsSignedFromUnsignedFile()
         {
             string file = Path.GetTempFileName();
