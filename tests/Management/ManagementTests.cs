@@ -156,6 +156,16 @@ namespace Security.Tests.Management
         }
 
         [Fact]
+        public void PolicyValidatorDoesNotCountAnEmptyEntryAsEnrolled()
+        {
+            var validator = typeof(MfaPolicy).Assembly.GetType("NorteNor.OBVIZA.Management.PolicyValidator").GetMethod("HasUncompletedPolicy");
+            using (var user = core.CreateUser(NewUserName(), Secure(Password)))
+            {
+                Assert.True((bool)validator.Invoke(null, new object[] { user, new[] { CredentialTypes.Fingerprint, CredentialTypes.None } }));
+            }
+        }
+
+        [Fact]
         public void ResetBypassCountersZeroesEveryUsersCounter()
         {
             const string tiles = @"SOFTWARE\NorteNor\Applications\Logon\UserTiles";
