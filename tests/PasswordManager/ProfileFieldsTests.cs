@@ -72,6 +72,22 @@ namespace Security.Tests.PasswordManager
 		});
 
 		[Fact]
+		public void UnchangedChoice_IsWrittenBackAsLoaded() => UiThread.Run(async () =>
+		{
+			var provider = await LoadedProvider();
+			var desktop = provider.Profiles.Single(p => p.Name == "Desktop");
+			using (var operation = await provider.GetEditOperation(desktop))
+			{
+				((CheckBoxField)desktop.Fields[3]).IsChecked = true;
+				await operation.Commit();
+			}
+
+			var fields = (JArray)DSStore.Profiles[DesktopId]["fields"];
+			Assert.Equal(new[] { "admin", "user" }, fields.Skip(4).Take(2).Select(f => (string)f["value"]));
+			Assert.Equal(new[] { true, false }, fields.Skip(4).Take(2).Select(f => (bool)f["ignore"]));
+		});
+
+		[Fact]
 		public void EditorRows_EditTheProfile() => UiThread.Run(async () =>
 		{
 			var provider = await LoadedProvider();
