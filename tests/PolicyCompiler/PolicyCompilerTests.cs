@@ -46,6 +46,18 @@ namespace Security.Tests.PolicyCompiler
         }
 
         [Fact]
+        public void ComparersReportAChangedPolicy()
+        {
+            var changed = Import();
+            changed.Model.Declarations.FactorDeclarations.Single().ParameterInstances.Single().Value = "12";
+            Assert.False(new PolicyTlvComparer { tlvA = Import().ExportToPol(), tlvB = changed.ExportToPol() }.Compare());
+
+            var added = Import();
+            added.Model.Declarations.FactorDeclarations.Add(new FactorDeclarationType { Name = "Pwd2", DefinitionName = "Password" });
+            Assert.False(new PolicyComparer().Compare(Import(), added).Item1);
+        }
+
+        [Fact]
         public void SchemaVersionAboveOneIsRefused()
         {
             var pol = new TlvDictionary(Import().ExportToPol());
@@ -72,6 +84,26 @@ namespace Security.Tests.PolicyCompiler
 
             signed[10] ^= 0x01;
             Assert.ThrowsAny<Exception>(() => SignPolicy.ParseSignedPolicy(signed));
+        }
+
+        [Fact]
+        public void SignedPolicyIsRefusedUnderAnotherTrustedKey()
+        {
+            byte[] pol = Import().ExportToPol();
+            var certificate = SigningCertificate();
+            byte[] signed = SignPolicy.GetSignedPolicy(pol, certificate);
+
+            Assert.Equal(pol, SignPolicy.ParseSignedPolicy(signed, true, (RSACryptoServiceProvider)certificate.PublicKey.Key).ToArray());
+            Assert.ThrowsAny<Exception>(() => SignPolicy.ParseSignedPolicy(signed, true, new RSACryptoServiceProvider(2048)));
+        }
+
+        [Fact]
+        public void PolicyEditorXmlReadsBackWithItsSections()
+        {
+            var publisher = new PolicyPublisher();
+            var readBack = publisher.Deserialize<ManagementNode>(publisher.Serialize(publisher.ProfileEditorEnvelope.Management));
+
+            Assert.Equal(ClientPolicySchema.numOfXMLSections, readBack.ManagedElement.MFAPolicy.HostPolicy.HostPolicySchema.Sections.Count);
         }
 
         private static X509Certificate2 SigningCertificate()
