@@ -57,5 +57,43 @@ namespace Security.Tests.Trace
                 Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\NorteNor\Tracing", false);
             }
         }
+
+        [Fact]
+        public void TracingSwitchedOnByATextFlagWritesANumericProductVersion()
+        {
+            string tracePath = Path.Combine(Path.GetTempPath(), "trace-" + Guid.NewGuid().ToString("N"));
+            const string product = @"SOFTWARE\NorteNor\Products\Trace Test";
+            using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\NorteNor\Tracing"))
+            {
+                key.SetValue("DoTrace", "1", RegistryValueKind.String);
+                key.SetValue("TracePath", tracePath);
+                key.SetValue("NewFileAlways", 1, RegistryValueKind.DWord);
+            }
+            using (var key = Registry.LocalMachine.CreateSubKey(product))
+            {
+                key.SetValue("ProductCaption", "Trace Test");
+                key.SetValue("Version", 5, RegistryValueKind.DWord);
+            }
+            try
+            {
+                // The settings are reread at most every 30 seconds.
+                var watch = Stopwatch.StartNew();
+                while (!(DPTraceOptions.Default.IsEnabled && DPTraceOptions.Default.OutputPath == tracePath) && watch.Elapsed < TimeSpan.FromSeconds(35))
+                    System.Threading.Thread.Sleep(500);
+
+                new DPTraceSource("ProductInfo.dll").Message("hello trace");
+
+                string file = Directory.GetFiles(tracePath, "*.ProductInfo.dll*.trc3").Single();
+                using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                {
+                    Assert.Contains("Product: Trace Test 5\r\n", reader.ReadToEnd());
+                }
+            }
+            finally
+            {
+                Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\NorteNor\Tracing", false);
+                Registry.LocalMachine.DeleteSubKeyTree(product, false);
+            }
+        }
     }
 }
