@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using Brivovik.WMI.Provider;
 using Microsoft.Win32;
 using Xunit;
@@ -28,6 +29,32 @@ namespace Security.Tests.WmiProvider
             Assert.Equal("2020-03-05", Value(response, "NaggingPeriodExpiresAdmin"));
             Assert.Equal("7", Value(response, "NaggingPeriodReminderUser"));
             GC.KeepAlive(rebound);
+        }
+
+        [Fact]
+        public void GetAnswersFromTheFileAsItIsNow()
+        {
+            var provider = new CM_AuthenticationPolicies();
+            string response;
+            CM_AuthenticationPolicies.put(Put("RecoveryPolicy=4"), out response);
+            File.Delete(provider.PolicyFile);
+
+            Assert.Equal(0, CM_AuthenticationPolicies.get(Get("RecoveryPolicy"), out response));
+            Assert.Null(Value(response, "RecoveryPolicy"));
+            GC.KeepAlive(provider);
+        }
+
+        [Fact]
+        public void AnUnreadablePolicyFileFailsAPutAndIsKept()
+        {
+            var provider = new CM_AuthenticationPolicies();
+            Directory.CreateDirectory(Path.GetDirectoryName(provider.PolicyFile));
+            File.WriteAllText(provider.PolicyFile, "<AuthenticationPolicies", Encoding.Unicode);
+
+            string response;
+            Assert.NotEqual(0, CM_AuthenticationPolicies.put(Put("RecoveryPolicy=4"), out response));
+            Assert.Equal("<AuthenticationPolicies", ReadPolicyFile(provider.PolicyFile));
+            GC.KeepAlive(provider);
         }
 
         [Fact]
