@@ -60,6 +60,30 @@ namespace Security.Tests.WmiProvider
         }
 
         [Fact]
+        public void ANewFileKeepsTheReplaceSettingOfItsGroups()
+        {
+            var provider = new CM_Policies();
+            string response;
+            CM_Policies.put(Put("PinMinLength=12"), out response);
+
+            var groups = XDocument.Parse(ReadPolicyFile(provider.PolicyFile)).Descendants(Ns + "Group");
+            Assert.Equal(new[] { "true", "true" }, groups.Select(g => (string)g.Element(Ns + "Replace")));
+        }
+
+        [Fact]
+        public void AnUnreadablePolicyFileFailsAPutAndIsKept()
+        {
+            var provider = new CM_Policies();
+            Directory.CreateDirectory(Path.GetDirectoryName(provider.PolicyFile));
+            File.WriteAllText(provider.PolicyFile, "<WgClient_Data", Encoding.Unicode);
+
+            string response;
+            Assert.NotEqual(0, CM_Policies.put(Put("PinMinLength=12"), out response));
+            Assert.Equal("<WgClient_Data", ReadPolicyFile(provider.PolicyFile));
+            GC.KeepAlive(provider);
+        }
+
+        [Fact]
         public void ExecDeleteRemovesThePolicyFromTheFile()
         {
             var provider = new CM_Policies();
