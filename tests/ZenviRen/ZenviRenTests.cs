@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Security;
+using System.Security.Principal;
+using System.Threading;
 using System.Xml;
 using AlleLio.GalraRo;
 using AlleLio.GalraRo.Xml;
@@ -53,6 +56,15 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void HostPolicyQueryAnswersThePolicyValue()
+        {
+            new CHostServices().Get(enHS_GET_CMD.eGET_HOST_POLICY, "ValidateXML", out object output, out int result, out string error, null, out object reserved);
+
+            Assert.Equal(0, result);
+            Assert.Equal(true, output);
+        }
+
+        [Fact]
         public void EncryptedBytesDecryptToTheClearBytes()
         {
             byte[] clear = { 1, 2, 3, 4, 5 };
@@ -100,6 +112,42 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void LogSwitchesFromTheThreadSafeXmlFileAndToTheEventLog()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            CPTLog log = CPTLog.GetLog(enLogType.XmlFileThreadSafe, Path.Combine(dir, "safe.xml"));
+            log = CPTLog.GetLog(enLogType.TextFile, Path.Combine(dir, "log.txt"));
+            Assert.Equal(enLogType.TextFile, log.LogType);
+
+            Assert.True(log.SetLogging(enLogType.EventLog, ""));
+            Assert.Equal(enLogType.EventLog, log.LogType);
+            CPTLog.GetLog(enLogType.TextFile, Path.Combine(dir, "log.txt"));
+        }
+
+        [Fact]
+        public void UserObjectNeedsAnAuthenticatedPrincipal()
+        {
+            Exception refused = null, direct = null;
+            var anonymous = new Thread(() =>
+            {
+                Thread.CurrentPrincipal = new GenericPrincipal(new GenericIdentity(""), null);
+                try { new CPTUser(); } catch (Exception e) { refused = e; }
+            });
+            anonymous.Start();
+            anonymous.Join();
+            Assert.IsType<SecurityException>(refused);
+
+            // Built directly, as a parsed user list does, by a process running under an account.
+            var account = new Thread(() =>
+            {
+                try { new CPTUser().Dispose(); } catch (Exception e) { direct = e; }
+            });
+            account.Start();
+            account.Join();
+            Assert.Null(direct);
+        }
+
+        [Fact]
         public void SupportedKeyboardsListValidatesAndHoldsUsLayout()
         {
             var keyboards = new CPTSupportedKeyboards();
@@ -108,6 +156,20 @@ namespace Security.Tests
             var layouts = keyboards.Document.SelectNodes("//pt:KeyboardLayout/pt:Name", keyboards.NSMgr);
             Assert.Equal(59, layouts.Count);
             Assert.Equal("00000409", layouts[6].InnerText);
+        }
+
+        [Fact]
+        public void TokenIsAddedUnderTheGivenUser()
+        {
+            var doc = new XmlDocument();
+            doc.LoadXml("<UserPolicy xmlns=\"" + Ns + "\"><User><Tokens><Token><Name>Password</Name><State>Configured</State></Token></Tokens></User><User><Tokens/></User></UserPolicy>");
+            var xml = new CXmlBase(doc);
+            var tokens = xml.Document.SelectNodes("//pt:Tokens", xml.NSMgr);
+
+            xml.AddToken(tokens[1], "Password", enTokenStateValue.NotConfigured);
+
+            Assert.Equal("Configured", tokens[0].SelectSingleNode("pt:Token/pt:State", xml.NSMgr).InnerText);
+            Assert.Equal("NotConfigured", tokens[1].SelectSingleNode("pt:Token/pt:State", xml.NSMgr).InnerText);
         }
 
         [Fact]
