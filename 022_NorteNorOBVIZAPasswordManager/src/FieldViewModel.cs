@@ -98,10 +98,10 @@ namespace NorteNor.OBVIZA.PasswordManager
 
             foreach (var field in fields)
             {
-                var sFiled = field as PasswordField;
-                if (sFiled != null)
+                var sPasswordField = field as PasswordField;
+                if (sPasswordField != null)
                 {
-                    var fieldViewModelText = new PasswordFieldViewModel(sFiled, windowManger);
+                    var fieldViewModelText = new PasswordFieldViewModel(sPasswordField, windowManger);
                     models.Add(fieldViewModelText);
                     continue;
                 }

@@ -338,8 +338,8 @@ namespace PolicyCompiler
             {
                 // Ticks since DateTime's zero point divided by ticks per second: 00:05:00 is
                 // 3,000,000,000 ticks / 10,000,000 = 300 seconds.
-                long authCachingTimeTicks = (actionDefinition.AuthenticationCachingTime.Ticks / (TimeSpan.TicksPerSecond));
-                tlv.AddToDictionary(PolicyTlvTag.ACTION_DEFINITION_AUTHENTICATION_CACHING_TIME, authCachingTimeTicks);
+                long authCachingTimeSeconds = (actionDefinition.AuthenticationCachingTime.Ticks / (TimeSpan.TicksPerSecond));
+                tlv.AddToDictionary(PolicyTlvTag.ACTION_DEFINITION_AUTHENTICATION_CACHING_TIME, authCachingTimeSeconds);
             }
             if (!string.IsNullOrEmpty(actionDefinition.CertificateTemplateName))
                 tlv.AddToDictionary(PolicyTlvTag.ACTION_DEFINITION_CERTIFICATE_TEMPLATE_NAME, actionDefinition.CertificateTemplateName);

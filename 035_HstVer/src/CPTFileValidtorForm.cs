@@ -281,18 +281,18 @@ namespace HstVer
                     // 0x1A and 0xFF.
                     sMd5 = sMd5.Replace("0x", "");
 
-                    byte[] someByte = new byte[sMd5.Length / 2];
+                    byte[] expectedHash = new byte[sMd5.Length / 2];
 
                     for (int i = 0; i < (sMd5.Length / 2); i++)
                     {
                         String sub = "0x" + sMd5.Substring(i * 2, 2);
-                        someByte[i] = Convert.ToByte(sub, 16);
+                        expectedHash[i] = Convert.ToByte(sub, 16);
                     }
 
                     // Walks the expected bytes and stops at the first difference.
-                    for (int i = 0; i < someByte.Length; i++)
+                    for (int i = 0; i < expectedHash.Length; i++)
                     {
-                        if (someByte[i] != hash[i])
+                        if (expectedHash[i] != hash[i])
                         {
                             sStatus = "Md5 mismatch";
                             break;

@@ -165,22 +165,22 @@ namespace NorteNor.OBVIZA.Fingerprint {
     protected override void OnActivate() {
       base.OnActivate();
 
-      var policyMinimumFingersPolicy = DPEnvironment.DPApiCore.GetPolicy("60186104-3EC2-4DA0-A0F5-7EC4E89AB935");
-      MinimumFingers = (int)policyMinimumFingersPolicy.Read(PolicySource.Any);
+      var minimumFingersPolicy = DPEnvironment.DPApiCore.GetPolicy("60186104-3EC2-4DA0-A0F5-7EC4E89AB935");
+      MinimumFingers = (int)minimumFingersPolicy.Read(PolicySource.Any);
       // Editable only when the policy's edit rights include ProductPolicy.
-      IsEditableMinimumFingers = policyMinimumFingersPolicy.EditRights.HasFlag(PolicyEditRights.ProductPolicy);
+      IsEditableMinimumFingers = minimumFingersPolicy.EditRights.HasFlag(PolicyEditRights.ProductPolicy);
 
 
-      var policyMaximumFingersPolicy = DPEnvironment.DPApiCore.GetPolicy("D8332693-1D40-4712-9ACA-145B35DE1A61");
-      MaximumFingers = (int)policyMaximumFingersPolicy.Read(PolicySource.Any);
+      var maximumFingersPolicy = DPEnvironment.DPApiCore.GetPolicy("D8332693-1D40-4712-9ACA-145B35DE1A61");
+      MaximumFingers = (int)maximumFingersPolicy.Read(PolicySource.Any);
 
-      IsEditableMaximumFingers = policyMaximumFingersPolicy.EditRights.HasFlag(PolicyEditRights.ProductPolicy);
+      IsEditableMaximumFingers = maximumFingersPolicy.EditRights.HasFlag(PolicyEditRights.ProductPolicy);
 
 
-      var policyFalseRateAcceptValuePolicy = DPEnvironment.DPApiCore.GetPolicy("060182B1-D616-48B8-B44B-97BC84A6EEFD");
-      FalseAcceptRateValue = (int)(FalseAcceptRateLevel)policyFalseRateAcceptValuePolicy.Read(PolicySource.Any);
+      var falseAcceptRatePolicy = DPEnvironment.DPApiCore.GetPolicy("060182B1-D616-48B8-B44B-97BC84A6EEFD");
+      FalseAcceptRateValue = (int)(FalseAcceptRateLevel)falseAcceptRatePolicy.Read(PolicySource.Any);
 
-      IsEditableFalseAcceptRateValue = policyFalseRateAcceptValuePolicy.EditRights.HasFlag(PolicyEditRights.ProductPolicy);
+      IsEditableFalseAcceptRateValue = falseAcceptRatePolicy.EditRights.HasFlag(PolicyEditRights.ProductPolicy);
 
       // The setters above mark isChanged, so it is reset only after all three values are loaded.
       isChanged = false;

@@ -239,19 +239,19 @@ namespace NorteNor.OBVIZA.Console
 
                 var userOperationFactory = DPEnvironment.UserOperationFactory;
 
-                var appData = new ApplicationContext
+                var applicationContext = new ApplicationContext
                 {
                     UserOperation = userOperation
                 };
 
                 // In setup mode no user operation is created, so the container holds a context
                 // whose UserOperation is null unless one was passed to the constructor.
-                if (!isSecuritySetupMode && appData.UserOperation == null)
+                if (!isSecuritySetupMode && applicationContext.UserOperation == null)
                 {
                     try
                     {
-                        appData.UserOperation = userOperationFactory.Create(UserName.GetCurrent());
-                        LoadEnrollmentCredentialTypes(appData.UserOperation);
+                        applicationContext.UserOperation = userOperationFactory.Create(UserName.GetCurrent());
+                        LoadEnrollmentCredentialTypes(applicationContext.UserOperation);
 
                         if(SynoVex.IsIntelAuthenticateEnabled)
                         {
@@ -286,7 +286,7 @@ namespace NorteNor.OBVIZA.Console
                        .As<IUserOperationFactory>()
                        .SingleInstance();
 
-                builder.RegisterInstance(appData)
+                builder.RegisterInstance(applicationContext)
                        .As<IApplicationContext>()
                        .SingleInstance();
 

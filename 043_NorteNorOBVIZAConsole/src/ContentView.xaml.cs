@@ -111,19 +111,19 @@ namespace NorteNor.OBVIZA.Console
             }
 
             // The new page slides up 50 units into place over 250 ms while fading in over 200 ms.
-            var an1 = new DoubleAnimation(50, 0.0, new Duration(TimeSpan.FromMilliseconds(250)));
-            an1.EasingFunction = new CircleEase { EasingMode = EasingMode.EaseOut };
+            var slideInAnimation = new DoubleAnimation(50, 0.0, new Duration(TimeSpan.FromMilliseconds(250)));
+            slideInAnimation.EasingFunction = new CircleEase { EasingMode = EasingMode.EaseOut };
 
-            var an2 = new DoubleAnimation(0, 1.0, new Duration(TimeSpan.FromMilliseconds(200)));
-            an2.EasingFunction = new CircleEase { EasingMode = EasingMode.EaseInOut };
+            var fadeInAnimation = new DoubleAnimation(0, 1.0, new Duration(TimeSpan.FromMilliseconds(200)));
+            fadeInAnimation.EasingFunction = new CircleEase { EasingMode = EasingMode.EaseInOut };
 
             // Clearing the animation first drops any running one, so a quick second page change
             // restarts from the start values instead of blending.
             this.ActiveItem.BeginAnimation(OpacityProperty, null);
-            this.ActiveItem.BeginAnimation(OpacityProperty, an2);
+            this.ActiveItem.BeginAnimation(OpacityProperty, fadeInAnimation);
 
             this.ActiveItemTranslate.BeginAnimation(TranslateTransform.YProperty, null);
-            this.ActiveItemTranslate.BeginAnimation(TranslateTransform.YProperty, an1);
+            this.ActiveItemTranslate.BeginAnimation(TranslateTransform.YProperty, slideInAnimation);
         }
 
         private void TreeView_Loaded(object sender, RoutedEventArgs e)

@@ -36,12 +36,12 @@ namespace NorteNor.OBVIZA.Console
                 DP.Trace.Message($"interfaceType: {interfaceType.Name}");
                 try
                 {
-                    var mutexName = classType.AssemblyQualifiedName;
-                    EventWaitHandle mutex;
+                    var eventName = classType.AssemblyQualifiedName;
+                    EventWaitHandle serverEvent;
                     // The named auto-reset event is a handshake with the launching process. That
                     // process must create it first, so a new event means this server was started
                     // some other way.
-                    using (mutex = new EventWaitHandle(false, EventResetMode.AutoReset, mutexName, out bool createdNew))
+                    using (serverEvent = new EventWaitHandle(false, EventResetMode.AutoReset, eventName, out bool createdNew))
                     {
                         if (createdNew) throw new InvalidOperationException("COM server is running out of expected flow.");
                         // The class is registered suspended so that no activation is served before
@@ -53,9 +53,9 @@ namespace NorteNor.OBVIZA.Console
                         // If no other process is waiting when Set runs, the event stays signaled
                         // and the WaitOne below returns at once. Otherwise the server keeps
                         // running until the event is set again.
-                        mutex.Set();
+                        serverEvent.Set();
                         DP.Trace.Message("Wait");
-                        mutex.WaitOne();
+                        serverEvent.WaitOne();
                     }
                     DP.Trace.Message("Exit");
                 }

@@ -13,20 +13,19 @@ namespace NorteNor.OBVIZA.SecurityFeatures
         {
             var domains = DPEnvironment.DPApiCore.GetAuthenticationDomains();
             var windowsDomain = domains.FirstOrDefault(p => p.AuthenticationDomain == AuthenticationDomains.Windows);
-            // Each of these flags is true when the domain is missing or is not read-only, despite
-            // its name.
-            var isWindowsDomainReadOnly = windowsDomain == null || !windowsDomain.IsReadOnly;
+            // Each of these flags is true when the domain is missing or is not read-only.
+            var isWindowsDomainEditable = windowsDomain == null || !windowsDomain.IsReadOnly;
             var preBootDomain = domains.FirstOrDefault(p => p.AuthenticationDomain == AuthenticationDomains.PreBoot);
-            var isPreBootDomainReadOnly = preBootDomain == null || !preBootDomain.IsReadOnly;
-            var isOneStepLogonPolicyEditable = false;
+            var isPreBootDomainEditable = preBootDomain == null || !preBootDomain.IsReadOnly;
+            var isOneStepLogonPolicyForcedReadonly = false;
             // The one-step logon policy is checked only when a pre-boot domain exists.
             if(preBootDomain != null)
             {
                 var policy = new OneStepLogonPolicy();
                 policy.Initialize();
-                isOneStepLogonPolicyEditable = policy.EditRights.HasFlag(PolicyEditRights.ForceReadonly);
+                isOneStepLogonPolicyForcedReadonly = policy.EditRights.HasFlag(PolicyEditRights.ForceReadonly);
             }
-            return !isOneStepLogonPolicyEditable && !isWindowsDomainReadOnly && !isPreBootDomainReadOnly;
+            return !isOneStepLogonPolicyForcedReadonly && !isWindowsDomainEditable && !isPreBootDomainEditable;
         }
     }
 }

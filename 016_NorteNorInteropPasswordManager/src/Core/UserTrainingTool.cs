@@ -268,7 +268,7 @@ namespace NorteNor.Interop.PasswordManager.Core
             }
         }
 
-        internal async Task ChangePasswordHandler(string profileJson, string policyJosn)
+        internal async Task ChangePasswordHandler(string profileJson, string policyJson)
         {
             using (DP.Trace.Hdr(this))
             {

@@ -78,7 +78,7 @@ namespace Intel.Authenticate.Face
                     // must not be used after this block.
                     using (var iaAccessor = GetIaAccessor())
                     {
-                        var xsaConnection = new RenvaRa.AuthEngine();
+                        var authEngine = new RenvaRa.AuthEngine();
 
                         var uiContext = new InteropHelper.UiContext
                         {
@@ -100,17 +100,17 @@ namespace Intel.Authenticate.Face
                         switch (action)
                         {
                             case IaAction.Enroll:
-                                result = iaAccessor.EnrollFactorEx((IntPtr)xsaConnection.RawMfaHandle, Settings.Default.FactorName,
+                                result = iaAccessor.EnrollFactorEx((IntPtr)authEngine.RawMfaHandle, Settings.Default.FactorName,
                                     userKey, 0, null, 0, pUiContext);
                                 cr = EnrollResultManager(result, action);
                                 break;
                             case IaAction.UnEnroll:
-                                result = iaAccessor.AuthenticatedUnenrollFactorEx((IntPtr)xsaConnection.RawMfaHandle, Settings.Default.FactorName,
+                                result = iaAccessor.AuthenticatedUnenrollFactorEx((IntPtr)authEngine.RawMfaHandle, Settings.Default.FactorName,
                                     userKey, pUiContext);
                                 cr = UnenrollResultManager(result, action);
                                 break;
                             case IaAction.Check:
-                                result = iaAccessor.CheckFactorEnrollmentEx((IntPtr)xsaConnection.RawMfaHandle, Settings.Default.FactorName,
+                                result = iaAccessor.CheckFactorEnrollmentEx((IntPtr)authEngine.RawMfaHandle, Settings.Default.FactorName,
                                     userKey, null, 0);
                                 // A check goes through the enroll mapping, so a successful check
                                 // also sets the face credential's enrollment mark.

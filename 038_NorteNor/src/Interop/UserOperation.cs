@@ -22,7 +22,7 @@ namespace NorteNor.Interop
         private class UserOperationCacheItem
         {
             private volatile EventWaitHandle eventWaitHandler;
-            private readonly List<WeakReference<UserOperation>> userOperationCors;
+            private readonly List<WeakReference<UserOperation>> userOperations;
             private volatile RegisteredWaitHandle registerWaitHandle;
 
             public String Name { get; }
@@ -33,7 +33,7 @@ namespace NorteNor.Interop
             {
                 Name = name;
                 EnrolledCredentials = enrolledCredentials;
-                userOperationCors = new List<WeakReference<UserOperation>>();
+                userOperations = new List<WeakReference<UserOperation>>();
             }
 
             private void StartTracking()
@@ -43,7 +43,7 @@ namespace NorteNor.Interop
                     // The name is the prefix plus the user name with each backslash replaced by
                     // '0', so that no further backslash follows the Global namespace. Every
                     // process that builds the same name opens the same kernel event.
-                    eventWaitHandler = new EventWaitHandle(false, EventResetMode.ManualReset, mutexPrefix + Name.Replace('\\', '0'));
+                    eventWaitHandler = new EventWaitHandle(false, EventResetMode.ManualReset, eventNamePrefix + Name.Replace('\\', '0'));
                     // Only the first call creates the event and hooks this cleanup. Later calls
                     // reuse the event.
                     AppDomain.CurrentDomain.ProcessExit += new EventHandler((s, e) =>
@@ -75,7 +75,7 @@ namespace NorteNor.Interop
                     {
                         DP.Trace.Message("name: " + Name);
                         IDPUserOperationEx actualOperation = null;
-                        foreach (var item in userOperationCors.ToArray())
+                        foreach (var item in userOperations.ToArray())
                         {
                             UserOperation operation;
                             // Dead or disposed references found before the first live one are
@@ -85,9 +85,9 @@ namespace NorteNor.Interop
                                 actualOperation = operation.userOperationCore;
                                 break;
                             }
-                            userOperationCors.Remove(item);
+                            userOperations.Remove(item);
                         }
-                        if (actualOperation == null && userOperationCors.Count == 0)
+                        if (actualOperation == null && userOperations.Count == 0)
                         {
                             DP.Trace.Message("clear cache");
                             ClearCache();
@@ -119,7 +119,7 @@ namespace NorteNor.Interop
             {
                 lock (this)
                 {
-                    foreach (var item in userOperationCors.ToArray())
+                    foreach (var item in userOperations.ToArray())
                     {
                         UserOperation operation;
                         if (item.TryGetTarget(out operation) && !operation.disposed)
@@ -128,7 +128,7 @@ namespace NorteNor.Interop
                         }
                         else
                         {
-                            userOperationCors.Remove(item);
+                            userOperations.Remove(item);
                         }
                     }
                 }
@@ -139,11 +139,11 @@ namespace NorteNor.Interop
                 lock (this)
                 {
                     // The first operation for a user starts the cross-process wait.
-                    if (userOperationCors.Count == 0)
+                    if (userOperations.Count == 0)
                     {
                         StartTracking();
                     }
-                    userOperationCors.Add(new WeakReference<UserOperation>(operation));
+                    userOperations.Add(new WeakReference<UserOperation>(operation));
                 }
             }
 
@@ -151,19 +151,19 @@ namespace NorteNor.Interop
             {
                 lock (this)
                 {
-                    foreach (var item in userOperationCors.ToArray())
+                    foreach (var item in userOperations.ToArray())
                     {
                         UserOperation result;
                         if (item.TryGetTarget(out result) && !result.disposed) 
                         {
                             if (result == operation)
                             {
-                                userOperationCors.Remove(item);
+                                userOperations.Remove(item);
                             }
                         }
                         else
                         {
-                            userOperationCors.Remove(item);
+                            userOperations.Remove(item);
                         }
                     }
 
@@ -197,7 +197,7 @@ namespace NorteNor.Interop
             {
                 lock (this)
                 {
-                    if (userOperationCors.Count != 0)
+                    if (userOperations.Count != 0)
                         return;
 
                     UserOperationCacheItem item;
@@ -220,7 +220,7 @@ namespace NorteNor.Interop
         /// <summary>
         /// The Global prefix makes the event visible across sessions.
         /// </summary>
-        private const String mutexPrefix = "Global\\EB3DE908-7D60-4278-A8D3-2EE2A9561A87";
+        private const String eventNamePrefix = "Global\\EB3DE908-7D60-4278-A8D3-2EE2A9561A87";
 
         UInt32 IUserOperationCore.OperationHandle
         {

@@ -362,9 +362,9 @@ namespace PolicyCompiler
             int len = GetASN1Size(arr, ref pos);
 
             pos = 0;
-            List<byte> arrVersion = null;
-            List<byte> arrPolicy = null;
-            List<byte> arrCert = null;
+            List<byte> policyBytes = null;
+            List<byte> exponent = null;
+            List<byte> modulus = null;
             List<byte> arrSignature = null;
             while (len > pos && GetNextTag(arr, ref pos, out tag, out val, ref deep))
             {
@@ -389,18 +389,18 @@ namespace PolicyCompiler
                         {
                             if (4 < val.Length)
                             {
-                                arrCert = lval;
+                                modulus = lval;
                             }
                             else
                             {
-                                arrPolicy = lval;
+                                exponent = lval;
                             }
                         }
                         break;
                     case 0x04:
                         if (deep == 1)
                         {
-                            arrVersion = lval;
+                            policyBytes = lval;
                         }
                         else
                         {
@@ -419,28 +419,28 @@ namespace PolicyCompiler
                 throw new Exception("Missing signature in ASN.1 policy");
             }
 
-            if (arrCert == null || arrPolicy == null)
+            if (modulus == null || exponent == null)
             {
                 throw new Exception("Missing public key in ASN.1 policy");
             }
 
-            if (arrVersion == null || !arrVersion.Any())
+            if (policyBytes == null || !policyBytes.Any())
             {
                 throw new Exception("Invalid policy version");
             }
 
             RSAParameters rsaParams = new RSAParameters();
-            rsaParams.Exponent = arrPolicy.ToArray();
-            rsaParams.Modulus = arrCert[0] == 0 ? arrCert.Skip(1).ToArray() : arrCert.ToArray();
+            rsaParams.Exponent = exponent.ToArray();
+            rsaParams.Modulus = modulus[0] == 0 ? modulus.Skip(1).ToArray() : modulus.ToArray();
             var publicKey = new RSACryptoServiceProvider();
             publicKey.ImportParameters(rsaParams);
 
-            if (validatCertificate && !ValidateData(csp ?? publicKey, arrVersion.ToArray(), arrSignature.ToArray()))
+            if (validatCertificate && !ValidateData(csp ?? publicKey, policyBytes.ToArray(), arrSignature.ToArray()))
             {
                 throw new Exception("Failed to verify policy signature");
             }
 
-            return arrVersion;
+            return policyBytes;
         }
     }
 }

@@ -111,8 +111,8 @@ namespace NorteNor.OBVIZA.Console.SecuritySetup
 					return false;
 				}
 
-				var nextItemWithMetadata = this.itemsWithMetadata.First(p => p.Value == Items[Items.IndexOf(ActiveItem) - 1]);
-				return await this.navigationManager.NavigateToAsync(nextItemWithMetadata.Metadata.Id);
+				var previousItemWithMetadata = this.itemsWithMetadata.First(p => p.Value == Items[Items.IndexOf(ActiveItem) - 1]);
+				return await this.navigationManager.NavigateToAsync(previousItemWithMetadata.Metadata.Id);
 			}
 
 			// Ids that are not direction commands are left for other handlers and count as

@@ -234,7 +234,7 @@ namespace NorteNor.OBVIZA.Console.SecuritySetup
                         // leads to creating the account rather than stopping.
                         const int errorAccountDoesNotExist = unchecked((int)0x80070525);
                         const int success = 0;
-                        const int wait = 1;
+                        const int accountMissing = 1;
                         var validation = success;
                         // A missing password counts as empty, which is what the silent first
                         // attempt relies on.
@@ -256,7 +256,7 @@ namespace NorteNor.OBVIZA.Console.SecuritySetup
                         }
                         catch (COMException e) when (e.HResult == errorAccountDoesNotExist)
                         {
-                            validation = wait;
+                            validation = accountMissing;
                         }
                         catch (Exception e)
                         {
@@ -272,7 +272,7 @@ namespace NorteNor.OBVIZA.Console.SecuritySetup
                 
                         switch (validation)
                         {
-                            case wait:
+                            case accountMissing:
                                 Trace.Message("Error: Account does not exists. Try create new.");
                                 // The new account is created with the password just entered. That
                                 // may be empty, and then the check below moves to enrollment.

@@ -14,9 +14,9 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
         /// added, items only in source are removed, and matches are re-initialized from the new
         /// JSON. Source is changed in place.
         /// </summary>
-        public static MergeResult<TPrivateItem, TJosn>
-            Merge<TPrivateItem, TJosn>(this IList<TPrivateItem> source, IReadOnlyCollection<TJosn> mergeWith,
-                IEqualityComparer<TJosn> comparer) where TPrivateItem : DataObject, IPrivateObject<TJosn>, new()
+        public static MergeResult<TPrivateItem, TJson>
+            Merge<TPrivateItem, TJson>(this IList<TPrivateItem> source, IReadOnlyCollection<TJson> mergeWith,
+                IEqualityComparer<TJson> comparer) where TPrivateItem : DataObject, IPrivateObject<TJson>, new()
         {
             if (source == null)
             {
@@ -35,7 +35,7 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
             // added.
             if (!mergeWith.Any())
             {
-                var result = new MergeResult<TPrivateItem, TJosn>(null, source.ToList().AsReadOnly(), null);
+                var result = new MergeResult<TPrivateItem, TJson>(null, source.ToList().AsReadOnly(), null);
                 source.Clear();
                 return result;
             }
@@ -43,7 +43,7 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
             // Computed before source changes, so the lookups see the original contents. ToArray
             // creates the new objects only once.
             var addedItems =
-                mergeWith.Except(source.Select(p => p.OriginalValue), comparer).ToPrivateObject<TPrivateItem, TJosn>().
+                mergeWith.Except(source.Select(p => p.OriginalValue), comparer).ToPrivateObject<TPrivateItem, TJson>().
                     ToArray();
 
             var removedItems = new List<TPrivateItem>();
@@ -59,7 +59,7 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
             // produce several pairs.
             var updatedItems =
                 mergeWith.Join(source, p => p, p => p.OriginalValue,
-                    (newItem, oldItem) => new MergeResult<TPrivateItem, TJosn>.UpdatedItem(newItem, oldItem), comparer)
+                    (newItem, oldItem) => new MergeResult<TPrivateItem, TJson>.UpdatedItem(newItem, oldItem), comparer)
                     .ToArray();
 
             foreach (var dataObject in addedItems)
@@ -76,7 +76,7 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
                 updatedItem.OldItem.Initialize(updatedItem.NewItem);
             }
 
-            return new MergeResult<TPrivateItem, TJosn>(addedItems, removedItems, updatedItems);
+            return new MergeResult<TPrivateItem, TJson>(addedItems, removedItems, updatedItems);
         }
 
         /// <summary>

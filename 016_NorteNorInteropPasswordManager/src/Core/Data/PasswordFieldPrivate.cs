@@ -100,15 +100,15 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
 
             // A reference is stored by its name and flagged IsSpecial. Anything else is stored as
             // text.
-            var wirowsReference = Value as WindowsReferencePrivate;
-            if (wirowsReference == null)
+            var windowsReference = Value as WindowsReferencePrivate;
+            if (windowsReference == null)
             {
                 field.Value = Value == null ? string.Empty : Value.ToString();
                 field.IsSpecial = false;
             }
             else
             {
-                field.Value = wirowsReference.Name;
+                field.Value = windowsReference.Name;
                 field.IsSpecial = true;
             }
 

@@ -82,14 +82,14 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
             field.Ignore = Ignore;
             field.Name = Name;
 
-            var wirowsReference = Value as WindowsReferencePrivate;
-            if (wirowsReference == null)
+            var windowsReference = Value as WindowsReferencePrivate;
+            if (windowsReference == null)
             {
                 field.Value = Value == null ? string.Empty : Value.ToString();
                 field.IsSpecial = false;
                 return;
             }
-            field.Value = wirowsReference.Name;
+            field.Value = windowsReference.Name;
             field.IsSpecial = true;
         }
 

@@ -138,7 +138,7 @@ namespace AlleLio.GalraRo
         /// <summary>
         /// Debug dump: writes aby as hex text to sFileName in the logging folder.
         /// </summary>
-        public void DearAby(byte[] aby, string sFileName)
+        public void DumpAby(byte[] aby, string sFileName)
         {
             string sLocation = string.Empty;
             CPTLog.SetLoggingLocation(ref sLocation);

@@ -143,13 +143,13 @@ namespace AlleLio.GalraRo
         public static bool GetLuid(string sPrivilegeName, out LUID luid)
         {
             luid = new LUID();
-            string sModuleName = System.Environment.MachineName;
+            string sMachineName = System.Environment.MachineName;
             IntPtr pLuid = Marshal.AllocHGlobal(Marshal.SizeOf((object)luid));
             if (pLuid != IntPtr.Zero)
             {
                 Marshal.StructureToPtr((object)luid, pLuid, false);
             }
-            bool bRet = ApiClass.LookupPrivilegeValue((string)sModuleName, sPrivilegeName, pLuid);
+            bool bRet = ApiClass.LookupPrivilegeValue(sMachineName, sPrivilegeName, pLuid);
             if (pLuid != IntPtr.Zero)
             {
                 // LUID is copied back into the boxed object, so it reaches the out parameter only

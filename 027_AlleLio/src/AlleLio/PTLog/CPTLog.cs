@@ -1302,10 +1302,10 @@ namespace AlleLio.PTLog
                     CreateEmergencyLogger();
                     OpenEmergencyLogger();
                 }
-                string foo = "Exception logging a message with CPTLog: " + ChpqException.GetMessages(e);
-                foo = foo + "\n\n";
-                foo = foo + ChpqException.ProcessException(e);
-                LogToEventLog(foo, EventLogEntryType.Warning, 18);
+                string sEventLogMessage = "Exception logging a message with CPTLog: " + ChpqException.GetMessages(e);
+                sEventLogMessage = sEventLogMessage + "\n\n";
+                sEventLogMessage = sEventLogMessage + ChpqException.ProcessException(e);
+                LogToEventLog(sEventLogMessage, EventLogEntryType.Warning, 18);
             }
             return bResult;
         }
@@ -2277,21 +2277,21 @@ namespace AlleLio.PTLog
         public static void SetLoggingLocation(ref string sLogLocation)
         {
             if (m_sLogLocation == null) {
-                bool bisAdmin = false;
+                bool bIsSystem = false;
 
                 //check to see if we are running in security system
                 //space, which is less restricted than administrator
                 try
                 {
-                    bisAdmin = CPTWindowsUser.CurrentUser.WindowsIdentityValue.IsSystem;
+                    bIsSystem = CPTWindowsUser.CurrentUser.WindowsIdentityValue.IsSystem;
                 }
                 catch (Exception e)
                 {
-                    bisAdmin = false;
+                    bIsSystem = false;
                 }
                 try
                 {
-                    if (bisAdmin)
+                    if (bIsSystem)
                     {
                         sLogLocation = System.Environment.GetEnvironmentVariable("ALLUSERSPROFILE");
                     }

@@ -649,12 +649,12 @@ namespace NorteNor.OBVIZA.Authentication
             // the request is reported as unhandled.
             var item = Items.Where(p => p.PageRegistration.Metadata.Id == navigationArgs.ExtensionId).Select(p => p.Page).FirstOrDefault() ?? Items.Where(p => p.TileRegistration.Metadata.Id == navigationArgs.ExtensionId).Select(p => p.Tile).FirstOrDefault();
             if (item == null) return Task.FromResult(false);
-            CredentialItem oldValue = null;
+            CredentialItem itemToSelect = null;
             // Items sharing the matched tile or page are looked up in the current policy first, so
             // navigation does not jump to another policy that uses the same view.
-            if (SelectedItem != null) oldValue = Items.FirstOrDefault(p => p.Policy == SelectedItem.Policy && (p.Tile == item || p.Page == item));
-            if (oldValue == null) oldValue = Items.FirstOrDefault(p => p.Tile == item || p.Page == item);
-            if (oldValue != null) SelectedItem = oldValue;
+            if (SelectedItem != null) itemToSelect = Items.FirstOrDefault(p => p.Policy == SelectedItem.Policy && (p.Tile == item || p.Page == item));
+            if (itemToSelect == null) itemToSelect = Items.FirstOrDefault(p => p.Tile == item || p.Page == item);
+            if (itemToSelect != null) SelectedItem = itemToSelect;
             else return Task.FromResult(false);
             navigationArgs.Handled = true;
             return Task.FromResult(true);

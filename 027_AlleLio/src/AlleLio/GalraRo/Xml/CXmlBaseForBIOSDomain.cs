@@ -272,7 +272,7 @@ namespace AlleLio.GalraRo.Xml
                     {
                         if (prop_bSaveXML)
                         {
-                            DearAby(abyData2, "XmlDPM_SetAllPolicies_abySpareKeyFeatures.txt");
+                            DumpAby(abyData2, "XmlDPM_SetAllPolicies_abySpareKeyFeatures.txt");
                         }
                         ulRetVal = m_wmi.SetHPSpareKeyFeatures(abyData2);
                     }
@@ -541,7 +541,7 @@ namespace AlleLio.GalraRo.Xml
                             Guid guidNewGuid = Guid.NewGuid();
                             string sGuid = guidNewGuid.ToString();
                             string sUniFileName = @"SetPTUser_abyDataIn_" + sUserName + @"_" + sGuid + @".txt";
-                            DearAby(abyDataIn, sUniFileName);
+                            DumpAby(abyDataIn, sUniFileName);
                         }
 
                         if (m_wmi.prop_bSK20Capability)
