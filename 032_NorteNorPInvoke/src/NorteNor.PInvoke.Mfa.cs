@@ -80,14 +80,13 @@ namespace NorteNor.PInvoke
         public struct DataValidator
         {
             /// <summary>
-            /// The constants document the inline array sizes; SizeConst in the attributes must be
-            /// kept equal to them by hand.
+            /// The constants give the inline array sizes that SizeConst in the attributes uses.
             /// </summary>
             public const int SECDATA_NONCE_SIZE = 8;
             public const int SECDATA_SIGNATURE_SIZE = 128;
-            [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 8)]
+            [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = SECDATA_NONCE_SIZE)]
             public byte[] nonce;
-            [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 128)]
+            [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = SECDATA_SIGNATURE_SIZE)]
             public byte[] dataSignature;
         }
         public struct DataValidatorVer1
@@ -95,9 +94,9 @@ namespace NorteNor.PInvoke
             public const int SECDATA_NONCE_SIZE = 8;
             public const int SECDATA_SIGNATURE_SIZE_VER1 = 256;
             public int structVersion;
-            [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 8)]
+            [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = SECDATA_NONCE_SIZE)]
             public byte[] nonce;
-            [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = 256)]
+            [System.Runtime.InteropServices.MarshalAsAttribute(System.Runtime.InteropServices.UnmanagedType.ByValArray, SizeConst = SECDATA_SIGNATURE_SIZE_VER1)]
             public byte[] dataSignature;
         }
         public struct DistributedAuthenticationSettings

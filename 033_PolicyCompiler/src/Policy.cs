@@ -112,8 +112,7 @@ namespace PolicyCompiler
             // its start.
             stream.Position = 0;
             XmlSerializer deserializer = new XmlSerializer(typeof(PolicySpecificationType));
-            PolicySpecificationType deser = (PolicySpecificationType)deserializer.Deserialize(stream);
-            Model = deser;
+            Model = (PolicySpecificationType)deserializer.Deserialize(stream);
             FixPolicy();
         }
 
@@ -149,8 +148,7 @@ namespace PolicyCompiler
         public byte[] ExportToPol()
         {
             PolicyTlvCompiler compiler = new PolicyTlvCompiler();
-            byte[] data = compiler.ToPol(Model);
-            return data;
+            return compiler.ToPol(Model);
         }
 
         private void FixPolicy()

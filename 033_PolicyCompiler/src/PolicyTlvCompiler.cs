@@ -35,8 +35,7 @@ namespace PolicyCompiler
             ActionDefinitionType actionDefinitions = new ActionDefinitionType();
             foreach (TlvDictionary.TagValue tagValue in tlv.TagValues)
             {
-                PolicyTlvTag tag = tagValue.Tag;
-                switch (tag)
+                switch (tagValue.Tag)
                 {
                     case PolicyTlvTag.ACTION_DEFINITION_NAME:
                         actionDefinitions.Name = tagValue.ValueToString();
@@ -132,8 +131,7 @@ namespace PolicyCompiler
             TlvDictionary tlv = new TlvDictionary(data);
             foreach (TlvDictionary.TagValue tagValue in tlv.TagValues)
             {
-                PolicyTlvTag tag = tagValue.Tag;
-                switch (tag)
+                switch (tagValue.Tag)
                 {
                     case PolicyTlvTag.POLICY_SYSTEM_SETTING_KEY:
                         system.Key = tagValue.ValueToString();
@@ -509,8 +507,7 @@ namespace PolicyCompiler
                             switch (tag)
                             {
                                 case PolicyTlvTag.POLICY_ACTIONS:
-                                    ActionDefinitionType actionDefinitions = ParsePolicyActionDefin(tlvValue.Value);
-                                    polcompiled.Definitions.ActionDefinitions.Add(actionDefinitions);
+                                    polcompiled.Definitions.ActionDefinitions.Add(ParsePolicyActionDefin(tlvValue.Value));
                                     break;
                                 case PolicyTlvTag.POLICY_FACTORS:
                                     polcompiled.Definitions.FactorDefinitions.Add(ParseFactorDefinitionType(tlvValue.Value));

@@ -763,8 +763,7 @@ namespace Brivovik.WMI.Provider
             {
                 try
                 {
-                    AuthenticationPolicies policies = Serialize.FromXml(PolicyStore.Load(name));
-                    return policies;
+                    return Serialize.FromXml(PolicyStore.Load(name));
                 }
                 catch (Exception ex)
                 {

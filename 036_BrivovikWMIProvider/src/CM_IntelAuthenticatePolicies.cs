@@ -120,8 +120,7 @@ namespace Brivovik.WMI.Provider
             {
                 using (var api = new IntelMfaApi())
                 {
-                    var isValidPolicyInstalled = api.IsPolicyInstalled();
-                    return isValidPolicyInstalled.ToString();
+                    return api.IsPolicyInstalled().ToString();
                 }
             }
         }

@@ -210,8 +210,7 @@ namespace NorteNor.OBVIZA.Fingerprint {
     /// </summary>
     public override void CanClose(Action<bool> callback) {
       if (isChanged) {
-        var ucm = new UnsavedChangedViewModel(windowManager);
-        callback(ucm.ShowDialog());
+        callback(new UnsavedChangedViewModel(windowManager).ShowDialog());
         return;
       }
 

@@ -235,8 +235,7 @@ namespace NorteNor.OBVIZA.Console
 				return null;
 			}
 
-			var result = await navigationManager.NavigateToAsync(menuItem.NavigateToExtensionId);
-			return result;
+			return await navigationManager.NavigateToAsync(menuItem.NavigateToExtensionId);
 		}
 
 		public void GoHome()

@@ -16,8 +16,8 @@ namespace NorteNor.OBVIZA.Console
             // user's contrast theme.
             if (SystemParameters.HighContrast)
             {
-                UserName.Foreground = (Brush)SystemColors.ActiveCaptionTextBrush;
-                UserGroup.Foreground = (Brush)SystemColors.ActiveCaptionTextBrush;
+                UserName.Foreground = SystemColors.ActiveCaptionTextBrush;
+                UserGroup.Foreground = SystemColors.ActiveCaptionTextBrush;
             }
         }
     }

@@ -249,8 +249,7 @@ namespace NorteNor.OBVIZA.SecurityFeatures
             // result decides.
             if(isChanged && !IsSecuritySetup)
             {
-                var unsavedChangedVm = new UnsavedChangedViewModel(windowManager);
-                callback(unsavedChangedVm.ShowDialog());
+                callback(new UnsavedChangedViewModel(windowManager).ShowDialog());
             }
             else
                 base.CanClose(callback);

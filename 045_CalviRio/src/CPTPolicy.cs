@@ -722,8 +722,7 @@ namespace AlleLio.PTPolicy {
         {
             get
             {
-                bool b = CheckGlobalPolicy(enWellKnownPolicies.WizardHasBeenRun.ToString());
-                return b;
+                return CheckGlobalPolicy(enWellKnownPolicies.WizardHasBeenRun.ToString());
             }
             set
             {
@@ -735,8 +734,7 @@ namespace AlleLio.PTPolicy {
         {
             get
             {
-                bool b = CheckGlobalPolicy(enWellKnownPolicies.PresentBiosDomain.ToString());
-                return b;
+                return CheckGlobalPolicy(enWellKnownPolicies.PresentBiosDomain.ToString());
             }
             set
             {
@@ -748,8 +746,7 @@ namespace AlleLio.PTPolicy {
         {
             get
             {
-                bool b = this.CheckGlobalPolicy(enWellKnownPolicies.ExeConfigFileLocalized.ToString());
-                return b;
+                return this.CheckGlobalPolicy(enWellKnownPolicies.ExeConfigFileLocalized.ToString());
 
             }
             set
@@ -762,8 +759,7 @@ namespace AlleLio.PTPolicy {
         {
             get
             {
-                bool b = this.CheckGlobalPolicy(enWellKnownPolicies.DllConfigFileLocalized.ToString());
-                return b;
+                return this.CheckGlobalPolicy(enWellKnownPolicies.DllConfigFileLocalized.ToString());
             }
             set
             {
@@ -775,8 +771,7 @@ namespace AlleLio.PTPolicy {
         {
             get
             {
-                bool b = this.CheckGlobalPolicy(enWellKnownPolicies.PreBootTypabilityChecked.ToString());
-                return b;
+                return this.CheckGlobalPolicy(enWellKnownPolicies.PreBootTypabilityChecked.ToString());
 
             }
             set
@@ -789,8 +784,7 @@ namespace AlleLio.PTPolicy {
         {
             get
             {
-                bool b = this.CheckGlobalPolicy(enWellKnownPolicies.FilterThroughBios.ToString());
-                return b;
+                return this.CheckGlobalPolicy(enWellKnownPolicies.FilterThroughBios.ToString());
 
             }
         }
@@ -981,8 +975,7 @@ namespace AlleLio.PTPolicy {
         {
             get
             {
-                bool b = CheckGlobalPolicy(enWellKnownPolicies.PresentFveDomain.ToString());
-                return b;
+                return CheckGlobalPolicy(enWellKnownPolicies.PresentFveDomain.ToString());
             }
             set
             {
@@ -993,8 +986,7 @@ namespace AlleLio.PTPolicy {
         {
             get
             {
-                bool b = CheckGlobalPolicy(enWellKnownPolicies.PresentOsDomain.ToString());
-                return b;
+                return CheckGlobalPolicy(enWellKnownPolicies.PresentOsDomain.ToString());
             }
             set
             {
@@ -1006,8 +998,7 @@ namespace AlleLio.PTPolicy {
         {
             get
             {
-                bool b = CheckGlobalPolicy(enWellKnownPolicies.PresentJavaCardToken.ToString());
-                return b;
+                return CheckGlobalPolicy(enWellKnownPolicies.PresentJavaCardToken.ToString());
             }
             set
             {
@@ -1019,8 +1010,7 @@ namespace AlleLio.PTPolicy {
         {
             get
             {
-                bool b = CheckGlobalPolicy(enWellKnownPolicies.EnableSpareKey.ToString());
-                return b;
+                return CheckGlobalPolicy(enWellKnownPolicies.EnableSpareKey.ToString());
             }
             set
             {
@@ -1032,8 +1022,7 @@ namespace AlleLio.PTPolicy {
         {
             get
             {
-                bool b = CheckGlobalPolicy(enWellKnownPolicies.AllowUpdatetoBiosSecurityKeys.ToString());
-                return b;
+                return CheckGlobalPolicy(enWellKnownPolicies.AllowUpdatetoBiosSecurityKeys.ToString());
             }
             set
             {
@@ -1045,8 +1034,7 @@ namespace AlleLio.PTPolicy {
         {
             get
             {
-                bool b = CheckGlobalPolicy(enWellKnownPolicies.AllowPolicyEdits.ToString());
-                return b;
+                return CheckGlobalPolicy(enWellKnownPolicies.AllowPolicyEdits.ToString());
             }
             set
             {

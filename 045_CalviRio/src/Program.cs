@@ -70,35 +70,35 @@ namespace CalviRio
             // anything.
             if (sCmdLineArgs.Length == 2)
             {
-                if (sCmdLineArgs[1].ToString().CompareTo("/ShowUI") == 0)
+                if (sCmdLineArgs[1].CompareTo("/ShowUI") == 0)
                 {
                     Application.Run(new CalviRio());
                 }
-                else if (sCmdLineArgs[1].ToString().CompareTo("/CopyFw40Files") == 0)
+                else if (sCmdLineArgs[1].CompareTo("/CopyFw40Files") == 0)
                 {
                     TryCopyFiles40();
                 }
-                else if (sCmdLineArgs[1].ToString().CompareTo("/RemoveLegacyFolders") == 0)
+                else if (sCmdLineArgs[1].CompareTo("/RemoveLegacyFolders") == 0)
                 {
                     TryRemovePtStrings(); 
                 }
-                else if (sCmdLineArgs[1].ToString().CompareTo("/InstallKeyboardMaps") == 0)
+                else if (sCmdLineArgs[1].CompareTo("/InstallKeyboardMaps") == 0)
                 {
                     TryInstallKeyboardMaps();
                 }
-                else if (sCmdLineArgs[1].ToString().CompareTo("/RemoveKeyboardMaps") == 0)
+                else if (sCmdLineArgs[1].CompareTo("/RemoveKeyboardMaps") == 0)
                 {
                     TryRemoveKeyboardMaps();
                 }
-                else if (sCmdLineArgs[1].ToString().CompareTo("/StopPtService") == 0)
+                else if (sCmdLineArgs[1].CompareTo("/StopPtService") == 0)
                 {
                     TryStopPtService();
                 }
-                else if (sCmdLineArgs[1].ToString().CompareTo("/RemovePtService") == 0)
+                else if (sCmdLineArgs[1].CompareTo("/RemovePtService") == 0)
                 {
                     TryRemovePtService();
                 }
-                else if (sCmdLineArgs[1].ToString().CompareTo("/CleanupRegistry") == 0)
+                else if (sCmdLineArgs[1].CompareTo("/CleanupRegistry") == 0)
                 {
                     TryCleanupRegistry();
                 }

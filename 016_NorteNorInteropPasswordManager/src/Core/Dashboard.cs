@@ -967,8 +967,7 @@ namespace NorteNor.Interop.PasswordManager.Core
 			{
 				try
 				{
-					var rawJson = await dashboardCore.GetAllProfileHeaders().ResultList<ProfileJson>(serializerSettings);
-					var profileHeaders = rawJson;
+					var profileHeaders = await dashboardCore.GetAllProfileHeaders().ResultList<ProfileJson>(serializerSettings);
 					// Counts from the profile headers fetched fresh from the engine, not from the
 					// loaded collection.
 					return profileHeaders.Count(p => p.IsPasswordCompromised);
@@ -987,8 +986,7 @@ namespace NorteNor.Interop.PasswordManager.Core
 			{
 				try
 				{
-					var rawJson = await dashboardCore.GetAllProfileHeaders().ResultList<ProfileJson>(serializerSettings);
-					var profileHeaders = rawJson;
+					var profileHeaders = await dashboardCore.GetAllProfileHeaders().ResultList<ProfileJson>(serializerSettings);
 					return profileHeaders.Count;
 				}
 				catch (Exception ex)

@@ -55,8 +55,7 @@ namespace Intel.Authenticate.PtdPin
 
         public bool UnloadLibrary(IntPtr mfaDllPtr)
         {
-            var result = ExternalCalls.NativeMethods.FreeLibrary(mfaDllPtr);
-            return result;
+            return ExternalCalls.NativeMethods.FreeLibrary(mfaDllPtr);
         }
     }
 }

@@ -47,8 +47,7 @@ namespace Intel.Authenticate.Face
             {
                 return _interopHelper;
             }
-            IIaAccessor interopHelper = new InteropHelper();
-            return interopHelper;
+            return new InteropHelper();
         }
 
         public void SetIaAccessor(IIaAccessor iaAccessor)

@@ -279,7 +279,7 @@ namespace Intel.Authenticate.PtdPin.ExternalCalls
             {
                 var pDelegate = NativeMethods.GetProcAddress(_mfaDllPtr, "FinalizeMfa");
                 // The export address is not checked for zero before being turned into a delegate.
-                returnValue = (uint)((FinalizeMfa)System.Runtime.InteropServices.Marshal.GetDelegateForFunctionPointer(pDelegate, typeof(FinalizeMfa)))(handle);
+                returnValue = ((FinalizeMfa)System.Runtime.InteropServices.Marshal.GetDelegateForFunctionPointer(pDelegate, typeof(FinalizeMfa)))(handle);
             }
 
             return returnValue;

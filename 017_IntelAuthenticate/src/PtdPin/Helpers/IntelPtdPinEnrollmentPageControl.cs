@@ -64,8 +64,7 @@ namespace Intel.Authenticate.PtdPin
                 return _interopHelper;
             }
             //If any other objects are required by IaInteractions they could be created here and passed in
-            IIaAccessor accessor = new InteropHelper();
-            return accessor;
+            return new InteropHelper();
         }
 
         public void SetIaAccessor(IIaAccessor iaAccessor)

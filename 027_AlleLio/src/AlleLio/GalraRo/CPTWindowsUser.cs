@@ -29,8 +29,7 @@ namespace AlleLio.GalraRo
             {
                 // Returns a separate identity object built from the same token. The caller should
                 // dispose it independently of this object.
-                WindowsIdentity identity = new WindowsIdentity(m_winId.Token);
-                return identity;
+                return new WindowsIdentity(m_winId.Token);
             }
         }
 

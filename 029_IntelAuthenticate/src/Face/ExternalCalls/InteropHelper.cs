@@ -166,7 +166,7 @@ namespace Intel.Authenticate.Face.ExternalCalls
             {
                 // The native function returns int; the cast to uint keeps the bits, so a negative
                 // code becomes a high code like 0xA0000031.
-                result = (uint) ((EnrollFactor) Marshal.GetDelegateForFunctionPointer<EnrollFactor>(
+                result = (uint) (Marshal.GetDelegateForFunctionPointer<EnrollFactor>(
                     NativeMethods.GetProcAddress(_mfaDllPtr, "EnrollFactor")))
                     (handle, factorName, user, reserved, data, size, context);
             }
@@ -189,7 +189,7 @@ namespace Intel.Authenticate.Face.ExternalCalls
             
             if (handle != IntPtr.Zero)
             {
-                result = (uint)((CheckFactorEnrollment) 
+                result = (uint)(
                     Marshal.GetDelegateForFunctionPointer<CheckFactorEnrollment>(
                         NativeMethods.GetProcAddress( _mfaDllPtr, "CheckFactorEnrollment")))
                     (handle, factorName, user, data, size);

@@ -823,9 +823,7 @@ namespace NorteNor.Interop.Core
 
                             DP.Trace.Message("HResult: " + hresult);
 
-                            var domainInfo = new AuthenticationDomainInfo(domainName, info.IsActive, hresult == NativeMethods.S_OK);
-
-                            result.Add(domainInfo);
+                            result.Add(new AuthenticationDomainInfo(domainName, info.IsActive, hresult == NativeMethods.S_OK));
                         }
                         finally
                         {

@@ -284,8 +284,7 @@ namespace NorteNor.OBVIZA.Bluetooth.IA
         static private IntPtr GetWindowHandle()
         {
             var interopHelper = new System.Windows.Interop.WindowInteropHelper(System.Windows.Application.Current.MainWindow);
-            var windowHandle = interopHelper.Handle;
-            return windowHandle;
+            return interopHelper.Handle;
         }
 
         private PairingCodeWindowViewModel pairingCodeViewModel = null;

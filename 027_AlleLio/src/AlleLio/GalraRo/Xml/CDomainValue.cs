@@ -161,8 +161,7 @@ namespace AlleLio.GalraRo.Xml
 
         public override string ToString()
         {
-            string sRet = sDomain;
-            return sRet;
+            return sDomain;
         }
     }
 }

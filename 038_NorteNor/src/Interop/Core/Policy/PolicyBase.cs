@@ -131,13 +131,12 @@ namespace NorteNor.Interop.Core.Policy
                 NorteNor.DP.Trace.Message("Type: " + typeof(T));
 
                 Type type = typeof(T);
-                // The requested source goes in the HResult field as an input. 0 is used for
-                // effective values and 2 for defaults, matching gpoValueHResult and
-                // defaultValueHResult. The native call overwrites the field with the source it
-                // actually used.
-                int hResult = 0;
+                // The requested source goes in the HResult field as an input: gpoValueHResult for
+                // effective values and defaultValueHResult for defaults. The native call
+                // overwrites the field with the source it actually used.
+                int hResult = gpoValueHResult;
                 if (policySource == PolicySource.DefaultPolicy)
-                    hResult = 2;
+                    hResult = defaultValueHResult;
 
                 // Booleans are stored as integers. Any non-zero value reads as true, for example 2
                 // gives true.
@@ -215,8 +214,7 @@ namespace NorteNor.Interop.Core.Policy
                 SetPolicy(policyKey, (long[])value);
             if (value is CredentialTypes[])
             {
-                CredentialTypes[] localValue = (CredentialTypes[])value;
-                SetPolicy(policyKey, localValue.Select(p => (long)p).ToArray());
+                SetPolicy(policyKey, ((CredentialTypes[])value).Select(p => (long)p).ToArray());
             }
         }
 
