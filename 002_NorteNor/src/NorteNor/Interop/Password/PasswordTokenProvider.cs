@@ -32,7 +32,7 @@ namespace NorteNor.Interop.Password
         /// </summary>
         public void Initialize()
         {
-            using (DRATEREX.Trace.HdrWithHash<PasswordTokenProvider>(this,
+            using (DP.Trace.HdrWithHash<PasswordTokenProvider>(this,
                 "Initialize"))
             {
                 try
@@ -44,7 +44,7 @@ namespace NorteNor.Interop.Password
                 }
                 catch (Exception ex)
                 {
-                    DRATEREX.Trace.Error(ex);
+                    DP.Trace.Error(ex);
                 }
             }
         }

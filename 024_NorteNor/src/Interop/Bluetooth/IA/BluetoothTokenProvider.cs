@@ -13,17 +13,17 @@ namespace NorteNor.Interop.Bluetooth.IA
         /// </summary>
         public static bool IsSupported()
         {
-            using (DRATEREX.Trace.Hdr($"{nameof(BluetoothTokenProvider)}.{nameof(IsSupported)}"))
+            using (DP.Trace.Hdr($"{nameof(BluetoothTokenProvider)}.{nameof(IsSupported)}"))
             {
                 try
                 {
                     var result = new DPTokensHardBTLib.HardBTProvider() /* CLSID D678E91B-1FF2-4810-98F6-19B1F8CD10E6 */.IsInstalled;
-                    DRATEREX.Trace.Message($"result: {result}");
+                    DP.Trace.Message($"result: {result}");
                     return result;
                 }
                 catch (Exception ex)
                 {
-                    DRATEREX.Trace.Error(ex);
+                    DP.Trace.Error(ex);
                     throw;
                 }
             }
@@ -48,7 +48,7 @@ namespace NorteNor.Interop.Bluetooth.IA
             if (userOperation == null)
                 throw new ArgumentNullException(nameof(userOperation));
 
-            using (DRATEREX.Trace.Hdr(this))
+            using (DP.Trace.Hdr(this))
             {
                 try
                 {
@@ -59,7 +59,7 @@ namespace NorteNor.Interop.Bluetooth.IA
                 }
                 catch (Exception ex)
                 {
-                    DRATEREX.Trace.Error(ex);
+                    DP.Trace.Error(ex);
                     throw;
                 }
             }

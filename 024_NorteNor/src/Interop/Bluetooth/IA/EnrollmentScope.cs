@@ -22,7 +22,7 @@ namespace NorteNor.Interop.Bluetooth.IA
         {
             if (userOperation == null)
                 throw new ArgumentNullException(nameof(userOperation));
-            using (DRATEREX.Trace.Hdr(this))
+            using (DP.Trace.Hdr(this))
             {
                 try
                 {
@@ -34,7 +34,7 @@ namespace NorteNor.Interop.Bluetooth.IA
                 }
                 catch (Exception ex)
                 {
-                    DRATEREX.Trace.Error(ex);
+                    DP.Trace.Error(ex);
                     throw;
                 }
             }
@@ -44,7 +44,7 @@ namespace NorteNor.Interop.Bluetooth.IA
 
         public bool IsEnrolled()
         {
-            using (DRATEREX.Trace.Hdr(this))
+            using (DP.Trace.Hdr(this))
             {
                 try
                 {
@@ -53,7 +53,7 @@ namespace NorteNor.Interop.Bluetooth.IA
                 }
                 catch (Exception ex)
                 {
-                    DRATEREX.Trace.Error(ex);
+                    DP.Trace.Error(ex);
                     throw;
                 }
             }
@@ -65,22 +65,22 @@ namespace NorteNor.Interop.Bluetooth.IA
         /// </summary>
         public IReadOnlyList<IBluetoothDevice> GetDevices()
         {
-            using (DRATEREX.Trace.Hdr(this))
+            using (DP.Trace.Hdr(this))
             {
                 var devicesCom = hardBtTokenProvider.Devices;
                 if (devicesCom == null)
                 {
-                    DRATEREX.Trace.Message("devicesCom: null");
+                    DP.Trace.Message("devicesCom: null");
                     return new IBluetoothDevice[0];
                 }
-                DRATEREX.Trace.Message($"devicesCom.Length: {devicesCom.Length}");
+                DP.Trace.Message($"devicesCom.Length: {devicesCom.Length}");
                 var result = new List<BluetoothDevice>();
                 foreach (var deviceCom in devicesCom)
                 {
-                    DRATEREX.Trace.Message($"deviceCom.Name: {deviceCom.Name}");
-                    DRATEREX.Trace.Message($"deviceCom.MacAddress: {deviceCom.MacAddress}");
-                    DRATEREX.Trace.Message($"deviceCom.Type: {deviceCom.Type}");
-                    DRATEREX.Trace.Message($"deviceCom.IsPaired: {deviceCom.IsPaired}");
+                    DP.Trace.Message($"deviceCom.Name: {deviceCom.Name}");
+                    DP.Trace.Message($"deviceCom.MacAddress: {deviceCom.MacAddress}");
+                    DP.Trace.Message($"deviceCom.Type: {deviceCom.Type}");
+                    DP.Trace.Message($"deviceCom.IsPaired: {deviceCom.IsPaired}");
                     // These properties are set once here and nothing updates them later.
                     var item = new BluetoothDevice
                     {
@@ -113,14 +113,14 @@ namespace NorteNor.Interop.Bluetooth.IA
             }
             catch (Exception ex)
             {
-                DRATEREX.Trace.Error(ex);
+                DP.Trace.Error(ex);
                 throw;
             }
         }
 
         public async Task Pair(nint windowHandle, IBluetoothDevice device, Action<string> pairCodeCallback)
         {
-            using (DRATEREX.Trace.Hdr(this))
+            using (DP.Trace.Hdr(this))
             {
                 var bluetoothDevice = device as BluetoothDevice;
                 if (bluetoothDevice == null)
@@ -141,7 +141,7 @@ namespace NorteNor.Interop.Bluetooth.IA
                 // error.
                 if (deviceInformation.Pairing.IsPaired || deviceInformation.Pairing.CanPair == false)
                 {
-                    DRATEREX.Trace.Message($"Skipping paring with the device {deviceInformation.Id} because deviceInformation.Pairing.IsPaired = {deviceInformation.Pairing.IsPaired} and  deviceInformation.Pairing.CanPair = {deviceInformation.Pairing.CanPair}");
+                    DP.Trace.Message($"Skipping paring with the device {deviceInformation.Id} because deviceInformation.Pairing.IsPaired = {deviceInformation.Pairing.IsPaired} and  deviceInformation.Pairing.CanPair = {deviceInformation.Pairing.CanPair}");
                     return;
                 }
 
@@ -151,7 +151,7 @@ namespace NorteNor.Interop.Bluetooth.IA
                 var customPairing = deviceInformation.Pairing.Custom;
                 customPairing.PairingRequested += (sender, args) =>
                 {
-                    DRATEREX.Trace.Message($"PairingKind: {args.PairingKind}");
+                    DP.Trace.Message($"PairingKind: {args.PairingKind}");
                     switch (args.PairingKind)
                     {
                         case DevicePairingKinds.None:
@@ -187,7 +187,7 @@ namespace NorteNor.Interop.Bluetooth.IA
             }
             catch (Exception ex)
             {
-                DRATEREX.Trace.Error(ex);
+                DP.Trace.Error(ex);
                 throw;
             }
         }

@@ -100,7 +100,7 @@ namespace NorteNor.OBVIZA.Bluetooth.IA
 
         public async Task Authenticate()
         {
-            using (DRATEREX.Trace.Hdr(this))
+            using (DP.Trace.Hdr(this))
             {
                 if (intelUserOperationCore == null)
                     return;
@@ -122,7 +122,7 @@ namespace NorteNor.OBVIZA.Bluetooth.IA
                 }
                 catch (Exception ex)
                 {
-                    DRATEREX.Trace.Error(ex);
+                    DP.Trace.Error(ex);
                     // Failures are handled here and never reach the caller.
                     ex.HandleException();
                 }

@@ -10,7 +10,7 @@ using NorteNor.Interop.Bluetooth.IA;
 
 namespace NorteNor.OBVIZA.Bluetooth.IA
 {
-    using static NorteNor.DRATEREX;
+    using static NorteNor.DP;
     using Task = Task;
 
     /// <summary>

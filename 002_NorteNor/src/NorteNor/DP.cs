@@ -6,8 +6,8 @@ namespace NorteNor
     /// Holds the single trace source for this assembly, which every class here uses for headers and
     /// error logging.
     /// </summary>
-    internal static class DRATEREX
+    internal static class DP
     {
-        public static readonly DPTraceSource Trace = new DPTraceSource(typeof(DRATEREX).Assembly);
+        public static readonly DPTraceSource Trace = new DPTraceSource(typeof(DP).Assembly);
     }
 }
