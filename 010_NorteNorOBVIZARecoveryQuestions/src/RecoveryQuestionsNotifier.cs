@@ -9,10 +9,10 @@ namespace NorteNor.OBVIZA.RecoveryQuestions
     /// </summary>
     internal class RecoveryQuestionsNotifier : CredentialNotifierBase
     {
-        public RecoveryQuestionsNotifier(IApplicationContext applicationContext, INotificationManager navigationManager)
+        public RecoveryQuestionsNotifier(IApplicationContext applicationContext, INotificationManager notificationManager)
             : base(
                 applicationContext, 
-                navigationManager,
+                notificationManager,
                 CredentialTypes.Questions,
                 true)
         {

@@ -25,7 +25,7 @@ namespace NorteNor.OBVIZA.RecoveryQuestions
         readonly IBusyManager busyManager;
         readonly IElevationMoniker<IRecoveryQuestionsElevatedSettings> elevatedSettingsMoniker;
 
-        bool _questionsCanEditable;
+        bool _questionsCanEdit;
         bool isCustomQuestionAllowed;
         bool _isCustomQuestionAllowedCanEdit;
 
@@ -49,11 +49,11 @@ namespace NorteNor.OBVIZA.RecoveryQuestions
 
         public bool QuestionsCanEdit 
         {
-            get { return _questionsCanEditable; }
+            get { return _questionsCanEdit; }
             private set 
             {
-                if (_questionsCanEditable == value) return;
-                _questionsCanEditable = value;
+                if (_questionsCanEdit == value) return;
+                _questionsCanEdit = value;
                 NotifyOfPropertyChange(() => QuestionsCanEdit);
             }
         }
@@ -252,10 +252,10 @@ namespace NorteNor.OBVIZA.RecoveryQuestions
         void LoadData()
         {
             // questions data
-            var predefinedQuestion = DPEnvironment.DPApiCore.GetPolicy("133D6508-3DB2-40B1-A194-F3F8593713C2");
-            var preQuestions = (IReadOnlyList<IRecoveryQuestionSetting>)predefinedQuestion.Read(PolicySource.EffectivePolicy);
-            var customQuestion = DPEnvironment.DPApiCore.GetPolicy("F20B3AAD-5BBC-4216-AEA8-66C6BCA34325");
-            var customQuestions = (IReadOnlyList<IRecoveryQuestionSetting>)customQuestion.Read(PolicySource.EffectivePolicy);
+            var predefinedQuestionsPolicy = DPEnvironment.DPApiCore.GetPolicy("133D6508-3DB2-40B1-A194-F3F8593713C2");
+            var preQuestions = (IReadOnlyList<IRecoveryQuestionSetting>)predefinedQuestionsPolicy.Read(PolicySource.EffectivePolicy);
+            var customQuestionsPolicy = DPEnvironment.DPApiCore.GetPolicy("F20B3AAD-5BBC-4216-AEA8-66C6BCA34325");
+            var customQuestions = (IReadOnlyList<IRecoveryQuestionSetting>)customQuestionsPolicy.Read(PolicySource.EffectivePolicy);
 
             // Old rows are detached so discarded items can no longer mark the page changed.
             foreach (var q in Questions)
@@ -287,7 +287,7 @@ namespace NorteNor.OBVIZA.RecoveryQuestions
                 Questions.Add(vm);
             }
             // Questions are editable only if both question policies are writable.
-            QuestionsCanEdit = predefinedQuestion.EditRights.HasFlag(PolicyEditRights.Write) && customQuestion.EditRights.HasFlag(PolicyEditRights.Write);
+            QuestionsCanEdit = predefinedQuestionsPolicy.EditRights.HasFlag(PolicyEditRights.Write) && customQuestionsPolicy.EditRights.HasFlag(PolicyEditRights.Write);
 
             // is custom  question allowed
             var policy = DPEnvironment.DPApiCore.GetPolicy("C77066C6-C7A4-4887-9BF6-4A73D202F58C");

@@ -151,17 +151,17 @@ namespace NorteNor.OBVIZA.Pin.IA
                 Marshal.Copy(bufferPtr, uiContextBuffer, 0, uiContextLength);
                 Marshal.FreeHGlobal(bufferPtr);
 
-                var context = (IIntelUserOperation)userOperation;
+                var intelUserOperation = (IIntelUserOperation)userOperation;
                 try
                 {
-                    context.StartAuthentication(GetForegroundWindow(), uiContextBuffer);
+                    intelUserOperation.StartAuthentication(GetForegroundWindow(), uiContextBuffer);
                     // Raised only if StartAuthentication returns without throwing.
-                    context.RaiseVerifiedCredentialsChanged(CredentialTypes.Pin);
+                    intelUserOperation.RaiseVerifiedCredentialsChanged(CredentialTypes.Pin);
                 }
                 catch (Exception ex)
                 {
                     DP.Trace.Error(ex);
-                    context.CancelAuthentication();
+                    intelUserOperation.CancelAuthentication();
                 }
             }
         }

@@ -11,8 +11,8 @@ namespace NorteNor.OBVIZA.Pin.IA
     {
         public PinIANotifier(
             IApplicationContext applicationContext,
-            INotificationManager navigationManager)
-            : base(applicationContext, navigationManager, CredentialTypes.Pin, false)
+            INotificationManager notificationManager)
+            : base(applicationContext, notificationManager, CredentialTypes.Pin, false)
         {
         }
 

@@ -9,7 +9,7 @@ namespace NorteNor.OBVIZA.Face {
     /// base.
     /// </summary>
     public class FaceNotifier : CredentialNotifierBase {
-        public FaceNotifier(IApplicationContext applicationContext, INotificationManager navigationManager)
-            : base(applicationContext, navigationManager, CredentialTypes.Face, false) { }
+        public FaceNotifier(IApplicationContext applicationContext, INotificationManager notificationManager)
+            : base(applicationContext, notificationManager, CredentialTypes.Face, false) { }
     }
 }

@@ -131,7 +131,7 @@ namespace NorteNor.Interop.OBVIZA
         public CredentialTypes[] GetUserLogOnPolicy(IUserName userName)
         {
             var authEngine = new RenvaRa.AuthEngine();
-            var logOnPolicy = authEngine.GetUserLogonPolicy(GetFullSamName(userName), 3);
+            var logOnPolicy = authEngine.GetUserLogonPolicy(GetFullSamName(userName), (int)UserNameType.DomainSamName);
 
             return ((IEnumerable<ulong>)logOnPolicy).ToCredentialTypes();
         }
@@ -139,7 +139,7 @@ namespace NorteNor.Interop.OBVIZA
         public CredentialTypes[] GetUserSessionPolicy(IUserName userName)
         {
             var authEngine = new RenvaRa.AuthEngine();
-            var sessionPolicy = authEngine.GetUserSessionPolicy(GetFullSamName(userName), 3);
+            var sessionPolicy = authEngine.GetUserSessionPolicy(GetFullSamName(userName), (int)UserNameType.DomainSamName);
 
             return ((IEnumerable<ulong>)sessionPolicy).ToCredentialTypes();
         }
@@ -154,7 +154,7 @@ namespace NorteNor.Interop.OBVIZA
             try
             {
                 var authEngine = new RenvaRa.AuthEngine();
-                var VpnPolicy = authEngine.GetUserVpnPolicy(GetFullSamName(userName), 3);
+                var VpnPolicy = authEngine.GetUserVpnPolicy(GetFullSamName(userName), (int)UserNameType.DomainSamName);
 
                 return ((IEnumerable<ulong>)VpnPolicy).ToCredentialTypes();
             }
@@ -220,8 +220,8 @@ namespace NorteNor.Interop.OBVIZA
             }
             else if(credentialType == CredentialTypes.BiometricEmergencyKey)
             {
-                var sparkKey = new SpareKeyProvider();
-                sparkKey.Delete(userOperationCore.ComOperation);
+                var spareKeyProvider = new SpareKeyProvider();
+                spareKeyProvider.Delete(userOperationCore.ComOperation);
             }
             else
             {

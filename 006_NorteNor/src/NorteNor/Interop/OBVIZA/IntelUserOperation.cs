@@ -92,8 +92,8 @@ namespace NorteNor.Interop.OBVIZA
         public CredentialTypes GetEnrollmentPolicy()
         {
             var authEngine = new AuthEngine();
-            authOperationCom.GetSubjectEx(8, out var samName);
-            var enrollmentPolicy = authEngine.GetCredentialsToEnroll(samName, 8);
+            authOperationCom.GetSubjectEx((int)UserNameType.Sid, out var sid);
+            var enrollmentPolicy = authEngine.GetCredentialsToEnroll(sid, (int)UserNameType.Sid);
 
             return (CredentialTypes)enrollmentPolicy;
         }

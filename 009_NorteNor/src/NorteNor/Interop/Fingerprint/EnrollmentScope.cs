@@ -257,9 +257,9 @@ namespace NorteNor.Interop.Fingerprint
       // of T; the result is not used here.
       synchronizationContext.InvokeAsync(() =>
       {
-        var fingerTemplates = (FingerPositions)fingerSelectionView.EnrolledFingers;
-        EnrolledFingers = fingerTemplates;
-        return fingerTemplates;
+        var enrolledFingers = (FingerPositions)fingerSelectionView.EnrolledFingers;
+        EnrolledFingers = enrolledFingers;
+        return enrolledFingers;
       });
     }
 

@@ -17,7 +17,7 @@ namespace NorteNor.Interop.Fingerprint
 
 			// Each policy is registered under a fixed identifier; a changed string registers a
 			// different policy.
-			coreInstance.RegisterPolicy("060182B1-D616-48B8-B44B-97BC84A6EEFD", new FaleAcceptRateLevel());
+			coreInstance.RegisterPolicy("060182B1-D616-48B8-B44B-97BC84A6EEFD", new FalseAcceptRatePolicy());
 			coreInstance.RegisterPolicy("60186104-3EC2-4DA0-A0F5-7EC4E89AB935", new EnrolledFingersPolicy("PolicyKeysFingerprintMinimumEnrolledFingers", "MinNumberOfFingerprints", defaultMinimumFingers));
 			coreInstance.RegisterPolicy("D8332693-1D40-4712-9ACA-145B35DE1A61", new EnrolledFingersPolicy("PolicyKeysFingerprintMaximumEnrolledFingers", "MaxNumberOfFingerprints", defaultMaximumFingers));
 			coreInstance.RegisterPolicy("185D7728-9467-405C-908A-A9ED1FF79190", new EnumPolicy<PowerManagementLevel>("PolicyKeysFingerprintPowerManagementLevel", "EnableSmartSelectiveSuspend", PowerManagementLevel.SelectiveSuspendOn));
@@ -35,8 +35,8 @@ namespace NorteNor.Interop.Fingerprint
 			const int minimumFingers = 1;
 			const int maximumFingers = 10;
 
-			public EnrolledFingersPolicy(string policyName, string policyKey, int defaultLength)
-				: base(policyName, policyKey, defaultLength)
+			public EnrolledFingersPolicy(string policyName, string policyKey, int defaultValue)
+				: base(policyName, policyKey, defaultValue)
 			{
 			}
 
@@ -80,13 +80,13 @@ namespace NorteNor.Interop.Fingerprint
 		/// <summary>
 		/// Stores a raw integer but reads and writes a FalseAcceptRateLevel.
 		/// </summary>
-		class FaleAcceptRateLevel : SimplePolicy<int>
+		class FalseAcceptRatePolicy : SimplePolicy<int>
 		{
 			const int farLowValue    =  10000;
 			const int farMediumValue = 100000;
 			const int farHighValue   = 1000000;
 
-			public FaleAcceptRateLevel()
+			public FalseAcceptRatePolicy()
 				: base("PolicyKeysFingerprintFalseAcceptRateLevel", "FalseAcceptRate", farMediumValue)
 			{
 			}

@@ -10,6 +10,6 @@ namespace NorteNor.OBVIZA.Bluetooth.IA
         /// Fixes the notifier to the Bluetooth credential type. It is resolved only when the home
         /// tile activates.
         /// </summary>
-        public BluetoothIANotifier(IApplicationContext applicationContext, INotificationManager navigationManager) : base(applicationContext, navigationManager, CredentialTypes.Bluetooth, false) { }
+        public BluetoothIANotifier(IApplicationContext applicationContext, INotificationManager notificationManager) : base(applicationContext, notificationManager, CredentialTypes.Bluetooth, false) { }
     }
 }

@@ -120,7 +120,7 @@ namespace NorteNor.OBVIZA.Face.IA
             {
                 // Validation runs first so that an invalid operation throws before the engine is
                 // touched.
-                var credentialState = userOperation.ValidateUserOperationCore();
+                var userOperationCore = userOperation.ValidateUserOperationCore();
 
                 var authEngine = new RenvaRa.AuthEngine();
                 var fullSamName = userOperation.UserName.GetFullSamName();
@@ -139,7 +139,7 @@ namespace NorteNor.OBVIZA.Face.IA
                 if (result < 0) throw Marshal.GetExceptionForHR(result);
 
                 // The enrollment state is changed only after the engine reports success.
-                credentialState.SetCredentialEnrollmentState(Interop.CredentialTypes.Face, true);
+                userOperationCore.SetCredentialEnrollmentState(Interop.CredentialTypes.Face, true);
 
 
             }
@@ -156,7 +156,7 @@ namespace NorteNor.OBVIZA.Face.IA
 
             try
             {
-                var credentialState = userOperation.ValidateUserOperationCore();
+                var userOperationCore = userOperation.ValidateUserOperationCore();
 
                 var authEngine = new RenvaRa.AuthEngine();
                 var fullSamName = userOperation.UserName.GetFullSamName();
@@ -175,7 +175,7 @@ namespace NorteNor.OBVIZA.Face.IA
                 DP.Trace.Message($"result: {result}");
                 if (result < 0) throw Marshal.GetExceptionForHR(result);
 
-                credentialState.SetCredentialEnrollmentState(CredentialTypes.Face, false);
+                userOperationCore.SetCredentialEnrollmentState(CredentialTypes.Face, false);
             }
             catch (Exception ex) when (ex.HResult == unchecked((int)0xA0000031))
             {
