@@ -51,14 +51,14 @@ namespace CYLEDEX
 				// Guid's constructor accepts the usual text forms, with or without braces; null or
 				// malformed text throws and lands in the catch.
 				m_ID = new Guid(szID);
-				return (int)0;
+				return (int)HRESULT.S_OK;
 			}
 			catch
 			{
 				// A failed parse leaves Guid.Empty rather than the old value, so the ID never
 				// holds a half-applied change.
 				m_ID = Guid.Empty;
-				return (int)unchecked((int)0x80070057);
+				return unchecked((int)0x80070057);
 			}
 		}
 

@@ -260,8 +260,7 @@ namespace NorteNor.Interop.Password
             string passwordString = passwordProvider.CreateRandomPassword();
             for (int i = 0; i < passwordString.Length; i++)
             {
-                Char c = passwordString[i];
-                randomPassword.AppendChar(c);                
+                randomPassword.AppendChar(passwordString[i]);                
             }
             return randomPassword;
         }

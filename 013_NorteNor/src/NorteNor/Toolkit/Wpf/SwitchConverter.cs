@@ -30,7 +30,7 @@ namespace NorteNor.Toolkit.Wpf
         /// </summary>
         public object When
         {
-            get { return (object)GetValue(WhenProperty); }
+            get { return GetValue(WhenProperty); }
             set { SetValue(WhenProperty, value); }
         }
 
@@ -39,7 +39,7 @@ namespace NorteNor.Toolkit.Wpf
         /// </summary>
         public object Then
         {
-            get { return (object)GetValue(ThenProperty); }
+            get { return GetValue(ThenProperty); }
             set { SetValue(ThenProperty, value); }
         }
     }
@@ -141,7 +141,7 @@ namespace NorteNor.Toolkit.Wpf
         /// </remarks>
         public object Else
         {
-            get { return (object)GetValue(ElseProperty); }
+            get { return GetValue(ElseProperty); }
             set { SetValue(ElseProperty, value); }
         }
 

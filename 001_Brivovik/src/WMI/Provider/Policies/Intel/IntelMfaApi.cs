@@ -181,10 +181,10 @@ namespace Brivovik.WMI.Provider.Policies.Intel
 
                 // Unmanaged copies are freed in the finally block on every path, including
                 // timeouts.
-                IntPtr ptr1 = Marshal.AllocHGlobal(certificate.Length);
-                IntPtr ptr2 = Marshal.AllocHGlobal(thumbprint.Length);
-                Marshal.Copy(certificate, 0, ptr1, certificate.Length);
-                Marshal.Copy(thumbprint, 0, ptr2, thumbprint.Length);
+                IntPtr certificatePtr = Marshal.AllocHGlobal(certificate.Length);
+                IntPtr thumbprintPtr = Marshal.AllocHGlobal(thumbprint.Length);
+                Marshal.Copy(certificate, 0, certificatePtr, certificate.Length);
+                Marshal.Copy(thumbprint, 0, thumbprintPtr, thumbprint.Length);
 
                 try
                 {
@@ -192,7 +192,7 @@ namespace Brivovik.WMI.Provider.Policies.Intel
                     int status = -1;
                     // Retries only on Busy; status still Busy after the last attempt becomes a
                     // TimeoutException.
-                    while (attempt-- > 0 && (status = _SetAdministrativeCredential(handle, ptr1, certificate.Length, ptr2, thumbprint.Length)) == (int)Errors.Busy)
+                    while (attempt-- > 0 && (status = _SetAdministrativeCredential(handle, certificatePtr, certificate.Length, thumbprintPtr, thumbprint.Length)) == Errors.Busy)
                     {
                         Thread.Sleep(ATTEMPT_REPEAT_AFTER);
                     }
@@ -200,7 +200,7 @@ namespace Brivovik.WMI.Provider.Policies.Intel
                     t.verbose("SetAdministrativeCredential retuned {0:X}", status);
 
                     if (status != 0)
-                        throw (status == (int)Errors.Busy) ? (Exception)new TimeoutException("SetAdministrativeCredential timed out") : new ApplicationException("SetAdministrativeCredential failed");
+                        throw (status == Errors.Busy) ? (Exception)new TimeoutException("SetAdministrativeCredential timed out") : new ApplicationException("SetAdministrativeCredential failed");
 
                     Microsoft.Win32.Registry.SetValue(CACHE_KEY, CACHE_IAPK, certificate ?? EmptyBlob );
                     Microsoft.Win32.Registry.SetValue(CACHE_KEY, CACHE_IATP, thumbprint ?? EmptyBlob);
@@ -209,8 +209,8 @@ namespace Brivovik.WMI.Provider.Policies.Intel
                 }
                 finally
                 {
-                    Marshal.FreeHGlobal(ptr2);
-                    Marshal.FreeHGlobal(ptr1);
+                    Marshal.FreeHGlobal(thumbprintPtr);
+                    Marshal.FreeHGlobal(certificatePtr);
                 }
             }
         }
@@ -240,7 +240,7 @@ namespace Brivovik.WMI.Provider.Policies.Intel
                 {
                     int attempt = ATTEMPTS_MAX;
                     int status = -1;
-                    while (attempt-- > 0 && (status = _SetSignedPolicy(handle, ptr, policy.Length)) == (int)Errors.Busy) 
+                    while (attempt-- > 0 && (status = _SetSignedPolicy(handle, ptr, policy.Length)) == Errors.Busy) 
                     {
                         Thread.Sleep(ATTEMPT_REPEAT_AFTER);
                     }
@@ -248,7 +248,7 @@ namespace Brivovik.WMI.Provider.Policies.Intel
                     t.verbose("SetSignedPolicy retuned {0:X}", status);
 
                     if (status != 0)
-                        throw (status == (int)Errors.Busy) ? (Exception)new TimeoutException("SetSignedPolicy timed out") : new ApplicationException("SetSignedPolicy failed");
+                        throw (status == Errors.Busy) ? (Exception)new TimeoutException("SetSignedPolicy timed out") : new ApplicationException("SetSignedPolicy failed");
 
                     Microsoft.Win32.Registry.SetValue(CACHE_KEY, CACHE_IA, policy ?? EmptyBlob);
 
@@ -280,17 +280,17 @@ namespace Brivovik.WMI.Provider.Policies.Intel
 
                 int attempt = ATTEMPTS_MAX;
                 int status = 1;
-                while (attempt-- > 0 && (status = _CheckPolicyIsInstalled(handle)) == (int)Errors.Busy)
+                while (attempt-- > 0 && (status = _CheckPolicyIsInstalled(handle)) == Errors.Busy)
                 {
                     Thread.Sleep(ATTEMPT_REPEAT_AFTER);
                 }
 
                 t.verbose("IsPolicyInstalled retuned {0:X}", status);
 
-                if (status != (int)Errors.Ok && status != (int)Errors.False)
+                if (status != Errors.Ok && status != Errors.False)
                     throw new ApplicationException("CheckPolicyIsInstalled failed");
 
-                return status == (int)Errors.Ok;
+                return status == Errors.Ok;
             }
         }
 
@@ -320,14 +320,14 @@ namespace Brivovik.WMI.Provider.Policies.Intel
                 int attempt = ATTEMPTS_MAX;
                 int status = 1;
 
-                while (attempt-- > 0 && (status = _ResetMfa(handle)) == (int)Errors.Busy)
+                while (attempt-- > 0 && (status = _ResetMfa(handle)) == Errors.Busy)
                 {
                     Thread.Sleep(ATTEMPT_REPEAT_AFTER);
                 }
 
                 t.verbose("Reset retuned {0:X}", status);
 
-                if (status == (int)Errors.Ok)
+                if (status == Errors.Ok)
                 {
                     ClearCache();
                     NotifyChange();

@@ -107,9 +107,8 @@ namespace Intel.Authenticate.Face.IntelSignCheck
 
             public void Dispose()
             {
-                // The value 1 is WTD_CHOICE_FILE; only in that case does PFile point at unmanaged
-                // WINTRUST_FILE_INFO memory.
-                if (1 == DwUnionChoice)
+                // Only for WTD_CHOICE_FILE does PFile point at unmanaged WINTRUST_FILE_INFO memory.
+                if (WTD_CHOICE_FILE == DwUnionChoice)
                 {
                     var ptr = default(WINTRUST_FILE_INFO);
                     Marshal.PtrToStructure(PFile, ptr);
