@@ -61,7 +61,7 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
                 .FirstOrDefault(p => p.TypeInternal == FieldType.Text
                     || p.TypeInternal == FieldType.ComboBox
                     || p.TypeInternal == FieldType.Matching);
-            // [Bug 118176] Uses first non-empty text field as the username field if there is no matching field and if the username field is not a combo box.
+            // Uses first non-empty text field as the username field if there is no matching field and if the username field is not a combo box.
             if (usernameField == null)
                 usernameField = visibleFields.Where(p => !string.IsNullOrWhiteSpace(p.Value)).FirstOrDefault(p => p.TypeInternal == FieldType.Text);
             foreach (var fieldDescriptor in visibleFields)
@@ -73,7 +73,7 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
                         // Store as TextFieldPrivate because we do not have InitialValue after copy constructor.
                         var textField = new TextFieldPrivate(fieldDescriptor, originalProfile.References, IsManaged || IsCreatedFromManaged);
                         result.Add(textField);
-                        // [Bug 118176] Use first non-empty text field as the username
+                        // Use first non-empty text field as the username
                         if (fieldDescriptor == usernameField)
                             UserName = textField.Value.ToString();
                         break;
@@ -193,10 +193,10 @@ namespace NorteNor.Interop.PasswordManager.Core.Data
             Uri uri;
             if (Uri.TryCreate(location, UriKind.Absolute, out uri))
                 return uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps;
-            // Bug 114534: file:// cannot be used.
+            // file:// cannot be used.
             if (location.StartsWith("file", StringComparison.OrdinalIgnoreCase))
                 return false;
-            // Bug 108555: Non-HTTP Local application
+            // Non-HTTP Local application
             if (location.EndsWith(".exe", StringComparison.OrdinalIgnoreCase))
                 return false;
             // HTTP protocol must not contain spaces.

@@ -981,7 +981,7 @@ namespace AlleLio.GalraRo.Xml
                 {
                     // Scan for double-null characters that ends a custom question
                     // This is not an ideal way to communicate this information, however,
-                    // this is the current method at the time of implementation (please see CR#1458821)
+                    // this is the current method at the time of implementation
 
                     int iStartOfThisQuestion = iSpareKeyBlobIndex;
                     int iLenthOfThisQuestion = 0;
