@@ -67,13 +67,13 @@ namespace NorteNor
             if (String.IsNullOrEmpty(message))
                 return;
 
-            if (!EnsureWriter())
-                return;
-
             lock (writeLock)
             {
                 try
                 {
+                    if (!EnsureWriter())
+                        return;
+
                     base.Write(message);
                     // Flushing after every record keeps the trace complete if the process ends
                     // abruptly, at the cost of one write per record.

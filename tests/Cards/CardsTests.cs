@@ -41,6 +41,7 @@ namespace Security.Tests.Cards
         public void Dispose()
         {
             CardReader.Disconnect(Reader);
+            CardReader.Disconnect("Reader 1");
             ExceptionHandlingExtensions.WindowManager = null;
             operation.Dispose();
             core.Dispose();
@@ -141,9 +142,10 @@ namespace Security.Tests.Cards
         }
 
         [Fact]
-        public async Task LockOnRemovalIsSavedAndAVendorCardIsCleared()
+        public async Task LockOnRemovalIsSavedAndAVendorOrSmartCardIsCleared()
         {
             var card = Enrolled(CredentialTypes.ctNorteNorCard, null);
+            var smartCard = Enrolled(CredentialTypes.SmartCard, "1111");
             context.UserOperation = operation;
             var page = new SettingsViewModel(context, context, provider, context, ModuleContext.Moniker<ICardsElevatedSettings, CardsElevatedSettings>());
             Assert.True(await ((INavigationExtension)page).NavigateToAsync(null));
@@ -160,17 +162,25 @@ namespace Security.Tests.Cards
             Assert.False(core.GetPolicyValue(PolicyKeysCards.LockOnSmartCardRemove, true));
 
             CardReader.Insert(Reader, card);
-            CardReader.Insert("Reader 1", new Card((uint)CredentialTypes.SmartCard, Guid.NewGuid().ToByteArray(), "1111"));
-            Assert.Single(page.Cards);
+            CardReader.Insert("Reader 1", smartCard);
+            Assert.Equal(2, page.Cards.Count);
+            var vendor = page.Cards.Single(c => c.CredentialType == CredentialTypes.ctNorteNorCard);
             Assert.NotNull(card.UserName);
             context.Confirm = false;
-            await page.ClearData(page.Cards.Single());
+            await page.ClearData(vendor);
             Assert.NotNull(card.UserName);
             context.Confirm = true;
-            await page.ClearData(page.Cards.Single());
+            await page.ClearData(vendor);
             Assert.Null(card.UserName);
             Assert.Equal("The card content was deleted.", context.Shown);
-            CardReader.Disconnect("Reader 1");
+
+            // A smart card is cleared only with its PIN.
+            var smart = page.Cards.Single(c => c.CredentialType == CredentialTypes.SmartCard);
+            await page.ClearData(smart);
+            Assert.NotNull(smartCard.UserName);
+            smart.Pin = Secure("1111");
+            await page.ClearData(smart);
+            Assert.Null(smartCard.UserName);
         }
 
         [Fact]

@@ -51,6 +51,10 @@ namespace Security.Tests.Trace
                     position += 7 + length;
                 }
                 Assert.Contains("U" + "hello trace".Length + " ", kinds.ToString());
+
+                // A trace file that cannot be opened does not reach the traced code.
+                Directory.CreateDirectory(file.Replace("NorteNor.Trace.dll", "Blocked.dll"));
+                new DPTraceSource("Blocked.dll").Message("hello trace");
             }
             finally
             {

@@ -25,10 +25,20 @@ namespace Security.Tests
             string message = "<HS_GetHostStatusOutput xmlns=\"" + Ns + "\"><Status><Name>HostRunning</Name><Value>0</Value><Type>int16</Type></Status></HS_GetHostStatusOutput>";
             host.Set(enHS_SET_CMD.eSET_VALIDATE_XML_DATA, message, out object output, out int result, out string error, null, out object reserved);
             Assert.Equal((int)HpqMSRCode.E_SUCCESS, result);
+            var document = new XmlDocument();
+            document.LoadXml(message);
+            Assert.True(host.SetB(enHS_SET_CMD.eSET_VALIDATE_XML_DATA, document));
 
             host.Set(enHS_SET_CMD.eSET_VALIDATE_XML_DATA, message.Replace("<Type>int16</Type>", ""), out output, out result, out error, null, out reserved);
             Assert.Equal(-1, result);
             Assert.StartsWith("Validation error", error);
+        }
+
+        [Fact]
+        public void CommaVersionTakesAZeroPart()
+        {
+            Assert.Equal("6,0,0,10", new CCommaVersionType("6,0,0,10").ToString());
+            Assert.Throws<ChpqXmlException>(() => new CCommaVersionType("6.0.0.10"));
         }
 
         [Fact]

@@ -1496,8 +1496,8 @@ namespace ZenviRen
         }
 
         /// <summary>
-        /// Mirrors GetB for Set commands. A successful command with a null output gives empty text,
-        /// which fails to load as XML and makes this method return false.
+        /// Mirrors GetB for Set commands. A successful command with a null output returns true and
+        /// leaves xOut null.
         /// </summary>
         [ComVisible(false)]
         public bool SetB(enHS_SET_CMD cmd, XmlDocument xIn, out XmlDocument xOut, out int iResult, out string sError)
@@ -1535,7 +1535,7 @@ namespace ZenviRen
             }
 
             xOut = null;
-            if (bReturn == true) // Only write XML data to xOut if the command seems to have worked.
+            if (bReturn == true && sOutData != string.Empty) // Only write XML data to xOut if the command seems to have worked and gave any.
             {
                 try
                 {

@@ -115,9 +115,9 @@ namespace NorteNor.OBVIZA.Cards
             private void RefreshState()
             {
                 Reader = Card.ReaderName;
-                // Clearing is offered only for connected cards of type ctNorteNorCard. Other
-                // types, or a disconnected card, give false.
-                CanClearData = Card.IsConnected && (CredentialType == CredentialTypes.ctNorteNorCard);
+                // Clearing is offered only for connected cards of type ctNorteNorCard or
+                // ctSmartCard (which needs its PIN). Other types, or a disconnected card, give false.
+                CanClearData = Card.IsConnected && (CredentialType == CredentialTypes.ctNorteNorCard || CredentialType == CredentialTypes.ctSmartCard);
             }
 
             private void Card_PropertyChanged(object sender, PropertyChangedEventArgs e)

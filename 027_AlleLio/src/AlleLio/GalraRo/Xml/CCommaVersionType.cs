@@ -8,10 +8,9 @@ namespace AlleLio.GalraRo.Xml
         public const uint uMaxLenAllowed = 1024;
         
         /// <summary>
-        /// Four comma-separated numbers, each without a leading zero, such as "1,20,3,4". A part
-        /// equal to 0 fails the match.
+        /// Four comma-separated numbers, each without a leading zero, such as "1,20,0,4".
         /// </summary>
-        public const string sCommaVersionPattern = "[1-9]([0-9]*),[1-9]([0-9]*),[1-9]([0-9]*),[1-9]([0-9]*)";
+        public const string sCommaVersionPattern = "(0|[1-9][0-9]*),(0|[1-9][0-9]*),(0|[1-9][0-9]*),(0|[1-9][0-9]*)";
 
         public CCommaVersionType()
         {

@@ -377,7 +377,7 @@ namespace AlleLio.GalraRo.Xml
                 // Handle Activate.  If the user is activating and the user
                 //                   is not already in the user list, then
                 //                   we need to include the user information.
-                if ((!bUserMatch) && 
+                if ((!bUserMatch) && bOneUser &&
                         (eActivationStateCommand == enActivationStateCommand.AddUser))
                 {
                     xnToken = daSetUserInput.Document.SelectSingleNode(
@@ -508,9 +508,10 @@ namespace AlleLio.GalraRo.Xml
             }   // end of try
             catch (Exception e)
             {
-                // Any failure while building is swallowed, and the request is returned as far as
-                // it was filled in.
+                // A failure while building reaches the caller; a half-built request is not
+                // returned.
                 string s = e.Message;
+                throw;
             }   // end of catch
 
             if (bIsSavingXMLAllowed)
@@ -1057,9 +1058,8 @@ namespace AlleLio.GalraRo.Xml
             {
                 bMatchSid = false;
                 bOneUser = true;
-                // Only the empty string is replaced. A null sNtDomain stays null, and the later
-                // ToLowerInvariant comparison would throw.
-                if (sNtDomain == string.Empty)
+                // A null or empty sNtDomain is replaced.
+                if (string.IsNullOrEmpty(sNtDomain))
                 {
                     sNtDomain = Environment.MachineName;
                 }
