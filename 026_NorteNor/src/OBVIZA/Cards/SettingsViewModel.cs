@@ -116,7 +116,8 @@ namespace NorteNor.OBVIZA.Cards
             {
                 Reader = Card.ReaderName;
                 // Clearing is offered only for connected cards of type ctNorteNorCard or
-                // ctSmartCard (which needs its PIN). Other types, or a disconnected card, give false.
+                // ctSmartCard (which needs its PIN). Other types, or a disconnected card, give
+                // false.
                 CanClearData = Card.IsConnected && (CredentialType == CredentialTypes.ctNorteNorCard || CredentialType == CredentialTypes.ctSmartCard);
             }
 
